@@ -1,0 +1,173 @@
+namespace WELVATOR
+{
+    using belrara;
+    using System;
+    using System.Collections.Generic;
+    using System.IO;
+    using System.Windows.Forms;
+
+    public class UGStartup
+    {
+        public static List<string> _FilePaths = new List<string>();
+        public static string _FileMask;
+        public static string _FileRoot;
+        public static string _TargetDir;
+        public static readonly string UGParam = "/ug";
+        public static ConsoleResult CmdCheckRes;
+        public static bool IsSilentMode;
+        private static Installation Inst;
+
+        public static void ParseCommandLine()
+        {
+            string executablePath = Application.ExecutablePath;
+            // Installation is always built from the plain ".exe" name, even when started as the
+            // "_ug.exe" variant.
+            if (executablePath.EndsWith("_ug.exe"))
+            {
+                executablePath = executablePath.Replace("_ug.exe", ".exe");
+            }
+            Inst = new Installation(executablePath, true);
+            Inst.SetLogPath();
+            string[] strArray = Program.ParseCommandLine();
+            string str2 = "";
+            foreach (string str3 in strArray)
+            {
+                // Arguments are joined with no separator, so the logged line is only for reading
+                // and cannot be split back into arguments.
+                str2 = str2 + str3;
+            }
+            Inst.Log(Installation.LogType.info, "[UGStartup]CMD=" + str2);
+            List<string> list = new List<string>();
+            string[] strArray2 = strArray;
+            for (int i = 0; i < strArray2.Length; i++)
+            {
+                string str4 = strArray2[i];
+                // Every "/ug" switch is dropped wherever it appears, so it never counts as a file
+                // or target argument.
+                if (str4 != UGParam)
+                {
+                    list.Add(str4);
+                }
+            }
+            strArray = list.ToArray();
+            bool flag = false;
+            bool flag2 = false;
+            bool flag3 = false;
+            int num2 = 0;
+            int j;
+            // Arguments are read as a file pattern whose folder exists, followed by the target
+            // folder. Arguments before the first existing folder are counted in num2 and skipped.
+            // Anything after the target is ignored.
+            for (j = 0; j < strArray.Length; j++)
+            {
+                if (flag)
+                {
+                    Inst.Log(Installation.LogType.info, "[UGStartup]Target dir=" + strArray[j]);
+                    _TargetDir = strArray[j];
+                    if (!Directory.Exists(_TargetDir))
+                    {
+                        break;
+                    }
+                    flag2 = true;
+                    break;
+                }
+                flag3 = true;
+                num2++;
+                string path = strArray[j];
+                // For "C:\in\*.pst" the last backslash is at 5, giving root "C:\in\" and mask
+                // "*.pst". With no backslash the index is -1 and the root is empty, which
+                // Directory.Exists rejects.
+                int length = path.LastIndexOf(@"\", StringComparison.Ordinal);
+                _FileRoot = path.Substring(0, length + 1);
+                if (Directory.Exists(_FileRoot))
+                {
+                    flag = true;
+                    // The mask must be at least three characters after the backslash.
+                    if (path.Length >= ((length + 1) + 3))
+                    {
+                        _FileMask = path.Substring(length + 1);
+                    }
+                    else
+                    {
+                        Inst.Log(Installation.LogType.warning, "[UGStartup]Target di doesnt exist");
+                        CmdCheckRes = ConsoleResult.TARGETDIRDOESNTEXIST;
+                        return;
+                    }
+                }
+            }
+            // With no target argument, j equals the argument count and the result is a count
+            // error. A break on a missing target leaves j short of the count.
+            if (!flag || !flag2)
+            {
+                if (flag && !flag2)
+                {
+                    if (j == strArray.Length)
+                    {
+                        Inst.Log(Installation.LogType.warning, "[UGStartup]BadArgumentsCount");
+                        CmdCheckRes = ConsoleResult.BADRGUMENTSCOUNT;
+                    }
+                    else
+                    {
+                        CmdCheckRes = ConsoleResult.TARGETDIRDOESNTEXIST;
+                    }
+                }
+                else if (flag3)
+                {
+                    // Exactly two arguments with no existing file folder are reported as a missing
+                    // file folder. Any other count is reported as a bad count.
+                    if (num2 == 2)
+                    {
+                        Inst.Log(Installation.LogType.warning, "[UGStartup]File dir not exists");
+                        CmdCheckRes = ConsoleResult.FILEDIRDOESNTEXIST;
+                    }
+                    else
+                    {
+                        CmdCheckRes = ConsoleResult.BADRGUMENTSCOUNT;
+                    }
+                }
+                else
+                {
+                    Inst.Log(Installation.LogType.warning, "[UGStartup]No arguments");
+                    CmdCheckRes = ConsoleResult.NOARGUMENTS;
+                }
+            }
+            else if (Inst.CurrentProduct.ToLower() == "phr")
+            {
+                // The "phr" product refuses the command line even when both paths are valid.
+                CmdCheckRes = ConsoleResult.COMMANDLINENOTSUPPORTED;
+            }
+            else
+            {
+                string[] files = Directory.GetFiles(_FileRoot, _FileMask);
+                if (files.Length == 0)
+                {
+                    Inst.Log(Installation.LogType.warning, "[UGStartup]File dir is empty");
+                    CmdCheckRes = ConsoleResult.FILEDIRISEMPTY;
+                }
+                else
+                {
+                    foreach (string str6 in files)
+                    {
+                        _FilePaths.Add(str6);
+                    }
+                    // Sorted so the batch runs in a fixed order, whatever order the file system
+                    // returned.
+                    _FilePaths.Sort();
+                    if (!Directory.Exists(_TargetDir))
+                    {
+                        Inst.Log(Installation.LogType.warning, "[UGStartup]Target dir not exists");
+                        CmdCheckRes = ConsoleResult.TARGETDIRDOESNTEXIST;
+                    }
+                    else
+                    {
+                        Inst.Log(Installation.LogType.info, "[UGStartup]All OK");
+                        CmdCheckRes = ConsoleResult.OK;
+                        // Silent mode is set only on this path; every other result leaves it
+                        // unchanged.
+                        IsSilentMode = true;
+                    }
+                }
+            }
+        }
+    }
+}

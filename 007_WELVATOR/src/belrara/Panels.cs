@@ -1,0 +1,878 @@
+using System;
+using System.Drawing;
+using System.Threading;
+using System.Data;
+using System.Windows.Forms;
+using System.Diagnostics;
+using System.IO;
+using System.Text;
+using System.Runtime.InteropServices;
+using System.Globalization;
+using System.Net;
+using WELVATOR.UGControls;
+
+using FenlaZo;
+namespace belrara
+{
+    internal partial class Panels : System.Windows.Forms.UserControl
+    {
+        /// <summary>
+        /// Invokes OnEndRecover(string, integer, string).
+        /// </summary>
+        public void CallEndRecover(string text, int RecoverCode, string lastRecoveryProduct)
+        {
+            // When _syncObject is null, the call is dropped silently. This is the same in all the
+            // marshalling methods below.
+            if (this._syncObject != null)
+            {
+                lock (this._syncObject)
+                {
+                    if (this.InvokeRequired)
+                    {
+                        EmptyDelegate TempInvoker = (delegate
+                        {
+                            this.OnEndRecover(text, RecoverCode, lastRecoveryProduct);
+                            return;
+                        });
+                        // BeginInvoke returns right away, so OnEndRecover runs later on the UI
+                        // thread, after the lock has been released.
+                        this.BeginInvoke(TempInvoker);
+                    }
+                    else
+                    {
+                        this.OnEndRecover(text, RecoverCode, lastRecoveryProduct);
+                    }
+                }
+            }
+        }
+
+        public void SetStatusLabel(string text)
+        {
+            // The id argument is never used by the overload.
+            this.SetStatusLabel(text, 0);
+        }
+
+        public void SetStatusLabel(string text, int id)
+        {
+            if (this._syncObject != null)
+            {
+                lock (this._syncObject)
+                {
+                    if (this.InvokeRequired)
+                    {
+                        EmptyDelegate TempInvoker = (delegate
+                        {
+                            StatusChangeArg arg2 = new StatusChangeArg(text);
+                            this.fr(this, arg2);
+                            return;
+                        });
+                        this.BeginInvoke(TempInvoker);
+                    }
+                    else
+                    {
+                        StatusChangeArg arg = new StatusChangeArg(text);
+                        this.fr(this, arg);
+                    }
+                }
+            }
+        }
+
+        public void OnWrapperLog(string strToLog)
+        {
+            if (this._syncObject != null)
+            {
+                lock (this._syncObject)
+                {
+                    if (this.InvokeRequired)
+                    {
+                        EmptyDelegate TempInvoker = (delegate
+                        {
+                            this.Log(Installation.LogType.info, "Wrapper: " + strToLog);
+                            return;
+                        });
+                        this.BeginInvoke(TempInvoker);
+                    }
+                    else
+                    {
+                        this.Log(Installation.LogType.info, "Wrapper: " + strToLog);
+                    }
+                }
+            }
+        }
+
+        public void OnRecoverEnds(int res)
+        {
+            if (this._syncObject != null)
+            {
+                lock (this._syncObject)
+                {
+                    if (this.InvokeRequired)
+                    {
+                        EmptyDelegate TempInvoker = (delegate
+                        {
+                            // An empty string is still added to pReportMessages. Because it is not
+                            // a resource, it lands as a lone space on a new line in the right
+                            // column.
+                            this.AddReportText("");
+                            return;
+                        });
+                        this.BeginInvoke(TempInvoker);
+                    }
+                    else
+                    {
+                        this.AddReportText("");
+                    }
+                }
+            }
+        }
+
+        public void SetProgressBar(int percent)
+        {
+            this.SetProgressBar(percent, 0);
+        }
+
+        public void SetProgressBar(int percent, int id)
+        {
+            if (this._syncObject != null)
+            {
+                lock (this._syncObject)
+                {
+                    if (this.InvokeRequired)
+                    {
+                        EmptyDelegate TempInvoker = (delegate
+                        {
+                            ProgressChangeArg arg2 = new ProgressChangeArg(percent);
+                            this.fs(this, arg2);
+                            return;
+                        });
+                        this.BeginInvoke(TempInvoker);
+                    }
+                    else
+                    {
+                        ProgressChangeArg arg = new ProgressChangeArg(percent);
+                        this.fs(this, arg);
+                    }
+                }
+            }
+        }
+
+        private void OnFileRecoverError(string errorMessage)
+        {
+            WriteFileErrorInfo(errorMessage);
+        }
+
+        public void CallFileErrorInfo(string errorMessage)
+        {
+            if (this._syncObject != null) {
+                lock (this._syncObject)
+                {
+                    if (this.InvokeRequired)
+                    {
+                        EmptyDelegate TempInvoker = (delegate
+                        {
+                            this.OnFileRecoverError(errorMessage);
+                            return;
+                        });
+                        this.BeginInvoke(TempInvoker);
+                    }
+                    else
+                    {
+                        this.OnFileRecoverError(errorMessage);
+                    }
+                }
+
+            }
+        }
+
+        private string GetReportMessages()
+        {
+            // This starts as null, so when there are no messages it returns null, not an empty
+            // string.
+            string text = null;
+            foreach (string current in this.pReportMessages)
+            {
+                text = text + "<div class=Info>" + current + "</div>";
+            }
+            return text;
+        }
+
+        private void AddRightColText(string text, bool newString)
+        {
+            // The check on Parent skips a cell that has been detached from the page. The text is
+            // still logged and the page still scrolls.
+            if (this.SecondColElement != null && this.SecondColElement.Parent != null)
+            {
+                if (this.SecondColElement.InnerHtml != null)
+                {
+                    // A "<br>" is added before the text only when asked for and the cell already
+                    // has content. This keeps a new line from starting the cell.
+                    if (newString)
+                    {
+                        text = text.Insert(0, "<br>");
+                    }
+                }
+                this.SecondColElement.InnerHtml += text;
+            }
+            this.Log(Installation.LogType.info, "AddRightColText: " + text);
+            this.CheckForScroll();
+        }
+
+        private void AppendTableSection(string left, string right)
+        {
+            // When the document or body is missing, the row is dropped silently and the page does
+            // not scroll.
+            WebBrowser wMessages = wizard.wMessages;
+            if (wMessages.Document == null || wMessages.Document.Body == null)
+            {
+                return;
+            }
+            HtmlElementCollection children = wMessages.Document.Body.Children;
+            if (children.Count > 0)
+            {
+                // Each table is added inside the last child of the body. That is the current file
+                // section, or the header page div before any file section exists.
+                HtmlElement parent = children[children.Count - 1];
+                if (parent != null)
+                {
+                    HtmlElement htmlElement = wMessages.Document.CreateElement("table");
+                    if (htmlElement != null)
+                    {
+                        htmlElement.Style = this.ReportTableStyle;
+                        parent.AppendChild(htmlElement);
+                        HtmlElement htmlElement2 = wMessages.Document.CreateElement("tbody");
+                        if (htmlElement2 != null)
+                        {
+                            htmlElement.AppendChild(htmlElement2);
+                            HtmlElement htmlElement3 = wMessages.Document.CreateElement("tr");
+                            if (htmlElement3 != null)
+                            {
+                                htmlElement2.AppendChild(htmlElement3);
+                                HtmlElement htmlElement4 = wMessages.Document.CreateElement("td");
+                                if (htmlElement4 != null)
+                                {
+                                    htmlElement4.Style = this.ReportTableFirstColStyle;
+                                    htmlElement4.InnerHtml = "<div style=\"width:17em\">" + left + "</div>";
+                                    htmlElement3.AppendChild(htmlElement4);
+                                }
+                                HtmlElement htmlElement5 = wMessages.Document.CreateElement("td");
+                                if (htmlElement5 != null)
+                                {
+                                    htmlElement3.AppendChild(htmlElement5);
+                                    htmlElement5.InnerHtml = right;
+                                    // Columns for paths and analysis text are wrapped with
+                                    // break-all, so long unbroken strings wrap instead of widening
+                                    // the table. The plain InnerHtml set just above is then
+                                    // overwritten.
+                                    if (left == this.ReportTableFileSectionName 
+                                        || left == ReportTableLocationOfLogFiles 
+                                        || left == this.ReportTableResultLocationSectionName 
+                                        || left == this.ReportTableAnalysisSectionName)
+                                    {
+                                        htmlElement5.InnerHtml = "<div style=\"word-break:break-all\">" + right + "</div>";
+                                    }
+                                    // Later AddRightColText calls write into the right cell of the
+                                    // row added most recently.
+                                    this.SecondColElement = htmlElement5;
+                                }
+                            }
+                        }
+                    }
+                    this.CheckForScroll();
+                }
+            }
+        }
+        private HtmlElement AppendFileSection(string color)
+        {
+            WebBrowser wMessages = wizard.wMessages;
+            // SecondColElement is cleared here, so right-column text goes nowhere until the first
+            // table row of the new section is added.
+            this.SecondColElement = null;
+            string tagName = "div";
+            // There is no null check on Document here. The code expects WriteReportHeader to have
+            // already loaded a document.
+            if (wMessages.Document.Body != null)
+            {
+                HtmlElement htmlElement = wMessages.Document.CreateElement(tagName);
+                htmlElement.Style = this.ReportFileSectionStyle + color;
+                wMessages.Document.Body.AppendChild(htmlElement);
+                CheckForScroll();
+                return htmlElement;
+            }
+            return null;
+        }
+
+        private void WriteReportToDisk()
+        {
+            // This overload stamps the file with the current time. The end-of-recovery path passes
+            // the session start time instead, so the same session keeps writing to one file.
+            WriteReportToDisk(DateTime.Now, true);
+        }
+
+        private void WriteReportToDisk(DateTime recoverStartTime, bool reportCompleted)
+        {
+            string text = this._inst.AppDataPath;
+            if (!text.EndsWith("\\"))
+            {
+                text += '\\';
+            }
+            text += this._inst.Resource("App/Resources/ui/ReportsFolder", "Reports");
+            text = text + "\\" + this._inst.CurrentProduct;
+            Directory.CreateDirectory(text);
+            // The name goes from day to second, for example
+            // RecoverySession_05-03-2024_09-07-02.html. Two saves in the same second with the same
+            // start time write to the same file.
+            string fileName = string.Format("RecoverySession_{0:D2}-{1:D2}-{2:D4}_{3:D2}-{4:D2}-{5:D2}.html", new object[]
+			{
+				recoverStartTime.Day,
+				recoverStartTime.Month,
+				recoverStartTime.Year,
+				recoverStartTime.Hour,
+				recoverStartTime.Minute,
+				recoverStartTime.Second
+			});
+
+            // The directory is already created at this point, even if the browser has no document
+            // and nothing gets written.
+            if (wizard.wMessages.Document == null)
+            {
+                return;
+            }
+            HtmlElementCollection elementsByTagName = wizard.wMessages.Document.GetElementsByTagName("html");
+            if (elementsByTagName != null && elementsByTagName.Count > 0)
+            {
+                HtmlElement htmlElement = elementsByTagName[0];
+                HtmlElementCollection elementsByTagName2 = wizard.wMessages.Document.GetElementsByTagName("head");
+                if (elementsByTagName2 != null && elementsByTagName2.Count > 0)
+                {
+                    HtmlElementCollection elementsByTagName3 = wizard.wMessages.Document.GetElementsByTagName("meta");
+                    foreach (HtmlElement htmlElement2 in elementsByTagName3)
+                    {
+                        // Any earlier "files" meta tag is removed first, so that repeated saves of
+                        // the same document do not pile up duplicate file lists.
+                        if (!string.IsNullOrEmpty(htmlElement2.GetAttribute("files")))
+                        {
+                            htmlElement2.OuterHtml = "";
+                        }
+                    }
+                    HtmlElement htmlElement3;
+                    htmlElement3 = wizard.wMessages.Document.CreateElement("meta");
+                    string recoveredFiles = null;
+                    foreach (FileToRecover file in _limit.Items)
+                    {
+                        // Every path ends with ";", so a list of two files reads "a;b;". When
+                        // _limit.Items is empty, recoveredFiles stays null.
+                        recoveredFiles = recoveredFiles + file.Path + ";";
+                    }
+                    htmlElement3.SetAttribute("files", recoveredFiles);
+                    elementsByTagName2[elementsByTagName2.Count - 1].AppendChild(htmlElement3);
+                    int num = 1;
+                    int num2 = 0;
+                    while (num2 != num)
+                    {
+                        // Writing the "content" attribute changes the length of OuterHtml, which
+                        // moves the position of the closing tag. The loop repeats until the stored
+                        // position equals the position measured after the write. For example, 1234
+                        // may become 1236 once its own digits are inserted, so a second pass is
+                        // needed.
+                        num = htmlElement.OuterHtml.IndexOf("</HTML>");
+                        htmlElement3.SetAttribute("content", num.ToString(CultureInfo.InvariantCulture));
+                        num2 = htmlElement.OuterHtml.IndexOf("</HTML>");
+                    }
+                }
+                string attributeValue = htmlElement.OuterHtml;
+                try
+                {
+                    string str = "<A href=\"";
+                    var txt = "openfile:";
+                    int index = attributeValue.IndexOf(str + txt);
+                    if (index != -1)
+                    {
+                        // txt.Length - 5 is 4, so this removes the four characters after the quote
+                        // and keeps "file:". The first and last "openfile:" links in the saved
+                        // file then become plain file links. Any links between them are left
+                        // unchanged.
+                        attributeValue = attributeValue.Substring(0, index + str.Length) + attributeValue.Substring(index + str.Length + (txt.Length - 5));
+                    }
+                    // This runs after the first replacement. If only one "openfile:" link existed,
+                    // LastIndexOf no longer finds it and returns -1, so the link is not changed
+                    // twice.
+                    index = attributeValue.LastIndexOf(str + txt);
+                    if (index != -1)
+                    {
+                        attributeValue = attributeValue.Substring(0, index + str.Length) + attributeValue.Substring(index + str.Length + (txt.Length - 5));
+                    }
+                }
+                catch (Exception e)
+                {
+
+                    Log(Installation.LogType.error, "WriteReportToDisk Error: " + e.Message + " " + e.StackTrace);
+                }
+
+                string htmlReport = attributeValue;
+                System.IO.File.WriteAllText(text + "\\" + fileName, htmlReport);
+
+                ReportPath = text + "\\" + fileName;
+                // ReportPath is set even when reportCompleted is false. Only the completed case
+                // raises ft.
+                if (reportCompleted)
+                {
+                    ft(this, null);
+                }
+            }
+        }
+
+        private void WriteEndRecoverInfo()
+        {
+            WebBrowser wMessages = wizard.wMessages;
+            this.SecondColElement = null;
+            if (wMessages.Document.Body != null)
+            {
+                HtmlElement htmlElement = wMessages.Document.CreateElement("hr");
+                htmlElement.Style = this.ReportFooterSeparatorStyle;
+                wMessages.Document.Body.AppendChild(htmlElement);
+                htmlElement = wMessages.Document.CreateElement("<div class=\"page\">");
+                htmlElement.Style = this.ReportPageClassStyle;
+                // The footer paragraph is built as a string before the report is saved with the
+                // session start time.
+                htmlElement.InnerHtml = "<p>" + this.RecoveryFooterRemark;
+                htmlElement.InnerHtml = htmlElement.InnerHtml + "<p>" + this.ReportFooterEndReport + "<p>";
+                wMessages.Document.Body.AppendChild(htmlElement);
+                WriteReportToDisk(_recoverySessionStartTime, true);
+            }
+            this.CheckForScroll();
+        }
+        private void WriteEndFileInfo(int i, int result, string product, string path, string resultpath, string[] AsscociatedFiles, ORWrapper.RecoveryResults results)
+        {
+            string text;
+            bool flag = false;
+            bool flag2 = false;
+            string text2 = "";
+            if (this._license == ui.LicenseVersion.trail)
+            {
+                flag = true;
+            }
+
+            // GetCodeInfo fills in text2 with the message for the result code and flag2 with
+            // whether it counts as a success. Both are used by every section below.
+            ORRetCodeAnalyzer.GetCodeInfo(result, this._inst, ref text2, ref flag2);
+
+            if (_inst != null)
+            {
+                if (flag2)
+                {
+                    this.Log(Installation.LogType.info, "Source file:" + path + "; Recovered to:" 
+                        + resultpath + "; With code:" + result.ToString(CultureInfo.InvariantCulture));
+                }
+                else
+                {
+                    this.Log(Installation.LogType.error, 
+                        "Source file:" + path + "; Failed with code:" + result.ToString(CultureInfo.InvariantCulture));
+                }
+            }
+
+            // The result-code message goes into the right cell of the row added last, before any
+            // of the rows for this file's results.
+            this.AddRightColText(text2, true);
+            int num = 0;
+            if (flag2)
+            {
+                text2 = "<DIV style=\"WORD-BREAK: break-all\">";
+                if (AsscociatedFiles != null)
+                {
+                    text = this.ReportTableAssociatedFileSectionName;
+                    for (num = 0; num < AsscociatedFiles.Length; num++)
+                    {
+                        text2 += WebUtility.HtmlEncode(AsscociatedFiles[num]);
+                        if (num != AsscociatedFiles.Length - 1)
+                        {
+                            text2 += "<br>";
+                        }
+                    }
+                    text2 += "</DIV>";
+                    if (AsscociatedFiles.Length > 0)
+                    {
+                        this.AppendTableSection(text, text2);
+                        this.Log(Installation.LogType.info, text + "  " + text2);
+                    }
+                }
+            }
+            text = this.ReportTableFileRecoveryTime;
+            text2 = "";
+            // The day count is shown only when it is above zero. For example, 1 day and 2:03:04
+            // shows as "01:01:02:03:04", and without days it shows "02:03:04".
+            if (this._timeElapsed.Days > 0)
+            {
+                int num2 = this._timeElapsed.Days;
+                text2 = num2.ToString("0#") + ":";
+            }
+            string text3 = text2;
+            text2 = text3 + this._timeElapsed.Hours.ToString("0#") + ":" + this._timeElapsed.Minutes.ToString("0#") + ":" + this._timeElapsed.Seconds.ToString("0#");
+            this.AppendTableSection(text, text2);
+            // Analysis and rating sections are skipped for NDR codes and for -1000.
+            if (!ORRetCodeAnalyzer.IsCodeNdr(result) && result != -1000)
+            {
+                if (flag2)
+                {
+                    text = this.ReportTableAnalysisSectionName;
+                    text2 = "";
+                    // ArrNames sets the loop bound, so ArrDesc and ArrValues need at least as many
+                    // entries. Only entries with a non-empty description are shown.
+                    if (results.ArrNames != null && results.ArrNames.Length > 0 && results.ArrDesc != null && results.ArrDesc.Length > 0)
+                    {
+                        for (num = 0; num < results.ArrNames.Length; num++)
+                        {
+                            if (results.ArrDesc[num].Length > 0)
+                            {
+                                string text4 = text2;
+                                text2 = text4 + WebUtility.HtmlEncode(results.ArrNames[num]) + ": " + WebUtility.HtmlEncode(results.ArrValues[num]) + "<br>";
+                            }
+                        }
+                        this.AppendTableSection(text, text2);
+                        this.Log(Installation.LogType.info, text + "  " + text2);
+                    }
+                }
+            }
+            text2 = "";
+            text = this.ReportTableResultLocationSectionName;
+            if (resultpath != null)
+            {
+                if (flag2)
+                {
+                    SetPathEnd(ref resultpath);
+                    // Converting to UTF-8 bytes and back gives the same text for valid strings.
+                    byte[] bytes = Encoding.UTF8.GetBytes(resultpath);
+                    string text5 = Encoding.UTF8.GetString(bytes);
+                    string text6 = string.Format("<a href=\"openfile:{0}\"> {1} </a>", WebUtility.HtmlEncode(text5), WebUtility.HtmlEncode(resultpath));
+                    text2 += text6;
+                    // For product "adr" the result-location row is left out.
+                    if (this._inst.CurrentProduct.ToLower() != "adr")
+                    {
+                        this.AppendTableSection(text, text2);
+                    }
+                }
+            }
+            text = "";
+            text2 = "";
+            // A launch link is offered only for these products. "qbr" gets one only outside a
+            // suite, and it uses its own link text.
+            if (product == "lnr" || product == "myr" || product == "ibr" || product == "msr" || product == "ora" || product == "sar" || (product == "qbr" && !this._inst.IsSuite))
+            {
+                if (resultpath != null)
+                {
+                    if (flag2)
+                    {
+                        // In the format, {0} is the path, {2} is the product and {1} is the
+                        // visible text. The row has an empty left column.
+                        text2 = "<a class=\"mainlink\" href=\"launchexec:{0};{2}\"> {1} </a>";
+                        if (product.ToLower() == "qbr")
+                        {
+                            text2 = string.Format(text2, WebUtility.HtmlEncode(resultpath), this.QbrLaunchSetCompanyTime, product);
+                        }
+                        else
+                        {
+                            text2 = string.Format(text2, WebUtility.HtmlEncode(resultpath), this.LaunchExecText, product);
+                        }
+
+                        this.AppendTableSection(text, text2);
+                    }
+                }
+            }
+
+            if (!ORRetCodeAnalyzer.IsCodeNdr(result) && result != -1000)
+            {
+                if (flag2 && results.ArrRating != null)
+                {
+                    text2 = "";
+                    text = this.ReportTableRecoverabilitySectionName;
+                    text2 = RatingNotSupported;
+                    if (results.ArrRating.Length > 0)
+                    {
+                        // Rating "3" is shown as good, "2" as average, and any other first value
+                        // as low. An empty array still shows "not supported" only when the rating
+                        // row is added, which the Length check prevents.
+                        if (string.Compare(results.ArrRating[0], "3") == 0)
+                        {
+                            text2 = RatingGood;
+                        }
+                        else if (string.Compare(results.ArrRating[0], "2") == 0)
+                        {
+                            text2 = RatingAverage;
+                        }
+                        else
+                        {
+                            text2 = RatingLow;
+                        }
+
+                        this.AppendTableSection(text, text2);
+                    }
+                }
+            }
+
+            text = this.ReportTableLocationOfLogFiles;
+            string path2 = this._inst.GetProductFolder();
+            // The trailing backslash points the link at the folder itself.
+            if (!path2.EndsWith("\\"))
+            {
+                path2 += "\\";
+            }
+            string text7 = string.Format("<a href=\"openfile:{0}\">{1}</a>", path2, path2);
+            text2 = text7;
+            this.AppendTableSection(text, text2);
+            text2 = "";
+            if (flag)
+            {
+                text = "";
+                text2 = string.Format("<a href=\"{0}\">{1} {2}<a>", this.OrderUrl, PurchaseProduct, this._inst.Resource("App/Resources/DllStrings/" + this._inst.CurrentProduct + "/gen/Product", this._inst.CurrentProduct));
+                this.AppendTableSection(text, text2);
+            }
+            this.CheckForScroll();
+        }
+ 
+        private void WriteStartFileInfo(int i, string path)
+        {
+            try
+            {
+                this.Log(Installation.LogType.info, "Start recover of file: " + path);
+                // Even indexes get a grey section. Odd ones get a section that contrasts with the
+                // system text color, black when the text is white, so sections alternate in color.
+                if ((i %= 2) == 0)
+                {
+                    this.AppendFileSection("#E0E0E0");
+                }
+                else
+                {
+                    if (System.Drawing.SystemColors.WindowText.ToArgb() == System.Drawing.Color.White.ToArgb())
+                    {
+                        this.AppendFileSection("black");
+                    }
+                    else
+                    {
+                        this.AppendFileSection("white");
+                    }
+                }
+                string text = this.ReportTableFileSectionName;
+                string text2 = "<b>";
+                text2 = text2 + WebUtility.HtmlEncode(path) + "</b><br>";
+                // FileInfo fails on an invalid path or a missing file. The catch logs the error,
+                // and the report is left with only the section added so far.
+                FileInfo fileInfo = new FileInfo(path);
+                DateTime date_ = fileInfo.LastWriteTime;
+                CultureInfo currentCulture = Thread.CurrentThread.CurrentCulture;
+                // The culture is swapped only while formatting the date. If an exception is thrown
+                // here, the catch below does not put the original culture back.
+                Thread.CurrentThread.CurrentCulture = GetCulture(Installation.CurrentLanguage);
+                string tablefiletimeformat = this.ReportTableFileTimeFormat;
+                text2 += date_.ToString(tablefiletimeformat);
+                Thread.CurrentThread.CurrentCulture = currentCulture;
+                text2 += "<br>";
+                long num = fileInfo.Length;
+                string text3 = num.ToString("#,#", CultureInfo.InvariantCulture);
+                // The "#,#" format gives an empty string for zero, so "0" is filled in. For
+                // example, 1234567 becomes "1,234,567 bytes".
+                if (text3.Length == 0 && num == 0L)
+                {
+                    text3 = "0";
+                }
+                text3 += " bytes";
+                text2 += text3;
+                this.AppendTableSection(text, text2);
+                this.Log(Installation.LogType.info, "File Size: " + text2);
+                text = this.ReportTableTypeSectionName;
+                text2 = FileToRecover.GetFileType(path);
+                this.AppendTableSection(text, text2);
+                this.Log(Installation.LogType.info, "File Type: " + text2);
+                this.CheckForScroll();
+            }
+            catch (Exception exception)
+            {
+                this.Log(Installation.LogType.error, "WriteStartFileInfo Error:" + exception.Message);
+            }
+        }
+
+        private void WriteRecoveryInProgress()
+        {
+            string text = this.ReportTableRecoverySectionName;
+            string text2 = "";
+            this.AppendTableSection(text, text2);
+        }
+
+        private CultureInfo GetCulture(string language)
+        {
+            string text = language;
+            if (text != null)
+            {
+                switch (text)
+                {
+                    case "en":
+                        return new CultureInfo("en-US");
+
+                    case "de":
+                        return new CultureInfo("de-DE");
+
+                    case "fr":
+                        return new CultureInfo("fr-FR");
+
+                    case "es":
+                        return new CultureInfo("es-ES");
+
+                    case "it":
+                        return new CultureInfo("it-IT");
+
+                    case "pt":
+                        return new CultureInfo("pt-PT");
+
+                    case "cn":
+                        return new CultureInfo("zh-CN");
+                }
+            }
+            // Unknown or null languages fall back to en-US.
+            return new CultureInfo("en-US");
+        }
+
+        private void WriteReportHeader()
+        {
+            WebBrowser wMessages = wizard.wMessages;
+            // The UTF-16 charset meta is added to every "<head>" found in the template.
+            this.template = this.template.Replace("<head>", "<head><meta http-equiv=\"Content-Type\" content=\"text/html; charset=UTF-16\"/>");
+            string text = this.template + "<body><div class=\"page\" style=\"" + this.ReportPageClassStyle + "\">";
+            DateTime now = DateTime.Now;
+            CultureInfo currentCulture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = this.GetCulture(Installation.CurrentLanguage);
+            string reportHederTimeFormat = this.ReportHederTimeFormat;
+            string text2 = "<p>" + this.ReportHederName;
+            text2 += "<br>";
+            text2 += now.ToString(reportHederTimeFormat);
+            Thread.CurrentThread.CurrentCulture = currentCulture;
+            text2 += "<p>";
+            text2 = text2 + this.ReportHeaderCreatedBy + " " + this._inst.Resource("App/Resources/DllStrings/" + this._inst.CurrentProduct + "/gen/Product", this._inst.CurrentProduct);
+            DateTime now2 = DateTime.Now;
+            DateTime dateTime = DateTime.Now;
+            string reportHeaderBuildFormat = this.ReportHeaderBuildFormat;
+            string text3 = "";
+            string text4 = "";
+            // The linker timestamp of the UI executable is shown first. The engine DLL's time is
+            // added after it, when found.
+            if (Misc.RetrieveLinkerTimestamp(Application.ExecutablePath, ref now2, ref text4))
+            {
+                text3 = text3 + " / UI " + now2.ToString(reportHeaderBuildFormat);
+            }
+            // _recoverLicense chooses the DLL here, while the license line below uses _license.
+            if (this._recoverLicense == ui.LicenseVersion.trail)
+            {
+                // For trial licenses the "dd" DLL is preferred over "demo". Licensed builds prefer
+                // "df" over "dll". Only one of them is shown.
+                string path = this._inst.ProductPath(this._inst.CurrentProduct) + "\\" + this._inst.CurrentProduct + "demo.dll";
+                string text5 = this._inst.ProductPath(this._inst.CurrentProduct) + "\\" + this._inst.CurrentProduct + "dd.dll";
+                if (System.IO.File.Exists(text5))
+                {
+                    if (Misc.RetrieveLinkerTimestamp(text5, ref dateTime, ref text4))
+                    {
+                        string text6 = text3;
+                        text3 = text6 + " / " + this._inst.CurrentProduct.ToUpper() + " " + dateTime.ToString(reportHeaderBuildFormat);
+                    }
+                }
+                else if (System.IO.File.Exists(path) && Misc.RetrieveLinkerTimestamp(path, ref dateTime, ref text4))
+                {
+                    string text7 = text3;
+                    text3 = text7 + " / " + this._inst.CurrentProduct.ToUpper() + " " + dateTime.ToString(reportHeaderBuildFormat);
+                }
+            }
+            else
+            {
+                string path2 = this._inst.ProductPath(this._inst.CurrentProduct) + "\\" + this._inst.CurrentProduct + "dll.dll";
+                string text8 = this._inst.ProductPath(this._inst.CurrentProduct) + "\\" + this._inst.CurrentProduct + "df.dll";
+                if (System.IO.File.Exists(text8))
+                {
+                    if (Misc.RetrieveLinkerTimestamp(text8, ref dateTime, ref text4))
+                    {
+                        string text9 = text3;
+                        text3 = text9 + " / " + this._inst.CurrentProduct.ToUpper() + " " + dateTime.ToString(reportHeaderBuildFormat);
+                    }
+                }
+                else if (System.IO.File.Exists(path2) && Misc.RetrieveLinkerTimestamp(path2, ref dateTime, ref text4))
+                {
+                    string text10 = text3;
+                    text3 = text10 + " / " + this._inst.CurrentProduct.ToUpper() + " " + dateTime.ToString(reportHeaderBuildFormat);
+                }
+            }
+
+            if (this._inst != null)
+            {
+                this.Log(Installation.LogType.info, "Buildinfo info:|" + text3);
+            }
+
+            text2 += text3;
+            string name = Enum.GetName(typeof(ui.LicenseVersion), this._license);
+            text2 += "<br>";
+            text2 += this._inst.Resource("App/Resources/ui/statusStrip/toolStripStatusLabelLicense/Text[@Name='" + name + "']", "Unknown version");
+            text = text + text2 + "</div></body></html>";
+            // OpenNew replaces the whole document, so any earlier report content is dropped.
+            wMessages.Document.OpenNew(false);
+            wMessages.Document.Write(text);
+            this.CheckForScroll();
+        }
+
+        private void CheckForScroll()
+        {
+            if (this.wMessages.ScrollBarsEnabled)
+            {
+                // This scrolls to the last element in the document, so the newest content stays in
+                // view.
+                this.wMessages.Document.All[this.wMessages.Document.All.Count - 1].ScrollIntoView(false);
+            }
+        }
+
+        private void AddReportText(string str)
+        {
+            this.pReportMessages.Add(str);
+            string text = str;
+            text = text.Trim();
+            // Resource gets the string itself as both key and default. An equal result means no
+            // resource matched, and the raw text is shown. A match is shown with its newlines
+            // turned into <br>.
+            string text2 = this._inst.Resource(str, str);
+            if (string.Compare(text2, str) == 0)
+            {
+                if (!str.EndsWith(" "))
+                {
+                    str += " ";
+                }
+                if (str.StartsWith("Pass "))
+                {
+                    Recoverer.CorrectPassCasing(ref str);
+                }
+                // The pass-end marker is added onto the current line instead of starting a new
+                // one. The comparison ignores case and is made on the trimmed text.
+                if (string.Compare(text, this.ReportTableRecoveryPassEnd, true) == 0)
+                {
+                    this.AddRightColText(str, false);
+                }
+                else
+                {
+                    this.AddRightColText(str, true);
+                }
+            }
+            else
+            {
+                text2 = text2.Replace("\n", "<br>");
+                this.AddRightColText(text2, false);
+            }
+        }
+
+        private void WriteFileErrorInfo(string message)
+        {
+            string text = this._inst.Resource("App/Resources/ui/Errors/RecoveryFailed", "Recovery failed:");
+            string text2 = WebUtility.HtmlEncode(message);
+            this.AppendTableSection(text, text2);
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && this.components != null)
+            {
+                this.components.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+    }
+}
