@@ -1,0 +1,79 @@
+using System;
+using System.IO;
+using System.Reflection;
+using System.Security.Cryptography;
+using System.Text;
+using Microsoft.Win32;
+
+namespace LordaRio.UI.Common
+{
+    /// <summary>
+    /// Helpers shared by the programs of the product.
+    /// </summary>
+    public static class CommonUtils
+    {
+        /// <summary>
+        /// True while a form is shown in the designer; XmlManager then reads no resources.
+        /// </summary>
+        public static bool IsDesignMode { get; set; }
+
+        /// <summary>
+        /// Product handle from the program's file: "C:\...\pelnerix.exe" gives "pelnerix".
+        /// </summary>
+        public static string GetProductFromExe(string exePath)
+        {
+            return Path.GetFileNameWithoutExtension(exePath).ToLowerInvariant();
+        }
+
+        /// <summary>
+        /// Encrypts a saved connection password for the current user (base64 of the protected bytes).
+        /// </summary>
+        public static string Encrypt(string plain)
+        {
+            if (string.IsNullOrEmpty(plain))
+                return string.Empty;
+            byte[] data = ProtectedData.Protect(Encoding.UTF8.GetBytes(plain), null, DataProtectionScope.CurrentUser);
+            return Convert.ToBase64String(data);
+        }
+
+        /// <summary>
+        /// True on a Windows Server Core installation, which has no shell for help files and browsers.
+        /// </summary>
+        public static bool CheckServerCoreOs()
+        {
+            try
+            {
+                using (var key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion"))
+                {
+                    return key != null && "Server Core".Equals(key.GetValue("InstallationType") as string);
+                }
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Shortens a path to at most maxLength characters by cutting its middle: "C:\a\...\file.pst".
+        /// </summary>
+        public static string TruncatePath(string path, int maxLength)
+        {
+            if (string.IsNullOrEmpty(path) || path.Length <= maxLength)
+                return path;
+            const string dots = "...";
+            int tail = Math.Max(0, (maxLength - dots.Length) / 2);
+            int head = Math.Max(0, maxLength - dots.Length - tail);
+            return path.Substring(0, head) + dots + path.Substring(path.Length - tail);
+        }
+
+        /// <summary>
+        /// The licence key worker of protection.dll, loaded from the current directory as XmlManager loads it.
+        /// </summary>
+        public static IKey GetKeyWorker()
+        {
+            var asm = Assembly.LoadFrom("protection.dll");
+            return (IKey)Activator.CreateInstance(asm.GetType("LordaRio.Protection.Key"));
+        }
+    }
+}

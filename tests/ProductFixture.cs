@@ -1,0 +1,33 @@
+using System;
+using System.IO;
+using LordaRio.UI.Common;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Tests
+{
+    /// <summary>
+    /// An installation of the main program in a temporary folder: &lt;root&gt;/pelnerix/pelnerix.xml, the
+    /// shipped product XML, read by XmlManager as the program reads it. protection.dll is loaded from the
+    /// current directory, the test output folder.
+    /// </summary>
+    public static class ProductFixture
+    {
+        public static readonly string Bin = AppDomain.CurrentDomain.BaseDirectory;
+        public static readonly string ShippedXml = Path.Combine(Bin, "shipped", "pelnerix.xml");
+
+        public static string Install(string xmlText = null)
+        {
+            string root = Path.Combine(Path.GetTempPath(), "pelnerix-test-" + Guid.NewGuid().ToString("N"));
+            string folder = Path.Combine(root, "pelnerix");
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, "pelnerix.xml"), xmlText ?? File.ReadAllText(ShippedXml));
+            Environment.CurrentDirectory = Bin;
+            CommonUtils.IsDesignMode = false;
+            ProductManager.ReturnMainForm = true;
+            XmlManager.Initialize(Path.Combine(folder, "pelnerix.exe"));
+            return folder;
+        }
+    }
+}
