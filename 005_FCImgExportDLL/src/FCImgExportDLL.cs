@@ -483,7 +483,7 @@ namespace FCImgExportDLL
             parent = System.IO.Directory.GetParent(partialPath).FullName;
             if (parent.Length > 3)
             {
-                parent += @"\";
+                parent += Path.DirectorySeparatorChar;
             }
             completePath = parent + filename;
 
