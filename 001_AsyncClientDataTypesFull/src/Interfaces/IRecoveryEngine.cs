@@ -1,0 +1,52 @@
+using System.Collections.Generic;
+using AsyncClient.DataTypes;
+using AsyncClient.DataTypes.Full;
+
+namespace AsyncClient.Interfaces
+{
+    /// <summary>
+    /// A recovery engine as EngineClient loads it: the first public class of the engine dll implementing this interface.
+    /// Every call is synchronous; the client makes it asynchronous. A failing Open throws
+    /// AsyncClient.DataTypes.Exceptions.EngineException with the notification to send.
+    /// </summary>
+    public interface IRecoveryEngine
+    {
+        /// <summary>Called once after loading, with the path of the dll the engine was loaded from.</summary>
+        void Init(string enginePath);
+
+        List<string> GetFileExtensions();
+        ProductFeatures GetProductFeature();
+        List<int> GetIconList();
+        void GetPartitions(TableEx table);
+
+        /// <summary>Opens the file and returns the root node of its tree.</summary>
+        NodeInfo Open(OpenFileParams parameters);
+
+        /// <summary>Parameters of the opened file (may be empty).</summary>
+        ParamList GetParams();
+
+        void Close();
+
+        List<NodeInfo> GetSubLayer(ObjId id);
+        int GetSubCnt(ObjId id);
+        int GetItemsCnt(ObjId id);
+        List<ItemInfo> GetItems(ObjId id);
+
+        /// <summary>The list entry of one item, null when there is none.</summary>
+        ItemInfo GetItem(ObjId id);
+
+        /// <summary>Preview of a node or item; no views when the id is unknown.</summary>
+        DataInfo GetDataItem(ObjId id, out bool isNode);
+
+        /// <summary>Builds the search index; returns the number of indexed items.</summary>
+        ulong Index(byte mode);
+
+        List<ObjectInfo> Search(FindQuery query);
+
+        /// <summary>Returns a new node holding the matching rows of the table as its items.</summary>
+        NodeInfo SqlSearch(SqlSearchRequest request);
+
+        /// <summary>Writes the objects as files into recover.Fname and returns the report form for the user.</summary>
+        UserForm Recover(Recover recover);
+    }
+}

@@ -1,0 +1,8 @@
+namespace AsyncClient.SearchSystem
+{
+    public class FindField
+    {
+        public string FieldName;
+        public string FindString;
+    }
+}

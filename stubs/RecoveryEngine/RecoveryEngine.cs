@@ -1,0 +1,640 @@
+// Stand-in for the maker's native recovery engines (pelnerix: EDB, olr: PST/OST, drsql: MDF), which cannot be had.
+// One managed engine, built once and copied under the demo edition names pelnerixdd.dll, olrdd.dll and drsqldd.dll;
+// the name it is loaded under tells it which engine it is. It reads the opened file as a plain XML description of the
+// file's content and computes every answer from it:
+//   <Pst [password="..."]>  (olr; also .ost)   <Edb [version="Exchange Server 2013"]>  (pelnerix)   <Mdf>  (drsql)
+//     <Mailbox name="...">  (EDB only; holds folders)
+//     <Folder name="..." [type="Calendar|Contact|Journal|StickyNote|Task"]>  (nested folders and items)
+//       <Item subject="..." from="..." to="..." date="2021-03-05T10:15:00Z" [deleted="true"]>
+//         <Body>text, or HTML when it starts with '&lt;'</Body> <Attachment name="a.txt">content</Attachment>
+//     <Table name="dbo.Customers"> <Column name="Id" type="int"/> ... <Row><V>1</V>...</Row> ...
+// A file that is not well-formed XML, or whose root element is not the engine's, has no data to recover
+// (NTFY_BUILDING_TREE / NdrReason). Saving writes each message as an .eml file (attachments beside it, named
+// "<message>_<attachment>") in its folder path, and each table as a .csv file.
+
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Xml;
+using System.Xml.Linq;
+using AsyncClient.DataTypes;
+using AsyncClient.DataTypes.Enums;
+using AsyncClient.DataTypes.Exceptions;
+using AsyncClient.DataTypes.Full;
+using AsyncClient.Interfaces;
+using FileInfo = AsyncClient.DataTypes.Full.FileInfo;
+
+namespace RecoveryEngine
+{
+    public class Engine : IRecoveryEngine
+    {
+        #region Fields
+
+        private const string NoData = "No data to recover detected in ";
+        private static readonly Dictionary<string, string> RootElements = new Dictionary<string, string>
+        {
+            { "olr", "Pst" }, { "pelnerix", "Edb" }, { "drsql", "Mdf" }
+        };
+
+        private string _product;
+        private OpenFileParams _parameters;
+        private EngineObject _root;
+        private Dictionary<ulong, EngineObject> _objects;
+        private ulong _lastId;
+
+        #endregion
+
+        #region Engine
+
+        public void Init(string enginePath)
+        {
+            string name = Path.GetFileNameWithoutExtension(enginePath).ToLowerInvariant();
+            string suffix = new[] { "demo", "dd", "df", "dll" }.FirstOrDefault(name.EndsWith);
+            _product = suffix == null ? name : name.Substring(0, name.Length - suffix.Length);
+            if (!RootElements.ContainsKey(_product))
+            {
+                throw new EngineException(NotifyCode.NTFY_TEST_CONNECT_FAILED, "Unknown engine " + enginePath);
+            }
+        }
+
+        public List<string> GetFileExtensions()
+        {
+            return _product == "olr" ? new List<string> { "pst", "ost" } : new List<string> { _product == "drsql" ? "mdf" : "edb" };
+        }
+
+        public ProductFeatures GetProductFeature()
+        {
+            return _product == "drsql" ? ProductFeatures.SqlSearch : ProductFeatures.Search;
+        }
+
+        public List<int> GetIconList()
+        {
+            return Enumerable.Range(0, (int)IconID.Table + 1).ToList();
+        }
+
+        /// <summary>
+        /// A plain file has no partitions.
+        /// </summary>
+        public void GetPartitions(TableEx table)
+        {
+            table.Rows.Clear();
+        }
+
+        public NodeInfo Open(OpenFileParams parameters)
+        {
+            Close();
+            XElement file;
+            try
+            {
+                file = XElement.Load(parameters.FileName);
+            }
+            catch (Exception ex) when (ex is XmlException || ex is IOException || ex is UnauthorizedAccessException)
+            {
+                throw new EngineException(NotifyCode.NdrReason, NoData + parameters.FileName + ": " + ex.Message);
+            }
+            if (file.Name.LocalName != RootElements[_product])
+            {
+                throw new EngineException(NotifyCode.NdrReason, NoData + parameters.FileName);
+            }
+            string password = (string)file.Attribute("password");
+            if (!string.IsNullOrEmpty(password) && password != parameters.Password)
+            {
+                throw new EngineException(NotifyCode.NTFY_FILE_OPENED_SAVED, parameters.FileName);
+            }
+            _parameters = parameters;
+            _objects = new Dictionary<ulong, EngineObject>();
+            _lastId = 0;
+            _root = Add(null, "Root", file);
+            _root.Name = Path.GetFileName(parameters.FileName);
+            return ToNode(_root);
+        }
+
+        public ParamList GetParams()
+        {
+            var list = new ParamList();
+            string version = (string)_root.Xml.Attribute("version");
+            if (version != null)
+            {
+                list.Params.Add(new InitParam { Key = "version", Value = version });
+            }
+            return list;
+        }
+
+        public void Close()
+        {
+            _root = null;
+            _objects = null;
+        }
+
+        #endregion
+
+        #region Tree and items
+
+        public List<NodeInfo> GetSubLayer(ObjId id)
+        {
+            EngineObject obj = Find(id);
+            return obj == null ? new List<NodeInfo>() : obj.Nodes.Select(ToNode).ToList();
+        }
+
+        public int GetSubCnt(ObjId id)
+        {
+            EngineObject obj = Find(id);
+            return obj == null ? 0 : obj.Nodes.Count;
+        }
+
+        public int GetItemsCnt(ObjId id)
+        {
+            EngineObject obj = Find(id);
+            return obj == null ? 0 : obj.Items.Count;
+        }
+
+        public List<ItemInfo> GetItems(ObjId id)
+        {
+            EngineObject obj = Find(id);
+            return obj == null ? new List<ItemInfo>() : obj.Items.Select(ToItem).ToList();
+        }
+
+        public ItemInfo GetItem(ObjId id)
+        {
+            EngineObject obj = Find(id);
+            return obj != null && obj.IsItem ? ToItem(obj) : null;
+        }
+
+        /// <summary>
+        /// A message gives one message view (HTML and attachments); a node or row gives an HTML summary.
+        /// </summary>
+        public DataInfo GetDataItem(ObjId id, out bool isNode)
+        {
+            var data = new DataInfo();
+            EngineObject obj = Find(id);
+            isNode = obj != null && !obj.IsItem;
+            if (obj == null)
+            {
+                return data;
+            }
+            var rows = new List<KeyValuePair<string, string>>();
+            string body = string.Empty;
+            if (obj.Kind == "Item")
+            {
+                var view = new Data { Type = ViewMode._Message, Caption = obj.Name };
+                foreach (XElement attachment in obj.Xml.Elements("Attachment"))
+                {
+                    view.Files.Add(new FileInfo { Name = (string)attachment.Attribute("name"), Body = Encoding.UTF8.GetBytes(attachment.Value) });
+                }
+                rows.Add(Row("From", Attr(obj, "from")));
+                rows.Add(Row("To", Attr(obj, "to")));
+                rows.Add(Row("Subject", obj.Name));
+                rows.Add(Row("Date", Date(obj).ToString("yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture)));
+                rows.Add(Row("Attachments", string.Join(", ", view.Files.Select(f => f.Name))));
+                body = "<hr/>" + BodyHtml(obj);
+                view.StringValue = Html(obj.Name, rows, body);
+                data.Views.Add(view);
+                return data;
+            }
+            List<string> columns = Columns(obj.Kind == "Row" ? obj.Parent : obj);
+            if (obj.Kind == "Row")
+            {
+                rows.AddRange(columns.Zip(Values(obj), Row));
+            }
+            else
+            {
+                rows.Add(Row("Folders", obj.Nodes.Count.ToString(CultureInfo.InvariantCulture)));
+                rows.Add(Row("Items", obj.Items.Count.ToString(CultureInfo.InvariantCulture)));
+                rows.AddRange(obj.Xml.Elements("Column").Select(c => Row((string)c.Attribute("name"), (string)c.Attribute("type"))));
+            }
+            data.Views.Add(new Data { Type = ViewMode.HTM, Caption = obj.Name, StringValue = Html(obj.Name, rows, body) });
+            return data;
+        }
+
+        #endregion
+
+        #region Search
+
+        public ulong Index(byte mode)
+        {
+            return _objects == null ? 0 : (ulong)_objects.Values.Count(o => o.IsItem);
+        }
+
+        public List<ObjectInfo> Search(FindQuery query)
+        {
+            if (_root == null)
+            {
+                return new List<ObjectInfo>();
+            }
+            IEnumerable<EngineObject> scope = query.FindIn.Count == 0 ? new[] { _root } : query.FindIn.Select(Find).Where(o => o != null);
+            IEnumerable<EngineObject> hits = scope.SelectMany(Messages).Distinct()
+                .Where(m => query.FindFields.All(f => Matches(m, f.FieldName, f.FindString ?? string.Empty)));
+            if (query.DateOrder)
+            {
+                hits = hits.OrderByDescending(Date);
+            }
+            return hits.Select(Describe).ToList();
+        }
+
+        public NodeInfo SqlSearch(SqlSearchRequest request)
+        {
+            EngineObject table = Find(request.Table);
+            if (table == null || table.Kind != "Table")
+            {
+                throw new EngineException(NotifyCode.AsyncOperationCancelled, "No table to search");
+            }
+            List<string> columns = Columns(table);
+            var indexes = request.Criterions.Select(c => columns.FindIndex(n => string.Equals(n, c.Column, StringComparison.OrdinalIgnoreCase))).ToList();
+            int unknown = indexes.IndexOf(-1);
+            if (unknown >= 0)
+            {
+                throw new EngineException(NotifyCode.AsyncOperationCancelled, "Unknown column " + request.Criterions[unknown].Column);
+            }
+            var result = new EngineObject { Kind = "Search", Name = table.Name + ": " + request.Query, Icon = IconID.Table, Xml = table.Xml, Parent = table };
+            Register(result);
+            foreach (EngineObject row in table.Items)
+            {
+                List<string> values = Values(row);
+                if (request.Criterions.Select((c, i) => Compare(values.ElementAtOrDefault(indexes[i]) ?? string.Empty, c.Operator, c.Value)).All(b => b))
+                {
+                    var id = new ObjId { Id = row.Id.Id, RootId = row.Id.RootId, Type = row.Id.Type, Parent = result.Id };
+                    result.Items.Add(new EngineObject { Kind = "Row", Name = row.Name, Xml = row.Xml, Parent = result, Id = id });
+                }
+            }
+            return ToNode(result);
+        }
+
+        private bool Matches(EngineObject message, string field, string text)
+        {
+            switch (field)
+            {
+                case "HaveWords":
+                    return Words(text).All(w => Contains(AllText(message), w));
+                case "Exclude":
+                    return !Words(text).Any(w => Contains(AllText(message), w));
+                case "From":
+                case "To":
+                    return Contains(Attr(message, field.ToLowerInvariant()), text);
+                case "Subject":
+                    return Contains(message.Name, text);
+                case "DateFrom":
+                    return string.CompareOrdinal(Date(message).ToString("yyyyMMdd", CultureInfo.InvariantCulture), text) >= 0;
+                case "DateTo":
+                    return string.CompareOrdinal(Date(message).ToString("yyyyMMdd", CultureInfo.InvariantCulture), text) <= 0;
+                case "HaveAtt":
+                    return message.Xml.Elements("Attachment").Any() == (text == "1");
+            }
+            return true;
+        }
+
+        private static bool Compare(string value, string op, string target)
+        {
+            target = target.Trim();
+            if (target.Length >= 2 && target[0] == '\'' && target[target.Length - 1] == '\'')
+            {
+                target = target.Substring(1, target.Length - 2);
+            }
+            if (string.Equals(op, "LIKE", StringComparison.OrdinalIgnoreCase))
+            {
+                return Regex.IsMatch(value, "^" + Regex.Escape(target).Replace("%", ".*").Replace("_", ".") + "$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+            }
+            double a, b;
+            int cmp = double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out a) && double.TryParse(target, NumberStyles.Float, CultureInfo.InvariantCulture, out b)
+                ? a.CompareTo(b)
+                : string.Compare(value, target, StringComparison.OrdinalIgnoreCase);
+            switch (op)
+            {
+                case "=": return cmp == 0;
+                case "<>":
+                case "!=": return cmp != 0;
+                case "<": return cmp < 0;
+                case ">": return cmp > 0;
+                case "<=": return cmp <= 0;
+                case ">=": return cmp >= 0;
+            }
+            throw new EngineException(NotifyCode.AsyncOperationCancelled, "Unknown operator " + op);
+        }
+
+        #endregion
+
+        #region Recover
+
+        /// <summary>
+        /// Saves messages as .eml files in their folder path below recover.Fname (attachments beside them) and tables,
+        /// or chosen rows of them, as .csv files. The report form is a warning when some objects were not found and an
+        /// error when writing failed.
+        /// </summary>
+        public UserForm Recover(Recover recover)
+        {
+            var saving = new Saving { Encoding = recover.Unicode ? new UTF8Encoding(false) : Encoding.GetEncoding(1252) };
+            int missing = 0;
+            try
+            {
+                foreach (ObjId id in recover.Items)
+                {
+                    EngineObject obj = Find(id);
+                    if (obj == null)
+                    {
+                        missing++;
+                    }
+                    else if (obj.Kind == "Row")
+                    {
+                        saving.AddRows(obj.Parent, new[] { obj });
+                    }
+                    else if (obj.Kind == "Item")
+                    {
+                        SaveMessage(saving, obj, Path.Combine(recover.Fname, FolderPath(obj.Parent)));
+                    }
+                    else
+                    {
+                        SaveNode(saving, obj, Path.Combine(recover.Fname, FolderPath(obj)));
+                    }
+                }
+                foreach (KeyValuePair<EngineObject, List<EngineObject>> table in saving.Tables)
+                {
+                    Directory.CreateDirectory(recover.Fname);
+                    var lines = new List<string> { string.Join(",", Columns(table.Key).Select(Csv)) };
+                    lines.AddRange(table.Value.Select(r => string.Join(",", Values(r).Select(Csv))));
+                    File.WriteAllLines(Path.Combine(recover.Fname, Unique(recover.Fname, Safe(table.Key.Name), ".csv") + ".csv"), lines, saving.Encoding);
+                }
+            }
+            catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException || ex is ArgumentException)
+            {
+                return Form(1, "Saving to " + recover.Fname + " failed: " + ex.Message);
+            }
+            string text = string.Format(CultureInfo.InvariantCulture, "{0} item(s), {1} attachment(s) and {2} table(s) saved to {3}.",
+                saving.Messages, saving.Attachments, saving.Tables.Count, recover.Fname);
+            return missing == 0 ? Form(0, text) : Form(2, text + " " + missing + " object(s) not found.");
+        }
+
+        private void SaveNode(Saving saving, EngineObject node, string folder)
+        {
+            if (node.Kind == "Table" || node.Kind == "Search")
+            {
+                saving.AddRows(node, node.Items);
+                return;
+            }
+            foreach (EngineObject item in node.Items)
+            {
+                SaveMessage(saving, item, folder);
+            }
+            foreach (EngineObject sub in node.Nodes)
+            {
+                SaveNode(saving, sub, Path.Combine(folder, Safe(sub.Name)));
+            }
+        }
+
+        private void SaveMessage(Saving saving, EngineObject message, string folder)
+        {
+            if (!saving.Saved.Add(message))
+            {
+                return;
+            }
+            Directory.CreateDirectory(folder);
+            string body = message.Xml.Element("Body") == null ? string.Empty : message.Xml.Element("Body").Value;
+            string name = Unique(folder, Safe(message.Name), ".eml");
+            var eml = new StringBuilder();
+            eml.Append("From: ").Append(Attr(message, "from")).Append("\r\n");
+            eml.Append("To: ").Append(Attr(message, "to")).Append("\r\n");
+            eml.Append("Subject: ").Append(message.Name).Append("\r\n");
+            eml.Append("Date: ").Append(Date(message).ToString("r", CultureInfo.InvariantCulture)).Append("\r\n");
+            eml.Append("MIME-Version: 1.0\r\nContent-Type: text/").Append(IsHtml(body) ? "html" : "plain");
+            eml.Append("; charset=").Append(saving.Encoding.WebName).Append("\r\n\r\n").Append(body);
+            File.WriteAllText(Path.Combine(folder, name + ".eml"), eml.ToString(), saving.Encoding);
+            saving.Messages++;
+            foreach (XElement attachment in message.Xml.Elements("Attachment"))
+            {
+                File.WriteAllBytes(Path.Combine(folder, name + "_" + Safe((string)attachment.Attribute("name"))), Encoding.UTF8.GetBytes(attachment.Value));
+                saving.Attachments++;
+            }
+        }
+
+        private static UserForm Form(int role, string text)
+        {
+            var form = new UserForm { FormRole = role };
+            form.Controls.Add(new Control { Type = ControlType.Label, Text = text });
+            form.Controls.Add(new Control { Type = ControlType.Button, Text = "OK", DefaultButton = true });
+            return form;
+        }
+
+        private static string Safe(string name)
+        {
+            name = (name ?? string.Empty).Trim().TrimEnd('.');
+            foreach (char c in Path.GetInvalidFileNameChars().Concat("\\/:*?\"<>|"))
+            {
+                name = name.Replace(c, '_');
+            }
+            return name.Length == 0 ? "(no subject)" : name;
+        }
+
+        private static string Unique(string folder, string name, string extension)
+        {
+            string unique = name;
+            for (int n = 2; File.Exists(Path.Combine(folder, unique + extension)); n++)
+            {
+                unique = name + " (" + n + ")";
+            }
+            return unique;
+        }
+
+        private static string Csv(string value)
+        {
+            return value.IndexOfAny(new[] { ',', '"', '\r', '\n' }) < 0 ? value : "\"" + value.Replace("\"", "\"\"") + "\"";
+        }
+
+        private string FolderPath(EngineObject node)
+        {
+            var names = new List<string>();
+            for (EngineObject o = node; o != null && o.Kind != "Root"; o = o.Parent)
+            {
+                names.Insert(0, Safe(o.Name));
+            }
+            return names.Count == 0 ? string.Empty : Path.Combine(names.ToArray());
+        }
+
+        #endregion
+
+        #region File content
+
+        private EngineObject Add(EngineObject parent, string kind, XElement xml)
+        {
+            var obj = new EngineObject { Kind = kind, Xml = xml, Parent = parent, Name = (string)xml.Attribute(kind == "Item" ? "subject" : "name") };
+            IconID icon;
+            obj.Icon = kind == "Root" ? IconID.Database : kind == "Mailbox" ? IconID.Mailbox : kind == "Table" ? IconID.Table
+                : Enum.TryParse((string)xml.Attribute("type"), out icon) ? icon : IconID.Folder;
+            Register(obj);
+            if (parent != null)
+            {
+                (obj.IsItem ? parent.Items : parent.Nodes).Add(obj);
+            }
+            foreach (XElement child in xml.Elements())
+            {
+                string name = child.Name.LocalName;
+                if (name == "Mailbox" || name == "Folder" || name == "Table" || name == "Row"
+                    || (name == "Item" && ((string)child.Attribute("deleted") != "true" || _parameters.ShowDeletedItemsMode)))
+                {
+                    Add(obj, name, child);
+                }
+            }
+            if (kind == "Row")
+            {
+                obj.Name = Values(obj).FirstOrDefault();
+            }
+            return obj;
+        }
+
+        private void Register(EngineObject obj)
+        {
+            obj.Id = new ObjId { Id = ++_lastId, RootId = 1, Type = obj.IsItem ? 1u : 0u, Parent = obj.Parent == null ? new ObjId() : obj.Parent.Id };
+            _objects[obj.Id.Id] = obj;
+        }
+
+        private EngineObject Find(ObjId id)
+        {
+            EngineObject obj = null;
+            if (id != null && _objects != null)
+            {
+                _objects.TryGetValue(id.Id, out obj);
+            }
+            return obj;
+        }
+
+        private static ObjectInfo Describe(EngineObject obj)
+        {
+            return new ObjectInfo { obj_id = obj.Id };
+        }
+
+        private static NodeInfo ToNode(EngineObject obj)
+        {
+            return new NodeInfo
+            {
+                Description = Describe(obj),
+                Name = obj.Name,
+                IconId = (int)obj.Icon,
+                CountType = obj.Kind == "Root" ? SubView.NoSubs : obj.Kind == "Mailbox" ? SubView.Recursively : SubView.OnlyCounts
+            };
+        }
+
+        private ItemInfo ToItem(EngineObject obj)
+        {
+            var item = new ItemInfo { Description = Describe(obj), Name = obj.Name };
+            IEnumerable<string> fields = obj.Kind == "Row" ? Values(obj)
+                : new[] { Attr(obj, "from"), obj.Name, Attr(obj, "to"), Date(obj).ToString("yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture) };
+            item.Data.AddRange(fields.Select(f => new SimpleField { Text = f }));
+            return item;
+        }
+
+        private static IEnumerable<EngineObject> Messages(EngineObject obj)
+        {
+            return obj.Kind == "Item" ? new[] { obj } : obj.Items.Where(i => i.Kind == "Item").Concat(obj.Nodes.SelectMany(Messages));
+        }
+
+        private static List<string> Columns(EngineObject table)
+        {
+            return table.Xml.Elements("Column").Select(c => (string)c.Attribute("name")).ToList();
+        }
+
+        private static List<string> Values(EngineObject row)
+        {
+            return row.Xml.Elements("V").Select(v => v.Value).ToList();
+        }
+
+        private static string Attr(EngineObject obj, string name)
+        {
+            return (string)obj.Xml.Attribute(name) ?? string.Empty;
+        }
+
+        private DateTime Date(EngineObject message)
+        {
+            DateTime date;
+            DateTime.TryParse(Attr(message, "date"), CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal, out date);
+            return _parameters.TimeZone == TimeZones.Local ? date.ToLocalTime() : date;
+        }
+
+        private static string AllText(EngineObject message)
+        {
+            return string.Join(" ", new[] { message.Name, Attr(message, "from"), Attr(message, "to"), message.Xml.Value }
+                .Concat(message.Xml.Elements("Attachment").Select(a => (string)a.Attribute("name"))));
+        }
+
+        private static IEnumerable<string> Words(string text)
+        {
+            return text.Split(new[] { ' ', ',', ';' }, StringSplitOptions.RemoveEmptyEntries);
+        }
+
+        private static bool Contains(string text, string part)
+        {
+            return (text ?? string.Empty).IndexOf(part, StringComparison.OrdinalIgnoreCase) >= 0;
+        }
+
+        private static bool IsHtml(string body)
+        {
+            return body.TrimStart().StartsWith("<", StringComparison.Ordinal);
+        }
+
+        private static string BodyHtml(EngineObject message)
+        {
+            string body = message.Xml.Element("Body") == null ? string.Empty : message.Xml.Element("Body").Value;
+            return IsHtml(body) ? body : WebUtility.HtmlEncode(body).Replace("\n", "<br/>");
+        }
+
+        private static KeyValuePair<string, string> Row(string name, string value)
+        {
+            return new KeyValuePair<string, string>(name, value);
+        }
+
+        private static string Html(string title, IEnumerable<KeyValuePair<string, string>> rows, string body)
+        {
+            var html = new StringBuilder("<html><body><h3>").Append(WebUtility.HtmlEncode(title)).Append("</h3><table>");
+            foreach (KeyValuePair<string, string> row in rows)
+            {
+                html.Append("<tr><td><b>").Append(WebUtility.HtmlEncode(row.Key)).Append(":</b></td><td>").Append(WebUtility.HtmlEncode(row.Value)).Append("</td></tr>");
+            }
+            return html.Append("</table>").Append(body).Append("</body></html>").ToString();
+        }
+
+        #endregion
+    }
+
+    /// <summary>
+    /// A node (Root, Mailbox, Folder, Table, Search) or item (Item, Row) of the opened file.
+    /// </summary>
+    internal class EngineObject
+    {
+        public ObjId Id;
+        public string Kind;
+        public string Name;
+        public IconID Icon;
+        public XElement Xml;
+        public EngineObject Parent;
+        public List<EngineObject> Nodes = new List<EngineObject>();
+        public List<EngineObject> Items = new List<EngineObject>();
+
+        public bool IsItem
+        {
+            get { return Kind == "Item" || Kind == "Row"; }
+        }
+    }
+
+    /// <summary>
+    /// State of one save: what was written, and the rows gathered per table (written as .csv at the end).
+    /// </summary>
+    internal class Saving
+    {
+        public Encoding Encoding;
+        public int Messages;
+        public int Attachments;
+        public HashSet<EngineObject> Saved = new HashSet<EngineObject>();
+        public Dictionary<EngineObject, List<EngineObject>> Tables = new Dictionary<EngineObject, List<EngineObject>>();
+
+        public void AddRows(EngineObject table, IEnumerable<EngineObject> rows)
+        {
+            List<EngineObject> list;
+            if (!Tables.TryGetValue(table, out list))
+            {
+                Tables[table] = list = new List<EngineObject>();
+            }
+            list.AddRange(rows.Where(Saved.Add));
+        }
+    }
+}
