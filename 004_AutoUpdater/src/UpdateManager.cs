@@ -26,7 +26,7 @@ namespace AutoUpdater
 
 		private bool _closingSuccessFlag;
         private bool _haveLaunchedMainApplication;
-        private bool _launchMainApplicationAfterInstall = true;
+        private bool _launchMainApplicationAfterInstall;
         private bool _cantCloseApplication;
 
 		private const string MsiRestartManagerControlProp = "MSIRESTARTMANAGERCONTROL=\"Disable\"";
@@ -215,7 +215,7 @@ namespace AutoUpdater
 			}
 			catch ( Exception ex )
 			{
-				Log ( LogType.Error, "CheckParameters error: " + ex.Message + " " + ex.StackTrace );
+				Log ( LogType.Error, "CopyAndStartFromTempDir error: " + ex.Message + " " + ex.StackTrace );
 			}
 		}
 
