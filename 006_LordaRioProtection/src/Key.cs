@@ -658,9 +658,21 @@ namespace LordaRio.Protection
             return -1;
         }
 
+        /// <summary>
+        /// The name of the licence type from the product XML, as "Demo version".
+        /// </summary>
         public string GetLicenseString (LicenseVersion license)
         {
-            return string.Empty;
+            return ProductManager.ReadResourceDefault(string.Format("App/Strings/LicenseManager/Licenses/License[@Type='{0}']", (int)license), "");
+        }
+
+        /// <summary>
+        /// True when the stored key and its activation pass the check.
+        /// </summary>
+        public bool AreAllActivated()
+        {
+            string error = null;
+            return ProductSerialProcessing(DateTime.Now, ref error, false) == KeyErrors.ERROR_OK;
         }
 
         /// <summary>

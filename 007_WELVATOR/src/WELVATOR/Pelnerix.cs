@@ -523,18 +523,29 @@ namespace belrara
 	#region MainMode
 	/// <summary>
 	/// The LM members come in two sets, with and without the UG suffix. NoRunParam comes last.
+	/// Flag values: WizardMainForm runs the combined mode RunLmNormalUg | RunLmActivateByRMCUg.
 	/// </summary>
+	[Flags]
 	public enum MainMode
 	{
-		RunNormal,
-		RunLMNormal,
-		RunLMActivate,
-		RunLMDeactivate,
-		RunLMNormalUG,
-		RunLMActivateUG,
-		RunLMDeactivateUG,
-		RunCommandLine,
-		NoRunParam
+		RunNormal = 0,
+		RunLMNormal = 1,
+		RunLMActivate = 2,
+		RunLMDeactivate = 4,
+		RunLMNormalUG = 8,
+		RunLMActivateUG = 16,
+		RunLMDeactivateUG = 32,
+		RunCommandLine = 64,
+		NoRunParam = 128,
+		RunLmActivateByRMCUg = 256,
+		RunLmNormal = RunLMNormal,
+		RunLmActivate = RunLMActivate,
+		RunLmDeactivate = RunLMDeactivate,
+		RunLmNormalUg = RunLMNormalUG,
+		RunLmActivateUg = RunLMActivateUG,
+		RunLmDeactivateUg = RunLMDeactivateUG,
+		Console = RunCommandLine,			// the console recoverer: engine forms go to the console
+		CommandLine = 512				// the silent /ug batch: demo limits go to the console
 	};
 	#endregion //MainMode
 	#region RunFlags
@@ -542,7 +553,7 @@ namespace belrara
 	/// OK is 0, the default, and is the only value that lets the run continue. Every other value
 	/// stops the run or, for ShowHelp, shows help.
 	/// </summary>
-	internal enum ConsoleResult
+	public enum ConsoleResult
 	{
 		OK,						// Все ок, продолжаем
 		NoRun,						// Мод без запуска самого seltera
@@ -572,7 +583,13 @@ namespace belrara
 		BadCombinationSourceDest,				// Неправильное комбинирование источника и приемника вывода
 		BadCombinationS,					// Неправильное комбинирование флага /s
 		BadCombinationSflat,					// Неправильное комбинирование флага /sflat
-		BadParametr						// Плохой параметр
+		BadParametr,						// Плохой параметр
+		NOARGUMENTS = NoArguments,				// the names UGStartup gives the same results
+		BADRGUMENTSCOUNT = BadArgsCount,
+		FILEDIRDOESNTEXIST = FileDirNotExists,
+		FILEDIRISEMPTY = FileDirEmpty,
+		TARGETDIRDOESNTEXIST = InvalidTargetDir,
+		COMMANDLINENOTSUPPORTED = CommandLineNotSupported
 	};
 	#endregion //RunFlags
 	#region OR_Codes

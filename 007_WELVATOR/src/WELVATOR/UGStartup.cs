@@ -1,13 +1,22 @@
-namespace WELVATOR
+namespace LordaRio.ServiceClasses
 {
     using belrara;
     using System;
     using System.Collections.Generic;
     using System.IO;
     using System.Windows.Forms;
+    using AsyncClient.DataTypes.Full;
 
     public class UGStartup
     {
+        /// <summary>
+        /// The mode Program.Main chose from the command line.
+        /// </summary>
+        public static MainMode RunMode;
+        /// <summary>
+        /// Settings handed to every injector the program creates.
+        /// </summary>
+        public static List<InitParam> InitParams = new List<InitParam>();
         public static List<string> _FilePaths = new List<string>();
         public static string _FileMask;
         public static string _FileRoot;

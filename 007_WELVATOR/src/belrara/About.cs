@@ -5,6 +5,8 @@ using System.Windows.Forms;
 using System.Runtime.InteropServices;
 using System.Xml.XPath;
 using System.Diagnostics;
+using LordaRio.Protection;
+using ui = LordaRio.UI.Common;
 
 namespace belrara
 {
@@ -78,6 +80,14 @@ namespace belrara
         }
 
 		/// <summary>
+		/// Init for the installation of the running program.
+		/// </summary>
+		public bool Init(bool bIsDemo)
+		{
+			return Init(new Installation(Application.ExecutablePath, true), bIsDemo);
+		}
+
+		/// <summary>
 		/// Fills every text from the installation's resources and sizes the form. Call this before
 		/// showing the dialog.
 		/// </summary>
@@ -93,7 +103,7 @@ namespace belrara
 			InitializeStrings();
 
             // SetLicenseText needs KeyWorker, so it is created before either branch.
-            KeyWorker = new Key(inst);
+            KeyWorker = new Key();
 
 			Copyright = string.Format(Copyright, 2013);
 

@@ -10,12 +10,12 @@ namespace belrara
 	{
 		public bool Ended = false;
 		
-		public Wizard.Status WizardStatus = Wizard.Status.Ready;
+		public WizardStatus WizardStatus = WizardStatus.Ready;
 
 		public string WizardResultString = null;
 
-		public Wizard.Fuctionality WizardFunctionality = 
-			Wizard.Fuctionality.Recover;
+		public WizardFuctionality WizardFunctionality = 
+			WizardFuctionality.Recover;
 
 		public bool Activation { get;set; }
 	

@@ -12,14 +12,11 @@ namespace LordaRio.UI
 	using System.IO;
 	using System.Runtime.InteropServices;
 	using System.Security.Cryptography;
-	using LordaRio.UserClasses;
 	using LordaRio.UI.Common;
 	using LordaRio.ServiceClasses;
 	using LordaRio.Protection;
 	using LordaRio.Resources;
-	using AsyncClient.net;
-	using CefSharp;
-	using CefSharp.WinForms;
+	using belrara;
 	using System.Security.Permissions;
 	using Newtonsoft.Json;
 	using UiCommon.src;
@@ -66,6 +63,14 @@ namespace LordaRio.UI
         private readonly bool           _mBResizeEnable = false;        //m-block resize
 
         public bool NeedReloadLicense;
+
+        /// <summary>
+        /// True when the form runs the licence manager; in RunNormal only when the licence check failed.
+        /// </summary>
+        public bool LicenseManagerShown
+        {
+            get { return _wizard != null; }
+        }
 
         /// <summary>
         /// True only for the exact listed mode values, including the one combined flag value; any
@@ -968,9 +973,9 @@ namespace LordaRio.UI
 				Log(LogType.Info, "[UI] Open Log Folder");
 
 				string logFile  = ProductManager.GetLogFolder();
-				// Drops the last backslash segment. Both "X\Y\" and "X\Y\file" become "X\Y". A
-				// path without a backslash throws here, and the exception is logged.
-				logFile         = logFile.Remove(logFile.LastIndexOf("\\", System.StringComparison.OrdinalIgnoreCase));
+				// Drops the last separator segment. Both "X\Y\" and "X\Y\file" become "X\Y". A
+				// path without a separator throws here, and the exception is logged.
+				logFile         = logFile.Remove(logFile.LastIndexOf(System.IO.Path.DirectorySeparatorChar));
 				if (System.IO.Directory.Exists(logFile))
 				{
 					System.Diagnostics.Process.Start(logFile);

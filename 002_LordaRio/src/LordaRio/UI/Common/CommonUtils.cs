@@ -75,5 +75,33 @@ namespace LordaRio.UI.Common
             var asm = Assembly.LoadFrom("protection.dll");
             return (IKey)Activator.CreateInstance(asm.GetType("LordaRio.Protection.Key"));
         }
+
+        /// <summary>
+        /// The window a second start of the program brings to the front.
+        /// </summary>
+        public static IntPtr ActiveFormHandle { get; set; }
+
+        /// <summary>
+        /// The value of a field, public or not, of an object of a type loaded by reflection.
+        /// </summary>
+        public static object GetFieldValueByReflection(Type type, object instance, string fieldName)
+        {
+            return type.GetField(fieldName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(instance);
+        }
+
+        /// <summary>
+        /// Held by the main program from its start until its window closes, so that an installer can
+        /// wait for the program to close.
+        /// </summary>
+        public static System.Threading.Mutex CloseMutex { get; set; }
+
+        public static void ReleaseCloseMutex()
+        {
+            if (CloseMutex == null)
+                return;
+            CloseMutex.ReleaseMutex();
+            CloseMutex.Dispose();
+            CloseMutex = null;
+        }
     }
 }

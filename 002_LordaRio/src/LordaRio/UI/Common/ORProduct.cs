@@ -28,6 +28,11 @@ namespace LordaRio.UI.Common
 
         public string Handle { get; set; }
 
+        public string BuildVersion
+        {
+            get { return ProductManager.ReadBuildVersion(); }
+        }
+
         public string[] SupportedExtensions { get; private set; }
 
         public ORProduct Self 

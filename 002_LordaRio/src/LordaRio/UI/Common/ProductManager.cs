@@ -73,10 +73,13 @@ namespace LordaRio.UI.Common
             }
         }
 
+        /// <summary>
+        /// The log folder, ending in a directory separator.
+        /// </summary>
         public static string GetLogFolder()
         {
             return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
-                XmlManager.Product ?? "LordaRio", "Logs");
+                XmlManager.Product ?? "LordaRio", "Logs") + Path.DirectorySeparatorChar;
         }
 
         public static string GlobalIniPath
@@ -244,6 +247,16 @@ namespace LordaRio.UI.Common
         public static LicenseVersion GetDllLicenseVersion(object product)
         {
             return IsDemo ? LicenseVersion.DemoVersion : LicenseVersion.Standart;
+        }
+
+        /// <summary>
+        /// Writes to the log that the licence manager has ended; true when it hands over to the data
+        /// browser.
+        /// </summary>
+        public static void WriteTerminationInfo(bool toDataBrowser)
+        {
+            Logger.Log(LogType.Info, "[ProductManager]Licence manager ended" + (toDataBrowser ? ", back to the data browser" : ""));
+            Logger.FlushXml();
         }
 
         #endregion

@@ -1,0 +1,30 @@
+using LordaRio.UI.Common;
+
+namespace SelteraResources
+{
+    /// <summary>
+    /// Texts shared by the wizard's windows, read from the product XML under App/Strings/General.
+    /// </summary>
+    public static class General
+    {
+        public static string ErrorPrefix
+        {
+            get { return ProductManager.ReadResource("App/Strings/General/ErrorPrefix"); }
+        }
+
+        public static string WarningPrefix
+        {
+            get { return ProductManager.ReadResource("App/Strings/General/WarningPrefix"); }
+        }
+
+        public static string TipPrefix
+        {
+            get { return ProductManager.ReadResource("App/Strings/General/TipPrefix"); }
+        }
+
+        public static string MultipleFileWizard
+        {
+            get { return ProductManager.ReadResource("App/Strings/General/MultipleFileWizard"); }
+        }
+    }
+}

@@ -1,0 +1,90 @@
+using LordaRio.ServiceClasses;
+using LordaRio.UI.Common;
+
+namespace belrara
+{
+	/// <summary>
+	/// The installed product as the older windows see it: its resources, paths and log, read through
+	/// ProductManager and Logger.
+	/// </summary>
+	public class Installation
+	{
+		public enum LogType
+		{
+			info,
+			error,
+			warning
+		}
+
+		/// <summary>
+		/// Loads the product of the program at exePath unless the program has loaded it already; the
+		/// data browser (dataBrowser true) always works as the product "pelnerix".
+		/// </summary>
+		public Installation(string exePath, bool dataBrowser)
+		{
+			if (!XmlManager.IsInitialized)
+			{
+				ProductManager.ReturnMainForm = dataBrowser;
+				XmlManager.Initialize(exePath);
+			}
+		}
+
+		#region Product
+
+		public string CurrentProduct
+		{
+			get { return ProductManager.InternalProductHandle; }
+		}
+
+		public ORProduct CurrentORProduct
+		{
+			get { return new ORProduct(CurrentProduct); }
+		}
+
+		/// <summary>
+		/// True when the product is installed as a part of a suite of products.
+		/// </summary>
+		public bool IsSuite
+		{
+			get { return ProductManager.CheckBooleanResource("Options/IsSuite"); }
+		}
+
+		public string ProductPath(string product)
+		{
+			return ProductManager.ProductPath(product);
+		}
+
+		public void LoadXmlUserDocuments()
+		{
+			ProductManager.LoadXmlDocuments();
+		}
+
+		/// <summary>
+		/// The resource at xpath, or defaultValue when there is none.
+		/// </summary>
+		public string Resource(string xpath, string defaultValue)
+		{
+			return ProductManager.ReadResourceDefault(xpath, defaultValue);
+		}
+
+		#endregion
+
+		#region Log
+
+		/// <summary>
+		/// Opens the product's log and writes where it is.
+		/// </summary>
+		public void SetLogPath()
+		{
+			Log(LogType.info, "[Installation]Log folder: " + ProductManager.GetLogFolder());
+		}
+
+		public void Log(LogType type, string text)
+		{
+			Logger.Log(type == LogType.error ? LordaRio.ServiceClasses.LogType.Error
+				: type == LogType.warning ? LordaRio.ServiceClasses.LogType.Warning : LordaRio.ServiceClasses.LogType.Info, text);
+		}
+
+		#endregion
+	}
+}

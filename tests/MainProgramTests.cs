@@ -1,0 +1,99 @@
+using System;
+using System.IO;
+using System.Reflection;
+using System.Text.RegularExpressions;
+using System.Windows.Forms;
+using belrara;
+using LordaRio.Protection;
+using LordaRio.UI;
+using LordaRio.UI.Common;
+using Xunit;
+
+namespace Tests
+{
+    public class MainProgramTests
+    {
+        [Fact]
+        public void RunModeFollowsTheArguments()
+        {
+            Assert.Equal(MainMode.RunNormal, Program.GetRunMode(new string[0]));
+            Assert.Equal(MainMode.RunLmActivate, Program.GetRunMode(new[] { "/ACTIVATE" }));
+            Assert.Equal(MainMode.RunLmDeactivateUg, Program.GetRunMode(new[] { "/deactivateug" }));
+            Assert.Equal(MainMode.RunLmNormalUg | MainMode.RunLmActivateByRMCUg, Program.GetRunMode(new[] { "/lmug", "/rmcug" }));
+            Assert.Equal(MainMode.CommandLine, Program.GetRunMode(new[] { @"C:\in\*.pst", "/ug", @"C:\out" }));
+            Assert.Equal(MainMode.Console, Program.GetRunMode(new[] { "/lm", "/lh" }));
+        }
+
+        [Fact]
+        public void ParseStringPutsTheResourceTextsIntoTheTokens()
+        {
+            string xml = File.ReadAllText(ProductFixture.ShippedXml).Replace("<Resources>",
+                "<Resources><ESDiagnostics><HostText>Host: {0}</HostText><FailText>failed</FailText></ESDiagnostics>");
+            string signed = Regex.Match(xml, "<Signed desc=\"Signed part of the file.\">[\\s\\S]*</Signed>").Value;
+            xml = Regex.Replace(xml, "<Signature>.*</Signature>", "<Signature>" + Signer.GetSign(signed) + "</Signature>");
+            ProductFixture.Install(xml);
+            var inst = new Installation(Application.ExecutablePath, true);
+
+            Assert.Equal("Host: srv1; ping failed; ESDiagnostics/NoSuchText",
+                Program.ParseString("@@ESDiagnostics/HostText|srv1@@; ping @@##RESDiagnostics/FailText@@; @@ESDiagnostics/NoSuchText@@", inst));
+        }
+
+        [Fact]
+        public void AboutShowsProductVersionAndDemoLicence()
+        {
+            ProductFixture.Install();
+            using (var about = (Form)Activator.CreateInstance(typeof(Program).Assembly.GetType("belrara.About")))
+            {
+                about.GetType().GetMethod("Init", new[] { typeof(bool) }).Invoke(about, new object[] { true });
+                Assert.Equal("Pelnerix 1.0.0.0", about.Controls["pAbout_lProduct"].Text);
+                Assert.Equal("Demo version", about.Controls["pAbout_lLicense"].Text);
+                Assert.Equal("https://www.lordario.example/pelnerix", about.Controls["pAbout_lnkProduct"].Text);
+            }
+        }
+
+        /// <summary>
+        /// The demo engine passes the licence step. The full engine without a key opens the licence
+        /// manager on its Key page, which refuses a typed key with the product's message and closes the
+        /// program's window on Cancel.
+        /// </summary>
+        [Fact]
+        public void LicenceStepGoesOnAsDemoAndRefusesKeysOfTheFullEdition()
+        {
+            ProductFixture.Install();
+            using (var form = new WizardMainForm(MainMode.RunNormal))
+                Assert.False(form.LicenseManagerShown);
+
+            string fullEngine = Path.Combine(ProductFixture.Bin, "pelnerixdf.dll");
+            File.WriteAllText(fullEngine, "");
+            try
+            {
+                using (var form = new WizardMainForm(MainMode.RunNormal))
+                {
+                    Assert.True(form.LicenseManagerShown);
+                    form.Show();
+                    var wizard = (Wizard)Field(form, "_wizard");
+                    object panels = Field(form, "_panelsOrlm");
+                    Assert.Same(Field(panels, "pKey"), wizard.Currentpage.Panel);
+
+                    ((TextBox)Field(panels, "pKey_tbKey")).Text = "AAAA-BBBB-CCCC-DDDD";
+                    wizard.BNext.PerformClick();
+                    Assert.Equal("The license key is invalid for product Pelnerix", ((Label)Field(panels, "pFooter_lError")).Text);
+                    Assert.Same(Field(panels, "pKey"), wizard.Currentpage.Panel);
+                    Assert.False(wizard.Result.Ended);
+
+                    wizard.BCancel.PerformClick();
+                    Assert.True(form.IsDisposed);
+                }
+            }
+            finally
+            {
+                File.Delete(fullEngine);
+            }
+        }
+
+        private static object Field(object instance, string name)
+        {
+            return instance.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(instance);
+        }
+    }
+}
