@@ -21,6 +21,11 @@ namespace LordaRio.Resources
         {
             get { return ProductManager.ReadResource("App/Strings/Common/HelpStartPage"); }
         }
+
+        public static float FontSize
+        {
+            get { return float.Parse(ProductManager.ReadResourceDefault("App/Strings/Common/FontSize", "8.25"), System.Globalization.CultureInfo.InvariantCulture); }
+        }
     }
 
     public static class Errors
@@ -39,6 +44,61 @@ namespace LordaRio.Resources
         public static string IconMissingMessage
         {
             get { return ProductManager.ReadResource("App/Strings/Dialogs/IconMissingMessage"); }
+        }
+
+        public static string Ok
+        {
+            get { return ProductManager.ReadResource("App/Strings/Dialogs/Ok"); }
+        }
+
+        /// <summary>
+        /// {0} is the order page.
+        /// </summary>
+        public static string DemoLimitMessageText
+        {
+            get { return ProductManager.ReadResource("App/Strings/Dialogs/DemoLimitMessageText"); }
+        }
+
+        public static string DemoLimitMessageCaption
+        {
+            get { return ProductManager.ReadResource("App/Strings/Dialogs/DemoLimitMessageCaption"); }
+        }
+    }
+
+    public static class Buttons
+    {
+        public static string Yes
+        {
+            get { return ProductManager.ReadResource("App/Strings/Buttons/Yes"); }
+        }
+
+        public static string No
+        {
+            get { return ProductManager.ReadResource("App/Strings/Buttons/No"); }
+        }
+    }
+
+    public static class Messages
+    {
+        /// <summary>
+        /// {0} is the file name.
+        /// </summary>
+        public static string FileClosedByUserMsgMask
+        {
+            get { return ProductManager.ReadResource("App/Strings/Messages/FileClosedByUserMsgMask"); }
+        }
+
+        /// <summary>
+        /// {0} is the database file name.
+        /// </summary>
+        public static string DatabaseClosedByUserMsgMask
+        {
+            get { return ProductManager.ReadResource("App/Strings/Messages/DatabaseClosedByUserMsgMask"); }
+        }
+
+        public static string InjectionFailedListMessage
+        {
+            get { return ProductManager.ReadResource("App/Strings/Messages/InjectionFailedListMessage"); }
         }
     }
 }
