@@ -27,4 +27,23 @@ namespace SelteraResources
             get { return ProductManager.ReadResource("App/Strings/General/MultipleFileWizard"); }
         }
     }
+
+    /// <summary>
+    /// Texts of the data browser's older windows, read from the product XML under App/Strings/UG.
+    /// </summary>
+    public static class UG
+    {
+        public static class ProgressDialog
+        {
+            public static string ReadSpeed
+            {
+                get { return ProductManager.ReadResource("App/Strings/UG/ProgressDialog/ReadSpeed"); }
+            }
+
+            public static string ElapsedTime
+            {
+                get { return ProductManager.ReadResource("App/Strings/UG/ProgressDialog/ElapsedTime"); }
+            }
+        }
+    }
 }

@@ -28,7 +28,9 @@ namespace WELVATOR
 		ST_NONE,	
 		ST_PARSING,		
 		ST_SAVING,
-		ST_PARSINGSAVING
+		ST_PARSINGSAVING,
+		ST_WORK,		// a mailbox is being created
+		ST_IDLE = ST_NONE
 	};
 
 	public enum StatusMessagePriority
@@ -211,7 +213,79 @@ namespace WELVATOR
 		AddMailboxInfo,
 		InjectionPerformed,
 		ShowHelp,
-		CurrentStateChanged
+		CurrentStateChanged,
+		// The commands of the LordaRio main window and its controls.
+		AddSearchTab,
+		AddSqlSearchTab,
+		BringToFrontUpdateForm,
+		CancelCurrentOperation,
+		ChangeSearchVisibility,
+		ClearSearchFields,
+		ClearSearchStructs,
+		CloseDemoBanner,
+		ConnectToSavedConnection,
+		ControllerInitialized,
+		CriticalError,
+		CurrentDllChanged,
+		DisableAllMessages,
+		DisableRecentMenu,
+		DisconnectEsTreeControlClick,
+		DisconnectServers,
+		EnableDestinationTab,
+		EnableExportMode,
+		EnableSearch,
+		FocusPreviewTab,
+		FocusSearchScope,
+		GetActivePageControlOwned,
+		GetActivePageWorkspace,
+		GetBtOpenFileState,
+		GetComboBoxContainsMouse,
+		GetComboBoxLocation,
+		GetComboBoxWidth,
+		GetPreventCloseSearchFlag,
+		GetSearchControl,
+		GetSearchQuery,
+		GetSearchQueryFocus,
+		HideAdvancedSearch,
+		HidePageNavigation,
+		IsRelatedSqlTabSelected,
+		IsSqlQueryTabSelected,
+		LoadConnectionInfo,
+		LoadSearchFields,
+		OnConnected,
+		OpenFileByName,
+		RefreshScopeText,
+		ReloadRecentFiles,
+		RemoveSavedConnection,
+		ReopenDatabaseWithLogs,
+		RequestMailboxes,
+		RequestPassword,
+		ResetSubnodesCountGotFlag,
+		SaveCurrentPageQuery,
+		SaveFocusedControlBeforeShowSearch,
+		SearchFormClosed,
+		SearchFormTextChanged,
+		SearchQueryChanged,
+		SelectSearchControl,
+		SelectTab,
+		SetCreateMailboxStatus,
+		SetLastShownYesNoForm,
+		SetLiveServerMode,
+		SetPreventShowSearchFlag,
+		SetScopeText,
+		SetScopeTextUserDefined,
+		SetSearchControlState,
+		SetSearchPreventCloseOnLoseFocus,
+		SetShowRemoveFolderWarning,
+		SetTabCaption,
+		SetUpdateFormOwner,
+		ShowAdvancedSearch,
+		ShowPreview,
+		ShowSpecificAdvancedSearch,
+		ShowStandardInjectionForm,
+		StartDialogCloseAnimation,
+		UpdateSearchTabFoundCount,
+		PstEncodingChanged = PSTEncodingChanged
 	};
 
 
@@ -829,6 +903,10 @@ namespace belrara
 		public string Password;
 		public AsyncClient.DataTypes.Full.BaseId rootNode;
 		public string muneItemText;
+		public LordaRio.UI.Common.InjectionTypes InjectionType;
+		public bool FromFile;							// read from the saved connections
+		public AsyncClient.DataTypes.Full.ObjId MainSourceNode;			// the connection's node in the destination tree
+		public AsyncClient.DataTypes.Full.ObjId ServerNode;
 	};
 	#endregion //ConnectInfo
 	#endregion //class

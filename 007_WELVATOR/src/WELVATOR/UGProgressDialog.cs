@@ -5,6 +5,8 @@ using System.Drawing;
 using WELVATOR;
 using WELVATOR.ServiceClasses;
 using System.Reflection;
+using MainFrame = LordaRio.UI.DbMainForm;
+using UGController = LordaRio.UI.UGController;
 
 namespace WELVATOR
 {
@@ -516,6 +518,21 @@ namespace WELVATOR
         {
             public Label Lable;
             public string XmlPath;
+        }
+
+        /// <summary>
+        /// Closes the dialog once the operation has ended.
+        /// </summary>
+        public void StartCloseAnimation()
+        {
+            CloseDialog();
+        }
+
+        /// <summary>
+        /// Shows that a new mailbox is being created.
+        /// </summary>
+        public void SetCreateMailboxStatus()
+        {
         }
     }
 }

@@ -156,7 +156,7 @@ namespace belrara
 
 		/// <summary>
 		/// The licence step: WizardMainForm checks the licence and opens the licence manager only when
-		/// the check fails; the program then ends with it. Otherwise the program goes on as the
+		/// the check fails; the program then ends with it. Otherwise the main window opens as the
 		/// licensed or the demo edition.
 		/// </summary>
 		private static int RunNormal()
@@ -172,8 +172,12 @@ namespace belrara
 					return 0;
 				}
 			}
-			Logger.Log(LogType.Info, "[Program]Licence step passed, edition: " + ProductManager.GetDllLicenseVersion(null)
-				+ ". The main window is not in this build.");
+			LicenseVersion edition = ProductManager.GetDllLicenseVersion(null);
+			Logger.Log(LogType.Info, "[Program]Licence step passed, edition: " + edition);
+			using (var mainForm = new DbMainForm(edition))
+			{
+				Application.Run(mainForm);
+			}
 			return 0;
 		}
 

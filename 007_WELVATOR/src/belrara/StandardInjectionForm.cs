@@ -10,7 +10,9 @@ using System.Threading;
 using WELVATOR;
 using WELVATOR.UGControls;
 using WELVATOR.UserControls;
-using Installation;
+using static belrara.Installation;
+using LordaRio.UI.Controls;
+using UGController = LordaRio.UI.UGController;
 using System.Diagnostics;
 
 namespace belrara

@@ -1,5 +1,7 @@
 using AsyncClient.DataTypes.Full;
 using WELVATOR.UGControls;
+using LordaRio.UI.Controls;
+using injector;
 
 namespace belrara
 {
@@ -11,5 +13,10 @@ namespace belrara
         public UGTreeNode Mailbox;
         public bool Found;
         public ObjId DestinationId;
+
+        /// <summary>
+        /// How to reach the live mailbox with the same GUID.
+        /// </summary>
+        public ConnectionParameters ConnectParameters;
     }
 }

@@ -21,7 +21,10 @@ namespace belrara
             IndexingIsDisabledResultIncomplete,
             FullIndexingTip,
             ConnectionBreak,
-            ConnectionIsLost
+            ConnectionIsLost,
+            CantFindLogs,
+            NfFailedExportFoldersInfo,
+            RestoreConnectionLost
         }
 
         public enum MessageTypes
@@ -31,7 +34,10 @@ namespace belrara
             Warning,
             Error,
             Tip,
-            Disabled
+            Disabled,
+            Information = Info,
+            M_INFO = Info,
+            M_ERROR = Error
         }
 
         private MessageTypes _type;

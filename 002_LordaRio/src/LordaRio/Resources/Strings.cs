@@ -1,3 +1,4 @@
+using System.Drawing;
 using LordaRio.UI.Common;
 
 namespace LordaRio.Resources
@@ -99,6 +100,73 @@ namespace LordaRio.Resources
         public static string InjectionFailedListMessage
         {
             get { return ProductManager.ReadResource("App/Strings/Messages/InjectionFailedListMessage"); }
+        }
+    }
+
+    public static class UGStatusBar
+    {
+        public static string ReadyText
+        {
+            get { return ProductManager.ReadResource("App/Strings/UGStatusBar/ReadyText"); }
+        }
+
+        public static string StGetFileText
+        {
+            get { return ProductManager.ReadResource("App/Strings/UGStatusBar/StGetFileText"); }
+        }
+    }
+
+    public static class UGTreeControl
+    {
+        public static string SearchInMailboxText
+        {
+            get { return ProductManager.ReadResource("App/Strings/UGTreeControl/SearchInMailboxText"); }
+        }
+
+        public static string SearchInFolderText
+        {
+            get { return ProductManager.ReadResource("App/Strings/UGTreeControl/SearchInFolderText"); }
+        }
+
+        public static string CollapseAllMailboxesText
+        {
+            get { return ProductManager.ReadResource("App/Strings/UGTreeControl/CollapseAllMailboxesText"); }
+        }
+
+        public static string CollapseAllFoldersText
+        {
+            get { return ProductManager.ReadResource("App/Strings/UGTreeControl/CollapseAllFoldersText"); }
+        }
+
+        public static string ClearAllSelectionsText
+        {
+            get { return ProductManager.ReadResource("App/Strings/UGTreeControl/ClearAllSelectionsText"); }
+        }
+    }
+
+    /// <summary>
+    /// The colours of the data browser's controls.
+    /// </summary>
+    public static class Colors
+    {
+        public static Color TreeBackColor
+        {
+            get { return SystemColors.Window; }
+        }
+
+        public static Color FontColor
+        {
+            get { return SystemColors.WindowText; }
+        }
+
+        public static Color ButtonBackColor
+        {
+            get { return SystemColors.Control; }
+        }
+
+        public static Color TextBoxBackColor
+        {
+            get { return SystemColors.Window; }
         }
     }
 }

@@ -70,6 +70,23 @@ namespace LordaRio.ServiceClasses
             }
         }
 
+        /// <summary>
+        /// Empties the log file.
+        /// </summary>
+        public static void Clear()
+        {
+            lock (_lock)
+            {
+                try
+                {
+                    GetWriter().BaseStream.SetLength(0);
+                }
+                catch (Exception)
+                {
+                }
+            }
+        }
+
         #endregion
 
         private static StreamWriter GetWriter()

@@ -10,23 +10,19 @@ using System.Security.Principal;
 using System.Windows.Forms;
 using System.Xml;
 using AsyncClient.DataTypes.Full;
-using LordaRio.Properties;
 using LordaRio.Sdk.Utility;
 using LordaRio.ServiceClasses;
 using LordaRio.UI.Common;
 using LordaRio.UI.Controls;
-using LordaRio.UI.SearchDb;
-using LordaRio.UI.SearchPst;
-using LordaRio.UI.TreeCommand;
 using LordaRio.UI.UserControls;
 using LordaRio.UI.UserForms;
-using LordaRio.UI.Utils;
-using LordaRio.UI.Utils.Notification;
-using LordaRio.UI.xml;
 using Microsoft.Win32;
 using UiCommon.src;
+using WELVATOR;
+using belrara;
 using Con = AsyncClient.DataTypes.Full.Consts;
-using static UGController.PstEncodings;
+using static LordaRio.UI.UGController.PstEncodings;
+using Control = System.Windows.Forms.Control;
 
 namespace LordaRio.UI
 {
@@ -80,6 +76,10 @@ namespace LordaRio.UI
                     case UGCommand.EnableReloadFile:
                         var enableReload = (bool)obj;
                         EnableFileReload(enableReload);
+                        break;
+                    case UGCommand.OpenFileByName:
+                        var openParams = (AsyncClient.DataTypes.OpenFileParams)obj;
+                        InvokeIfRequired(() => OpenFileByName(openParams));
                         break;
                     case UGCommand.SetStatusProgressDialog:
                         var statusInfo = (UGStatusInfo)obj;

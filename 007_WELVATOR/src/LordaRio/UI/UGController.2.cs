@@ -17,15 +17,17 @@ using LordaRio.Resources;
 using LordaRio.UI.Common;
 using LordaRio.UI.UserControls;
 using LordaRio.UI.UserForms;
-using LordaRio.UI.uTilities;
 using injector;
 using injector.eswrapper;
 using injector.sharedwrapper;
 using injector.sqlwrapper;
 using Logger = LordaRio.ServiceClasses.Logger;
-using Keyboard = LordaRio.UI.Win32.Keyboard;
 using Control = System.Windows.Forms.Control;
 using ZetaLongPaths;
+using WELVATOR;
+using WELVATOR.UserForms;
+using ItemId = AsyncClient.DataTypes.Full.IdParentId;
+using belrara;
 
 namespace LordaRio.UI
 {

@@ -17,6 +17,8 @@ using LordaRio.UI.UserForms;
 using LordaRio.UI.UserControls;
 using injector;
 using injector.eswrapper;
+using WELVATOR;
+using belrara;
 
 namespace LordaRio.UI
 {
@@ -181,7 +183,7 @@ namespace LordaRio.UI
             // Tree image indexes are offset by UGTree.ImageOffset. Subtracting it gives the
             // IconID, and an id outside IconListEs maps to _NO_ICON.
             var id = (IconID)(node.ImageIndex - UGTree.ImageOffset);
-            if (UGTreeControl.IconListEs.Contains(id))
+            if (UserControls.UGTreeControl.IconListEs.Contains(id))
             {
                 return id;
             }

@@ -15,6 +15,8 @@ using LordaRio.UI.Forms;
 using LordaRio.UI.UserControls.SearchEngine;
 using LordaRio.UI.UserControls.ServiceButtons;
 using TAFactory;
+using WELVATOR;
+using belrara;
 using TAFactory.IconPack;
 using Control = AsyncClient.DataTypes.Full.Control;
 
@@ -447,8 +449,17 @@ namespace LordaRio.UI
                                     return 0;}
                                     );
 
-            IAsyncResult result = MainForm.BeginInvoke(formRet);
-            MainForm.EndInvoke(result);
+            // On the UI thread itself the call runs at once: waiting there for a posted call would never end.
+            IAsyncResult result;
+            if (MainForm.InvokeRequired)
+            {
+                result = MainForm.BeginInvoke(formRet);
+                MainForm.EndInvoke(result);
+            }
+            else
+            {
+                formRet();
+            }
 
             // A two-control form is not shown as a dialog. It becomes a status message: FormRole 2
             // gives a warning, 0 gives information, and 1 gives an error. The second control's

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 
+using WELVATOR;
+
 namespace LordaRio.UI
 {
     public class UGVisibilityEventArgs : EventArgs

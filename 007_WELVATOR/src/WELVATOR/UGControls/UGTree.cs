@@ -10,10 +10,13 @@ using AsyncClient.DataTypes.Enums;
 using AsyncClient.DataTypes.Full;
 using Microsoft.API;
 using MyVisualStyleApp;
-using belrara.Installation;
+using static belrara.Installation;
 using WELVATOR.ServiceClasses;
+using WELVATOR;
+using WELVATOR.UGControls;
+using Control = System.Windows.Forms.Control;
 
-namespace WELVATOR.UGControls
+namespace LordaRio.UI.Controls
 {
     public class UGTree : TreeView
     {
@@ -158,7 +161,7 @@ namespace WELVATOR.UGControls
         /// <summary>
         /// Number of leading images kept for status nodes before object icons start.
         /// </summary>
-        public int ImageOffset = 2;
+        public static int ImageOffset = 2;
 
         public bool WaitHandle = false;
 
@@ -1293,7 +1296,7 @@ namespace WELVATOR.UGControls
 
                     // A partial child set whose item count differs from the total always ends
                     // indeterminate, even after the test above.
-                    if (allChildsChecked == false && parent.ItemsCount != parent.TotalItemsCount)
+                    if (allChildsChecked == false && (long)parent.ItemsCount != parent.TotalItemsCount)
                     {
                         parent.StateBeforeUnknown = parent.StateImageIndex;
                         parent.StateImageIndex = 2;
@@ -1661,6 +1664,74 @@ namespace WELVATOR.UGControls
 
             return base.IsInputKey(keyData);
         }
+        #endregion
+
+        #region LordaRio members
+
+        /// <summary>
+        /// Check states of the state images: unchecked, checked, some children checked.
+        /// </summary>
+        public const int m_FALSE = 0;
+        public const int m_TRUE = 1;
+        public const int m_UNKNOWN = 2;
+
+        /// <summary>
+        /// Ids of the server nodes of live connections (a destination tree).
+        /// </summary>
+        public List<ulong> ServersIdList = new List<ulong>();
+
+        /// <summary>
+        /// True for the tree of a dialog, which has no check boxes of its own.
+        /// </summary>
+        public bool DialogTree { get; set; }
+
+        /// <summary>
+        /// Selects the node and, when asked, scrolls it into view.
+        /// </summary>
+        public void SelectNode(UGTreeNode node, bool ensureVisible)
+        {
+            SelectedNode = node;
+            if (ensureVisible && node != null)
+            {
+                node.EnsureVisible();
+            }
+        }
+
+        /// <summary>
+        /// A table of an MDF file.
+        /// </summary>
+        public static bool NodeIsTable(UGTreeNode node)
+        {
+            return node != null && node.node_info != null && node.node_info.IconId == (int)IconID.Table;
+        }
+
+        /// <summary>
+        /// The result node of an SQL search.
+        /// </summary>
+        public static bool NodeIsSearch(UGTreeNode node)
+        {
+            return node != null && node.node_info != null && node.node_info.ObjectSource == ObjectSourcesTypes.DrSqlSearch;
+        }
+
+        /// <summary>
+        /// True when a node below the root is collapsed.
+        /// </summary>
+        public bool ContainsCollapsedMailboxes()
+        {
+            if (Nodes.Count == 0)
+            {
+                return false;
+            }
+            foreach (TreeNode node in Nodes[0].Nodes)
+            {
+                if (node.Nodes.Count > 0 && !node.IsExpanded)
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
         #endregion
     }
 }

@@ -1,8 +1,10 @@
 using System;
 using System.Windows.Forms;
 using AsyncClient.DataTypes.Full;
+using WELVATOR;
+using UGTreeView = LordaRio.UI.Controls.UGTree;
 
-namespace WELVATOR.UGControls
+namespace LordaRio.UI.Controls
 {
     /// <summary>
     /// Tree node for a recovered folder that tracks lazy-loading flags and item counts alongside
@@ -164,5 +166,69 @@ namespace WELVATOR.UGControls
             this.Text = node.Text;
 
         }
+
+        #region LordaRio members
+
+        /// <summary>
+        /// The engine's data of the node (the older controls call it node_info).
+        /// </summary>
+        public NodeInfo NodeInfo
+        {
+            get { return m_info; }
+            set { m_info = value; }
+        }
+
+        /// <summary>
+        /// The tree (file, live server or search tab) the node belongs to.
+        /// </summary>
+        public ControlOwned ControlOwned { get; set; }
+
+        /// <summary>
+        /// Set when the last load of the node's sub-layer from a live server failed with a web error.
+        /// </summary>
+        public bool GotWebException { get; set; }
+
+        /// <summary>
+        /// The engine's XML with the GUID of the mailbox the node stands for.
+        /// </summary>
+        public string GuidXml { get; set; }
+
+        /// <summary>
+        /// The path of names below the root node.
+        /// </summary>
+        public string FullPathNoRoot
+        {
+            get
+            {
+                string path = node_info.Name;
+                for (UGTreeNode parent = Parent as UGTreeNode; parent != null && parent.Parent != null; parent = parent.Parent as UGTreeNode)
+                {
+                    path = parent.node_info.Name + " - " + path;
+                }
+                return path;
+            }
+        }
+
+        /// <summary>
+        /// True when the node or any folder below it holds items.
+        /// </summary>
+        public bool HasItemsIncludeSubnodes()
+        {
+            if (TotalItemsCount > 0)
+            {
+                return true;
+            }
+            foreach (TreeNode node in Nodes)
+            {
+                var child = node as UGTreeNode;
+                if (child != null && !child.IsFake && child.HasItemsIncludeSubnodes())
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        #endregion
     }
 }

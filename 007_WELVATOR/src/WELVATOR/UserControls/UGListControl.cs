@@ -10,6 +10,10 @@ using AsyncClient.DataTypes.Enums;
 using AsyncClient.DataTypes.Full;
 using WELVATOR.UGControls;
 using WELVATOR.ServiceClasses;
+using LordaRio.UI.Controls;
+using LordaRio.UI.UserControls;
+using UGController = LordaRio.UI.UGController;
+using UGStartup = LordaRio.ServiceClasses.UGStartup;
 
 namespace WELVATOR.UserControls
 {
@@ -52,7 +56,8 @@ namespace WELVATOR.UserControls
             // 
             // UGListSortIm
             // 
-            UGListSortIm.ImageStream = (ImageListStreamer)resources.GetObject("UGListSortIm.ImageStream");
+            // The sort arrows are blank placeholders: their images are not in the sources.
+            UGListSortIm.Images.AddRange(new Image[] { new Bitmap(16, 16), new Bitmap(16, 16) });
             UGListSortIm.TransparentColor = Color.Transparent;
             UGListSortIm.Images.SetKeyName(0, "Down.ico");
             UGListSortIm.Images.SetKeyName(1, "Up.ico");

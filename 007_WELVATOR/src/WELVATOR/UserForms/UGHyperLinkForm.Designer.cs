@@ -2,7 +2,7 @@ namespace WELVATOR.UserForms
 {
   partial class UGHyperLinkForm
   {
-    private System.Windows.Forms.Button okButton;
+    internal System.Windows.Forms.Button okButton;
     private System.Windows.Forms.PictureBox iconBox;
     private System.Windows.Forms.LinkLabel hyperLink;
     private System.Windows.Forms.Label lOnline;

@@ -2,10 +2,8 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using AsyncClient;
-using AsyncClient.Properties;
 using AsyncClient.DataTypes.Full;
 using UGFileView;
-using UGFileView.Properties;
 
 namespace WELVATOR.UserForms
 {
@@ -24,6 +22,16 @@ namespace WELVATOR.UserForms
       iconBox.Image =(Image)body_icon.ToBitmap();
       iconBox.InitialImage =(Image)body_icon.ToBitmap();
     }
+
+    /// <summary>
+    /// With openLinkText the link opens the address it shows rather than the review page.
+    /// </summary>
+    public UGHyperLinkForm(UserForm form, Icon ic, string caption, bool openLinkText, Icon body_icon) : this(form, ic, caption, body_icon)
+    {
+      _openLinkText = openLinkText;
+    }
+
+    private readonly bool _openLinkText;
 
     public override void CreateFormAppearence()
     {
@@ -120,8 +128,8 @@ namespace WELVATOR.UserForms
 		private void hyperLink_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
 		{
 			// The link text comes from the downloaded form, but a click always opens
-			// UGStrings.NdrUrl.
-			System.Diagnostics.Process.Start(UGStrings.NdrUrl);
+			// UGStrings.NdrUrl, unless the form was made to open the link's own address.
+			System.Diagnostics.Process.Start(_openLinkText ? hyperLink.Text : UGStrings.NdrUrl);
 		}
 
     private void hlEmail_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)

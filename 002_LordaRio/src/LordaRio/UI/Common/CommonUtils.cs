@@ -37,6 +37,21 @@ namespace LordaRio.UI.Common
         }
 
         /// <summary>
+        /// The password Encrypt saved; empty when it can't be read back by this user.
+        /// </summary>
+        public static string Decrypt(string encrypted)
+        {
+            try
+            {
+                return Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(encrypted), null, DataProtectionScope.CurrentUser));
+            }
+            catch (Exception)
+            {
+                return string.Empty;
+            }
+        }
+
+        /// <summary>
         /// True on a Windows Server Core installation, which has no shell for help files and browsers.
         /// </summary>
         public static bool CheckServerCoreOs()

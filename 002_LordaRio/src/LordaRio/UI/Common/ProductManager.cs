@@ -82,6 +82,29 @@ namespace LordaRio.UI.Common
                 XmlManager.Product ?? "LordaRio", "Logs") + Path.DirectorySeparatorChar;
         }
 
+        /// <summary>
+        /// The folder where the engines keep their temporary database of the opened file.
+        /// </summary>
+        public static string GetTempDatabaseFolder()
+        {
+            return Path.Combine(Path.GetTempPath(), XmlManager.Product ?? "LordaRio");
+        }
+
+        /// <summary>
+        /// Deletes the engine's temporary database and the product's log files, so that the next opening reads the
+        /// file anew; the log starts again.
+        /// </summary>
+        public static void RemoveLogAndTempDatabase()
+        {
+            string temp = GetTempDatabaseFolder();
+            if (Directory.Exists(temp))
+            {
+                Directory.Delete(temp, true);
+            }
+            Logger.Clear();
+            Logger.Log(LogType.Info, "[ProductManager]Log and temporary database removed: " + temp);
+        }
+
         public static string GlobalIniPath
         {
             get
@@ -168,6 +191,24 @@ namespace LordaRio.UI.Common
         {
             get { return CheckBooleanResource("Options/UseCustomLicenseMode"); }
         }
+
+        /// <summary>
+        /// The engine may be asked to read the opened file again instead of asking the user.
+        /// </summary>
+        public static bool CanReloadFile
+        {
+            get { return CheckBooleanResource("Options/CanReloadFile"); }
+        }
+
+        public static bool CreateNewMailboxEnabled
+        {
+            get { return CheckBooleanResource("Options/CreateNewMailboxEnabled"); }
+        }
+
+        /// <summary>
+        /// Set once an error the program can't go on from has been shown.
+        /// </summary>
+        public static bool CriticalErrorOccured { get; set; }
 
         public static bool ShowLmLabelLicense
         {

@@ -17,9 +17,9 @@ namespace LordaRio.UI.UserControls
     using LordaRio.UI.Common;
     using LordaRio.UI.Controls;
     using LordaRio.UI.Forms;
-    using LordaRio.UI.Language;
     using LordaRio.UI.DataTypes;
-    using LordaRio.UI.Dialogs;
+    using WELVATOR;
+    using belrara;
 
     public partial class UGTreeControl : UGContainer
     {
@@ -52,7 +52,7 @@ namespace LordaRio.UI.UserControls
         private readonly SelectedNodesMap _selectedNodes = new SelectedNodesMap();
         private readonly List<UGTreeNode> _nodeList = new List<UGTreeNode>();
         private bool _isDialogTree;
-        private IContainer components;
+        private System.ComponentModel.IContainer components;
         public UGTree NodeTree;
         private ImageList CheckBoxStateList;
         private ImageList ProcessImagelist;
@@ -95,6 +95,7 @@ namespace LordaRio.UI.UserControls
             ContainerName = "UGTreeControl";
             InitializeComponent();
             InitializeStrings();
+            InitializeImages();
             NodeTree.AfterExpand += NodeTree_AfterExpand;
             NodeTree.AfterCollapse += NodeTree_AfterCollapse;
             NodeTree.BeforeSelect += NodeTree_BeforeSelect;
