@@ -534,6 +534,14 @@ namespace injector.eswrapper
                     throw savedEx;
                 throw;
             }
+            catch (Exception ex)
+            {
+                // The retry can fail like the first attempt (e.g. a WebException); it is reported
+                // the same way instead of escaping the expert check.
+                if (savedEx != null)
+                    throw savedEx;
+                throw new EswException(GetEwsExceptionText(ex), ex);
+            }
         }
 
         #endregion

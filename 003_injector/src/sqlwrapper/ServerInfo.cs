@@ -14,6 +14,9 @@ namespace injector.sqlwrapper
         public IconID IconId { get; set; }
         public ListMode ListMode { get; set; }
         public SubView CountType { get; set; }
+        public string Domain { get; set; }
+        public string UserName { get; set; }
+        public string Password { get; set; }
     }
 
     public class ObjInfo

@@ -6,8 +6,8 @@ using injector.ExchangeWebServices;
 namespace injector.eswrapper.xmlparser
 {
     /// <summary>
-    /// Parser for distribution-list items: reads a DistList node into a DistributionListType.
-    /// GetXml writes a Contact element, not a distribution list.
+    /// Parser for distribution-list items: reads a DistList node into a DistributionListType,
+    /// and GetXml writes one back.
     /// </summary>
     class XmlDistListParser : XmlParser
     {
@@ -102,140 +102,35 @@ namespace injector.eswrapper.xmlparser
         }
 
         /// <summary>
-        /// Serializes a contact, not a distribution list. The item must be a ContactItemType or
-        /// every member access below throws on null.
+        /// Writes the list as GetProperties reads it: a DistList element with FileAs and its Members.
         /// </summary>
         public override XmlNode GetXml(ExchangeWebServices.ItemType item)
         {
-            ExchangeWebServices.ContactItemType contactItem = item as ExchangeWebServices.ContactItemType;
-            XmlNode xnNode = m_XmlDoc.CreateElement("Contact");
+            DistributionListType distList = item as DistributionListType;
+            XmlNode xnNode = m_XmlDoc.CreateElement("DistList");
 
-            // Each field is written only when present, so absent fields are left out instead of
-            // becoming empty elements.
-            if (contactItem.AssistantName != null)
-                xnNode.AppendChild(m_XmlDoc.CreateElement("AssistantName")).InnerText = contactItem.AssistantName;
+            if (distList.DisplayName != null)
+                xnNode.AppendChild(m_XmlDoc.CreateElement("FileAs")).InnerText = distList.DisplayName;
 
-            if (contactItem.BirthdaySpecified)
-                xnNode.AppendChild(m_XmlDoc.CreateElement("Birthday")).InnerText =
-                    contactItem.Birthday.ToString();
-
-            if (contactItem.BusinessHomePage != null)
-                xnNode.AppendChild(m_XmlDoc.CreateElement("BusinessHomePage")).InnerText = contactItem.BusinessHomePage;
-
-            if (contactItem.Children != null && contactItem.Children.Length > 0)
+            if (distList.Members != null && distList.Members.Length > 0)
             {
-                XmlNode xnChilds = xnNode.AppendChild(m_XmlDoc.CreateElement("Children"));
-                foreach (string child in contactItem.Children)
-                    xnChilds.AppendChild(m_XmlDoc.CreateElement("Child")).InnerText = child;
-            }
-
-            if (contactItem.Companies != null && contactItem.Companies.Length > 0)
-            {
-                XmlNode xnCompanies = xnNode.AppendChild(m_XmlDoc.CreateElement("Companies"));
-                foreach (string company in contactItem.Companies)
-                    xnCompanies.AppendChild(m_XmlDoc.CreateElement("Company")).InnerText = company;
-            }
-
-            if (contactItem.CompanyName != null)
-                xnNode.AppendChild(m_XmlDoc.CreateElement("CompanyName")).InnerText = contactItem.CompanyName;
-
-            // Every name part is written once CompleteName exists. Null parts become empty
-            // elements.
-            if (contactItem.CompleteName != null)
-            {
-                XmlNode xnName = xnNode.AppendChild(m_XmlDoc.CreateElement("CompleteName"));
-                xnName.AppendChild(m_XmlDoc.CreateElement("Firstname")).InnerText = contactItem.CompleteName.FirstName;
-                xnName.AppendChild(m_XmlDoc.CreateElement("MiddleName")).InnerText = contactItem.CompleteName.MiddleName;
-                xnName.AppendChild(m_XmlDoc.CreateElement("LastName")).InnerText = contactItem.CompleteName.LastName;
-                xnName.AppendChild(m_XmlDoc.CreateElement("Nickname")).InnerText = contactItem.CompleteName.Nickname;
-                xnName.AppendChild(m_XmlDoc.CreateElement("Suffix")).InnerText = contactItem.CompleteName.Suffix;
-                xnName.AppendChild(m_XmlDoc.CreateElement("Title")).InnerText = contactItem.CompleteName.Title;
-            }
-
-            if (contactItem.Department != null)
-                xnNode.AppendChild(m_XmlDoc.CreateElement("Department")).InnerText = contactItem.Department;
-
-            // Dictionary entries are written as a Key/Value pair, with the key enum as its name.
-            if (contactItem.EmailAddresses != null && contactItem.EmailAddresses.Length > 0)
-            {
-                XmlNode xnEmails = xnNode.AppendChild(m_XmlDoc.CreateElement("EmailAddresses"));
-                foreach (EmailAddressDictionaryEntryType emailAdress in contactItem.EmailAddresses)
+                XmlNode xnMembers = xnNode.AppendChild(m_XmlDoc.CreateElement("Members"));
+                foreach (MemberType member in distList.Members)
                 {
-                    XmlNode xxEmail = xnEmails.AppendChild(m_XmlDoc.CreateElement("DictionaryEntry"));
-                    xxEmail.AppendChild(m_XmlDoc.CreateElement("Key")).InnerText = emailAdress.Key.ToString();
-                    xxEmail.AppendChild(m_XmlDoc.CreateElement("Value")).InnerText = emailAdress.Value;
+                    XmlNode xnMember = xnMembers.AppendChild(m_XmlDoc.CreateElement("Member"));
+                    xnMember.AppendChild(m_XmlDoc.CreateElement("Key")).InnerText = member.Key;
+                    if (member.StatusSpecified)
+                        xnMember.AppendChild(m_XmlDoc.CreateElement("Status")).InnerText = member.Status.ToString();
+                    if (member.Mailbox != null)
+                    {
+                        XmlNode xnMailbox = xnMember.AppendChild(m_XmlDoc.CreateElement("Mailbox"));
+                        xnMailbox.AppendChild(m_XmlDoc.CreateElement("Address")).InnerText = member.Mailbox.EmailAddress;
+                        xnMailbox.AppendChild(m_XmlDoc.CreateElement("MailboxType")).InnerText = member.Mailbox.MailboxType.ToString();
+                        xnMailbox.AppendChild(m_XmlDoc.CreateElement("Name")).InnerText = member.Mailbox.Name;
+                        xnMailbox.AppendChild(m_XmlDoc.CreateElement("RoutingType")).InnerText = member.Mailbox.RoutingType;
+                    }
                 }
             }
-
-            if (contactItem.FileAs != null)
-                xnNode.AppendChild(m_XmlDoc.CreateElement("FileAs")).InnerText = contactItem.FileAs;
-
-            if (contactItem.FileAsMappingSpecified)
-                xnNode.AppendChild(m_XmlDoc.CreateElement("FileAsMapping")).InnerText =
-                    contactItem.FileAsMapping.ToString();
-
-            if (contactItem.ImAddresses != null && contactItem.ImAddresses.Length > 0)
-            {
-                XmlNode xnIms = xnNode.AppendChild(m_XmlDoc.CreateElement("ImAddresses"));
-                foreach (ImAddressDictionaryEntryType im in contactItem.ImAddresses)
-                {
-                    XmlNode xxIm = xnIms.AppendChild(m_XmlDoc.CreateElement("DictionaryEntry"));
-                    xxIm.AppendChild(m_XmlDoc.CreateElement("Key")).InnerText = im.Key.ToString();
-                    xxIm.AppendChild(m_XmlDoc.CreateElement("Value")).InnerText = im.Value;
-                }
-            }
-
-            if (contactItem.JobTitle != null)
-                xnNode.AppendChild(m_XmlDoc.CreateElement("JobTitle")).InnerText = contactItem.JobTitle;
-
-            if (contactItem.Manager != null)
-                xnNode.AppendChild(m_XmlDoc.CreateElement("Manager")).InnerText = contactItem.Manager;
-
-            if (contactItem.OfficeLocation != null)
-                xnNode.AppendChild(m_XmlDoc.CreateElement("OfficeLocation")).InnerText = contactItem.OfficeLocation;
-
-            if (contactItem.PhoneNumbers != null && contactItem.PhoneNumbers.Length > 0)
-            {
-                XmlNode xnPhones = xnNode.AppendChild(m_XmlDoc.CreateElement("PhoneNumbers"));
-                foreach (PhoneNumberDictionaryEntryType phone in contactItem.PhoneNumbers)
-                {
-                    XmlNode xxPhone = xnPhones.AppendChild(m_XmlDoc.CreateElement("DictionaryEntry"));
-                    xxPhone.AppendChild(m_XmlDoc.CreateElement("Key")).InnerText = phone.Key.ToString();
-                    xxPhone.AppendChild(m_XmlDoc.CreateElement("Value")).InnerText = phone.Value;
-                }
-            }
-
-            // Address parts are written unconditionally. Null parts become empty elements, and
-            // CountryOrRegion is written under the tag "Country".
-            if (contactItem.PhysicalAddresses != null && contactItem.PhysicalAddresses.Length > 0)
-            {
-                XmlNode xnAddrs = xnNode.AppendChild(m_XmlDoc.CreateElement("PhysicalAddresses"));
-                foreach (PhysicalAddressDictionaryEntryType address in contactItem.PhysicalAddresses)
-                {
-                    XmlNode xxAddr = xnAddrs.AppendChild(m_XmlDoc.CreateElement("DictionaryEntry"));
-                    xxAddr.AppendChild(m_XmlDoc.CreateElement("Key")).InnerText = address.Key.ToString();
-                    xxAddr.AppendChild(m_XmlDoc.CreateElement("City")).InnerText = address.City;
-                    xxAddr.AppendChild(m_XmlDoc.CreateElement("Country")).InnerText = address.CountryOrRegion;
-                    xxAddr.AppendChild(m_XmlDoc.CreateElement("PostalCode")).InnerText = address.PostalCode;
-                    xxAddr.AppendChild(m_XmlDoc.CreateElement("State")).InnerText = address.State;
-                    xxAddr.AppendChild(m_XmlDoc.CreateElement("Street")).InnerText = address.Street;
-                }
-            }
-
-            if (contactItem.PostalAddressIndexSpecified)
-                xnNode.AppendChild(m_XmlDoc.CreateElement("PostalAddressIndex")).InnerText =
-                    contactItem.PostalAddressIndex.ToString();
-
-            if (contactItem.Profession != null)
-                xnNode.AppendChild(m_XmlDoc.CreateElement("Profession")).InnerText = contactItem.Profession;
-
-            if (contactItem.SpouseName != null)
-                xnNode.AppendChild(m_XmlDoc.CreateElement("SpouseName")).InnerText = contactItem.SpouseName;
-
-            if (contactItem.WeddingAnniversarySpecified)
-                xnNode.AppendChild(m_XmlDoc.CreateElement("WeddingAnniversary")).InnerText =
-                    contactItem.WeddingAnniversary.ToString();
-
             return xnNode;
         }
     }

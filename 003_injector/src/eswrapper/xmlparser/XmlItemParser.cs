@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Xml;
 using injector.ExchangeWebServices;
 using injector.eswrapper.LZFU;
@@ -105,17 +106,18 @@ namespace injector.eswrapper.xmlparser
             res = badSymbols.Replace(res, m => "&#x" + m.Groups[1].Value + ";");
 
             // Finds each '<' that starts a word and has a "&gt;" somewhere after it on the same
-            // line, which usually means a half-escaped tag.
+            // line, which usually means a half-escaped tag. The matches are taken from the last to
+            // the first, so a replacement never moves the offsets of the ones still to come.
             var badPairs = new Regex("(<)(?=(\\w+).*(&gt;))");
-            foreach (Match m in badPairs.Matches(res))
+            foreach (Match m in badPairs.Matches(res).Cast<Match>().Reverse())
             {
                 var tag = m.Groups[2].Value;
                 // If no matching "</tag>" follows (case-insensitive), that '<' is treated as text
-                // and replaced with "&gt;". Only the first match at or after its index is
+                // and replaced with "&lt;". Only the first match at or after its index is
                 // rewritten.
                 if (res.IndexOf("</" + tag + ">", m.Groups[2].Index, StringComparison.OrdinalIgnoreCase) == -1) //does not exists
                 {
-                    res = badPairs.Replace(res, "&gt;", m.Groups[1].Length, m.Groups[1].Index);
+                    res = badPairs.Replace(res, "&lt;", m.Groups[1].Length, m.Groups[1].Index);
                 }
             }
             return res;
@@ -160,7 +162,8 @@ namespace injector.eswrapper.xmlparser
                 return;
 
             // For these classes and server versions, the typed item is replaced with a plain
-            // ItemType that carries only the class. The older server builds are told apart by
+            // ItemType that carries the class (and a message's or post's extended properties and
+            // sender). The older server builds are told apart by
             // their major build and minor version numbers.
             if (
 
@@ -190,9 +193,11 @@ namespace injector.eswrapper.xmlparser
                     && m_MailBox.GetServerVersionInfo().MajorBuildNumber != 436
                     && m_MailBox.GetServerVersionInfo().MinorVersion == 1))
             {
+                // The typed item is kept aside first, so its properties can be copied onto the
+                // plain item that replaces it.
+                MessageType msg = item as MessageType;
                 item = new ItemType();
                 item.ItemClass = strItemClass;
-                MessageType msg = item as MessageType;
                 if (msg != null)
                 {
                     GetExtProperties(ref item, msg);
@@ -214,9 +219,9 @@ namespace injector.eswrapper.xmlparser
             }
             if (strItemClass.Contains("IPM.Post") && verES == ExchangeVersion.ES2007)
             {
+                PostItemType post = item as PostItemType;
                 item = new ItemType();
                 item.ItemClass = strItemClass;
-                PostItemType post = item as PostItemType;
                 if (post != null)
                 {
                     GetExtProperties(ref item, post);
@@ -728,13 +733,14 @@ namespace injector.eswrapper.xmlparser
                 }
                 node.InnerText = item.Body.Value;
                 // Tag 4105 holds the LZFu-compressed RTF that GetProperties writes. It is
-                // decompressed and emitted as base64 in CDATA, with trailing NUL characters
-                // trimmed.
+                // decompressed and emitted as base64 in CDATA, with the trailing NUL bytes of the
+                // RTF left out.
                 ExtendedPropertyType passwd = ESWUtils.GetExtendedPropertyByID(item.ExtendedProperty, 4105);
                 if (passwd != null)
                 {
                     XmlNode bodyRtfNode = bodyNode.AppendChild(m_XmlDoc.CreateElement("RtfBody"));
-                    string strRtfBody = Convert.ToBase64String(LZFu.decode(System.Convert.FromBase64String((string)passwd.Item))).Trim(new char[] { '\0' });
+                    byte[] rtf = LZFu.decode(System.Convert.FromBase64String((string)passwd.Item));
+                    string strRtfBody = Convert.ToBase64String(rtf, 0, Array.FindLastIndex(rtf, b => b != 0) + 1);
                     XmlCDataSection rtfBodyCD = m_XmlDoc.CreateCDataSection(strRtfBody);
                     bodyRtfNode.AppendChild(rtfBodyCD);
                 }
