@@ -361,7 +361,7 @@ public class EswInternalException : EswException
             catch (WebException ex)
             {
                 Logger.WriteError(ex);
-                throw new EswException(ex.Message, ex);
+                throw new EswException(WebErrorText(ex), ex);
             }
             connection.VersionInfo = session.GetServerVersionInfo();
             connection.Version = session.Version;
@@ -450,7 +450,7 @@ public class EswInternalException : EswException
             }
             catch (WebException ex)
             {
-                throw new EswException(ex.Message, ex);
+                throw new EswException(WebErrorText(ex), ex);
             }
             catch (SoapException ex)
             {
@@ -475,7 +475,7 @@ public class EswInternalException : EswException
             }
             catch (WebException ex)
             {
-                throw new EswException(ex.Message, ex);
+                throw new EswException(WebErrorText(ex), ex);
             }
             catch (SoapException ex)
             {
@@ -834,6 +834,16 @@ public class EswInternalException : EswException
                 Logger.WriteError(ex);
                 throw new EswException(ex.Message, ex);
             }
+        }
+
+        /// <summary>
+        /// The text of a failed request, with the HTTP status when the server answered one (e.g. 401).
+        /// </summary>
+        private static string WebErrorText(WebException ex)
+        {
+            var response = ex.Response as HttpWebResponse;
+            return response == null ? ex.Message
+                : "The request failed with HTTP status " + (int)response.StatusCode + ": " + response.StatusDescription + ".";
         }
 
         private static string Property(PSObject found, string name)
