@@ -10,6 +10,7 @@ using AsyncClient.DataTypes.Enums;
 using AsyncClient.DataTypes.Exceptions;
 using AsyncClient.DataTypes.Full;
 using AsyncClient.Interfaces;
+using AsyncClient.Interfaces.DataTypes;
 using AsyncClient.SearchSystem;
 
 namespace AsyncClient
@@ -23,6 +24,11 @@ namespace AsyncClient
     public class EngineClient
     {
         #region Fields
+
+        /// <summary>
+        /// Rows sent in one OnGotInjectionData.
+        /// </summary>
+        public const int InjectionPortion = 1000;
 
         private readonly IRecoveryEngine _engine;
         private readonly object _engineLock = new object();
@@ -257,6 +263,33 @@ namespace AsyncClient
             });
         }
 
+        /// <summary>
+        /// The CREATE TABLE script of a table or SQL search result, through OnGotCreationScript.
+        /// </summary>
+        public void GetCreationScript(ObjId id)
+        {
+            Enqueue(() => OnGotCreationScript(id, Call(() => _engine.GetCreationScript(id))));
+        }
+
+        /// <summary>
+        /// The rows of a table or SQL search result for an export, in portions of InjectionPortion rows through
+        /// OnGotInjectionData; the last portion has IsLast.
+        /// </summary>
+        public void GetInjectionData(ObjId id)
+        {
+            Enqueue(() =>
+            {
+                for (int first = 0; ; first += InjectionPortion)
+                {
+                    InjectionData data = Call(() => _engine.GetInjectionData(id, first, InjectionPortion));
+                    if (OnGotInjectionData(data) == QueryState.GQST_CANCEL || data.IsLast)
+                    {
+                        break;
+                    }
+                }
+            });
+        }
+
         internal List<ObjectInfo> Search(FindQuery query)
         {
             return Call(() => _engine.Search(query));
@@ -337,6 +370,16 @@ namespace AsyncClient
         }
 
         protected virtual QueryState OnRecoverFinished()
+        {
+            return QueryState.GQST_STUB;
+        }
+
+        protected virtual QueryState OnGotCreationScript(ObjId id, string script)
+        {
+            return QueryState.GQST_STUB;
+        }
+
+        protected virtual QueryState OnGotInjectionData(InjectionData injectionInfo)
         {
             return QueryState.GQST_STUB;
         }

@@ -27,6 +27,7 @@ using AsyncClient.DataTypes.Enums;
 using AsyncClient.DataTypes.Exceptions;
 using AsyncClient.DataTypes.Full;
 using AsyncClient.Interfaces;
+using AsyncClient.Interfaces.DataTypes;
 using FileInfo = AsyncClient.DataTypes.Full.FileInfo;
 
 namespace RecoveryEngine
@@ -450,6 +451,56 @@ namespace RecoveryEngine
                 names.Insert(0, Safe(o.Name));
             }
             return names.Count == 0 ? string.Empty : Path.Combine(names.ToArray());
+        }
+
+        #endregion
+
+        #region Export
+
+        /// <summary>
+        /// CREATE TABLE [schema].[name] with the table's columns and their types; a name without a schema is in dbo.
+        /// </summary>
+        public string GetCreationScript(ObjId id)
+        {
+            EngineObject table = Table(id);
+            int dot = table.Name.IndexOf('.');
+            string name = dot > 0 ? Bracket(table.Name.Substring(0, dot)) + "." + Bracket(table.Name.Substring(dot + 1)) : "[dbo]." + Bracket(table.Name);
+            return "CREATE TABLE " + name + " (" + string.Join(", ", Columns(table).Zip(Types(table), (c, t) => Bracket(c) + " " + t)) + ")";
+        }
+
+        public InjectionData GetInjectionData(ObjId id, int first, int count)
+        {
+            EngineObject table = Table(id);
+            EngineObject rows = Find(id);
+            var data = new InjectionData { Id = id, TableName = table.Name, FirstRow = first, TotalRows = rows.Items.Count };
+            data.ColumnNames.AddRange(Columns(table));
+            data.ColumnTypes.AddRange(Types(table));
+            data.Rows.AddRange(rows.Items.Skip(first).Take(count).Select(Values));
+            return data;
+        }
+
+        /// <summary>
+        /// The table of a table or SQL search result node.
+        /// </summary>
+        private EngineObject Table(ObjId id)
+        {
+            EngineObject obj = Find(id);
+            obj = obj != null && obj.Kind == "Search" ? obj.Parent : obj;
+            if (obj == null || obj.Kind != "Table")
+            {
+                throw new EngineException(NotifyCode.AsyncOperationCancelled, "No table to export");
+            }
+            return obj;
+        }
+
+        private static List<string> Types(EngineObject table)
+        {
+            return table.Xml.Elements("Column").Select(c => (string)c.Attribute("type") ?? "nvarchar(max)").ToList();
+        }
+
+        private static string Bracket(string name)
+        {
+            return "[" + name.Replace("]", "]]") + "]";
         }
 
         #endregion

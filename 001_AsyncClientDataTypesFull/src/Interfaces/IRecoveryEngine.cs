@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using AsyncClient.DataTypes;
 using AsyncClient.DataTypes.Full;
+using AsyncClient.Interfaces.DataTypes;
 
 namespace AsyncClient.Interfaces
 {
@@ -48,5 +49,11 @@ namespace AsyncClient.Interfaces
 
         /// <summary>Writes the objects as files into recover.Fname and returns the report form for the user.</summary>
         UserForm Recover(Recover recover);
+
+        /// <summary>The CREATE TABLE script of a table, or of the table of a SQL search result.</summary>
+        string GetCreationScript(ObjId id);
+
+        /// <summary>The table's name and columns with the rows first to first + count - 1 of a table or SQL search result.</summary>
+        InjectionData GetInjectionData(ObjId id, int first, int count);
     }
 }

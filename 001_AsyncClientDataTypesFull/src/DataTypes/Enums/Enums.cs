@@ -78,8 +78,15 @@ namespace AsyncClient.DataTypes.Enums
         Local
     }
 
+    /// <summary>
+    /// Kind of a node of a live destination (SQL Server: server, database, schema, table).
+    /// </summary>
     public enum ObjectTypes
     {
+        Server,
+        Database,
+        Schema,
+        Table
     }
 
     public enum ListMode
