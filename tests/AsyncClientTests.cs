@@ -8,6 +8,7 @@ using AsyncClient;
 using AsyncClient.DataTypes;
 using AsyncClient.DataTypes.Enums;
 using AsyncClient.DataTypes.Full;
+using AsyncClient.Interfaces.DataTypes;
 using AsyncClient.SearchSystem;
 using Xunit;
 
@@ -34,7 +35,7 @@ namespace Tests
         /// <summary>
         /// Records every callback as (name, value, more) and lets the test wait for the next callback of a name.
         /// </summary>
-        private class Client : EngineClient
+        internal class Client : EngineClient
         {
             private readonly BlockingCollection<Tuple<string, object, object>> _events = new BlockingCollection<Tuple<string, object, object>>();
             public Func<Searcher, QueryState> SearchStarted;
@@ -110,6 +111,8 @@ namespace Tests
             protected override QueryState OnStartedSearch(Searcher searcher) { return SearchStarted(searcher); }
             protected override QueryState OnGotSqlSearchResult(SqlSearchRequest request, NodeInfo result) { return Add("SqlResult", result); }
             protected override QueryState OnRecoverFinished() { return Add("Recovered", null); }
+            protected override QueryState OnGotCreationScript(ObjId id, string script) { return Add("Script", script, id); }
+            protected override QueryState OnGotInjectionData(InjectionData injectionInfo) { return Add("Injection", injectionInfo); }
         }
 
         private static string Sample(string file)
@@ -117,7 +120,7 @@ namespace Tests
             return Path.Combine(BinDir, "data", "engine", file);
         }
 
-        private static List<NodeInfo> SubLayer(Client client, ObjId id)
+        internal static List<NodeInfo> SubLayer(Client client, ObjId id)
         {
             client.GetSubLayer(id);
             client.GetSubCnt(id);
