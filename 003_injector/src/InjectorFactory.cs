@@ -3,13 +3,14 @@ using System.Collections.Generic;
 using AsyncClient.DataTypes.Full;
 using injector.eswrapper;
 using injector.sharedwrapper;
+using injector.sqlwrapper;
 
 namespace injector
 {
     public static class InjectorFactory
     {
         /// <summary>
-        /// The injector of the kind (0: Exchange) with the program's settings.
+        /// The injector of the kind (0: Exchange, 1: SQL Server) with the program's settings.
         /// </summary>
         public static iInjector CreateInjector(List<InitParam> initParams, int injectionType)
         {
@@ -17,6 +18,8 @@ namespace injector
             {
                 case 0:
                     return new ESWrapper(initParams);
+                case 1:
+                    return new SQLWrapper(initParams);
                 default:
                     throw new NotSupportedException("Injection type " + injectionType);
             }

@@ -1,5 +1,6 @@
 using AsyncClient;
 using AsyncClient.DataTypes.Full;
+using AsyncClient.Interfaces.DataTypes;
 using AsyncClient.SearchSystem;
 
 namespace LordaRio.UI
@@ -95,6 +96,16 @@ namespace LordaRio.UI
         protected override QueryState OnRecoverFinished()
         {
             return _controller.OnRecoverFinished();
+        }
+
+        protected override QueryState OnGotCreationScript(ObjId id, string script)
+        {
+            return _controller.OnGotCreationScript(id, script);
+        }
+
+        protected override QueryState OnGotInjectionData(InjectionData injectionInfo)
+        {
+            return _controller.OnGotInjectionData(injectionInfo);
         }
 
         #endregion
