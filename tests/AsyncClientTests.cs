@@ -242,6 +242,25 @@ namespace Tests
         }
 
         [Fact]
+        public void SqlSearchEvaluatesTheParsedConditionAndGivesTheSchema()
+        {
+            var mdf = new Client("drsql");
+            mdf.OpenFile(new OpenFileParams { FileName = Sample("sample.mdf") });
+            Assert.Contains("<Column name=\"CustomerId\" type=\"int\" index=\"true\" references=\"dbo.Customers.Id\" />",
+                mdf.Wait<ParamList>("Params").Params.Single(p => p.Key == "tables").Value);
+            List<NodeInfo> tables = SubLayer(mdf, mdf.Wait<NodeInfo>("Root").Description);
+            Func<NodeInfo, string, IEnumerable<string>> search = (table, query) =>
+            {
+                mdf.StartSqlSearch(new SqlSearchRequest(table.Description, TinyPG.Sql.SqlQuery.Criterions(TinyPG.Sql.SqlQuery.Parse(query)), query));
+                return Items(mdf, mdf.Wait<NodeInfo>("SqlResult").Description).Select(r => r.Name);
+            };
+
+            Assert.Equal(new[] { "2", "3" }, search(tables[0], "City = 'Rome' OR Name LIKE 'c%' AND NOT Id BETWEEN 1 AND 2"));
+            Assert.Equal(new[] { "11" }, search(tables[1], "NOT CustomerId IN (1)"));
+            Assert.Equal(new[] { "12" }, search(tables[1], "CustomerId IS NULL"));
+        }
+
+        [Fact]
         public void RecoverWritesMessagesAttachmentsAndTables()
         {
             string output = Path.Combine(Path.GetTempPath(), "AsyncClientTests" + Guid.NewGuid().ToString("N"));

@@ -7,7 +7,12 @@
 //     <Folder name="..." [type="Calendar|Contact|Journal|StickyNote|Task"]>  (nested folders and items)
 //       <Item subject="..." from="..." to="..." date="2021-03-05T10:15:00Z" [deleted="true"]>
 //         <Body>text, or HTML when it starts with '&lt;'</Body> <Attachment name="a.txt">content</Attachment>
-//     <Table name="dbo.Customers"> <Column name="Id" type="int"/> ... <Row><V>1</V>...</Row> ...
+//     <Table name="dbo.Customers"> <Column name="Id" type="int" [index="true"] [references="dbo.Other.Id"]/> ...
+//       <Row><V>1</V>...<V null="true"/></Row> ...   (index: the column is indexed; references: a foreign key to
+//       the column of another table, named table.column; null: the value is NULL)
+// The parameters of an MDF (GetParams) carry its tables' columns as "tables":
+//   <Tables><Table id="<engine id of the table>" name="dbo.Customers"><Column .../>...</Table>...</Tables>
+// SQL search takes the criteria in postfix order (see SqlSearchRequest) and evaluates them with SQL's NULL logic.
 // A file that is not well-formed XML, or whose root element is not the engine's, has no data to recover
 // (NTFY_BUILDING_TREE / NdrReason). Saving writes each message as an .eml file (attachments beside it, named
 // "<message>_<attachment>") in its folder path, and each table as a .csv file.
@@ -121,6 +126,11 @@ namespace RecoveryEngine
             if (version != null)
             {
                 list.Params.Add(new InitParam { Key = "version", Value = version });
+            }
+            if (_product == "drsql")
+            {
+                var tables = _root.Nodes.Select(t => new XElement("Table", new XAttribute("id", t.Id.Id), t.Xml.Attribute("name"), t.Xml.Elements("Column")));
+                list.Params.Add(new InitParam { Key = "tables", Value = new XElement("Tables", tables).ToString(SaveOptions.DisableFormatting) });
             }
             return list;
         }
@@ -244,7 +254,7 @@ namespace RecoveryEngine
                 throw new EngineException(NotifyCode.AsyncOperationCancelled, "No table to search");
             }
             List<string> columns = Columns(table);
-            var indexes = request.Criterions.Select(c => columns.FindIndex(n => string.Equals(n, c.Column, StringComparison.OrdinalIgnoreCase))).ToList();
+            var indexes = request.Criterions.Select(c => c.Column == null ? 0 : columns.FindIndex(n => string.Equals(n, c.Column, StringComparison.OrdinalIgnoreCase))).ToList();
             int unknown = indexes.IndexOf(-1);
             if (unknown >= 0)
             {
@@ -254,14 +264,37 @@ namespace RecoveryEngine
             Register(result);
             foreach (EngineObject row in table.Items)
             {
-                List<string> values = Values(row);
-                if (request.Criterions.Select((c, i) => Compare(values.ElementAtOrDefault(indexes[i]) ?? string.Empty, c.Operator, c.Value)).All(b => b))
+                if (Holds(request.Criterions, indexes, row.Xml.Elements("V").ToList()))
                 {
                     var id = new ObjId { Id = row.Id.Id, RootId = row.Id.RootId, Type = row.Id.Type, Parent = result.Id };
                     result.Items.Add(new EngineObject { Kind = "Row", Name = row.Name, Xml = row.Xml, Parent = result, Id = id });
                 }
             }
             return ToNode(result);
+        }
+
+        /// <summary>
+        /// Evaluates the criteria in postfix order (AND, OR and NOT entries combine the results before them) with SQL's
+        /// three-valued logic: a comparison with a NULL value is unknown (null). What is left at the end is ANDed.
+        /// </summary>
+        private static bool Holds(List<SqlSearchCriterion> criterions, List<int> indexes, List<XElement> values)
+        {
+            var results = new Stack<bool?>();
+            for (int i = 0; i < criterions.Count; i++)
+            {
+                SqlSearchCriterion c = criterions[i];
+                XElement value = values.ElementAtOrDefault(indexes[i]);
+                bool isNull = value != null && (bool?)value.Attribute("null") == true;
+                switch (c.Operator.ToUpperInvariant())
+                {
+                    case "NOT": results.Push(!results.Pop()); break;
+                    case "AND": results.Push(results.Pop() & results.Pop()); break;
+                    case "OR": results.Push(results.Pop() | results.Pop()); break;
+                    case "IS NULL": results.Push(isNull); break;
+                    default: results.Push(isNull ? null : (bool?)Compare(value == null ? string.Empty : value.Value, c.Operator, c.Value)); break;
+                }
+            }
+            return results.All(r => r == true);
         }
 
         private bool Matches(EngineObject message, string field, string text)
@@ -292,7 +325,7 @@ namespace RecoveryEngine
             target = target.Trim();
             if (target.Length >= 2 && target[0] == '\'' && target[target.Length - 1] == '\'')
             {
-                target = target.Substring(1, target.Length - 2);
+                target = target.Substring(1, target.Length - 2).Replace("''", "'");
             }
             if (string.Equals(op, "LIKE", StringComparison.OrdinalIgnoreCase))
             {

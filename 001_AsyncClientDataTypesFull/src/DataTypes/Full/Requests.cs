@@ -27,7 +27,9 @@ namespace AsyncClient.DataTypes.Full
     }
 
     /// <summary>
-    /// Search in one table: the rows for which every criterion holds. Query is the text the user typed.
+    /// Search in one table: the rows for which the criteria hold. The criteria are the condition in postfix order: an entry
+    /// with Operator AND or OR combines the two results before it, NOT turns the one before it; what is left is ANDed
+    /// (so a list without them means every criterion holds). Query is the text the user typed.
     /// </summary>
     public class SqlSearchRequest
     {
@@ -49,7 +51,9 @@ namespace AsyncClient.DataTypes.Full
     }
 
     /// <summary>
-    /// Column Operator Value, with Operator one of =, &lt;&gt;, &lt;, &gt;, &lt;=, &gt;=, LIKE (% and _ wildcards).
+    /// Column Operator Value, with Operator one of =, &lt;&gt;, !=, &lt;, &gt;, &lt;=, &gt;=, LIKE (% and _ wildcards),
+    /// IS NULL (no Value); Value is the literal as typed ('text' with '' for a quote, or a number). Operator AND, OR or NOT
+    /// (no Column) combines the results before it.
     /// </summary>
     public class SqlSearchCriterion
     {
