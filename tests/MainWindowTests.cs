@@ -1,0 +1,101 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using LordaRio.UI;
+using LordaRio.UI.Common;
+using LordaRio.UI.Controls;
+using LordaRio.UI.Forms;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// The main window as Program.RunNormal opens it, with the demo engines beside the program.
+    /// </summary>
+    public class MainWindowTests
+    {
+        private static string Sample(string name)
+        {
+            return Path.Combine(ProductFixture.Bin, "data", "engine", name);
+        }
+
+        /// <summary>
+        /// Pumps the window's messages until the condition holds (the engine answers on its own thread).
+        /// </summary>
+        private static void WaitFor(Func<bool> condition)
+        {
+            DateTime end = DateTime.Now.AddSeconds(10);
+            while (!condition() && DateTime.Now < end)
+            {
+                Application.DoEvents();
+                Thread.Sleep(20);
+            }
+            Assert.True(condition());
+        }
+
+        private static TreeNodeCollection Tree(DbMainForm form)
+        {
+            return form.GetWorkspace((int)WELVATOR.ControlOwned.Main).TreeControl.NodeTree.Nodes;
+        }
+
+        [Fact]
+        public void OpeningASampleFillsTheTreeAndClosingClearsIt()
+        {
+            ProductFixture.Install();
+            using (var form = new DbMainForm(LicenseVersion.DemoVersion))
+            {
+                form.Show();
+                form.OpenFile(Sample("sample.edb"));
+                WaitFor(() => Tree(form).Count == 1 && Tree(form)[0].Nodes.Count == 2 && !Tree(form)[0].Nodes[1].Text.EndsWith("..."));
+
+                Assert.Equal("sample.edb", Tree(form)[0].Text);
+                Assert.Equal(new[] { "Anna Adams (2)", "Bob Brown (1)" }, Tree(form)[0].Nodes.Cast<TreeNode>().Select(n => n.Text));
+                Assert.Equal(UGController.ProductsNames.Pelnerix, UGController.InitedDll);
+
+                Tree(form)[0].Nodes[0].Expand();
+                WaitFor(() => Tree(form)[0].Nodes[0].Nodes.Count == 2 && Tree(form)[0].Nodes[0].Nodes[0].Text == "Inbox (2)");
+
+                form.Controller.CloseFile(false);
+                WaitFor(() => Tree(form).Count == 0 && !form.Controller.Client.IsConnected);
+            }
+        }
+
+        /// <summary>
+        /// The extension picks the engine: a PST file is read by olr and shows its folders, an MDF by drsql with
+        /// its tables, and a file the engine can't read gives the engine's message in the notification panel.
+        /// </summary>
+        [Fact]
+        public void TheExtensionPicksTheEngineAndADamagedFileGivesItsMessage()
+        {
+            ProductFixture.Install();
+            using (var form = new DbMainForm(LicenseVersion.DemoVersion))
+            using (var closer = new System.Windows.Forms.Timer { Interval = 100 })
+            {
+                closer.Tick += (sender, e) =>
+                {
+                    if (UserFormManager.MActiveForm != null && UserFormManager.MActiveForm.Visible)
+                    {
+                        UserFormManager.MActiveForm.Close();
+                    }
+                };
+                closer.Start();
+                form.Show();
+
+                form.OpenFile(Sample("sample.mdf"));
+                WaitFor(() => Tree(form).Count == 1 && Tree(form)[0].Text == "sample.mdf" && Tree(form)[0].Nodes.Count == 2);
+                Assert.Equal(UGController.ProductsNames.DrSql, UGController.InitedDll);
+
+                form.OpenFile(Sample("sample.pst"));
+                WaitFor(() => Tree(form).Count == 1 && Tree(form)[0].Text == "sample.pst" && Tree(form)[0].Nodes.Count > 0);
+                Assert.Equal(UGController.ProductsNames.Olr, UGController.InitedDll);
+
+                form.OpenFile(Sample("damaged.pst"));
+                var panel = (LordaRio.UI.UserControls.NotificationPanel)form.Controls.Find("notificationPanel", true)[0];
+                WaitFor(() => panel.Messages.Any(m => m.Contains("No data to recover detected in " + Sample("damaged.pst"))));
+                Assert.Empty(Tree(form));
+            }
+        }
+    }
+}
