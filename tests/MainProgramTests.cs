@@ -1,10 +1,8 @@
 using System;
 using System.IO;
 using System.Reflection;
-using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using belrara;
-using LordaRio.Protection;
 using LordaRio.UI;
 using LordaRio.UI.Common;
 using Xunit;
@@ -27,11 +25,7 @@ namespace Tests
         [Fact]
         public void ParseStringPutsTheResourceTextsIntoTheTokens()
         {
-            string xml = File.ReadAllText(ProductFixture.ShippedXml).Replace("<Resources>",
-                "<Resources><ESDiagnostics><HostText>Host: {0}</HostText><FailText>failed</FailText></ESDiagnostics>");
-            string signed = Regex.Match(xml, "<Signed desc=\"Signed part of the file.\">[\\s\\S]*</Signed>").Value;
-            xml = Regex.Replace(xml, "<Signature>.*</Signature>", "<Signature>" + Signer.GetSign(signed) + "</Signature>");
-            ProductFixture.Install(xml);
+            ProductFixture.Install();
             var inst = new Installation(Application.ExecutablePath, true);
 
             Assert.Equal("Host: srv1; ping failed; ESDiagnostics/NoSuchText",

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text;
 using System.Threading;
 using AsyncClient.DataTypes;
 using AsyncClient.DataTypes.Enums;
@@ -290,6 +291,26 @@ namespace AsyncClient
             });
         }
 
+        /// <summary>
+        /// The injector's XML of the object, or with subtree of every folder and item below the node (IRecoveryEngine.GetItemXml),
+        /// one OnGotItemXmlData each with the XML as UTF-8 in Views[0].Files[0].Body.
+        /// </summary>
+        public void GetItemXmlData(ObjId id, bool subtree = false)
+        {
+            Enqueue(() =>
+            {
+                foreach (KeyValuePair<ObjId, string> xml in Call(() => _engine.GetItemXml(id, subtree)))
+                {
+                    var data = new DataInfo();
+                    data.Views.Add(new Data { Files = { new DataTypes.Full.FileInfo { Name = "item.xml", Body = Encoding.UTF8.GetBytes(xml.Value) } } });
+                    if (OnGotItemXmlData(xml.Key, data) == QueryState.GQST_CANCEL)
+                    {
+                        break;
+                    }
+                }
+            });
+        }
+
         internal List<ObjectInfo> Search(FindQuery query)
         {
             return Call(() => _engine.Search(query));
@@ -380,6 +401,11 @@ namespace AsyncClient
         }
 
         protected virtual QueryState OnGotInjectionData(InjectionData injectionInfo)
+        {
+            return QueryState.GQST_STUB;
+        }
+
+        protected virtual QueryState OnGotItemXmlData(ObjId id, DataInfo data)
         {
             return QueryState.GQST_STUB;
         }

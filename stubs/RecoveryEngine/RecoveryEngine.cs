@@ -3,7 +3,7 @@
 // the name it is loaded under tells it which engine it is. It reads the opened file as a plain XML description of the
 // file's content and computes every answer from it:
 //   <Pst [password="..."]>  (olr; also .ost)   <Edb [version="Exchange Server 2013"]>  (pelnerix)   <Mdf>  (drsql)
-//     <Mailbox name="...">  (EDB only; holds folders)
+//     <Mailbox name="..." guid="...">  (EDB only; holds folders; guid: the mailbox's GUID, MailboxGUID of its items)
 //     <Folder name="..." [type="Calendar|Contact|Journal|StickyNote|Task"]>  (nested folders and items)
 //       <Item subject="..." from="..." to="..." date="2021-03-05T10:15:00Z" [deleted="true"]>
 //         <Body>text, or HTML when it starts with '&lt;'</Body> <Attachment name="a.txt">content</Attachment>
@@ -12,6 +12,11 @@
 //       the column of another table, named table.column; null: the value is NULL)
 // The parameters of an MDF (GetParams) carry its tables' columns as "tables":
 //   <Tables><Table id="<engine id of the table>" name="dbo.Customers"><Column .../>...</Table>...</Tables>
+// For an export into a live server (GetItemXml) each item, folder and mailbox is given in the injector's XML format
+// (tests/data/injector): a message as <Item><ItemType>Message</ItemType>... with MailboxGUID, ItemPath (its folder's
+// path below the mailbox), CommonProps (subject, body, dates, attachments) and Message (from, to); a folder or mailbox
+// as <Item> with MailboxGUID, ItemPath and FolderClass; the root of an EDB as the list
+// <Mailbox><MailboxID>hex id</MailboxID><MailboxGUID>...</MailboxGUID></Mailbox>... of its mailboxes.
 // SQL search takes the criteria in postfix order (see SqlSearchRequest) and evaluates them with SQL's NULL logic.
 // A file that is not well-formed XML, or whose root element is not the engine's, has no data to recover
 // (NTFY_BUILDING_TREE / NdrReason). Saving writes each message as an .eml file (attachments beside it, named
@@ -510,6 +515,82 @@ namespace RecoveryEngine
             data.ColumnTypes.AddRange(Types(table));
             data.Rows.AddRange(rows.Items.Skip(first).Take(count).Select(Values));
             return data;
+        }
+
+        public List<KeyValuePair<ObjId, string>> GetItemXml(ObjId id, bool subtree)
+        {
+            EngineObject obj = Find(id);
+            if (obj == null)
+            {
+                return new List<KeyValuePair<ObjId, string>>();
+            }
+            return (subtree ? Below(obj) : new[] { obj }).Select(o => new KeyValuePair<ObjId, string>(o.Id, ItemXml(o))).ToList();
+        }
+
+        /// <summary>
+        /// The items of the node, then each sub-folder followed by what is below it.
+        /// </summary>
+        private static IEnumerable<EngineObject> Below(EngineObject node)
+        {
+            return node.Items.Concat(node.Nodes.SelectMany(n => new[] { n }.Concat(Below(n))));
+        }
+
+        private string ItemXml(EngineObject obj)
+        {
+            if (obj.Kind == "Root")
+            {
+                return string.Concat(obj.Nodes.Where(m => m.Kind == "Mailbox").Select(m => new XElement("Mailbox",
+                    new XElement("MailboxID", m.Id.Id.ToString("X")), new XElement("MailboxGUID", Attr(m, "guid"))).ToString()));
+            }
+            EngineObject mailbox = obj;
+            while (mailbox.Kind != "Mailbox" && mailbox.Kind != "Root")
+            {
+                mailbox = mailbox.Parent;
+            }
+            var xml = new XElement("Item", mailbox.Kind == "Mailbox" ? new XElement("MailboxGUID", Attr(mailbox, "guid")) : null);
+            if (!obj.IsItem)
+            {
+                IconID icon = obj.Icon;
+                string folderClass = icon == IconID.Calendar ? "IPF.Appointment" : icon == IconID.Contact || icon == IconID.Journal
+                    || icon == IconID.StickyNote || icon == IconID.Task ? "IPF." + icon : "IPF.Note";
+                xml.Add(new XElement("ItemPath", ItemPath(obj)), new XElement("FolderClass", folderClass));
+                return xml.ToString();
+            }
+            string body = obj.Xml.Element("Body") == null ? string.Empty : obj.Xml.Element("Body").Value;
+            string date = Date(obj).ToString("dd.MM.yyyy HH:mm:ss", CultureInfo.InvariantCulture);
+            xml.AddFirst(new XElement("ItemType", "Message"), new XElement("ItemClassType", "IPM.Note"));
+            xml.Add(new XElement("ItemPath", ItemPath(obj.Parent)),
+                new XElement("CommonProps",
+                    new XElement("Subject", obj.Name),
+                    new XElement("Body", new XElement(IsHtml(body) ? "HtmlBody" : "PlainBody", body)),
+                    new XElement("DateTimeSent", date),
+                    new XElement("DateTimeReceived", date),
+                    new XElement("Attachments", obj.Xml.Elements("Attachment").Select(a => new XElement("Attachment",
+                        new XElement("Name", (string)a.Attribute("name")),
+                        new XElement("ContentType", "application/octet-stream"),
+                        new XElement("Content", Convert.ToBase64String(Encoding.UTF8.GetBytes(a.Value))))))),
+                new XElement("Message",
+                    new XElement("From", Address(Attr(obj, "from"))),
+                    new XElement("ToRecipients", Address(Attr(obj, "to")))));
+            return xml.ToString();
+        }
+
+        /// <summary>
+        /// The names of the folders from below the mailbox (or the file) down to the node, joined by "/".
+        /// </summary>
+        private static string ItemPath(EngineObject node)
+        {
+            var names = new List<string>();
+            for (EngineObject o = node; o.Kind == "Folder"; o = o.Parent)
+            {
+                names.Insert(0, o.Name);
+            }
+            return string.Join("/", names);
+        }
+
+        private static XElement Address(string address)
+        {
+            return new XElement("EmailAddress", new XElement("Address", address), new XElement("RoutingType", "SMTP"));
         }
 
         /// <summary>

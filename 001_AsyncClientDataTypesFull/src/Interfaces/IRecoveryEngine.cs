@@ -55,5 +55,11 @@ namespace AsyncClient.Interfaces
 
         /// <summary>The table's name and columns with the rows first to first + count - 1 of a table or SQL search result.</summary>
         InjectionData GetInjectionData(ObjId id, int first, int count);
+
+        /// <summary>
+        /// The injector's XML of the object (an item, a folder or mailbox; the root of an EDB gives the MailboxID/MailboxGUID
+        /// list of its mailboxes), or with subtree the XML of every folder and item below the node, each folder before its items.
+        /// </summary>
+        List<KeyValuePair<ObjId, string>> GetItemXml(ObjId id, bool subtree);
     }
 }

@@ -7,7 +7,7 @@ namespace belrara
 {
     public partial class ConnectForm : Form
     {
-        public WELVATOR.UGController mPublisher;
+        public LordaRio.UI.UGController mPublisher;
 
         /// <summary>
         /// Static, so these values are shared by every ConnectForm instance in the process.
@@ -17,7 +17,7 @@ namespace belrara
         private static bool UseCurUserChecked = true;
         private static bool UseImpersonationChecked = false;
 
-        public ConnectForm(WELVATOR.UGController controller, Icon icon)
+        public ConnectForm(LordaRio.UI.UGController controller, Icon icon)
         {
             InitializeComponent();
             Icon = icon;
@@ -70,6 +70,9 @@ namespace belrara
         {
             // Widens the separator one space at a time until it reaches the form's right edge.
             // This needs AutoSize on; otherwise the width never changes and the loop does not end.
+            // Mono measures no trailing spaces, so the label is stretched to the edge at once there.
+            splitLabel.AutoSize = false;
+            splitLabel.Width = Size.Width - splitLabel.Location.X;
             while (true)
             {
                 if (splitLabel.Location.X + splitLabel.Size.Width >= Size.Width)
@@ -117,6 +120,54 @@ namespace belrara
 
         public void ConnectToES(object obj)
         {
+            bool connected = mPublisher.ConnectToEsServer((ConnectInfo)obj);
+            Invoke((MethodInvoker)delegate
+            {
+                Cursor = Cursors.Default;
+                if (connected)
+                {
+                    // The fields of a connection that worked are offered the next time.
+                    if (!HostText.ReadOnly)
+                        HostName = HostText.Text;
+                    UserName = UserNameText.Text;
+                    UseCurUserChecked = UseCurUserCheckBox.Checked;
+                    UseImpersonationChecked = UseImpersonationCkeckBox.Checked;
+                    DialogResult = DialogResult.OK;
+                    return;
+                }
+                // The server's reason is in the notification panel.
+                Error.ForeColor = Color.Red;
+                Error.Text = mPublisher.Inst.Resource("App/Resources/DllStrings/" + mPublisher.Inst.CurrentProduct + "/" + "ConnectForm/" + "ConnectionFailedText", "Unable to connect. Check the host, user name and password.");
+                ResizeControls();
+                EnableControls(true);
+            });
+        }
+
+        /// <summary>
+        /// Puts a saved or given connection into the fields; a fixed host can't be changed.
+        /// </summary>
+        protected void FillFields(ConnectInfo info, bool fixedHost)
+        {
+            if (!string.IsNullOrEmpty(info.Host))
+                HostText.Text = info.Host;
+            HostText.ReadOnly = fixedHost;
+            if (!string.IsNullOrEmpty(info.Username))
+            {
+                UseCurUserCheckBox.Checked = false;
+                UserNameText.Text = info.Username;
+                PasswordText.Text = info.Password;
+            }
+            if (!string.IsNullOrEmpty(info.Mailbox))
+            {
+                UseImpersonationCkeckBox.Checked = true;
+                MailboxText.Text = info.Mailbox;
+            }
+            // A service in the cloud knows no Windows credentials of this domain.
+            if (fixedHost)
+            {
+                UseCurUserCheckBox.Checked = false;
+                UseCurUserCheckBox.Visible = false;
+            }
         }
 
         private void ResizeControls()

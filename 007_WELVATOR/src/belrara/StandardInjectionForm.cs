@@ -247,6 +247,10 @@ namespace belrara
         /// back on.
         /// </summary>
         public bool AllMailboxRequested;
+        /// <summary>
+        /// The number of source mailboxes whose details are coming through AddMailbox.
+        /// </summary>
+        public int RequestedMailboxes;
 
         // strings
         private string NotFoundText = "Not found";
@@ -347,18 +351,63 @@ namespace belrara
         {
             // Pads the AutoSize separator with spaces until its right edge reaches the form width.
             // Each space only adds a sliver at its 0.1 pt font.
+            // Mono measures no trailing spaces, so the label is stretched to the edge at once there.
+            splitLabel.AutoSize = false;
+            splitLabel.Width = Size.Width - splitLabel.Location.X;
             while (splitLabel.Location.X + splitLabel.Size.Width < this.Size.Width)
             {
                 splitLabel.Text += " ";
             }
         }
 
+        /// <summary>
+        /// A checked source mailbox with the engine's XML of it: the mailbox of its GUID is looked for on the host, and the
+        /// form unlocks once every requested mailbox is in.
+        /// </summary>
         public void AddMailbox(UGTreeNode mailbox, string xmlText)
         {
+            string guid = System.Xml.Linq.XElement.Parse(xmlText).Element("MailboxGUID").Value;
+            string host = (string)Invoke((Func<string>)(() => hostText.Text));
+            var sis = new StandardInjectionStruct { Mailbox = mailbox, ConnectParameters = mPublisher.GetOriginalMailboxParameters(host, guid) };
+            try
+            {
+                injector.ConnectionNodes nodes = mPublisher.EsInjector.Connect(sis.ConnectParameters);
+                if (nodes != null && nodes.RootNodes.Count > 1)
+                {
+                    sis.Found = true;
+                    sis.DestinationName = nodes.RootNodes[1].Name;
+                    mPublisher.EsInjector.Disconnect(nodes.RootNodes[0].Description);
+                }
+            }
+            catch (Exception exc)
+            {
+                mPublisher.Inst.Log(LogType.error, "[StandardInjectionForm] AddMailbox error: " + exc.Message);
+            }
+            lock (FoundMailboxes)
+            {
+                FoundMailboxes.Add(sis);
+                Found |= sis.Found;
+                NotFound |= !sis.Found;
+                Invoke((MethodInvoker)(() => AppendMailboxText(sis, FoundMailboxes.Count > 1, false)));
+                if (FoundMailboxes.Count == RequestedMailboxes)
+                {
+                    LastHostParametr = host;
+                    EnableForm();
+                }
+            }
         }
 
         private void AppendMailboxText(StandardInjectionStruct sis, bool newLine, bool showDiagnostic)
         {
+            if (newLine)
+                AppendText(Environment.NewLine, mailboxesTable.ForeColor);
+            if (sis.Found)
+            {
+                AppendText(string.Format(MailboxFoundText, sis.Mailbox.NodeInfo.Name), mailboxesTable.ForeColor);
+                AppendText(sis.DestinationName, Color.Blue, -1, true);
+            }
+            else
+                AppendText(string.Format(MailboxNotFoundText, sis.Mailbox.NodeInfo.Name, CalculateCheckedCount(sis.Mailbox, true)), Color.Chocolate);
         }
 
         /// <summary>
@@ -536,8 +585,21 @@ namespace belrara
             worker.Start();
         }
 
+        /// <summary>
+        /// Looks for the mailboxes again on the host now typed.
+        /// </summary>
         private void RefreshMailboxes()
         {
+            List<StandardInjectionStruct> mailboxes;
+            lock (FoundMailboxes)
+            {
+                mailboxes = new List<StandardInjectionStruct>(FoundMailboxes);
+                FoundMailboxes.Clear();
+                Found = NotFound = false;
+            }
+            Invoke((MethodInvoker)(() => mailboxesTable.Clear()));
+            foreach (StandardInjectionStruct sis in mailboxes)
+                AddMailbox(sis.Mailbox, "<Item><MailboxGUID>" + sis.ConnectParameters.guid + "</MailboxGUID></Item>");
         }
 
         private void InfoLable_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
@@ -551,8 +613,31 @@ namespace belrara
             worker.Start();
         }
 
+        /// <summary>
+        /// The report of the injector's checks of each mailbox's connection, below the details.
+        /// </summary>
         private void ShowDiagnostics()
         {
+            List<StandardInjectionStruct> mailboxes;
+            lock (FoundMailboxes)
+                mailboxes = new List<StandardInjectionStruct>(FoundMailboxes);
+            foreach (StandardInjectionStruct sis in mailboxes)
+            {
+                List<string> report;
+                try
+                {
+                    report = ((injector.eswrapper.ESWrapper)mPublisher.EsInjector).GetDiagnostics(sis.ConnectParameters);
+                }
+                catch (Exception exc)
+                {
+                    report = new List<string> { exc.Message };
+                }
+                Invoke((MethodInvoker)(() =>
+                {
+                    AppendText(Environment.NewLine + Environment.NewLine + MailboxText + sis.Mailbox.NodeInfo.Name + Environment.NewLine, mailboxesTable.ForeColor);
+                    AppendDiagnostic(report);
+                }));
+            }
         }
 
         private void AppendDiagnostic(List<string> diagnosisStr)

@@ -18,5 +18,10 @@ namespace belrara
         /// How to reach the live mailbox with the same GUID.
         /// </summary>
         public ConnectionParameters ConnectParameters;
+
+        /// <summary>
+        /// The name of the live mailbox found.
+        /// </summary>
+        public string DestinationName;
     }
 }

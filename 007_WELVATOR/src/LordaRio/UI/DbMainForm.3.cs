@@ -55,6 +55,7 @@ namespace LordaRio.UI
             serviceButtons1.OpenClick += (sender, e) => ShowOpenFileDialog();
             mCloseFile.Click += (sender, e) => _controller.CloseFile();
             mExit.Click += (sender, e) => Close();
+            InitializeConnections();
             Load += DbMainForm_Load;
             FormClosing += DbMainForm_FormClosing;
             Application.AddMessageFilter(this);

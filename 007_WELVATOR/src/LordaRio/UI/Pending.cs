@@ -1,4 +1,4 @@
-// PENDING: placeholders of classes whose issues come later (connect dialogs: issue 16; new mailbox wizard: issue 17;
+// PENDING: placeholders of classes whose issues come later (new mailbox wizard: issue 17;
 // SQL export: issue 18; SQL search: issue 13). Each is replaced by its real class; this file then goes.
 using System.Drawing;
 using System.Windows.Forms;
@@ -6,18 +6,6 @@ using belrara;
 
 namespace LordaRio.UI.UserForms
 {
-    public class ConnectEsForm : Form
-    {
-        public ConnectEsForm(UGController controller, Icon icon, ConnectInfo info) { }
-        public ConnectEsForm(UGController controller, Icon icon, string originalMailbox, string host) { }
-    }
-
-    public class ConnectO365Form : Form
-    {
-        public ConnectO365Form(UGController controller, Icon icon, ConnectInfo info) { }
-        public ConnectO365Form(UGController controller, Icon icon) { }
-    }
-
     public class ConnectSqlForm : Form
     {
         public ConnectSqlForm(UGController controller, ConnectInfo info) { }
@@ -156,15 +144,6 @@ namespace LordaRio.UI
         private void AddSearchTab(int workspaceId, FindQuery query) { }
         private void AddSqlSearchTab(object obj) { }
         private void SetSearchTabCaption(UGWorkspace workspace, int count) { }
-        private void EnableDestinationTab() { }
-        private void ShowDestinationDialog() { }
-        private void OnConnectedNotify(ConnectInfo info) { }
-        private void LoadConnectionInfo(ConnectInfo info) { }
-        private void RemoveSavedConnections(ConnectInfo info) { }
-        private void DisconnectConnection(ConnectInfo info) { }
-        private void ShowStandardInjectionForm() { }
-        private void AddMailboxInfo(UGTreeNode mailbox, string xml) { }
-        private void RequestMailboxes() { }
         private void ShowHelp(string page) { }
         private void BringToFrontUpdateForm() { }
         private void ReopenDatabaseWithLogs() { }
@@ -182,34 +161,5 @@ namespace WELVATOR.UserControls
             public ObjectInfo item;
             public bool ckeck;
         }
-    }
-}
-
-namespace LordaRio.UI
-{
-    using System.Collections.Generic;
-    using AsyncClient.DataTypes.Enums;
-    using AsyncClient.DataTypes.Full;
-    using LordaRio.UI.Controls;
-    using WELVATOR;
-
-    public partial class UGController
-    {
-        public bool IsServerConnected(ConnectInfo info) { return false; }
-        public bool ConnectToServer(ref ConnectInfo info, bool selectMailbox) { return false; }
-        public void OnGotItemConnection(ItemInfo item, ObjId folderId) { }
-        public void OnFolderCreateEs(NodeInfo folder, ObjId parentId) { }
-        public void UnselectExportedItems() { }
-        public bool CreateItemInFolder(UGTreeNode node, string xml) { return false; }
-        public void ClearInjectionStatus(ControlOwned controlOwned) { }
-        public bool AllNodesGot(UGTreeNode node, bool recursive) { return true; }
-        public UGTreeNode ItemInUGTreeNode(UGTreeNode node, ObjId id) { return null; }
-        public UGTreeNode ItemIsNode(UGTreeNode node, ObjId id) { return null; }
-        public void StartStandardInjection(object obj) { }
-        public void StartSearchStandardInjection(object obj) { }
-        public bool CheckOriginalMailboxFromNode(UGTreeNode node, ObjId destination) { return false; }
-        public ObjId GetMailboxIdFromNode(UGTreeNode node) { return null; }
-        public void StartItemsInjection(UGTreeNode node, List<ObjId> items, ControlOwned controlOwned = ControlOwned.Unknown, bool dragAndDrop = false) { }
-        public void StartInjection(object obj) { }
     }
 }

@@ -108,6 +108,11 @@ namespace LordaRio.UI
             return _controller.OnGotInjectionData(injectionInfo);
         }
 
+        protected override QueryState OnGotItemXmlData(ObjId id, DataInfo data)
+        {
+            return _controller.OnGotItemXmlData(id, data);
+        }
+
         #endregion
     }
 }

@@ -565,8 +565,10 @@ namespace LordaRio.UI
 
                 for (int i = 0; i < InjectionNodes.Count; i++)
                 {
+                    // The struct copy is written back, so CheckInjectionEnd sees every node ended.
                     InjectionNodeStruct node = InjectionNodes[i];
                     node.InjectionEnd = true;
+                    InjectionNodes[i] = node;
                 }
                 CheckInjectionEnd();
 
@@ -652,6 +654,9 @@ namespace LordaRio.UI
                     {
                         node.InjectionEnd = true;
                     }
+                    // The changed copy is written back at once, so the count and the end flag
+                    // persist whichever way the item ends below.
+                    InjectionNodes[i] = node;
 
                     // If the object is itself a folder node, a folder is created from the XML
                     // instead of an item.

@@ -86,6 +86,7 @@ namespace LordaRio.UI
         public UGController()
         {
             SqlController = new SqlSearchController(this);
+            LoadInjectorSettings();
             CheckAdditionalProducts();
             DemoMode = ProductManager.IsDemo ? DemoModes.Green : DemoModes.None;
         }

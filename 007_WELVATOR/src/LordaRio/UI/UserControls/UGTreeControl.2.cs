@@ -110,13 +110,18 @@ namespace LordaRio.UI.UserControls
                 return QueryState.GQST_STUB;
             }
             InvokeIfRequired(() => NodeTree.TreeRootIdList.Add(node.Description.Id));
+            if (ControlOwned == ControlOwned.Destination)
+            {
+                // A destination's root is a live server, where nothing can be dropped.
+                NodeTree.ServersIdList.Add(node.Description.Id);
+            }
             AddNode(node);
             // The root opens at once: its sub-layer is asked without waiting for an expand.
             UGTreeNode root = NodeTree.GetRootNode();
             if (root != null)
             {
                 root.NodesAsked = true;
-                mPublisher.GetSubLayer(node.Description.obj_id, ObjectSource);
+                mPublisher.GetSubLayer(node.Description.obj_id, ObjectSourceOf(node));
             }
             return QueryState.GQST_STUB;
         }
@@ -159,8 +164,8 @@ namespace LordaRio.UI.UserControls
             }
             added.ControlOwned = ControlOwned;
             added.NodeInfo.ObjectSource = node.ObjectSource;
-            mPublisher.GetSubCnt(node.Description.obj_id, ObjectSource);
-            mPublisher.GetItemsCnt(node.Description.obj_id, ObjectSource);
+            mPublisher.GetSubCnt(node.Description.obj_id, ObjectSourceOf(node));
+            mPublisher.GetItemsCnt(node.Description.obj_id, ObjectSourceOf(node));
             lock (_listMissCntNodes)
             {
                 foreach (MissCntStruct miss in _listMissCntNodes.FindAll(m => m.ObjId == node.Description.obj_id))
@@ -206,14 +211,6 @@ namespace LordaRio.UI.UserControls
             }
         }
 
-        /// <summary>
-        /// The source the tree's nodes are read from: the opened file, or the live server of a destination.
-        /// </summary>
-        private ObjectSourcesTypes ObjectSource
-        {
-            get { return ControlOwned == ControlOwned.Main ? ObjectSourcesTypes.Main : ObjectSourcesTypes.Default; }
-        }
-
         #endregion
 
         #region Tree events
@@ -227,7 +224,7 @@ namespace LordaRio.UI.UserControls
             }
             node.NodesAsked = true;
             _requestedSubLayers.Add(node.NodeInfo.Description.base_id);
-            mPublisher.GetSubLayer(node.NodeInfo.Description.obj_id, ObjectSource);
+            mPublisher.GetSubLayer(node.NodeInfo.Description.obj_id, ObjectSourceOf(node.NodeInfo));
         }
 
         private void NodeTree_AfterCollapse(object sender, TreeViewEventArgs e)

@@ -117,6 +117,7 @@ namespace LordaRio.UI.UserControls
             SetColors();
             SetFontSetting();
             InitializeNodeContextMenu();
+            InitializeInjectionContextMenu();
             Disposed += UGTreeControl_Disposed;
         }
 

@@ -1,0 +1,227 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using LordaRio.UI.Common;
+using LordaRio.UI.Controls;
+using LordaRio.UI.UserControls;
+using WELVATOR;
+using belrara;
+
+namespace LordaRio.UI
+{
+    /// <summary>
+    /// The connections to live servers: their menus, the destination tab beside the workspaces, and the export into the
+    /// original mailboxes.
+    /// </summary>
+    public partial class DbMainForm
+    {
+        #region Fields
+
+        private const int MaxSavedConnections = 10;
+
+        private readonly ToolStripMenuItem mStandardExport = new ToolStripMenuItem();
+        private readonly ToolStripSeparator sepDisconnect = new ToolStripSeparator();
+        private SplitContainer _destinationSplit;
+        private StandardInjectionForm _standardInjectionForm;
+
+        #endregion
+
+        /// <summary>
+        /// The click handlers of the connection menus, and the export into the original mailboxes under them.
+        /// </summary>
+        private void InitializeConnections()
+        {
+            mAttachToEs.Click += (sender, e) => _controller.InitEs();
+            mAttachToO365.Click += (sender, e) => _controller.InitO365();
+            mStandardExport.Text = ProductManager.ReadResource("App/Strings/DbMainForm/Menu/StandardExport");
+            mStandardExport.Click += (sender, e) => _controller.Notify(UGCommand.ShowStandardInjectionForm);
+            mAllowConnections.DropDownItems.Add(mStandardExport);
+            mAllowConnections.DropDownOpening += (sender, e) => mStandardExport.Enabled = UGController.IsEdbOpened &&
+                _controller.Client.IsConnected && _controller.CurrentState == State.ST_NONE && UGController.IsDestinationOpened;
+            sepDisconnect.Available = false;
+            mNewConnection.DropDownItems.Add(sepDisconnect);
+        }
+
+        #region Destination
+
+        /// <summary>
+        /// The destination tab beside the workspaces, made at the first connection, so that the source can be dragged onto it.
+        /// </summary>
+        private void EnableDestinationTab()
+        {
+            InvokeIfRequired(() =>
+            {
+                if (_destinationSplit == null)
+                {
+                    _destinationSplit = new SplitContainer { Dock = DockStyle.Fill };
+                    splitMessages.Panel1.Controls.Remove(tabWorkspaces);
+                    _destinationSplit.Panel1.Controls.Add(tabWorkspaces);
+                    splitMessages.Panel1.Controls.Add(_destinationSplit);
+                    AddWorkspace(ControlOwned.Destination, ProductManager.ReadResource("App/Strings/DbMainForm/DestinationTab"));
+                    TabPage page = GetTabPageByControlOwned((int)ControlOwned.Destination);
+                    tabWorkspaces.TabPages.Remove(page);
+                    var tabs = new TabControl { Dock = DockStyle.Fill };
+                    tabs.TabPages.Add(page);
+                    _destinationSplit.Panel2.Controls.Add(tabs);
+                    _destinationSplit.SplitterDistance = _destinationSplit.Width / 2;
+                }
+                ShowDestinationDialog();
+            });
+        }
+
+        private void ShowDestinationDialog()
+        {
+            InvokeIfRequired(() =>
+            {
+                if (_destinationSplit != null)
+                {
+                    _destinationSplit.Panel2Collapsed = false;
+                }
+            });
+        }
+
+        /// <summary>
+        /// A connection made: its disconnect item, and its place among the saved connections.
+        /// </summary>
+        private void OnConnectedNotify(ConnectInfo info)
+        {
+            if (info.ServerNode == null)
+            {
+                return;
+            }
+            InvokeIfRequired(() =>
+            {
+                var item = new ToolStripMenuItem(string.Format(ProductManager.ReadResource("App/Strings/DbMainForm/Menu/Disconnect"), info.muneItemText)) { Tag = info };
+                item.Click += (sender, e) => DisconnectConnection((ConnectInfo)((ToolStripItem)sender).Tag);
+                mNewConnection.DropDownItems.Add(item);
+                _disconnectItemsList.Add(item);
+                sepDisconnect.Available = true;
+                LoadConnectionInfo(info);
+            });
+        }
+
+        /// <summary>
+        /// Keeps the connection (with its password, encrypted) in the user settings, and the recent connections menus with it.
+        /// </summary>
+        private void LoadConnectionInfo(ConnectInfo info)
+        {
+            XmlManager.SaveConnection(info.muneItemText, info.Host, MaxSavedConnections, info.InjectionType, info.Username,
+                info.Password, info.Mailbox, string.Empty, !string.IsNullOrEmpty(info.Mailbox));
+            InvokeIfRequired(ReloadConnectionMenus);
+        }
+
+        private void RemoveSavedConnections(ConnectInfo info)
+        {
+            XmlManager.RemoveConnection(info.muneItemText);
+            InvokeIfRequired(ReloadConnectionMenus);
+        }
+
+        /// <summary>
+        /// Closes the connection: its server leaves the destination tree and its disconnect item the menu.
+        /// </summary>
+        private void DisconnectConnection(ConnectInfo info)
+        {
+            _controller.Disconnect(info);
+            InvokeIfRequired(() =>
+            {
+                foreach (ToolStripMenuItem item in _disconnectItemsList.Where(i => ((ConnectInfo)i.Tag).ServerNode == info.ServerNode).ToList())
+                {
+                    mNewConnection.DropDownItems.Remove(item);
+                    _disconnectItemsList.Remove(item);
+                }
+                sepDisconnect.Available = _disconnectItemsList.Count > 0;
+                UGTree tree = GetWorkspace((int)ControlOwned.Destination).TreeControl.NodeTree;
+                UGTreeNode server = tree.FindNode(info.ServerNode, tree.Nodes, false);
+                if (server != null)
+                {
+                    tree.Nodes.Remove(server);
+                    tree.TreeRootIdList.Remove(info.ServerNode.Id);
+                }
+                _destinationSplit.Panel2Collapsed = !UGController.IsDestinationOpened;
+                ReloadConnectionMenus();
+            });
+        }
+
+        /// <summary>
+        /// The recent connections menus filled anew from the user settings: SetLiveServerMode reads them only with both
+        /// kinds of server, and Mono then shows a menu once open empty, so in that mode the sub-menus are filled in place.
+        /// </summary>
+        private void ReloadConnectionMenus()
+        {
+            ClearConnectionMenu(mRecentEs, false);
+            ClearConnectionMenu(mRecentSql, false);
+            LoadConnections();
+            if (_controller.LiveServerMode == LiveServerMode.All)
+            {
+                CheckSeparatorVisibility();
+            }
+            else
+            {
+                SetLiveServerMode(_controller.LiveServerMode);
+            }
+        }
+
+        #endregion
+
+        #region Export into the original mailboxes
+
+        /// <summary>
+        /// The dialog of the export of the checked mailboxes into their original mailboxes: it looks for each by its GUID on
+        /// the host; Export starts the run.
+        /// </summary>
+        private void ShowStandardInjectionForm()
+        {
+            InvokeIfRequired(() =>
+            {
+                using (_standardInjectionForm = new StandardInjectionForm(_controller, Icon))
+                {
+                    _standardInjectionForm.hostText.Text = _controller.GetExchangeHost();
+                    _standardInjectionForm.Shown += (sender, e) => RequestMailboxes();
+                    if (_standardInjectionForm.ShowDialog(this) == DialogResult.OK)
+                    {
+                        List<StandardInjectionStruct> found = _standardInjectionForm.FoundMailboxes;
+                        string host = _standardInjectionForm.hostText.Text;
+                        new Thread(() => _controller.StartStandardExport(found, host)) { Name = "StandardExport" }.Start();
+                    }
+                }
+                _standardInjectionForm = null;
+            });
+        }
+
+        /// <summary>
+        /// Asks the engine for the XML (with the GUID) of each checked mailbox of the source; AddMailboxInfo gets it.
+        /// </summary>
+        private void RequestMailboxes()
+        {
+            UGTreeNode root = GetWorkspace((int)ControlOwned.Main).TreeControl.NodeTree.GetRootNode();
+            List<UGTreeNode> mailboxes = root == null ? new List<UGTreeNode>()
+                : root.Nodes.OfType<UGTreeNode>().Where(n => n.StateImageIndex == (int)CheckState.Checked || n.StateImageIndex == (int)CheckState.Indeterminate).ToList();
+            _standardInjectionForm.RequestedMailboxes = mailboxes.Count;
+            if (mailboxes.Count == 0)
+            {
+                _standardInjectionForm.EnableForm();
+            }
+            foreach (UGTreeNode mailbox in mailboxes)
+            {
+                lock (_controller.RequestMailboxes)
+                {
+                    _controller.RequestMailboxes.Add(mailbox);
+                }
+                _controller.Client.GetItemXmlData(mailbox.NodeInfo.Description.obj_id);
+            }
+        }
+
+        private void AddMailboxInfo(UGTreeNode mailbox, string xml)
+        {
+            StandardInjectionForm form = _standardInjectionForm;
+            if (form != null)
+            {
+                form.AddMailbox(mailbox, xml);
+            }
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,166 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using AsyncClient.DataTypes.Full;
+using belrara;
+using LordaRio.ServiceClasses;
+using LordaRio.UI;
+using LordaRio.UI.Common;
+using LordaRio.UI.Controls;
+using LordaRio.UI.UserControls;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// The export of the EDB sample into the Exchange stand-in, through the controller as the main window joins it.
+    /// </summary>
+    public class ExportTests : IClassFixture<InjectorTests.ExchangeStandIn>
+    {
+        private readonly InjectorTests.ExchangeStandIn _server;
+
+        public ExportTests(InjectorTests.ExchangeStandIn server)
+        {
+            _server = server;
+        }
+
+        #region Helpers
+
+        private static void WaitFor(Func<bool> condition)
+        {
+            DateTime end = DateTime.Now.AddSeconds(20);
+            while (!condition() && DateTime.Now < end)
+            {
+                Application.DoEvents();
+                Thread.Sleep(20);
+            }
+            Assert.True(condition());
+        }
+
+        /// <summary>
+        /// The main window with the file open and connected to the stand-in as its administrator.
+        /// </summary>
+        private DbMainForm Open(string file)
+        {
+            ProductFixture.Install();
+            var form = new DbMainForm(LicenseVersion.DemoVersion);
+            form.Show();
+            UGStartup.InitParams = new List<InitParam>
+            {
+                new InitParam { Key = "EwsUrl", Value = "http://{0}:" + _server.Port + "/EWS/Exchange.asmx" },
+                new InitParam { Key = "PowerShellUrl", Value = "http://{0}:" + _server.Port + "/PowerShell/" }
+            };
+            form.OpenFile(file);
+            WaitFor(() => Node(form, WELVATOR.ControlOwned.Main, "Anna Adams (2)") != null);
+            Assert.True(form.Controller.ConnectToEsServer(new ConnectInfo
+                { Host = "127.0.0.1", Username = InjectorTests.ExchangeStandIn.Admin, Password = InjectorTests.ExchangeStandIn.Password }));
+            return form;
+        }
+
+        private static UGTreeNode Node(DbMainForm form, WELVATOR.ControlOwned owner, params string[] path)
+        {
+            UGWorkspace workspace = form.GetWorkspace((int)owner);
+            TreeNodeCollection nodes = workspace == null || workspace.TreeControl.NodeTree.Nodes.Count == 0 ? null : workspace.TreeControl.NodeTree.Nodes[0].Nodes;
+            UGTreeNode node = null;
+            foreach (string name in path)
+            {
+                node = nodes == null ? null : nodes.OfType<UGTreeNode>().FirstOrDefault(n => n.Text == name);
+                if (node == null)
+                {
+                    return null;
+                }
+                // A node opens once its sub-node count has given it a placeholder.
+                if (node.Nodes.Count > 0)
+                {
+                    node.Expand();
+                }
+                nodes = node.Nodes;
+            }
+            return node;
+        }
+
+        private static string[] Messages(DbMainForm form)
+        {
+            return ((NotificationPanel)form.Controls.Find("notificationPanel", true)[0]).Messages;
+        }
+
+        private string[] Subjects(string mailbox, string folder)
+        {
+            return Directory.GetFiles(Path.Combine(_server.Data, mailbox, folder), "*.xml")
+                .Select(f => File.ReadAllText(f)).Select(x => x.Substring(x.IndexOf("<Subject>") + 9).Split('<')[0]).OrderBy(s => s).ToArray();
+        }
+
+        #endregion
+
+        /// <summary>
+        /// A folder dropped on a mailbox folder is copied with its items, and two items dropped on that copy go into it;
+        /// each run ends with its counts.
+        /// </summary>
+        [Fact]
+        public void DroppedFolderAndItemsAreCreatedAndCounted()
+        {
+            string sample = Path.Combine(ProductFixture.Bin, "data", "engine", "sample.edb");
+            using (DbMainForm form = Open(sample))
+            {
+                UGController controller = form.Controller;
+                UGTreeNode source = null, inbox = null;
+                WaitFor(() => (source = Node(form, WELVATOR.ControlOwned.Main, "Anna Adams (2)", "Inbox (2)")) != null);
+                WaitFor(() => (inbox = Node(form, WELVATOR.ControlOwned.Destination, "administrator", "Inbox")) != null);
+
+                new Thread(controller.StartInjection).Start(new WELVATOR.InjectionNodeStruct { DragAndDrop = true, SourceNode = source, CreatedNode = inbox });
+                WaitFor(() => Messages(form).Any(m => m.EndsWith("Export finished: 1 folder(s) and 2 item(s) created.")) && !controller.IsInjection);
+                Assert.Equal(new[] { "Budget", "Welcome" }, Subjects(InjectorTests.ExchangeStandIn.Admin, "Inbox/Inbox"));
+
+                var items = new List<ObjId>();
+                controller.ItemGot += (item, owner) =>
+                {
+                    if (owner == WELVATOR.ControlOwned.Main.ToString())
+                    {
+                        items.Add(item.Description.obj_id);
+                    }
+                    return QueryState.GQST_STUB;
+                };
+                controller.GetItems(source.NodeInfo.Description.obj_id);
+                WaitFor(() => items.Count == 2);
+                UGTreeNode copy = null;
+                WaitFor(() => (copy = Node(form, WELVATOR.ControlOwned.Destination, "administrator", "Inbox", "Inbox")) != null);
+                controller.StartItemsInjection(copy, items, WELVATOR.ControlOwned.Unknown, true);
+                WaitFor(() => Messages(form).Any(m => m.EndsWith("Export finished: 0 folder(s) and 2 item(s) created.")) && !controller.IsInjection);
+                Assert.Equal(new[] { "Budget", "Budget", "Welcome", "Welcome" }, Subjects(InjectorTests.ExchangeStandIn.Admin, "Inbox/Inbox"));
+                Assert.Equal(0, controller.CreateItemErrors + controller.DaDItems.Count + controller.InjectionNodes.Count);
+            }
+        }
+
+        /// <summary>
+        /// The dialog finds the checked mailbox whose GUID is on the server (and not the other), and the export puts its
+        /// items into their folders there.
+        /// </summary>
+        [Fact]
+        public void StandardExportMatchesMailboxesByGuid()
+        {
+            string sample = Path.Combine(Path.GetTempPath(), "standard-" + Guid.NewGuid().ToString("N") + ".edb");
+            File.WriteAllText(sample, File.ReadAllText(Path.Combine(ProductFixture.Bin, "data", "engine", "sample.edb"))
+                .Replace("5b2f1c3e-8a4d-4e6b-9f21-0c7d3a9e4b15", _server.AdminGuid));
+            using (DbMainForm form = Open(sample))
+            using (var dialog = new StandardInjectionForm(form.Controller, form.Icon))
+            {
+                UGTreeNode anna = Node(form, WELVATOR.ControlOwned.Main, "Anna Adams (2)");
+                UGTreeNode bob = Node(form, WELVATOR.ControlOwned.Main, "Bob Brown (1)");
+                anna.StateImageIndex = (int)CheckState.Checked;
+                dialog.Show();
+                dialog.hostText.Text = form.Controller.GetExchangeHost();
+                dialog.RequestedMailboxes = 2;
+                dialog.AddMailbox(anna, "<Item><MailboxGUID>" + _server.AdminGuid + "</MailboxGUID></Item>");
+                dialog.AddMailbox(bob, "<Item><MailboxGUID>c81d7e20-3f5a-4b9c-a6e4-2d0f8b1c7a93</MailboxGUID></Item>");
+                Assert.Equal(new[] { true, false }, dialog.FoundMailboxes.Select(m => m.Found));
+
+                new Thread(() => form.Controller.StartStandardExport(dialog.FoundMailboxes, "127.0.0.1")).Start();
+                WaitFor(() => Messages(form).Any(m => m.EndsWith("Export finished: 0 folder(s) and 2 item(s) created.")) && !form.Controller.IsInjection);
+                Assert.Equal(new[] { "Budget", "Welcome" }, Subjects(InjectorTests.ExchangeStandIn.Admin, "Inbox"));
+            }
+        }
+    }
+}
