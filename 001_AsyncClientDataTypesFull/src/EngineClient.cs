@@ -418,7 +418,9 @@ namespace AsyncClient
                 {
                     OnGotNotify(new Notify { Code = ex.Code, Description = ex.Message });
                 }
-                catch (Exception ex) when (session == _session)
+                // The abort of the worker at the program's end is not reported: under Mono a filter that takes it
+                // keeps the thread alive, and the program never ends.
+                catch (Exception ex) when (session == _session && !(ex is ThreadAbortException))
                 {
                     OnGotNotify(new Notify { Code = NotifyCode.OperationAborted, Description = ex.Message });
                 }

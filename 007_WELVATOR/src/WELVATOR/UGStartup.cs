@@ -83,15 +83,15 @@ namespace LordaRio.ServiceClasses
                 flag3 = true;
                 num2++;
                 string path = strArray[j];
-                // For "C:\in\*.pst" the last backslash is at 5, giving root "C:\in\" and mask
-                // "*.pst". With no backslash the index is -1 and the root is empty, which
-                // Directory.Exists rejects.
-                int length = path.LastIndexOf(@"\", StringComparison.Ordinal);
+                // For "C:\in\*.pst" the last backslash (or the platform's separator, "/" under
+                // Mono) is at 5, giving root "C:\in\" and mask "*.pst". With no separator the
+                // index is -1 and the root is empty, which Directory.Exists rejects.
+                int length = path.LastIndexOfAny(new[] { '\\', Path.DirectorySeparatorChar });
                 _FileRoot = path.Substring(0, length + 1);
                 if (Directory.Exists(_FileRoot))
                 {
                     flag = true;
-                    // The mask must be at least three characters after the backslash.
+                    // The mask must be at least three characters after the separator.
                     if (path.Length >= ((length + 1) + 3))
                     {
                         _FileMask = path.Substring(length + 1);

@@ -4,6 +4,8 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using LordaRio.UI;
+using LordaRio.UI.Controls;
 using WELVATOR;
 using WELVATOR.UGControls;
 using WELVATOR.UserControls;
@@ -59,11 +61,11 @@ namespace belrara
             Controller.ConsoleRecoverer = true;
             Controller.TreeRootGot += OnGetNode;
             Controller.NodeGot += OnGetNode;
-            Controller.SubCntGot += OnSubCntGot;
-            Controller.ItemsCntGot += OnItemsCntGot;
+            Controller.SubCntGot += (id, count, toElement) => OnSubCntGot(id, count, toElement);
+            Controller.ItemsCntGot += (id, count, toElement) => OnItemsCntGot(id, count, toElement);
             Controller.ItemGot += ItemGot;
             Controller.NotifyGot += OnGotNotify;
-            Controller.RecoverFinished += OnRecoverFinished;
+            Controller.RecoverFinished += () => OnRecoverFinished();
             Controller.DataPreviewGot += OnGotDataInfo;
             Controller.StartedSearch += OnStartedSearch;
             Controller.SearchItemGot += SearchItemGot;
@@ -82,7 +84,7 @@ namespace belrara
             // Connecting is asynchronous. The Attached notification starts the per-mode work in
             // OnGotNotify.
             Controller.ConnectConsoleRecoverer(_FilePaths[0]);
-            Controller.SetFilter(0, false);
+            Controller.SetFilter(0);
         }
 
         private int RecoverPELNERIX()
@@ -128,7 +130,7 @@ namespace belrara
                     {
                         WriteTime(Inst.Resource("App/Resources/DllStrings/" + Inst.CurrentProduct + "/OpenEDBTimeMsg", "EDB open time: "));
                         WriteText(Inst.Resource("App/Resources/DllStrings/" + Inst.CurrentProduct + "/StartIndexingMsg", "Starting indexing: ") + DateTime.Now);
-                        Controller.RestartIndex(Indexing);
+                        Controller.m_client.RestartIndex(Indexing);
                         stopWatch = new System.Diagnostics.Stopwatch();
                         stopWatch.Start();
                     }
@@ -142,7 +144,7 @@ namespace belrara
                     }
                     else if (PelnerixParameter == PelnerixParametrs._S)
                     {
-                        Controller.RestartIndex(Indexing);
+                        Controller.m_client.RestartIndex(Indexing);
                     }
                     else if (PelnerixParameter == PelnerixParametrs._Ea)
                     {
@@ -501,6 +503,7 @@ namespace belrara
         {
             lock (PelnerixItems)
             {
+                bool notFound = false;
                 for (int i = 0; i < PelnerixItems.Count; i++)
                 {
                     ItemStruct item = PelnerixItems[i];
@@ -509,12 +512,16 @@ namespace belrara
                     {
                         item.ItemNotFind = true;
                         PelnerixItems[i] = item;
+                        notFound = true;
                         if (!ItemsNotFountMsg)
                             WriteText(Inst.Resource("App/Resources/DllStrings/" + Inst.CurrentProduct + "/SomeItemNoteFoundMsg", "Item(s) not found."));
                         ItemsNotFountMsg = true;
                         PelnerixResult = 1;
                     }
                 }
+                // The timed export may have got every item before the missing folders were known.
+                if (notFound && PelnerixParameter == PelnerixParametrs._Pm)
+                    CheckPnEndCollection();
             }
         }
 
@@ -581,10 +588,10 @@ namespace belrara
                 foreach (ItemStruct item in PelnerixItems)
                 {
                     // Collection is done when every requested folder is linked and has received
-                    // all of its items. Email entries never hold it back.
+                    // all of its items. Email entries and folders not found never hold it back.
                     if (item.Item == null || item.Item.Items.Count != item.Item.Node.TotalItemsCount)
                     {
-                        if (item.Type != ItemType.Email)
+                        if (item.Type != ItemType.Email && !item.ItemNotFind)
                         {
                             isEndPm = false;
                             break;
@@ -912,7 +919,7 @@ namespace belrara
                     else if (pelnerixParametrs[i].ToLower().StartsWith(_OutputFile))
                     {
                         string outputFile = "";
-                        if (pelnerixParametrs[i].Length > _OutDir.Length + 1)
+                        if (pelnerixParametrs[i].Length > _OutputFile.Length + 1)
                         {
                             outputFile = pelnerixParametrs[i].Substring(_OutputFile.Length + 1);
                         }
@@ -1090,12 +1097,13 @@ namespace belrara
                     }
                 }
                 // A "/" at position 0 is the start of the current switch. The cut point is the
-                // next "/" after it.
+                // next "/" after it that starts an argument, so a value may hold paths of a
+                // platform whose separator is "/".
                 if (index == 0)
                 {
-                    index = parametrs.Substring(1).IndexOf("/");
+                    index = parametrs.Substring(1).IndexOf(" /");
                     if (index != -1)
-                        index++;
+                        index += 2;
                 }
                 // With no further "/", the rest of the string is the last switch.
                 if (index == -1)
@@ -1340,8 +1348,8 @@ namespace belrara
                         foreach (var item in PelnerixItems)
                         {
                             // Attachment export is done when every email is completed and every
-                            // folder has all of its items processed.
-                            if (!item.IsCompleted
+                            // folder has all of its items processed or was not found.
+                            if (!item.IsCompleted && !item.ItemNotFind
                                 && (item.Type != ItemType.Folder || !CheckParams(item.Item)))
                             {
                                 return false;
@@ -1564,17 +1572,18 @@ namespace belrara
             AddSearchField(ref _searchQuery.FindFields, SearchField.HasAttach);
             bool isDateOk = true;
             int dateItems = 0;
-            // If only one of the two dates is usable, the range is dropped with a warning. Both
+            // dateItems counts the dates not given. If only one of the two dates is given, the
+            // range is dropped with a warning, and so is a range that ends before it starts. Both
             // dates must be set for either to be used.
-            if (String.IsNullOrEmpty(GetSearchFieldText(SearchField.DateTo))) dateItems++;
-            if (String.IsNullOrEmpty(GetSearchFieldText(SearchField.DateFrom))) dateItems++;
+            if (!DateToSet) dateItems++;
+            if (!DateFromSet) dateItems++;
             if (dateItems == 1)
             {
                 WriteText(Inst.Resource("App/Resources/DllStrings/" + Inst.CurrentProduct + "/InvalidDateFormatConsoleMsg", "Invalid date range submitted. Parameter will be ignored."));
                 PelnerixResult = 1;
                 isDateOk = false;
             }
-            else if (dateItems == 2 && (SearchFields.DateTo < SearchFields.DateFrom))
+            else if (dateItems == 0 && (SearchFields.DateTo < SearchFields.DateFrom))
             {
                 WriteText(Inst.Resource("App/Resources/DllStrings/" + Inst.CurrentProduct + "/InvalidDateRangeConsoleMsg", "The date range provided is not valid. Parameter will be ignored."));
                 PelnerixResult = 1;
@@ -1585,7 +1594,7 @@ namespace belrara
                 AddSearchDateField(ref _searchQuery.FindFields, SearchField.DateFrom);
                 AddSearchDateField(ref _searchQuery.FindFields, SearchField.DateTo);
             }
-            Controller.StartSearch();
+            Controller.m_client.StartSearch();
         }
 
         private AsfResult AddSearchField(ref List<FindField> fieldList, SearchField field)
@@ -1703,11 +1712,12 @@ namespace belrara
                 searcher.DoSearch(_searchQuery);
                 ObjectInfo info = null;
                 // Each hit is requested separately. The run ends in SearchItemGot when every
-                // request has been answered, or here if there were no hits.
+                // request has been answered, or here if there were no hits or all were answered
+                // during the loop.
                 while (searcher.GetNextSearchValue(ref info))
                 {
                     SearchItemsFound++;
-                    Controller.GetSearchItem(info);
+                    Controller.m_client.GetSearchItem(info);
                 }
                 SeachComplite = true;
                 if (SearchItemsFound == 0)
@@ -1716,6 +1726,8 @@ namespace belrara
                     PelnerixResult = 1;
                     OperationComplete = true;
                 }
+                else if (SearchItemsGot == SearchItemsFound)
+                    OperationComplete = true;
             }
             catch (Exception ex)
             {

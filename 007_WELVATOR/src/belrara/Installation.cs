@@ -1,3 +1,4 @@
+using System.IO;
 using LordaRio.ServiceClasses;
 using LordaRio.UI.Common;
 
@@ -65,6 +66,18 @@ namespace belrara
 		public string Resource(string xpath, string defaultValue)
 		{
 			return ProductManager.ReadResourceDefault(xpath, defaultValue);
+		}
+
+		/// <summary>
+		/// The name with each character the file system refuses in a file name replaced by "_".
+		/// </summary>
+		public static string GetValidateFileName(string name)
+		{
+			foreach (char c in Path.GetInvalidFileNameChars())
+			{
+				name = name.Replace(c, '_');
+			}
+			return name;
 		}
 
 		#endregion

@@ -1,13 +1,16 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows.Forms;
 using LordaRio.ServiceClasses;
 using LordaRio.UI;
 using LordaRio.UI.Common;
+using WELVATOR;
 
 namespace belrara
 {
@@ -193,24 +196,56 @@ namespace belrara
 		}
 
 		/// <summary>
-		/// "/ug &lt;folder&gt;\&lt;mask&gt; &lt;target folder&gt;": the files to recover in silence; the
-		/// process ends with the check's result.
+		/// "/ug &lt;folder&gt;\&lt;mask&gt; &lt;target folder&gt;": each matching file is opened and recovered whole
+		/// into its own folder in the target, in silence; the process ends with the check's result.
 		/// </summary>
 		private static int RunBatch()
 		{
 			UGStartup.ParseCommandLine();
-			Logger.Log(LogType.Info, "[Program]Batch: " + UGStartup.CmdCheckRes + ", " + UGStartup._FilePaths.Count + " file(s) to " + UGStartup._TargetDir
-				+ ". The batch recovery is not in this build.");
+			Logger.Log(LogType.Info, "[Program]Batch: " + UGStartup.CmdCheckRes + ", " + UGStartup._FilePaths.Count + " file(s) to " + UGStartup._TargetDir);
+			if (UGStartup.CmdCheckRes != ConsoleResult.OK)
+			{
+				WriteResult(UGStartup.CmdCheckRes);
+				return (int)UGStartup.CmdCheckRes;
+			}
+			var controller = new UGController();
+			controller.Initialize();
+			int recovered = 0;
+			foreach (string file in UGStartup._FilePaths)
+			{
+				if (controller.RecoverFile(file, Path.Combine(UGStartup._TargetDir, Path.GetFileName(file))))
+				{
+					recovered++;
+				}
+			}
+			Console.WriteLine(UGStrings.SilentCntMask, UGStartup._FilePaths.Count, recovered);
 			return (int)UGStartup.CmdCheckRes;
 		}
 
 		/// <summary>
-		/// The console recoverer's switches.
+		/// The console recoverer's switches, checked first; the exit code is the check's result or the recovery's.
 		/// </summary>
 		private static int RunConsole(string[] args)
 		{
-			Logger.Log(LogType.Info, "[Program]Console mode: " + string.Join(" ", args) + ". The console recoverer is not in this build.");
-			return (int)ConsoleResult.NoRun;
+			var recoverer = new ConsoleRecovererPelnerix(args);
+			ConsoleResult result = recoverer.CheckCmdParams(true);
+			Logger.Log(LogType.Info, "[Program]Console mode: " + result);
+			if (result != ConsoleResult.OK)
+			{
+				WriteResult(result);
+				return (int)result;
+			}
+			return recoverer.StartRecover();
+		}
+
+		/// <summary>
+		/// Prints the text of a command line's result (App/Strings/CommandLine/Results/&lt;first name of the
+		/// value&gt;), with the argument it names.
+		/// </summary>
+		private static void WriteResult(ConsoleResult result)
+		{
+			string name = typeof(ConsoleResult).GetFields(BindingFlags.Public | BindingFlags.Static).First(field => result.Equals(field.GetValue(null))).Name;
+			Console.WriteLine(ProductManager.ReadResourceDefault("App/Strings/CommandLine/Results/" + name, name), ErrorParametr);
 		}
 
 		/// <summary>

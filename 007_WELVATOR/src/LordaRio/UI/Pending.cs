@@ -1,5 +1,5 @@
 // PENDING: placeholders of classes whose issues come later (connect dialogs: issue 16; new mailbox wizard: issue 17;
-// SQL export: issue 18; SQL search: issue 13). Each is replaced by its real class; this file then goes.
+// SQL export: issue 18; SQL search: issue 13; search control: issue 12). Each is replaced by its real class; this file then goes.
 using System.Drawing;
 using System.Windows.Forms;
 using belrara;
@@ -211,5 +211,31 @@ namespace LordaRio.UI
         public ObjId GetMailboxIdFromNode(UGTreeNode node) { return null; }
         public void StartItemsInjection(UGTreeNode node, List<ObjId> items, ControlOwned controlOwned = ControlOwned.Unknown, bool dragAndDrop = false) { }
         public void StartInjection(object obj) { }
+    }
+}
+
+namespace WELVATOR.UserControls
+{
+    /// <summary>
+    /// Until issue 12 builds UGSearchControl.cs: the engine's search field names, which the console recoverer
+    /// uses too.
+    /// </summary>
+    public class UGSearchControl
+    {
+        public static string GetSearchFieldName(SearchField field)
+        {
+            switch (field)
+            {
+                case SearchField.HasWords: return "HaveWords";
+                case SearchField.DoesntHaveWords: return "Exclude";
+                case SearchField.From: return "From";
+                case SearchField.To: return "To";
+                case SearchField.Subject: return "Subject";
+                case SearchField.DateFrom: return "DateFrom";
+                case SearchField.DateTo: return "DateTo";
+                case SearchField.HasAttach: return "HaveAtt";
+            }
+            return "";
+        }
     }
 }

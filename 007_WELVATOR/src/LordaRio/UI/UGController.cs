@@ -412,7 +412,8 @@ namespace LordaRio.UI
             }
                 
             Logger.Log(LogType.FileInfo, "[UGController]OnShowFormGot");
-            if (UGStartup.RunMode != MainMode.Console)
+            // The console recoverer and the silent batch have no window: their forms' texts go to the console.
+            if (UGStartup.RunMode != MainMode.Console && UGStartup.RunMode != MainMode.CommandLine)
             {
                 ShowForm(form, MainForm.Icon, ProductManager.ProductName, null, true, false, icon);
             }
