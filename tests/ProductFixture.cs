@@ -9,7 +9,7 @@ namespace Tests
 {
     /// <summary>
     /// An installation of the main program in a temporary folder: &lt;root&gt;/pelnerix/pelnerix.xml, the
-    /// shipped product XML, read by XmlManager as the program reads it. protection.dll is loaded from the
+    /// shipped product XML (with the product's icon), read by XmlManager as the program reads it. protection.dll is loaded from the
     /// current directory, the test output folder.
     /// </summary>
     public static class ProductFixture
@@ -23,6 +23,7 @@ namespace Tests
             string folder = Path.Combine(root, "pelnerix");
             Directory.CreateDirectory(folder);
             File.WriteAllText(Path.Combine(folder, "pelnerix.xml"), xmlText ?? File.ReadAllText(ShippedXml));
+            File.Copy(Path.Combine(Bin, "shipped", "pelnerix.ico"), Path.Combine(folder, "pelnerix.ico"));
             Environment.CurrentDirectory = Bin;
             CommonUtils.IsDesignMode = false;
             ProductManager.ReturnMainForm = true;

@@ -520,19 +520,72 @@ namespace WELVATOR
             public string XmlPath;
         }
 
+        private Timer _closeTimer;
+        private int _closeStep;
+
         /// <summary>
-        /// Closes the dialog once the operation has ended.
+        /// Closes the dialog once the operation has ended: the final status stays for half a second, then the
+        /// dialog fades out and hides. It may be called from any thread.
         /// </summary>
         public void StartCloseAnimation()
         {
-            CloseDialog();
+            if (!IsHandleCreated)
+                return;
+
+            BeginInvoke((MethodInvoker)delegate
+            {
+                if (_closeTimer == null)
+                {
+                    _closeTimer = new Timer { Interval = 50 };
+                    _closeTimer.Tick += CloseTimer_Tick;
+                }
+                _closeStep = 0;
+                _closeTimer.Start();
+            });
+        }
+
+        private void CloseTimer_Tick(object sender, EventArgs e)
+        {
+            _closeStep++;
+            // Ten ticks of the final status, then ten of fading.
+            if (_closeStep > 10 && _closeStep < 20)
+            {
+                Opacity = (20 - _closeStep) / 10.0;
+            }
+            else if (_closeStep >= 20 || !Visible)
+            {
+                _closeTimer.Stop();
+                if (Visible)
+                    CloseDialog();
+                Opacity = 1;
+            }
         }
 
         /// <summary>
-        /// Shows that a new mailbox is being created.
+        /// Shows that a new mailbox is being created (no progress to tell). It may be called from any thread.
         /// </summary>
         public void SetCreateMailboxStatus()
         {
+            MethodInvoker del = delegate
+            {
+                lStatusText.Font = new Font("Microsoft Sans Serif", 9F);
+                lStatusText.Text = _controller.Inst.Resource("App/Strings/CreatingMailbox/Messages/CreatingMailbox", "Creating the mailbox...");
+                lReadSpeed.Visible = lReadSpeedValue.Visible = false;
+                IsHidden = false;
+                if (!Visible)
+                {
+                    MainFrame parent = (MainFrame)_controller.Request(UGCommand.GetMainForm, null, "");
+                    CenterDialog(parent);
+                    Show(parent);
+                }
+            };
+
+            // Before its first showing the dialog has no window to marshal with: the main window's is used.
+            Control invoker = IsHandleCreated ? (Control)this : _controller.MainForm;
+            if (invoker.InvokeRequired)
+                invoker.Invoke(del);
+            else
+                del();
         }
     }
 }

@@ -249,9 +249,9 @@ namespace LordaRio.Resources
             }
             var iconPathT = ProductManager.ProductPath(product);
 
-            if (!iconPathT.EndsWith("\\"))
+            if (!iconPathT.EndsWith(Path.DirectorySeparatorChar.ToString()))
             {
-                iconPathT += "\\";
+                iconPathT += Path.DirectorySeparatorChar;
             }
             iconPathT = iconPathT + product + ".ico";
             Logger.Log(LogType.Info, string.Format("LoadIcon path={0}", iconPathT));

@@ -14,6 +14,7 @@ using LordaRio.UI.UserControls;
 using LordaRio.UI.UserForms;
 using UiCommon.src;
 using WELVATOR;
+using WELVATOR.ServiceClasses;
 using belrara;
 
 namespace LordaRio.UI
@@ -50,6 +51,7 @@ namespace LordaRio.UI
             _controller.AddContainer(this);
             _controller.AddContainer(notificationPanel);
             AddWorkspace(ControlOwned.Main, ProductManager.ReadResource("App/Strings/DbMainForm/SourceTab"));
+            InitializeSaving();
 
             mOpen.Click += (sender, e) => ShowOpenFileDialog();
             serviceButtons1.OpenClick += (sender, e) => ShowOpenFileDialog();
@@ -374,6 +376,7 @@ namespace LordaRio.UI
                         Text = ProductManager.ProductName;
                         mCloseFile.Enabled = false;
                         EnableFileReload(false);
+                        ShowCheckedCount(new CheckedElementsCnt());
                         SetStatusNotify(new UGStatusInfo(StatusMessagePriority.MP_NORMAL, -1, -1, Resources.UGStatusBar.ReadyText, false));
                         break;
                 }
@@ -393,6 +396,7 @@ namespace LordaRio.UI
                     pbStatus.Value = Math.Max(0, Math.Min(status.ProgressValue, status.ProgressRange));
                 }
             });
+            UpdateProgressDialog(status);
         }
 
         private void SetStatusExNotify(UGStatusInfoEx status)
@@ -420,7 +424,7 @@ namespace LordaRio.UI
 
         private void EnableProgressDialogNotify(bool enable)
         {
-            InvokeIfRequired(() => mShowProgressDialog.Checked = enable);
+            InvokeIfRequired(() => mShowProgressDialog.Checked = _progressDialog.ShowDialogChecked = enable);
         }
 
         /// <summary>
@@ -586,6 +590,10 @@ namespace LordaRio.UI
                     return serviceButtons1.OpenEnabled;
                 case UGCommand.GetActivePageWorkspace:
                     return GetActivePageWorkspace();
+                case UGCommand.GetSearchItemsEmulList:
+                    return _controller.SearchItemsEmulList;
+                case UGCommand.GetSearchItemsEmulNodeList:
+                    return _controller.SearchItemsEmulNodeList;
                 case UGCommand.GetActivePageControlOwned:
                     UGWorkspace workspace = GetActivePageWorkspace();
                     return workspace == null ? ControlOwned.Main : workspace.ControlOwned;

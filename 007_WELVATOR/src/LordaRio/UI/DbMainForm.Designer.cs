@@ -63,6 +63,7 @@ namespace LordaRio.UI
         private UserControls.NotificationPanel notificationPanel;
         private StatusStrip statusStrip;
         private ToolStripStatusLabel lStatus;
+        private ToolStripStatusLabel lCheckedCount;
         private ToolStripProgressBar pbStatus;
 
         private void InitializeComponent()
@@ -122,6 +123,7 @@ namespace LordaRio.UI
             notificationPanel = new UserControls.NotificationPanel();
             statusStrip = new StatusStrip();
             lStatus = new ToolStripStatusLabel();
+            lCheckedCount = new ToolStripStatusLabel();
             pbStatus = new ToolStripProgressBar();
             menuStrip.SuspendLayout();
             pToolbar.SuspendLayout();
@@ -255,11 +257,12 @@ namespace LordaRio.UI
             //
             // statusStrip
             //
-            statusStrip.Items.AddRange(new ToolStripItem[] { lStatus, pbStatus });
+            statusStrip.Items.AddRange(new ToolStripItem[] { lStatus, lCheckedCount, pbStatus });
             statusStrip.Name = "statusStrip";
             lStatus.Name = "lStatus";
             lStatus.Spring = true;
             lStatus.TextAlign = ContentAlignment.MiddleLeft;
+            lCheckedCount.Name = "lCheckedCount";
             pbStatus.Name = "pbStatus";
             pbStatus.Visible = false;
             //

@@ -19,6 +19,7 @@ using LordaRio.UI.UserForms;
 using Microsoft.Win32;
 using UiCommon.src;
 using WELVATOR;
+using WELVATOR.ServiceClasses;
 using belrara;
 using Con = AsyncClient.DataTypes.Full.Consts;
 using static LordaRio.UI.UGController.PstEncodings;
@@ -142,6 +143,18 @@ namespace LordaRio.UI
                         break;
                     // This command is accepted and does nothing here.
                     case UGCommand.ClearGetitemsStatus:
+                        break;
+                    case UGCommand.RunRecover:
+                        InvokeIfRequired(() => SaveCheckedData((bool)obj));
+                        break;
+                    case UGCommand.FillCheckedElementsCount:
+                        ShowCheckedCount((CheckedElementsCnt)obj);
+                        break;
+                    case UGCommand.ClearStatusBar:
+                        ClearStatusBar();
+                        break;
+                    case UGCommand.DisableSaveButton:
+                        InvokeIfRequired(() => serviceButtons1.SaveEnabled = false);
                         break;
 
                     case UGCommand.EnableHotkeys:
@@ -296,6 +309,7 @@ namespace LordaRio.UI
                                     mCloseFile.Enabled = false;
                                             mHelpLM.Enabled = currentState == State.ST_NONE;
                                 mRemoveLogAndTempDatabase.Enabled = currentState == State.ST_NONE;
+                                serviceButtons1.UpdateOpenButtonState(_controller);
                             };
                         InvokeIfRequired(mi4);
                         break;

@@ -384,6 +384,7 @@ namespace LordaRio.UI
             ReceivedLogsNotFountNotify = false;
             FileName = parameters.FileName;
             LastOpenedFile = parameters.FileName;
+            ExchangeVersion = null;
             FileOpenedWithLogs = !string.IsNullOrEmpty(parameters.LogsPath);
             if (FileOpenedWithLogs)
             {
@@ -544,6 +545,7 @@ namespace LordaRio.UI
 
         public QueryState OnRecoverFinished()
         {
+            EndRecover();
             if (RecoverFinished != null)
             {
                 RecoverFinished();

@@ -865,11 +865,8 @@ namespace LordaRio.UI.Controls
             var hitTestinfo = new TV_HITTESTINFO();
             hitTestinfo.pt = PointToClient(Control.MousePosition);
 
-            SendMessage(Handle, TreeViewMessages.TVM_HITTEST, 0, ref hitTestinfo);
-
-            var h = hitTestinfo.flags & TVHit.OnItemStateIcon;
-
-            if (h == TVHit.OnItemStateIcon)
+            // The managed hit test: Mono has it too, and no TVM_HITTEST message.
+            if (HitTest(hitTestinfo.pt).Location == TreeViewHitTestLocations.StateImage)
             {
                 var hitNode = this.GetNodeAt(hitTestinfo.pt);
 

@@ -2,6 +2,7 @@ namespace LordaRio.UI.UserControls
 {
     using System;
     using System.Collections.Generic;
+    using System.Linq;
     using System.Drawing;
     using System.Windows.Forms;
     using AsyncClient.DataTypes;
@@ -53,12 +54,16 @@ namespace LordaRio.UI.UserControls
         /// </summary>
         private void InitializeImages()
         {
-            foreach (ButtonState state in new[] { ButtonState.Normal, ButtonState.Checked, ButtonState.Checked | ButtonState.Inactive })
+            foreach (ButtonState state in new[] { ButtonState.Normal, ButtonState.Checked, ButtonState.Normal })
             {
                 var bitmap = new Bitmap(16, 16);
                 using (Graphics graphics = Graphics.FromImage(bitmap))
                 {
                     ControlPaint.DrawCheckBox(graphics, new Rectangle(2, 2, 13, 13), state | ButtonState.Flat);
+                    if (CheckBoxStateList.Images.Count == UGTree.m_UNKNOWN)
+                    {
+                        graphics.FillRectangle(SystemBrushes.ControlDarkDark, 5, 5, 7, 7);
+                    }
                 }
                 CheckBoxStateList.Images.Add(bitmap);
             }
@@ -80,6 +85,7 @@ namespace LordaRio.UI.UserControls
             mPublisher.ItemsCntGot += OnItemsCntGot;
             NodeTree.SetController(mPublisher);
             NodeTree.ControlOwned = ControlOwned;
+            NodeTree.EnableCheckBoxProcessing = true;
         }
 
         private void UGTreeControl_Disposed(object sender, EventArgs e)
@@ -159,6 +165,12 @@ namespace LordaRio.UI.UserControls
             }
             added.ControlOwned = ControlOwned;
             added.NodeInfo.ObjectSource = node.ObjectSource;
+            // Once the parent has as many folders as its count tells, its check can follow them.
+            var parent = added.Parent as UGTreeNode;
+            if (parent != null && parent.SubnodesCountGot && parent.Nodes.Count >= parent.TotalNodesCount)
+            {
+                parent.AllNodesGot = true;
+            }
             mPublisher.GetSubCnt(node.Description.obj_id, ObjectSource);
             mPublisher.GetItemsCnt(node.Description.obj_id, ObjectSource);
             lock (_listMissCntNodes)
@@ -188,6 +200,8 @@ namespace LordaRio.UI.UserControls
             }
             node.SubnodesCountGot = true;
             node.TotalNodesCount = count;
+            // A folder without sub-folders has them all: its check follows its items alone.
+            node.AllNodesGot = node.AllNodesGot || count == 0;
             NodeTree.AddSubCount(id, count, true);
         }
 
@@ -201,6 +215,7 @@ namespace LordaRio.UI.UserControls
             if (node != null)
             {
                 node.ItemsCountGot = true;
+                node.ItemsAsked = true;
                 node.TotalItemsCount = count;
                 NodeTree.AddSubCount(id, count, false);
             }
@@ -324,6 +339,47 @@ namespace LordaRio.UI.UserControls
             _lastRequestedPreviewNode = null;
         }
 
+        /// <summary>
+        /// An item checked in the list: its folder counts it and takes the check its items and sub-folders give.
+        /// </summary>
+        private void SetNodeItemCheck(ItemInfo item)
+        {
+            UGTreeNode node = NodeTree.FindNode(item.Description.Parent, NodeTree.Nodes);
+            if (node == null)
+            {
+                return;
+            }
+            var key = new IdSubId(item.Description.Id, item.Description.SubId);
+            lock (node.NodeInfo.Items.SyncRoot)
+            {
+                if (node.NodeInfo.Items.ContainsKey(key))
+                {
+                    var entry = (NodeInfoStruct)node.NodeInfo.Items[key];
+                    entry.Checked = item.Checked;
+                    node.NodeInfo.Items[key] = entry;
+                }
+                node.CheckedItemsCount = node.NodeInfo.Items.Values.Cast<NodeInfoStruct>().Count(i => i.Checked);
+            }
+            NodeTree.SetParentState(node, true);
+        }
+
+        /// <summary>
+        /// What a save takes: the fully checked folders, and the checked items of the others. The counts of both
+        /// stay in the tree.
+        /// </summary>
+        private List<ObjId> GetCheckedElements()
+        {
+            var ids = new List<ObjId>();
+            UGTreeNode root = NodeTree.GetRootNode();
+            NodeTree._checkedNodesCount = 0;
+            NodeTree._checkedItemsCount = 0;
+            if (root != null)
+            {
+                NodeTree.FillCheckedElementsList(ids, root);
+            }
+            return ids;
+        }
+
         #endregion
 
         #region Bus
@@ -361,11 +417,33 @@ namespace LordaRio.UI.UserControls
                             (notify.Code == NotifyCode.NTFY_STARTED || notify.Code == NotifyCode.NTFY_CLEAR_FILE_INFO))
                         {
                             ClearTree();
+                            // The items the lists keep are of the file that goes.
+                            mPublisher.Notify(UGCommand.ClearCtrl, "UGListControl", ControlOwned.ToString());
                         }
                         break;
                     case UGCommand.FindNode:
                     case UGCommand.GetRootNode:
                     case UGCommand.GetSelectedNode:
+                        break;
+                    case UGCommand.EnableTreeCheckProcessing:
+                    case UGCommand.EnableTreeCheckBoxes:
+                        if (IsForMe(toElement))
+                        {
+                            NodeTree.EnableCheckBoxProcessing = (bool)obj;
+                        }
+                        break;
+                    case UGCommand.SetNodeItemCheck:
+                        if (IsForMe(toElement))
+                        {
+                            InvokeIfRequired(() => SetNodeItemCheck((ItemInfo)obj));
+                        }
+                        break;
+                    case UGCommand.TreeCheckRoot:
+                        UGTreeNode root = NodeTree.GetRootNode();
+                        if (ControlOwned == ControlOwned.Main && root != null && root.StateImageIndex != UGTree.m_TRUE)
+                        {
+                            InvokeIfRequired(() => NodeTree.SetNextState(root));
+                        }
                         break;
                     default:
                         base.Notification(command, obj, toElement);
@@ -396,6 +474,8 @@ namespace LordaRio.UI.UserControls
                     return NodeTree.GetCheck((UGTreeNode)obj);
                 case UGCommand.GetStateImageIndex:
                     return NodeTree.GetStateImageIndex((UGTreeNode)obj);
+                case UGCommand.GetCheckedElementsForRecover:
+                    return GetCheckedElements();
             }
             return null;
         }

@@ -51,12 +51,20 @@ namespace LordaRio.UI.UserControls.ServiceButtons
         }
 
         /// <summary>
-        /// A file can be opened while no operation runs and an engine is loaded.
+        /// A file can be opened while no operation runs and an engine is loaded; an open file can be saved, and a
+        /// running save stopped.
         /// </summary>
         public void UpdateOpenButtonState(UGController controller)
         {
-            MethodInvoker update = () => _bOpen.Enabled = controller != null && controller.Client != null &&
-                                                          (controller.CurrentState == State.ST_NONE || controller.CurrentState == State.ST_PARSING);
+            MethodInvoker update = () =>
+            {
+                _bOpen.Enabled = controller != null && controller.Client != null &&
+                                 (controller.CurrentState == State.ST_NONE || controller.CurrentState == State.ST_PARSING);
+                _bSave.Enabled = controller != null && controller.Client != null && controller.Client.IsConnected && !controller.StopActions &&
+                                 (controller.CurrentState == State.ST_NONE || controller.CurrentState == State.ST_SAVING);
+                _bSave.Text = ProductManager.ReadResource(controller != null && controller.CurrentState == State.ST_SAVING
+                    ? "App/Strings/ServiceButtons/Stop" : "App/Strings/ServiceButtons/Save");
+            };
             if (InvokeRequired)
             {
                 Invoke(update);

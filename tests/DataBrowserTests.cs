@@ -1,0 +1,195 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using LordaRio.UI;
+using LordaRio.UI.Common;
+using LordaRio.UI.Controls;
+using LordaRio.UI.UserControls;
+using WELVATOR;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// The main window of the demo edition on the engine's samples: the item list, the preview, the checks and saving,
+    /// driven as the user drives them (tree selection and check boxes, list check boxes, the Save command).
+    /// </summary>
+    public class DataBrowserTests
+    {
+        private static readonly string Samples = Path.Combine(ProductFixture.Bin, "data", "engine");
+
+        static DataBrowserTests()
+        {
+            foreach (string name in new[] { "pelnerixdd.dll", "olrdd.dll", "drsqldd.dll" })
+            {
+                File.Copy(Path.Combine(ProductFixture.Bin, "RecoveryEngine.dll"), Path.Combine(ProductFixture.Bin, name), true);
+            }
+        }
+
+        [Fact]
+        public void ListPreviewAndChecksFollowTheChosenFolder()
+        {
+            using (DbMainForm form = Open("sample.pst"))
+            {
+                UGWorkspace workspace = form.GetWorkspace((int)ControlOwned.Main);
+                UGTree tree = workspace.TreeControl.NodeTree;
+                var list = workspace.ListControl.ItemList;
+                UGTreeNode inbox = Node(tree, "Inbox");
+                inbox.Expand();
+                tree.SelectedNode = inbox;
+                Pump(() => list.Items.Count == 2);
+                Assert.Equal(new[] { "From", "Subject", "To", "Date" }, list.Columns.Cast<ColumnHeader>().Select(c => c.Text));
+                Assert.Equal(new[] { "anna@example.com", "Quarterly report", "bob@example.com", "2021-03-05 10:15" },
+                    list.Items[0].SubItems.Cast<ListViewItem.ListViewSubItem>().Select(s => s.Text));
+
+                list.Items[0].Selected = true;
+                Pump(() => workspace.PreviewTab.Views.Any(v => v.Key == "Quarterly report"));
+                string preview = workspace.PreviewTab.Views[0].Value;
+                Assert.Contains("From: anna@example.com", preview);
+                Assert.Contains("Attachments: report.txt", preview);
+                Assert.Contains("the quarterly report is attached.", preview);
+
+                // A checked folder checks its sub-folders; one of two items leaves its folder and the root partly checked.
+                Pump(() => Node(tree, "Projects") != null && Node(tree, "Projects").ItemsCountGot);
+                tree.SetNextState(inbox);
+                Assert.Equal(UGTree.m_TRUE, Node(tree, "Projects").StateImageIndex);
+                list.Items[1].Checked = false;
+                Assert.Equal(UGTree.m_UNKNOWN, inbox.StateImageIndex);
+                Assert.Equal(UGTree.m_UNKNOWN, tree.GetRootNode().StateImageIndex);
+                Assert.Equal(new[] { "Quarterly report", "Projects" }, form.Controller.GetCheckedElements().Select(id => Name(tree, list, id)));
+                Assert.Equal(1, tree._checkedNodesCount);
+                Assert.Equal(1, tree._checkedItemsCount);
+
+                list.Items[1].Checked = true;
+                Assert.Equal(UGTree.m_TRUE, inbox.StateImageIndex);
+                Assert.Equal(new[] { "Inbox" }, form.Controller.GetCheckedElements().Select(id => Name(tree, list, id)));
+            }
+        }
+
+        /// <summary>
+        /// Save with two folders and an item checked: the demo edition saves an Exchange 2013 database, into the
+        /// folder chosen in the dialog; the notification panel gets the engine's report.
+        /// </summary>
+        [Fact]
+        public void SaveWritesTheCheckedMessagesAndAttachments()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "pelnerix-save-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            using (DbMainForm form = Open("sample.edb"))
+            {
+                UGWorkspace workspace = form.GetWorkspace((int)ControlOwned.Main);
+                UGTree tree = workspace.TreeControl.NodeTree;
+                foreach (TreeNode mailbox in tree.GetRootNode().Nodes)
+                {
+                    mailbox.Expand();
+                }
+                Pump(() => All(tree.Nodes).Count(n => n.ItemsCountGot && n.SubnodesCountGot) == 6);
+                tree.SetNextState(Node(tree, "Contacts"));
+                tree.SetNextState(Node(tree, "Bob Brown"));
+                tree.SelectedNode = Node(tree, "Anna Adams").Nodes[0];
+                Pump(() => workspace.ListControl.ItemList.Items.Count == 2);
+                workspace.ListControl.ItemList.Items[0].Checked = true;
+
+                form.Controller.LastSaveFolder = folder;
+                CloseNextDialog(dialog => dialog.AcceptButton);
+                form.Controller.Notify(UGCommand.RunRecover, true);
+                var panel = (NotificationPanel)form.Controls.Find("notificationPanel", true)[0];
+                Pump(() => form.Controller.CurrentState == State.ST_NONE && panel.Messages.Any(m => m.Contains("saved to")));
+
+                Assert.Contains("2 item(s), 1 attachment(s) and 0 table(s) saved to " + folder + ".", panel.Messages.Last());
+                Assert.Equal(new[] { "Anna Adams/Inbox/Budget.eml", "Anna Adams/Inbox/Budget_budget.csv", "Bob Brown/Inbox/Re_ Budget.eml" },
+                    Directory.GetFiles(folder, "*", SearchOption.AllDirectories).Select(f => f.Substring(folder.Length + 1)).OrderBy(f => f));
+                Assert.Equal("item,amount\nrent,1000", File.ReadAllText(Path.Combine(folder, "Anna Adams/Inbox/Budget_budget.csv")));
+                Assert.Contains("Subject: Re: Budget", File.ReadAllText(Path.Combine(folder, "Bob Brown/Inbox/Re_ Budget.eml")));
+            }
+            Directory.Delete(folder, true);
+        }
+
+        /// <summary>
+        /// The demo edition saves nothing of a PST file: Save shows the demo-limit dialog and no save starts.
+        /// </summary>
+        [Fact]
+        public void DemoEditionRefusesToSaveAPstFile()
+        {
+            using (DbMainForm form = Open("sample.pst"))
+            {
+                UGTree tree = form.GetWorkspace((int)ControlOwned.Main).TreeControl.NodeTree;
+                tree.SetNextState(Node(tree, "Sent Items"));
+                string text = null;
+                CloseNextDialog(dialog =>
+                {
+                    text = dialog.Controls.Cast<Control>().Aggregate(string.Empty, (all, c) => all + c.Text + "\n");
+                    return dialog.CancelButton;
+                });
+                form.Controller.Notify(UGCommand.RunRecover, true);
+                Assert.Contains("The demo version does not save the data of this file.", text);
+                Assert.Contains("https://www.lordario.example/order", text);
+                Assert.Equal(State.ST_NONE, form.Controller.CurrentState);
+            }
+        }
+
+        private static DbMainForm Open(string sample)
+        {
+            ProductFixture.Install();
+            var form = new DbMainForm(LicenseVersion.DemoVersion);
+            form.Show();
+            Pump(() => form.Controller.Initialized);
+            form.OpenFile(Path.Combine(Samples, sample));
+            UGTree tree = form.GetWorkspace((int)ControlOwned.Main).TreeControl.NodeTree;
+            Pump(() => tree.GetRootNode() != null && tree.GetRootNode().Nodes.Count > 0 &&
+                       tree.GetRootNode().Nodes.Cast<UGTreeNode>().All(n => n.ItemsCountGot && n.SubnodesCountGot));
+            return form;
+        }
+
+        /// <summary>
+        /// Runs the window's messages until the condition holds (or fails the test after 10 s).
+        /// </summary>
+        private static void Pump(Func<bool> condition)
+        {
+            DateTime end = DateTime.Now.AddSeconds(10);
+            while (!condition())
+            {
+                Assert.True(DateTime.Now < end, "timed out");
+                Application.DoEvents();
+                Thread.Sleep(10);
+            }
+        }
+
+        /// <summary>
+        /// Presses the button the function picks on the next modal dialog that opens.
+        /// </summary>
+        private static void CloseNextDialog(Func<Form, IButtonControl> button)
+        {
+            var timer = new System.Windows.Forms.Timer { Interval = 100 };
+            timer.Tick += (sender, e) =>
+            {
+                Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal);
+                if (dialog != null)
+                {
+                    timer.Dispose();
+                    button(dialog).PerformClick();
+                }
+            };
+            timer.Start();
+        }
+
+        private static UGTreeNode Node(UGTree tree, string name)
+        {
+            return All(tree.Nodes).FirstOrDefault(n => n.NodeInfo.Name == name);
+        }
+
+        private static System.Collections.Generic.IEnumerable<UGTreeNode> All(TreeNodeCollection nodes)
+        {
+            return nodes.Cast<UGTreeNode>().SelectMany(n => new[] { n }.Concat(All(n.Nodes)));
+        }
+
+        private static string Name(UGTree tree, WELVATOR.UGControls.UGList list, AsyncClient.DataTypes.Full.ObjId id)
+        {
+            UGTreeNode node = tree.FindNode(id, tree.Nodes);
+            return node != null ? node.NodeInfo.Name : list.ListItems.First(i => i.item_info.Description.Id == id.Id).item_info.Name;
+        }
+    }
+}
