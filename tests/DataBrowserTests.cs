@@ -71,7 +71,7 @@ namespace Tests
 
         /// <summary>
         /// Save with two folders and an item checked: the demo edition saves an Exchange 2013 database, into the
-        /// folder chosen in the dialog; the notification panel gets the engine's report.
+        /// folder chosen in the dialog; the engine's report ends it.
         /// </summary>
         [Fact]
         public void SaveWritesTheCheckedMessagesAndAttachments()
@@ -94,12 +94,16 @@ namespace Tests
                 workspace.ListControl.ItemList.Items[0].Checked = true;
 
                 form.Controller.LastSaveFolder = folder;
-                CloseNextDialog(dialog => dialog.AcceptButton);
+                string report = null;
+                AnswerDialogs(dialog => dialog.AcceptButton, dialog =>
+                {
+                    report = string.Join("\n", dialog.Controls.Cast<Control>().Select(c => c.Text));
+                    return dialog.AcceptButton;
+                });
                 form.Controller.Notify(UGCommand.RunRecover, true);
-                var panel = (NotificationPanel)form.Controls.Find("notificationPanel", true)[0];
-                Pump(() => form.Controller.CurrentState == State.ST_NONE && panel.Messages.Any(m => m.Contains("saved to")));
+                Pump(() => form.Controller.CurrentState == State.ST_NONE);
 
-                Assert.Contains("2 item(s), 1 attachment(s) and 0 table(s) saved to " + folder + ".", panel.Messages.Last());
+                Assert.Contains("2 item(s), 1 attachment(s) and 0 table(s) saved to " + folder + ".\nMessages: 2\r\nAttachments: 1\r\nTables: 0", report);
                 Assert.Equal(new[] { "Anna Adams/Inbox/Budget.eml", "Anna Adams/Inbox/Budget_budget.csv", "Bob Brown/Inbox/Re_ Budget.eml" },
                     Directory.GetFiles(folder, "*", SearchOption.AllDirectories).Select(f => f.Substring(folder.Length + 1)).OrderBy(f => f));
                 Assert.Equal("item,amount\nrent,1000", File.ReadAllText(Path.Combine(folder, "Anna Adams/Inbox/Budget_budget.csv")));
@@ -119,7 +123,7 @@ namespace Tests
                 UGTree tree = form.GetWorkspace((int)ControlOwned.Main).TreeControl.NodeTree;
                 tree.SetNextState(Node(tree, "Sent Items"));
                 string text = null;
-                CloseNextDialog(dialog =>
+                AnswerDialogs(dialog =>
                 {
                     text = dialog.Controls.Cast<Control>().Aggregate(string.Empty, (all, c) => all + c.Text + "\n");
                     return dialog.CancelButton;
@@ -131,7 +135,76 @@ namespace Tests
             }
         }
 
-        private static DbMainForm Open(string sample)
+        /// <summary>
+        /// A protected PST asks its password; a wrong one is refused, and the second prompt says so.
+        /// </summary>
+        [Fact]
+        public void WrongPstPasswordIsAskedAgainWithItsMessage()
+        {
+            var incorrectShown = new System.Collections.Generic.List<bool>();
+            Func<string, Func<Form, IButtonControl>> answer = password => dialog =>
+            {
+                incorrectShown.Add(dialog.Controls.OfType<Label>().Any(l => l.Visible && l.Text == "The password is incorrect."));
+                dialog.Controls.OfType<TextBox>().First().Text = password;
+                return dialog.AcceptButton;
+            };
+            AnswerDialogs(answer("wrong"), answer("secret"));
+            using (DbMainForm form = Open("protected.pst"))
+            {
+                Assert.Equal(new[] { false, true }, incorrectShown);
+                Assert.Equal("protected.pst", form.GetWorkspace((int)ControlOwned.Main).TreeControl.NodeTree.GetRootNode().NodeInfo.Name);
+            }
+        }
+
+        /// <summary>
+        /// The options chosen in the menu are read back at the next start (and put back as they were).
+        /// </summary>
+        [Fact]
+        public void OptionsAreKeptForTheNextStart()
+        {
+            ProductFixture.Install();
+            foreach (bool change in new[] { true, false })
+            {
+                var form = new DbMainForm(LicenseVersion.DemoVersion);
+                form.Show();
+                Assert.Equal(change, Menu(form, "PSTUnicode").Checked);
+                Assert.Equal(change, Menu(form, "mShowProgressDialog").Checked);
+                Menu(form, change ? "PSTAnsi" : "PSTUnicode").PerformClick();
+                Menu(form, "mShowProgressDialog").PerformClick();
+                form.Close();
+
+                form = new DbMainForm(LicenseVersion.DemoVersion);
+                Assert.Equal(change ? UGController.PstEncodings.Ansi : UGController.PstEncodings.Unicode, form.Controller.PstEncoding);
+                Assert.Equal(change, Menu(form, "PSTAnsi").Checked);
+                Assert.Equal(!change, Menu(form, "mShowProgressDialog").Checked);
+                form.Dispose();
+            }
+        }
+
+        /// <summary>
+        /// "[Close]" from the updater the program started: the program answers "[ClosingSuccess]" and closes.
+        /// </summary>
+        [Fact]
+        public void UpdaterCloseRequestIsAnsweredAndTheWindowCloses()
+        {
+            string answer = Path.Combine(Path.GetTempPath(), "pelnerix-close-" + Guid.NewGuid().ToString("N"));
+            ProductFixture.Install();
+            var form = new DbMainForm(LicenseVersion.DemoVersion);
+            form.Show();
+            form.SetUpdateFormOwner();
+            UiCommon.src.AutoUpdateCommonResources.StartUpdater("/bin/sh", "-c \"echo '[Close]'; read line; printf %s \\\"$line\\\" > '" + answer + "'\"");
+            Pump(() => form.IsDisposed && File.Exists(answer) && File.ReadAllText(answer) == "[ClosingSuccess]");
+            File.Delete(answer);
+        }
+
+        private static ToolStripMenuItem Menu(Form form, string name)
+        {
+            Func<ToolStripItemCollection, System.Collections.Generic.IEnumerable<ToolStripMenuItem>> all = null;
+            all = items => items.OfType<ToolStripMenuItem>().SelectMany(i => new[] { i }.Concat(all(i.DropDownItems)));
+            return all(form.MainMenuStrip.Items).First(i => i.Name == name);
+        }
+
+        internal static DbMainForm Open(string sample)
         {
             ProductFixture.Install();
             var form = new DbMainForm(LicenseVersion.DemoVersion);
@@ -147,7 +220,7 @@ namespace Tests
         /// <summary>
         /// Runs the window's messages until the condition holds (or fails the test after 10 s).
         /// </summary>
-        private static void Pump(Func<bool> condition)
+        internal static void Pump(Func<bool> condition)
         {
             DateTime end = DateTime.Now.AddSeconds(10);
             while (!condition())
@@ -159,18 +232,24 @@ namespace Tests
         }
 
         /// <summary>
-        /// Presses the button the function picks on the next modal dialog that opens.
+        /// Answers the next modal dialogs that open, each with the button its function picks.
         /// </summary>
-        private static void CloseNextDialog(Func<Form, IButtonControl> button)
+        internal static void AnswerDialogs(params Func<Form, IButtonControl>[] buttons)
         {
+            var answers = new System.Collections.Generic.Queue<Func<Form, IButtonControl>>(buttons);
+            Form answered = null;
             var timer = new System.Windows.Forms.Timer { Interval = 100 };
             timer.Tick += (sender, e) =>
             {
-                Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal);
+                Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal && f.Visible && f != answered);
                 if (dialog != null)
                 {
-                    timer.Dispose();
-                    button(dialog).PerformClick();
+                    answered = dialog;
+                    if (answers.Count == 1)
+                    {
+                        timer.Dispose();
+                    }
+                    answers.Dequeue()(dialog).PerformClick();
                 }
             };
             timer.Start();

@@ -125,8 +125,8 @@ namespace AsyncClient
 
         /// <summary>
         /// Opens the file: NTFY_STARTED, then either the engine's error notification (NTFY_BUILDING_TREE for a damaged or
-        /// unknown file, NTFY_FILE_OPENED_SAVED when a password is needed), or NTFY_FILE_OPENED, the file's parameters,
-        /// the tree root and NTFY_INIT_INFO.
+        /// unknown file, NTFY_FILE_OPENED_SAVED when a password is needed), or NTFY_FILE_OPENED, the engine's warnings of
+        /// the opening, the file's parameters, the tree root and NTFY_INIT_INFO.
         /// </summary>
         public void OpenFile(OpenFileParams parameters)
         {
@@ -142,6 +142,10 @@ namespace AsyncClient
                     _connected = true;
                 }
                 OnGotNotify(new Notify { Code = NotifyCode.NTFY_FILE_OPENED, Description = parameters.FileName });
+                foreach (Notify notify in _engine.GetNotifications())
+                {
+                    OnGotNotify(notify);
+                }
                 if (info.Params.Count > 0)
                 {
                     OnGotParams(info);

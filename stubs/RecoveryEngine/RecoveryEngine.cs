@@ -15,7 +15,13 @@
 // SQL search takes the criteria in postfix order (see SqlSearchRequest) and evaluates them with SQL's NULL logic.
 // A file that is not well-formed XML, or whose root element is not the engine's, has no data to recover
 // (NTFY_BUILDING_TREE / NdrReason). Saving writes each message as an .eml file (attachments beside it, named
-// "<message>_<attachment>") in its folder path, and each table as a .csv file.
+// "<message>_<attachment>") in its folder path, and each table as a .csv file; its report is a form with the text, a
+// table of the counts and OK (a dialog), or the error text and OK when writing failed.
+// An EDB opened with a logs folder replays its transaction logs, the "*.log" files of the folder:
+//   <Log database="<file name of the EDB>"> <Mailbox name="..."> <Folder name="..."> <Item .../> ...
+// (mailboxes and folders are matched by name, the rest is added). The replayed database is kept as the temporary
+// database <Temp>/<engine>/<file name>, which a later opening of the file with its cache reads instead of the file.
+// A folder without logs gives NTFY_NEED_LOGS, a log of another database NTFY_LOGS_NOT_MATCHED; the opening goes on.
 
 using System;
 using System.Collections.Generic;
@@ -52,6 +58,7 @@ namespace RecoveryEngine
         private EngineObject _root;
         private Dictionary<ulong, EngineObject> _objects;
         private ulong _lastId;
+        private readonly List<Notify> _notifications = new List<Notify>();
 
         #endregion
 
@@ -107,6 +114,11 @@ namespace RecoveryEngine
             {
                 throw new EngineException(NotifyCode.NdrReason, NoData + parameters.FileName);
             }
+            _notifications.Clear();
+            if (_product == "pelnerix")
+            {
+                file = Replay(file, parameters);
+            }
             string password = (string)file.Attribute("password");
             if (!string.IsNullOrEmpty(password) && password != parameters.Password)
             {
@@ -136,10 +148,65 @@ namespace RecoveryEngine
             return list;
         }
 
+        public List<Notify> GetNotifications()
+        {
+            return _notifications;
+        }
+
         public void Close()
         {
             _root = null;
             _objects = null;
+        }
+
+        /// <summary>
+        /// The database with its logs replayed, kept as the temporary database; without logs, the temporary database
+        /// when the cache may be used and there is one.
+        /// </summary>
+        private XElement Replay(XElement database, OpenFileParams parameters)
+        {
+            string name = Path.GetFileName(parameters.FileName);
+            string temp = Path.Combine(Path.GetTempPath(), _product, name);
+            if (string.IsNullOrEmpty(parameters.LogsPath))
+            {
+                return parameters.UseCache && File.Exists(temp) ? XElement.Load(temp) : database;
+            }
+            string[] logs = Directory.Exists(parameters.LogsPath) ? Directory.GetFiles(parameters.LogsPath, "*.log") : new string[0];
+            if (logs.Length == 0)
+            {
+                _notifications.Add(new Notify { Code = NotifyCode.NTFY_NEED_LOGS, Description = parameters.LogsPath });
+                return database;
+            }
+            foreach (string log in logs.OrderBy(l => l, StringComparer.Ordinal))
+            {
+                XElement entries = XElement.Load(log);
+                if (!string.Equals((string)entries.Attribute("database"), name, StringComparison.OrdinalIgnoreCase))
+                {
+                    _notifications.Add(new Notify { Code = NotifyCode.NTFY_LOGS_NOT_MATCHED, Description = log });
+                    continue;
+                }
+                Merge(database, entries);
+            }
+            Directory.CreateDirectory(Path.GetDirectoryName(temp));
+            database.Save(temp);
+            return database;
+        }
+
+        private static void Merge(XElement target, XElement log)
+        {
+            foreach (XElement entry in log.Elements())
+            {
+                XElement same = entry.Name.LocalName == "Item" ? null
+                    : target.Elements(entry.Name).FirstOrDefault(e => (string)e.Attribute("name") == (string)entry.Attribute("name"));
+                if (same == null)
+                {
+                    target.Add(entry);
+                }
+                else
+                {
+                    Merge(same, entry);
+                }
+            }
         }
 
         #endregion
@@ -398,7 +465,13 @@ namespace RecoveryEngine
             }
             string text = string.Format(CultureInfo.InvariantCulture, "{0} item(s), {1} attachment(s) and {2} table(s) saved to {3}.",
                 saving.Messages, saving.Attachments, saving.Tables.Count, recover.Fname);
-            return missing == 0 ? Form(0, text) : Form(2, text + " " + missing + " object(s) not found.");
+            UserForm report = missing == 0 ? Form(0, text) : Form(2, text + " " + missing + " object(s) not found.");
+            var counts = new TableEx();
+            counts.Rows.Add(new List<SimpleField> { new SimpleField { Text = "Messages" }, new SimpleField { Text = saving.Messages.ToString(CultureInfo.InvariantCulture) } });
+            counts.Rows.Add(new List<SimpleField> { new SimpleField { Text = "Attachments" }, new SimpleField { Text = saving.Attachments.ToString(CultureInfo.InvariantCulture) } });
+            counts.Rows.Add(new List<SimpleField> { new SimpleField { Text = "Tables" }, new SimpleField { Text = saving.Tables.Count.ToString(CultureInfo.InvariantCulture) } });
+            report.Controls.Insert(1, new Control { Type = ControlType.Table, Table = counts, Text = string.Join("\r\n", counts.Rows.Select(r => r[0].Text + ": " + r[1].Text)) });
+            return report;
         }
 
         private void SaveNode(Saving saving, EngineObject node, string folder)

@@ -26,6 +26,9 @@ namespace AsyncClient.Interfaces
         /// <summary>Parameters of the opened file (may be empty).</summary>
         ParamList GetParams();
 
+        /// <summary>Notifications of the last opening that did not stop it (logs not found or not matching).</summary>
+        List<Notify> GetNotifications();
+
         void Close();
 
         List<NodeInfo> GetSubLayer(ObjId id);

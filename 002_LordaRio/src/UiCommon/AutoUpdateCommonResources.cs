@@ -44,6 +44,9 @@ namespace UiCommon.src
         [DllImport("user32.dll", CharSet = CharSet.Unicode)]
         private static extern IntPtr FindWindow(string lpClassName, string lpWindowName);
 
+        [DllImport("user32.dll")]
+        private static extern bool SetForegroundWindow(IntPtr hWnd);
+
         #endregion
 
         #region Private Members
@@ -62,10 +65,11 @@ namespace UiCommon.src
 
         /// <summary>
         /// Copies update.exe, the libraries beside it and the product XML to a temporary folder, so that the
-        /// installer can replace the installed files, and starts it there to check for updates at once (/idrv).
+        /// installer can replace the installed files, and starts it there to check for updates, at once (/idrv) unless
+        /// the user's flags are to be kept (the main program's check at its start).
         /// Started from the main program, it keeps the updater's standard streams for the update channel.
         /// </summary>
-        public static void LaunchUpdateProcessManually()
+        public static void LaunchUpdateProcessManually(bool ignoreFlags = true)
         {
             string appLocation = Path.GetDirectoryName(Application.ExecutablePath);
             string appName = LauchedFromMainApp
@@ -80,15 +84,27 @@ namespace UiCommon.src
                 File.Copy(file, Path.Combine(updaterDir, Path.GetFileName(file)), true);
             }
 
-            var updater = new Process();
-            updater.StartInfo.FileName = Path.Combine(updaterDir, UpdaterFileName);
-            updater.StartInfo.Arguments = string.Format("/AppName={0} \"/AppLocation={1}\" /idrv", appName, appLocation);
-            updater.StartInfo.UseShellExecute = false;
+            string arguments = string.Format("/AppName={0} \"/AppLocation={1}\"", appName, appLocation) + (ignoreFlags ? " /idrv" : string.Empty);
             if (LauchedFromMainApp)
             {
                 string[] args = Environment.GetCommandLineArgs().Skip(1).Select(a => a.Contains(" ") ? "\"" + a + "\"" : a).ToArray();
                 if (args.Length > 0)
-                    updater.StartInfo.Arguments += " /MainAppArgs=" + string.Join(" ", args);
+                    arguments += " /MainAppArgs=" + string.Join(" ", args);
+            }
+            StartUpdater(Path.Combine(updaterDir, UpdaterFileName), arguments);
+        }
+
+        /// <summary>
+        /// Starts the updater; from the main program with its standard streams, for the update channel.
+        /// </summary>
+        public static void StartUpdater(string fileName, string arguments)
+        {
+            var updater = new Process();
+            updater.StartInfo.FileName = fileName;
+            updater.StartInfo.Arguments = arguments;
+            updater.StartInfo.UseShellExecute = false;
+            if (LauchedFromMainApp)
+            {
                 updater.StartInfo.RedirectStandardInput = true;
                 updater.StartInfo.RedirectStandardOutput = true;
                 updater.OutputDataReceived += UpdaterOutputStream;
@@ -127,6 +143,18 @@ namespace UiCommon.src
             IntPtr window = string.IsNullOrEmpty(updateFormCaption) ? _updaterProcess.MainWindowHandle : FindWindow(null, updateFormCaption);
             if (window != IntPtr.Zero)
                 SetWindowLong(window, GWL_HWNDPARENT, owner.Handle);
+        }
+
+        /// <summary>
+        /// Brings the updater's window in front of the main window.
+        /// </summary>
+        public static void BringToFrontUpdateForm()
+        {
+            if (_updaterProcess == null || _updaterProcess.HasExited)
+                return;
+            _updaterProcess.Refresh();
+            if (_updaterProcess.MainWindowHandle != IntPtr.Zero)
+                SetForegroundWindow(_updaterProcess.MainWindowHandle);
         }
 
         #endregion

@@ -52,6 +52,7 @@ namespace LordaRio.UI
             _controller.AddContainer(notificationPanel);
             AddWorkspace(ControlOwned.Main, ProductManager.ReadResource("App/Strings/DbMainForm/SourceTab"));
             InitializeSaving();
+            InitializeMenus();
 
             mOpen.Click += (sender, e) => ShowOpenFileDialog();
             serviceButtons1.OpenClick += (sender, e) => ShowOpenFileDialog();
@@ -432,6 +433,7 @@ namespace LordaRio.UI
         /// </summary>
         private void SaveAndFlushSettings()
         {
+            SaveOptions();
             Logger.FlushXml();
         }
 
@@ -456,6 +458,8 @@ namespace LordaRio.UI
             {
                 mPstEncoding.Available = UGController.IsOlrOpened;
                 mRemoveLogAndTempDatabase.Available = !UGController.IsOlrOpened;
+                mOptionsSeparator1.Available = mPstEncoding.Available;
+                mFileSeparator1.Available = mRemoveLogAndTempDatabase.Available;
             });
         }
 
@@ -639,8 +643,13 @@ namespace LordaRio.UI
         {
         }
 
+        /// <summary>
+        /// Keeps the "update automatically" flag in the user settings and tells the updater's window.
+        /// </summary>
         public void RefreshAutoUpdateFlag(string value)
         {
+            XmlManager.ResourceSet(XmlManager.Product, "AutoUpdateEnable", value);
+            AutoUpdateCommonResources.UpdaterInputStream("[RefreshAutoUpdateFlag]" + value);
         }
 
         #endregion

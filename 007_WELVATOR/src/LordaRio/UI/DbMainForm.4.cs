@@ -26,21 +26,24 @@ namespace LordaRio.UI
         {
             _progressDialog = new UGProgressDialog();
             _progressDialog.SetController(_controller);
-            mShowProgressDialog.Checked = true;
-            mShowNotificationPanel.Checked = true;
-            serviceButtons1.SaveClick += (sender, e) =>
-            {
-                if (_controller.CurrentState == State.ST_SAVING)
-                {
-                    _controller.StopRecover();
-                }
-                else
-                {
-                    _controller.Notify(UGCommand.RunRecover, true);
-                }
-            };
+            serviceButtons1.SaveClick += (sender, e) => OnSaveClick();
             mShowProgressDialog.Click += (sender, e) => _controller.Notify(UGCommand.EnableProgressDialog, mShowProgressDialog.Checked);
             mShowNotificationPanel.Click += (sender, e) => _controller.Notify(UGCommand.EnableNotificationPanel, mShowNotificationPanel.Checked);
+        }
+
+        /// <summary>
+        /// Save, or Stop while a save runs.
+        /// </summary>
+        private void OnSaveClick()
+        {
+            if (_controller.CurrentState == State.ST_SAVING)
+            {
+                _controller.StopRecover();
+            }
+            else
+            {
+                _controller.Notify(UGCommand.RunRecover, true);
+            }
         }
 
         /// <summary>

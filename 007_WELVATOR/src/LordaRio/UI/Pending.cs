@@ -98,9 +98,6 @@ namespace LordaRio.UI
         private void ShowStandardInjectionForm() { }
         private void AddMailboxInfo(UGTreeNode mailbox, string xml) { }
         private void RequestMailboxes() { }
-        private void ShowHelp(string page) { }
-        private void BringToFrontUpdateForm() { }
-        private void ReopenDatabaseWithLogs() { }
     }
 }
 

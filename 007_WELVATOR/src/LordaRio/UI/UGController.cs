@@ -367,11 +367,11 @@ namespace LordaRio.UI
             {
                 ReceivedLogsNotFountNotify = true;
                 string msg = ProductManager.ReadResource("App/Strings/NotificationPanelOperationMessages/CantFindLogs");
-                // The folder is formatted with exactly one trailing backslash. For example, both
+                // The folder is formatted with exactly one trailing separator. For example, both
                 // "C:\Logs" and "C:\Logs\\" become "C:\Logs\".
                 if (msg.Contains("{0}"))
                 {
-                    msg = String.Format(msg, LastLogsFolderName.TrimEnd('\\')+"\\");
+                    msg = String.Format(msg, LastLogsFolderName.TrimEnd(System.IO.Path.DirectorySeparatorChar) + System.IO.Path.DirectorySeparatorChar);
                 }
                 Notify(UGCommand.AddMessage, new NotificationMessage(NotificationMessage.MessageId.CantFindLogs, NotificationMessage.MessageTypes.Warning, msg, "", true, true), "");
             }

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Drawing;
 using System.Windows.Forms;
 using AsyncClient.DataTypes.Enums;
@@ -50,7 +52,7 @@ namespace LordaRio.UI.UserForms
                 left = iconBox.Right + Spacer;
             }
             int width = 0;
-            var buttons = new FlowLayoutPanel { FlowDirection = FlowDirection.RightToLeft, AutoSize = true, WrapContents = false };
+            var buttons = new List<Button>();
             for (int i = m_form.Controls.Count - 1; i >= 0; i--)
             {
                 AsyncClient.DataTypes.Full.Control control = m_form.Controls[i];
@@ -59,9 +61,10 @@ namespace LordaRio.UI.UserForms
                     continue;
                 }
                 int index = i;
-                var button = new Button { Text = control.Text, AutoSize = true, MinimumSize = new Size(75, 23) };
+                var button = new Button { Text = control.Text };
+                button.Size = new Size(Math.Max(75, TextRenderer.MeasureText(control.Text, Font).Width + 16), 23);
                 button.Click += (sender, e) => Choose(index);
-                buttons.Controls.Add(button);
+                buttons.Add(button);
                 if (control.DefaultButton)
                 {
                     AcceptButton = button;
@@ -86,11 +89,18 @@ namespace LordaRio.UI.UserForms
                 Controls.Add(_checkBox);
                 top = _checkBox.Bottom + Spacer;
             }
-            Controls.Add(buttons);
-            Size preferred = buttons.PreferredSize;
-            width = Math.Max(width, left + preferred.Width) + Spacer;
-            buttons.Location = new Point(width - preferred.Width - Spacer, Math.Max(top, 44 + Spacer));
-            ClientSize = new Size(Math.Max(width, 300), buttons.Top + preferred.Height + Spacer);
+            // The buttons stand in a row at the bottom right, the last control of the form rightmost.
+            width = Math.Max(Math.Max(width, left + buttons.Sum(b => b.Width + Spacer / 2)) + Spacer, 300);
+            int x = width - Spacer;
+            int buttonsTop = Math.Max(top, 44 + Spacer);
+            foreach (Button button in buttons)
+            {
+                x -= button.Width;
+                button.Location = new Point(x, buttonsTop);
+                Controls.Add(button);
+                x -= Spacer / 2;
+            }
+            ClientSize = new Size(width, buttonsTop + 23 + Spacer);
         }
 
         private void Choose(int index)
