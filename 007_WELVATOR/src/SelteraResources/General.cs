@@ -33,6 +33,44 @@ namespace SelteraResources
     /// </summary>
     public static class UG
     {
+        public static string ClearAll
+        {
+            get { return ProductManager.ReadResource("App/Strings/UG/ClearAll"); }
+        }
+
+        public static string IndexingPausedTip
+        {
+            get { return ProductManager.ReadResource("App/Strings/UG/IndexingPausedTip"); }
+        }
+
+        public static string LightIndexingSearchWarning
+        {
+            get { return ProductManager.ReadResource("App/Strings/UG/LightIndexingSearchWarning"); }
+        }
+
+        public static string InvalidDateRange
+        {
+            get { return ProductManager.ReadResource("App/Strings/UG/InvalidDateRange"); }
+        }
+
+        public static string IndexingIsDisabledResultIncomplete
+        {
+            get { return ProductManager.ReadResource("App/Strings/UG/IndexingIsDisabledResultIncomplete"); }
+        }
+
+        /// <summary>
+        /// {0} is the query.
+        /// </summary>
+        public static string NoSearchResults
+        {
+            get { return ProductManager.ReadResource("App/Strings/UG/NoSearchResults"); }
+        }
+
+        public static string SearchIndexing
+        {
+            get { return ProductManager.ReadResource("App/Strings/UG/SearchIndexing"); }
+        }
+
         public static class ProgressDialog
         {
             public static string ReadSpeed

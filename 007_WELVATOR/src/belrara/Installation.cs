@@ -31,6 +31,13 @@ namespace belrara
 
 		#region Product
 
+		/// <summary>
+		/// The language of the texts, and the one before the last switch: the product's texts are English.
+		/// </summary>
+		public static string CurrentLanguage { get; set; } = "en";
+
+		public static string PreviousLanguage { get; set; } = "en";
+
 		public string CurrentProduct
 		{
 			get { return ProductManager.InternalProductHandle; }

@@ -169,4 +169,73 @@ namespace LordaRio.Resources
             get { return SystemColors.Window; }
         }
     }
+
+    public static class UGComboBox
+    {
+        public static string SearchCueText
+        {
+            get { return ProductManager.ReadResource("App/Strings/UGComboBox/SearchCueText"); }
+        }
+
+        public static string SelectMailboxesToSearch
+        {
+            get { return ProductManager.ReadResource("App/Strings/UGComboBox/SelectMailboxesToSearch"); }
+        }
+
+        public static string SelectFoldersToSearch
+        {
+            get { return ProductManager.ReadResource("App/Strings/UGComboBox/SelectFoldersToSearch"); }
+        }
+
+        public static string SearchScopePrefix
+        {
+            get { return ProductManager.ReadResource("App/Strings/UGComboBox/SearchScopePrefix"); }
+        }
+
+        /// <summary>
+        /// {0} is the first selected path, {1} the number of the other selected nodes.
+        /// </summary>
+        public static string SearchScopeMask
+        {
+            get { return ProductManager.ReadResource("App/Strings/UGComboBox/SearchScopeMask"); }
+        }
+
+        public static string SearchCueEntireDb
+        {
+            get { return ProductManager.ReadResource("App/Strings/UGComboBox/SearchCueEntireDb"); }
+        }
+
+        public static string SearchCueEntireFile
+        {
+            get { return ProductManager.ReadResource("App/Strings/UGComboBox/SearchCueEntireFile"); }
+        }
+
+        public static string UserDefinedLocationsText
+        {
+            get { return ProductManager.ReadResource("App/Strings/UGComboBox/UserDefinedLocationsText"); }
+        }
+
+        public static string SearchForPostfix
+        {
+            get { return ProductManager.ReadResource("App/Strings/UGComboBox/SearchForPostfix"); }
+        }
+
+        public static string CancelSearchTooltip
+        {
+            get { return ProductManager.ReadResource("App/Strings/UGComboBox/CancelSearchTooltip"); }
+        }
+    }
+
+    public static class UGSearchControl
+    {
+        public static string StartSearchTooltip
+        {
+            get { return ProductManager.ReadResource("App/Strings/UGSearchControl/StartSearchTooltip"); }
+        }
+
+        public static string SearchInLabelText
+        {
+            get { return ProductManager.ReadResource("App/Strings/UGSearchControl/SearchInLabelText"); }
+        }
+    }
 }

@@ -50,6 +50,7 @@ namespace LordaRio.UI
             _controller.AddContainer(this);
             _controller.AddContainer(notificationPanel);
             AddWorkspace(ControlOwned.Main, ProductManager.ReadResource("App/Strings/DbMainForm/SourceTab"));
+            InitializeSearch();
 
             mOpen.Click += (sender, e) => ShowOpenFileDialog();
             serviceButtons1.OpenClick += (sender, e) => ShowOpenFileDialog();

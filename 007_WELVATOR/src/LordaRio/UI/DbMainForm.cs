@@ -195,6 +195,12 @@ namespace LordaRio.UI
                     case UGCommand.AddSqlSearchTab:
                         AddSqlSearchTab(obj);
                         break;
+                    case UGCommand.HideSearchTab:
+                        RemoveSearchTabs();
+                        break;
+                    case UGCommand.ChangeSearchVisibility:
+                        InvokeIfRequired(() => _searchBox.Visible = (bool)obj);
+                        break;
                     case UGCommand.SelectTab:
                         var nSel = (int)obj;
                         SelectTab(nSel);

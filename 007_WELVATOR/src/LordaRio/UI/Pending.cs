@@ -33,15 +33,6 @@ namespace LordaRio.UI
     }
 }
 
-namespace LordaRio.UI.UserControls.SearchEngine
-{
-    public class SqlSearchController
-    {
-        public SqlSearchController(UGController controller) { }
-        public void RefreshSearchCounter() { }
-    }
-}
-
 namespace LordaRio.Exchange
 {
     using LordaRio.UI;
@@ -153,9 +144,7 @@ namespace LordaRio.UI
 
     public partial class DbMainForm
     {
-        private void AddSearchTab(int workspaceId, FindQuery query) { }
         private void AddSqlSearchTab(object obj) { }
-        private void SetSearchTabCaption(UGWorkspace workspace, int count) { }
         private void EnableDestinationTab() { }
         private void ShowDestinationDialog() { }
         private void OnConnectedNotify(ConnectInfo info) { }
@@ -168,20 +157,6 @@ namespace LordaRio.UI
         private void ShowHelp(string page) { }
         private void BringToFrontUpdateForm() { }
         private void ReopenDatabaseWithLogs() { }
-    }
-}
-
-namespace WELVATOR.UserControls
-{
-    using AsyncClient.DataTypes.Full;
-
-    public class UGSearchHtmlControl : UserControl
-    {
-        public struct ItemCheckStruct
-        {
-            public ObjectInfo item;
-            public bool ckeck;
-        }
     }
 }
 

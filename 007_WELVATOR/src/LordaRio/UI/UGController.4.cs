@@ -173,7 +173,7 @@ namespace LordaRio.UI
         public bool ReceivedLogsNotFountNotify { get; set; }
         public bool UseOpenCache { get; set; }
         public DemoModes DemoMode { get; set; }
-        public bool EnablePstSearch { get; set; }
+        public bool EnablePstSearch { get; set; } = ProductManager.CheckBooleanResource("Options/EnablePstSearch");
         public bool StandardExportMode { get; set; }
         public ObjId CopyItemPreviewToClipboard { get; set; }
         public LiveServerMode LiveServerMode { get; private set; }
@@ -395,6 +395,7 @@ namespace LordaRio.UI
             SqlSearchList.Clear();
             CurrentState = State.ST_PARSING;
             Client.OpenFile(parameters);
+            StartIndexing();
             return true;
         }
 
@@ -530,6 +531,7 @@ namespace LordaRio.UI
 
         public QueryState OnChangedIndex(int indexLeft, ulong total, ulong indexed, string text, bool isFull)
         {
+            FileIndexCompleted = indexed >= total;
             if (StopActions || ChangedIndex == null)
                 return QueryState.GQST_STUB;
             return ChangedIndex(indexLeft, total, indexed, text, isFull);

@@ -15,13 +15,15 @@ namespace WELVATOR.UserControls
     using belrara;
     using LogType = belrara.Installation.LogType;
     using WELVATOR.UGControls;
+    using LordaRio.UI.Controls;
+    using LordaRio.UI.UserControls;
     using WELVATOR.UserControls;
     using WELVATOR.Utilities;
 
     /// <summary>
     /// UG Search Form Control.
     /// </summary>
-    public class UGSearchControl : UGContainer
+    public partial class UGSearchControl : UGContainer
     {
         /// <summary>
         /// Asterisk string
@@ -725,7 +727,7 @@ namespace WELVATOR.UserControls
                         break;
                     case UGCommand.SetSelectedNodes:
                         // Replaces the search scope with the object ids of the chosen tree nodes.
-                        List<UGTreeNode> nodeList = (List<UGTreeNode>)obj;
+                        List<UGTreeNode> nodeList = ((LordaRio.UI.DataTypes.SetSelectedNodesParams)obj).Nodes;
                         this._searchQuery.FindIn.Clear();
                         foreach (UGTreeNode node in nodeList)
                         {
@@ -3019,7 +3021,8 @@ namespace WELVATOR.UserControls
             // 
             // ilSort
             // 
-            this.ilSort.ImageStream = ((System.Windows.Forms.ImageListStreamer)(resources.GetObject("ilSort.ImageStream")));
+            // The sort arrows are blank placeholders: their images are not in the sources.
+            this.ilSort.Images.AddRange(new Image[] { new Bitmap(16, 16), new Bitmap(16, 16) });
             this.ilSort.TransparentColor = System.Drawing.Color.Transparent;
             this.ilSort.Images.SetKeyName(0, "Down.ico");
             this.ilSort.Images.SetKeyName(1, "Up.ico");

@@ -125,7 +125,7 @@ namespace LordaRio.UI.UserControls
         private Controls.RichTextBoxPlain tSearchQuery;
         private System.Windows.Forms.ToolTip bStartSearchTooltip;
         private System.Windows.Forms.TextBox tSearchScope;
-        private UserControls.UGSearchControl SearchControl { get; set; }
+        private WELVATOR.UserControls.UGSearchControl SearchControl { get; set; }
         private string Scope { get; set; }
         private readonly System.Windows.Forms.ToolTip _searchCueToolTip = new System.Windows.Forms.ToolTip();
         private System.Windows.Forms.CheckBox cbSearchMod;

@@ -10,6 +10,9 @@ using AsyncClient.DataTypes.Enums;
 using AsyncClient.DataTypes.Full;
 using System.Text.RegularExpressions;
 using TinyPG.Controls;
+using WELVATOR;
+using Control = System.Windows.Forms.Control;
+using UGSearchControl = WELVATOR.UserControls.UGSearchControl;
 
 namespace LordaRio.UI.UserControls
 {
@@ -343,12 +346,12 @@ namespace LordaRio.UI.UserControls
         private void SetPelnerixScopeText(List<UGTreeNode> selectedNodes, bool isUserDefined)
         {
             var rootNode = mPublisher.Request(UGCommand.GetRootNode, null, ControlOwned.Main.ToString()) as UGTreeNode;
-            _searchInPath = UGPelnerixSearchControl.GetSelectedNodesNames(selectedNodes, true, UGController.IsEdbOpened, rootNode);
+            _searchInPath = UGSearchControl.GetSelectedNodesNames(selectedNodes, true, UGController.IsEdbOpened, rootNode);
 
             string toopTipText;
             var entireFileLocation = UGController.IsEdbOpened ? LordaRio.Resources.UGComboBox.SearchCueEntireDb : LordaRio.Resources.UGComboBox.SearchCueEntireFile;
             var path = "";
-            _entireDb = UGPelnerixSearchControl.IsEntireFileSelected(selectedNodes, rootNode);
+            _entireDb = UGSearchControl.IsEntireFileSelected(selectedNodes, rootNode);
 
             // With several nodes selected, the label shows the first path and the count of the
             // others, so 3 nodes gives "…path (+2)" by the mask. Selecting the entire file or DB

@@ -259,6 +259,13 @@ namespace LordaRio.UI.UserControls
                 NodeInfo = node.NodeInfo
             };
             mPublisher.Notify(UGCommand.SetListCurNode, objCount, ControlOwned.ToString());
+            // The chosen folder is where the search looks.
+            if (ControlOwned == ControlOwned.Main)
+            {
+                _selectedNodes.Clear();
+                AddSelectedNodes(node);
+                mPublisher.Notify(UGCommand.SetSelectedNodes, new SetSelectedNodesParams(true, new List<UGTreeNode>(_selectedNodes)));
+            }
         }
 
         private void NodeTree_GotFocus(object sender, EventArgs e)

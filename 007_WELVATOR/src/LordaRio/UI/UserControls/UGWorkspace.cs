@@ -62,6 +62,15 @@ namespace LordaRio.UI.UserControls
         /// </summary>
         public FindQuery SearchQuery { get; set; }
 
+        /// <summary>
+        /// A keyword search tab lists its found items without a tree.
+        /// </summary>
+        public bool TreeVisible
+        {
+            get { return !_splitTree.Panel1Collapsed; }
+            set { _splitTree.Panel1Collapsed = !value; }
+        }
+
         #endregion
 
         /// <summary>
