@@ -1,5 +1,5 @@
 // PENDING: placeholders of classes whose issues come later (connect dialogs: issue 16; new mailbox wizard: issue 17;
-// SQL export: issue 18; SQL search: issue 13). Each is replaced by its real class; this file then goes.
+// SQL export: issue 18; SQL search: issue 13; search control: issue 12). Each is replaced by its real class; this file then goes.
 using System.Drawing;
 using System.Windows.Forms;
 using belrara;
