@@ -395,7 +395,6 @@ namespace LordaRio.UI
             SqlSearchList.Clear();
             CurrentState = State.ST_PARSING;
             Client.OpenFile(parameters);
-            StartIndexing();
             return true;
         }
 

@@ -1,6 +1,5 @@
 using AsyncClient.DataTypes;
 using AsyncClient.DataTypes.Full;
-using AsyncClient.SearchSystem;
 using LordaRio.UI.UserControls;
 using WELVATOR;
 using WELVATOR.UserControls;

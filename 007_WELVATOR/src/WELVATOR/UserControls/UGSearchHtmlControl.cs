@@ -7,7 +7,6 @@ namespace WELVATOR.UserControls
     using System.Net;
     using System.Text;
     using System.Windows.Forms;
-    using AsyncClient;
     using AsyncClient.DataTypes.Full;
     using belrara;
     using Control = System.Windows.Forms.Control;

@@ -9,5 +9,15 @@ namespace LordaRio.UI.UserControls
         {
             tSearchQuery.Focus();
         }
+
+        /// <summary>
+        /// Another engine is loaded: the box completes keywords or SQL, and shows the SQL mode switch for an MDF.
+        /// </summary>
+        public void OnCurrentDllChanged()
+        {
+            InitializeAutoComplete();
+            ChangeBtOpenSearchFormVisibility(UGController.IsDrsqlOpened);
+            SetSearchModImage();
+        }
     }
 }

@@ -14,7 +14,8 @@ namespace LordaRio.UI.UserForms
     /// <summary>
     /// The advanced search form: it opens under the search box with the search fields, and closes when a search
     /// starts, on Escape, or when the focus leaves it for another window than the box. On the bus it also carries the
-    /// folders chosen in the tree to the box's scope and turns the box on while a file is open.
+    /// folders chosen in the tree to the box's scope, turns the box on while a file is open and has the opened file
+    /// indexed.
     /// </summary>
     public class UGSearchForm : Form, IContainer
     {
@@ -40,7 +41,7 @@ namespace LordaRio.UI.UserForms
             Controls.Add(_keywordSearch);
             ClientSize = new Size(370, 300);
             // The search control invokes on its window from the search thread, so its window exists from the start.
-            CreateControl();
+            IntPtr handle = _keywordSearch.Handle;
             KeyDown += UGSearchForm_KeyDown;
             Deactivate += UGSearchForm_Deactivate;
         }
@@ -69,6 +70,9 @@ namespace LordaRio.UI.UserForms
                     string names = UGSearchControl.GetSelectedNodesNames(nodes, true, UGController.IsEdbOpened, null);
                     _controller.Notify(UGCommand.SetSearchInText, names.TrimEnd(' ', ';'));
                     break;
+                case UGCommand.CurrentDllChanged:
+                    InvokeIfRequired(_searchBox.OnCurrentDllChanged);
+                    break;
                 case UGCommand.FocusSearchScope:
                     InvokeIfRequired(() => _searchBox.FocusQuery());
                     break;
@@ -77,6 +81,10 @@ namespace LordaRio.UI.UserForms
                     if (code == NotifyCode.NTFY_INIT_INFO || code == NotifyCode.NTFY_STARTED || code == NotifyCode.NTFY_CLEAR_FILE_INFO)
                     {
                         _controller.Notify(UGCommand.EnableSearch, code == NotifyCode.NTFY_INIT_INFO);
+                    }
+                    if (code == NotifyCode.NTFY_INIT_INFO)
+                    {
+                        _controller.StartIndexing();
                     }
                     break;
             }

@@ -1,0 +1,131 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using LordaRio.UI;
+using LordaRio.UI.Common;
+using LordaRio.UI.Controls;
+using LordaRio.UI.UserControls;
+using LordaRio.UI.UserForms;
+using WELVATOR;
+using WELVATOR.UserControls;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// The search of the main window: the query typed in the search box, run as Enter runs it, in search tabs.
+    /// </summary>
+    public class SearchTests
+    {
+        private static DbMainForm Open(string sample)
+        {
+            ProductFixture.Install();
+            var form = new DbMainForm(LicenseVersion.DemoVersion);
+            form.Show();
+            form.OpenFile(Path.Combine(ProductFixture.Bin, "data", "engine", sample));
+            WaitFor(() => Tree(form).Count == 1 && Tree(form)[0].Nodes.Count > 0 && form.Controller.FileIndexCompleted);
+            return form;
+        }
+
+        private static void WaitFor(Func<bool> condition)
+        {
+            DateTime end = DateTime.Now.AddSeconds(10);
+            while (!condition() && DateTime.Now < end)
+            {
+                Application.DoEvents();
+                Thread.Sleep(20);
+            }
+            Assert.True(condition());
+        }
+
+        private static TreeNodeCollection Tree(DbMainForm form)
+        {
+            return form.GetWorkspace((int)ControlOwned.Main).TreeControl.NodeTree.Nodes;
+        }
+
+        private static UGSearchControl SearchControl(DbMainForm form)
+        {
+            return (UGSearchControl)form.Controller.Request(UGCommand.GetSearchControl);
+        }
+
+        /// <summary>
+        /// Types the query into the search box and presses Enter; gives the caption of the tab that opens.
+        /// </summary>
+        private static string Search(DbMainForm form, string query)
+        {
+            int tabs = TabCount(form);
+            var box = (UGComboBox)form.Controls.Find("UGComboBox", true)[0];
+            var text = (RichTextBox)box.Controls.Find("tSearchQuery", true)[0];
+            text.Text = query;
+            text.GetType().GetMethod("OnKeyDown", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                .Invoke(text, new object[] { new KeyEventArgs(Keys.Enter) });
+            WaitFor(() => TabCount(form) == tabs + 1 && form.Controller.Client != null && Caption(form).EndsWith(")"));
+            return Caption(form);
+        }
+
+        private static int TabCount(DbMainForm form)
+        {
+            return ((TabControl)form.Controls.Find("tabWorkspaces", true)[0]).TabCount;
+        }
+
+        private static string Caption(DbMainForm form)
+        {
+            var tabs = (TabControl)form.Controls.Find("tabWorkspaces", true)[0];
+            return tabs.TabPages[tabs.TabCount - 1].Text;
+        }
+
+        private static string[] Found(DbMainForm form)
+        {
+            return SearchControl(form).GetHtmlCtrl()._items.Select(i => i.ItemInfo.Name).OrderBy(n => n).ToArray();
+        }
+
+        /// <summary>
+        /// Each field of the query narrows the search to the items that match it, in the folder chosen in the tree.
+        /// </summary>
+        [Fact]
+        public void EachQueryOpensATabWithItsMatchesInTheChosenFolder()
+        {
+            using (DbMainForm form = Open("sample.pst"))
+            {
+                Assert.Equal("report (2)", Search(form, "report"));
+                Assert.Equal(new[] { "Quarterly report", "Re: Quarterly report" }, Found(form));
+                Assert.Equal("report.txt (1)", Search(form, "report.txt"));
+                Assert.Equal("from:carl (1)", Search(form, "from:carl"));
+                Assert.Equal(new[] { "Lunch" }, Found(form));
+                Assert.Equal("subject:plan (1)", Search(form, "Subject:plan"));
+                Assert.Equal(new[] { "Project plan" }, Found(form));
+                Assert.Equal("-lunch to:bob (2)", Search(form, "to:bob -lunch"));
+                Assert.Equal(new[] { "Project plan", "Quarterly report" }, Found(form));
+                Assert.Equal("has:attachment (1)", Search(form, "has:attachment"));
+                Assert.Equal("after:05.03.2021 before:06.03.2021 (2)", Search(form, "newer:05.03.2021 older:06.03.2021"));
+
+                var tree = form.GetWorkspace((int)ControlOwned.Main).TreeControl.NodeTree;
+                tree.SelectedNode = Tree(form)[0].Nodes.Cast<UGTreeNode>().Single(n => n.NodeInfo.Name == "Sent Items");
+                Assert.Equal("report (1)", Search(form, "report"));
+                Assert.Equal(new[] { "Re: Quarterly report" }, Found(form));
+            }
+        }
+
+        /// <summary>
+        /// A date range must have both ends, in order; otherwise no search starts and the panel tells why.
+        /// </summary>
+        [Fact]
+        public void AReversedOrHalfDateRangeStartsNoSearch()
+        {
+            using (DbMainForm form = Open("sample.edb"))
+            {
+                var panel = (NotificationPanel)form.Controls.Find("notificationPanel", true)[0];
+                foreach (string query in new[] { "after:10.01.2022 before:01.01.2022", "after:01.01.2022" })
+                {
+                    SearchControl(form).QueryStringPelnerix = query;
+                    SearchControl(form).StartSearch();
+                }
+                Assert.Equal(1, TabCount(form));
+                Assert.Contains(panel.Messages, m => m.Contains("The end of the date range is earlier than its beginning."));
+                Assert.Contains(panel.Messages, m => m.Contains("Invalid date range submitted."));
+            }
+        }
+    }
+}
