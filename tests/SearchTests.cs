@@ -25,7 +25,7 @@ namespace Tests
             var form = new DbMainForm(LicenseVersion.DemoVersion);
             form.Show();
             form.OpenFile(Path.Combine(ProductFixture.Bin, "data", "engine", sample));
-            WaitFor(() => Tree(form).Count == 1 && Tree(form)[0].Nodes.Count > 0 && form.Controller.FileIndexCompleted);
+            WaitFor(() => Tree(form).Count == 1 && Tree(form)[0].Nodes.Count > 0 && (form.Controller.FileIndexCompleted || !form.Controller.UseIndexing));
             return form;
         }
 
@@ -53,7 +53,7 @@ namespace Tests
         /// <summary>
         /// Types the query into the search box and presses Enter; gives the caption of the tab that opens.
         /// </summary>
-        private static string Search(DbMainForm form, string query)
+        private static string Search(DbMainForm form, string query, bool counted = true)
         {
             int tabs = TabCount(form);
             var box = (UGComboBox)form.Controls.Find("UGComboBox", true)[0];
@@ -61,7 +61,7 @@ namespace Tests
             text.Text = query;
             text.GetType().GetMethod("OnKeyDown", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
                 .Invoke(text, new object[] { new KeyEventArgs(Keys.Enter) });
-            WaitFor(() => TabCount(form) == tabs + 1 && form.Controller.Client != null && Caption(form).EndsWith(")"));
+            WaitFor(() => TabCount(form) == tabs + 1 && (!counted || Caption(form).EndsWith(")")));
             return Caption(form);
         }
 
@@ -105,6 +105,53 @@ namespace Tests
                 tree.SelectedNode = Tree(form)[0].Nodes.Cast<UGTreeNode>().Single(n => n.NodeInfo.Name == "Sent Items");
                 Assert.Equal("report (1)", Search(form, "report"));
                 Assert.Equal(new[] { "Re: Quarterly report" }, Found(form));
+            }
+        }
+
+        private static UGSqlQuerySearchControl SelectTable(DbMainForm form, string name)
+        {
+            var tree = form.GetWorkspace((int)ControlOwned.Main).TreeControl.NodeTree;
+            tree.SelectedNode = Tree(form)[0].Nodes.Cast<UGTreeNode>().Single(n => n.NodeInfo.Name == name);
+            return SearchControl(form).SqlQueryControl;
+        }
+
+        /// <summary>
+        /// The condition of the searched table: red and no Search while it is not whole or names a column the table
+        /// doesn't have, the slow-search warning for a column without index.
+        /// </summary>
+        [Fact]
+        public void TheSqlConditionIsCheckedAgainstTheTable()
+        {
+            using (DbMainForm form = Open("sample.mdf"))
+            {
+                UGSqlQuerySearchControl query = SelectTable(form, "dbo.Customers");
+                var text = (RichTextBox)query.Controls.Find("tbWhere", true)[0];
+                query.QueryText = "City = 'Paris";
+                Assert.False(query.SearchEnable);
+                Assert.Equal(System.Drawing.Color.Red, text.ForeColor);
+                query.QueryText = "Country = 'FR'";
+                Assert.False(query.SearchEnable);
+                query.QueryText = "Id > 1";
+                Assert.True(query.SearchEnable && !query.HasWarning);
+                Assert.NotEqual(System.Drawing.Color.Red, text.ForeColor);
+                query.QueryText = "Id > 1 AND City LIKE 'P%'";
+                Assert.True(query.SearchEnable && query.HasWarning);
+            }
+        }
+
+        /// <summary>
+        /// The condition typed in the box opens a tab with the matching rows of the table.
+        /// </summary>
+        [Fact]
+        public void ASqlSearchOpensATabWithTheMatchingRows()
+        {
+            using (DbMainForm form = Open("sample.mdf"))
+            {
+                SelectTable(form, "dbo.Customers");
+                Assert.Equal("dbo.Customers: City = 'Paris' OR Name LIKE 'B%'", Search(form, "City = 'Paris' OR Name LIKE 'B%'", false));
+                var tabs = (TabControl)form.Controls.Find("tabWorkspaces", true)[0];
+                var result = (UGTreeNode)form.GetWorkspace((int)tabs.SelectedTab.Tag).TreeControl.NodeTree.Nodes[0];
+                WaitFor(() => result.Text.EndsWith("(3)"));
             }
         }
 

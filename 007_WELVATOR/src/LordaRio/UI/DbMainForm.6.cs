@@ -3,6 +3,7 @@ using System.Linq;
 using System.Windows.Forms;
 using AsyncClient.DataTypes.Full;
 using LordaRio.UI.Common;
+using LordaRio.UI.Controls;
 using LordaRio.UI.UserControls;
 using LordaRio.UI.UserForms;
 using WELVATOR;
@@ -10,7 +11,8 @@ using WELVATOR;
 namespace LordaRio.UI
 {
     /// <summary>
-    /// The search of the main window: the search box in the toolbar, its advanced search form, and the search tabs.
+    /// The search of the main window: the search box in the toolbar, its advanced search form, and the search tabs of
+    /// the keyword and the SQL search.
     /// </summary>
     public partial class DbMainForm
     {
@@ -46,6 +48,29 @@ namespace LordaRio.UI
                 workspace.SearchQuery = query;
                 workspace.TreeVisible = false;
                 SelectTab(workspaceId);
+            });
+        }
+
+        /// <summary>
+        /// A tab for an SQL search's rows, or the rows of a related table in the tab of its search: its tree has the
+        /// result, whose rows its list shows.
+        /// </summary>
+        private void AddSqlSearchTab(object obj)
+        {
+            var args = (NotifyArgs)obj;
+            var result = (NodeInfo)args.Data;
+            InvokeIfRequired(() =>
+            {
+                if (GetWorkspace(args.WorkspaceId) == null)
+                {
+                    AddWorkspace((ControlOwned)args.WorkspaceId, result.Name);
+                }
+                UGTreeNode node = _controller.AddSqlSearchNode(result, args.WorkspaceId);
+                SelectTab(args.WorkspaceId);
+                if (node != null && node.TreeView.SelectedNode == null)
+                {
+                    node.TreeView.SelectedNode = node;
+                }
             });
         }
 

@@ -144,7 +144,6 @@ namespace LordaRio.UI
 
     public partial class DbMainForm
     {
-        private void AddSqlSearchTab(object obj) { }
         private void EnableDestinationTab() { }
         private void ShowDestinationDialog() { }
         private void OnConnectedNotify(ConnectInfo info) { }

@@ -1,5 +1,8 @@
+using System.Threading;
 using AsyncClient.DataTypes;
+using AsyncClient.DataTypes.Enums;
 using AsyncClient.DataTypes.Full;
+using LordaRio.UI.Controls;
 using LordaRio.UI.UserControls;
 using WELVATOR;
 using WELVATOR.UserControls;
@@ -7,7 +10,7 @@ using WELVATOR.UserControls;
 namespace LordaRio.UI
 {
     /// <summary>
-    /// The search of the opened file: the engine's index, the keyword search and its tabs.
+    /// The search of the opened file: the engine's index, the keyword search, and the tabs of both searches.
     /// </summary>
     public partial class UGController
     {
@@ -78,7 +81,7 @@ namespace LordaRio.UI
                 return;
             }
             var search = Request(UGCommand.GetSearchControl) as UGSearchControl;
-            SearchWorkspaceId = ++_lastSearchWorkspaceId;
+            SearchWorkspaceId = NewSearchWorkspaceId();
             Notify(UGCommand.HideAdvancedSearch);
             Notify(UGCommand.AddSearchTab, new NotifyArgs { WorkspaceId = SearchWorkspaceId, Data = search == null ? new FindQuery() : search.CurrentQuery });
             Notify(UGCommand.SetSearchControlState, SearchProperties.SearchStatuses.Running);
@@ -99,6 +102,41 @@ namespace LordaRio.UI
             {
                 Client.GetSearchItem(id);
             }
+        }
+
+        #endregion
+
+        #region Search tabs
+
+        /// <summary>
+        /// The workspace number of a new search tab.
+        /// </summary>
+        public int NewSearchWorkspaceId()
+        {
+            return Interlocked.Increment(ref _lastSearchWorkspaceId);
+        }
+
+        /// <summary>
+        /// Puts a result of the SQL search into the tree of its search tab, as a root of its own, and gives its node:
+        /// the result's rows (engine items under it) are then shown in that tab.
+        /// </summary>
+        public UGTreeNode AddSqlSearchNode(NodeInfo result, int workspaceId)
+        {
+            var node = new NodeInfo { Name = result.Name, IconId = result.IconId, CountType = result.CountType, ObjectSource = ObjectSourcesTypes.DrSqlSearch };
+            node.Description.Id = result.Description.Id;
+            node.Description.SubId = result.Description.SubId;
+            node.Description.RootId = result.Description.RootId;
+            node.Description.Type = result.Description.Type;
+            if (TreeRootGot != null)
+            {
+                TreeRootGot(node, workspaceId.ToString());
+            }
+            var treeNode = Request(UGCommand.FindNode, node.Description, workspaceId.ToString()) as UGTreeNode;
+            if (treeNode != null)
+            {
+                SqlSearchList[new IdSubId(node.Description.Id, node.Description.SubId)] = treeNode;
+            }
+            return treeNode;
         }
 
         #endregion

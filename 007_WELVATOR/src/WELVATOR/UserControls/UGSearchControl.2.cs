@@ -34,7 +34,9 @@ namespace WELVATOR.UserControls
         private static readonly Regex QueryWord = new Regex(@"(-)?(?:([A-Za-z]+):)?(""[^""]*""?|\S+)");
 
         private Form _searchForm;
+        private UGSqlQuerySearchControl _sqlQueryControl;
         private bool _fieldsToBox;
+        private bool _sqlTextFromBox;
 
         #endregion
 
@@ -160,10 +162,49 @@ namespace WELVATOR.UserControls
         }
 
         /// <summary>
-        /// The SQL condition the search box passes in its simplified mode (the SQL search takes it from the box).
+        /// The condition part of the SQL search form; it also holds the condition typed in the box.
+        /// </summary>
+        public UGSqlQuerySearchControl SqlQueryControl
+        {
+            get
+            {
+                return _sqlQueryControl;
+            }
+            set
+            {
+                _sqlQueryControl = value;
+                _sqlQueryControl.AvailabilityClearEstablished += (sender, e) =>
+                {
+                    // The condition typed in the form shows in the box too.
+                    if (!_sqlTextFromBox)
+                    {
+                        mPublisher.Notify(UGCommand.SearchFormTextChanged, _sqlQueryControl.QueryText);
+                    }
+                };
+            }
+        }
+
+        /// <summary>
+        /// The condition typed in the search box.
         /// </summary>
         public void OnSqlTextChanged(string text)
         {
+            _sqlTextFromBox = true;
+            _sqlQueryControl.QueryText = text;
+            _sqlTextFromBox = false;
+        }
+
+        /// <summary>
+        /// In an MDF the search runs the SQL condition of the search form; false for a keyword search.
+        /// </summary>
+        private bool StartSqlSearch()
+        {
+            if (!LordaRio.UI.UGController.IsDrsqlOpened)
+            {
+                return false;
+            }
+            _sqlQueryControl.StartSearch();
+            return true;
         }
 
         #region Scope

@@ -903,6 +903,12 @@ namespace WELVATOR.UserControls
         /// </summary>
         public void StartSearch()
         {
+            // An MDF is searched with its SQL condition.
+            if (this.StartSqlSearch())
+            {
+                return;
+            }
+
             // The field list is rebuilt from the form on every start. FindIn, the search scope, is
             // kept as it is.
             this._searchQuery.FindFields.Clear();

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using LordaRio.UI.UserControls.SearchEngine;
 
 namespace LordaRio.UI.Controls
 {

@@ -6,6 +6,8 @@ using TinyPG.Sql;
 using System.ComponentModel;
 using TinyPG.Controls;
 using LordaRio.UI.Controls;
+using WELVATOR;
+using UGSearchControl = WELVATOR.UserControls.UGSearchControl;
 
 
 namespace LordaRio.UI.UserControls

@@ -148,7 +148,7 @@ namespace LordaRio.UI.UserControls
         /// </summary>
         private void AddNode(NodeInfo node)
         {
-            UGTreeNode added = NodeTree.AddElement(node, false, ControlOwned != ControlOwned.Main);
+            UGTreeNode added = NodeTree.AddElement(node, false, ControlOwned == ControlOwned.Destination);
             if (added == null)
             {
                 lock (_listMissNodes)
@@ -207,11 +207,12 @@ namespace LordaRio.UI.UserControls
         }
 
         /// <summary>
-        /// The source the tree's nodes are read from: the opened file, or the live server of a destination.
+        /// The source the tree's nodes are read from: the live server of a destination, else the opened file (its search
+        /// tabs too).
         /// </summary>
         private ObjectSourcesTypes ObjectSource
         {
-            get { return ControlOwned == ControlOwned.Main ? ObjectSourcesTypes.Main : ObjectSourcesTypes.Default; }
+            get { return ControlOwned == ControlOwned.Destination ? ObjectSourcesTypes.Default : ObjectSourcesTypes.Main; }
         }
 
         #endregion

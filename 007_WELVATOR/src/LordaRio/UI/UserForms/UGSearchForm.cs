@@ -1,10 +1,15 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
+using System.Linq;
 using System.Windows.Forms;
 using AsyncClient.DataTypes.Enums;
 using AsyncClient.DataTypes.Full;
+using LordaRio.UI.Common;
+using LordaRio.UI.Controls;
 using LordaRio.UI.DataTypes;
 using LordaRio.UI.UserControls;
+using LordaRio.UI.UserControls.SearchEngine;
 using WELVATOR;
 using WELVATOR.UserControls;
 using Control = System.Windows.Forms.Control;
@@ -12,8 +17,9 @@ using Control = System.Windows.Forms.Control;
 namespace LordaRio.UI.UserForms
 {
     /// <summary>
-    /// The advanced search form: it opens under the search box with the search fields, and closes when a search
-    /// starts, on Escape, or when the focus leaves it for another window than the box. On the bus it also carries the
+    /// The advanced search form: it opens under the search box with the search fields (for an MDF the SQL condition of
+    /// the searched table and the tables related to it), and closes when a search starts, on Escape, or when the focus
+    /// leaves it for another window than the box. On the bus it also carries the
     /// folders chosen in the tree to the box's scope, turns the box on while a file is open and has the opened file
     /// indexed.
     /// </summary>
@@ -24,6 +30,11 @@ namespace LordaRio.UI.UserForms
         private readonly UGController _controller;
         private readonly UGComboBox _searchBox;
         private readonly UGSearchControl _keywordSearch;
+        private readonly Panel _sqlPanel = new Panel { Dock = DockStyle.Fill, Visible = false };
+        private readonly UGSqlQuerySearchControl _sqlSearch = new UGSqlQuerySearchControl();
+        private readonly Label _relatedLabel = new Label { Dock = DockStyle.Bottom, Height = 20, Padding = new Padding(8, 4, 0, 0) };
+        private readonly SqlTableFieldsPanel _relatedTables = new SqlTableFieldsPanel { Dock = DockStyle.Bottom, Padding = new Padding(8, 0, 0, 0) };
+        private int _relatedCount;
 
         #endregion
 
@@ -39,6 +50,17 @@ namespace LordaRio.UI.UserForms
             _keywordSearch.Dock = DockStyle.Fill;
             _keywordSearch.SearchForm = this;
             Controls.Add(_keywordSearch);
+            _relatedLabel.Text = ProductManager.ReadResource("App/Strings/SearchStrings/drsql/RelatedTables");
+            _sqlPanel.Controls.Add(_relatedLabel);
+            _sqlPanel.Controls.Add(_relatedTables);
+            _sqlPanel.Controls.Add(_sqlSearch);
+            _sqlSearch.BringToFront();
+            Controls.Add(_sqlPanel);
+            _sqlSearch.Notification(UGCommand.SetPublisher, controller);
+            _sqlSearch.InitDelegates();
+            _keywordSearch.SqlQueryControl = _sqlSearch;
+            controller.SqlController.RelatedTablesPanel = _relatedTables;
+            controller.SqlController.FieldsChanged += SqlController_FieldsChanged;
             ClientSize = new Size(370, 300);
             // The search control invokes on its window from the search thread, so its window exists from the start.
             IntPtr handle = _keywordSearch.Handle;
@@ -66,6 +88,10 @@ namespace LordaRio.UI.UserForms
                     break;
                 case UGCommand.SetSelectedNodes:
                     var nodes = ((SetSelectedNodesParams)obj).Nodes;
+                    if (UGController.IsDrsqlOpened && nodes.Count > 0)
+                    {
+                        _controller.SqlController.SearchNode = UGTree.NodeIsTable(nodes[0]) ? nodes[0].NodeInfo : null;
+                    }
                     _controller.Notify(UGCommand.SetScopeText, nodes);
                     string names = UGSearchControl.GetSelectedNodesNames(nodes, true, UGController.IsEdbOpened, null);
                     _controller.Notify(UGCommand.SetSearchInText, names.TrimEnd(' ', ';'));
@@ -101,6 +127,10 @@ namespace LordaRio.UI.UserForms
 
         private void ShowForm(AdvancedSearchShowProps props)
         {
+            bool sql = UGController.IsDrsqlOpened;
+            _keywordSearch.Visible = !sql;
+            _sqlPanel.Visible = sql;
+            ClientSize = sql ? new Size(440, 320 + (_relatedCount > 0 ? _relatedLabel.Height + _relatedTables.Height : 0)) : new Size(370, 300);
             Location = props.Location;
             if (props.Size.Width > 0 && props.Size.Height > 0)
             {
@@ -111,9 +141,11 @@ namespace LordaRio.UI.UserForms
                 _controller.Notify(UGCommand.SaveFocusedControlBeforeShowSearch);
                 Show(_controller.MainForm);
             }
-            if (props.TakeFocus)
+            if (props.TakeFocus || (sql && UGSearchControl.SqlSearchMode != UGSearchControl.SqlSearchMods.Simplified))
             {
+                // The condition is typed in the form.
                 Activate();
+                _sqlSearch.FocusControl();
             }
             else
             {
@@ -131,6 +163,36 @@ namespace LordaRio.UI.UserForms
                 UGCommonSearchControl.PreventCloseOnLoseFocus = false;
                 _controller.Notify(UGCommand.SearchFormClosed);
             }
+        }
+
+        /// <summary>
+        /// Another table is searched: its name above the condition, and the tables related to it.
+        /// </summary>
+        private void SqlController_FieldsChanged(object sender, EventArgs e)
+        {
+            InvokeIfRequired(() =>
+            {
+                NodeInfo table = _controller.SqlController.SearchNode;
+                if (table != null)
+                {
+                    _sqlSearch.InitSqlText(table);
+                }
+                _sqlSearch.ClearIfNodeChanged();
+                var related = new List<object>();
+                foreach (IGrouping<ulong, SqlSearchController.ForeignKey> keys in _controller.SqlController.GetForeignKeys().GroupBy(k => k.TableId))
+                {
+                    var tableId = new SqlTableFieldsPanel.TableId(keys.Key, keys.First().TableName);
+                    tableId.FieldsNames.AddRange(keys.Select(k => new List<SqlSearchController.RefKeyField>
+                    {
+                        new SqlSearchController.RefKeyField { Column = k.Column, RefTable = table.Name, RefColumn = k.RefColumn }
+                    }));
+                    related.Add(tableId);
+                }
+                _relatedTables.LoadFields(related, null, null, null);
+                _relatedTables.Height = Math.Min(related.Count, 4) * _relatedTables.GetFieldHeight() + 2;
+                _relatedCount = related.Count;
+                _relatedLabel.Visible = _relatedTables.Visible = related.Count > 0;
+            });
         }
 
         private void UGSearchForm_KeyDown(object sender, KeyEventArgs e)

@@ -1,11 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Xml.Linq;
 using AsyncClient.DataTypes.Enums;
 using AsyncClient.DataTypes.Full;
 using LordaRio.ServiceClasses;
+using LordaRio.UI.Controls;
 using TinyPG.Controls;
+using WELVATOR;
 using TinyPG.Sql;
 
 namespace LordaRio.UI.UserControls.SearchEngine
@@ -40,6 +43,17 @@ namespace LordaRio.UI.UserControls.SearchEngine
             public string RefColumn;
         }
 
+        /// <summary>
+        /// A result whose rows are read for the related tables: its columns, the keys to follow and the rows got.
+        /// </summary>
+        private class RelatedSearch
+        {
+            public int WorkspaceId;
+            public List<XElement> Columns;
+            public List<ForeignKey> Keys;
+            public readonly List<List<SimpleField>> Rows = new List<List<SimpleField>>();
+        }
+
         #endregion
 
         #region Fields
@@ -48,12 +62,25 @@ namespace LordaRio.UI.UserControls.SearchEngine
         private XElement _tables = new XElement("Tables");
         private NodeInfo _searchNode;
 
+        /// <summary>
+        /// The searches of related tables that run, with the search tab of their rows.
+        /// </summary>
+        private readonly Dictionary<SqlSearchRequest, int> _relatedRequests = new Dictionary<SqlSearchRequest, int>();
+
+        /// <summary>
+        /// The results whose rows give the values for the search of related tables, by the result's id.
+        /// </summary>
+        private readonly Dictionary<ulong, RelatedSearch> _pendingRelated = new Dictionary<ulong, RelatedSearch>();
+
         #endregion
 
         public SqlSearchController(UGController controller)
         {
             _controller = controller;
             _controller.ParamsGot += OnParamsGot;
+            _controller.SqlSearchResultGot += OnSqlSearchResultGot;
+            _controller.ItemGot += OnItemGot;
+            _controller.ReadedItems += OnReadItems;
         }
 
         /// <summary>
@@ -83,6 +110,11 @@ namespace LordaRio.UI.UserControls.SearchEngine
         /// The number of SQL searches made in the open file.
         /// </summary>
         public int SearchCounter { get; set; }
+
+        /// <summary>
+        /// The related tables the user has ticked to be searched with the table.
+        /// </summary>
+        public SqlTableFieldsPanel RelatedTablesPanel { get; set; }
 
         #endregion
 
@@ -165,24 +197,6 @@ namespace LordaRio.UI.UserControls.SearchEngine
                     }).ToList();
         }
 
-        /// <summary>
-        /// The columns of each table that reference other tables.
-        /// </summary>
-        public List<RefKeyField> GetRefKeyFields(ulong tableId)
-        {
-            return (from table in _tables.Elements("Table")
-                    where (ulong)table.Attribute("id") == tableId
-                    from column in table.Elements("Column")
-                    let reference = (string)column.Attribute("references")
-                    where reference != null && reference.LastIndexOf('.') > 0
-                    select new RefKeyField
-                    {
-                        Column = (string)column.Attribute("name"),
-                        RefTable = reference.Substring(0, reference.LastIndexOf('.')),
-                        RefColumn = reference.Substring(reference.LastIndexOf('.') + 1)
-                    }).ToList();
-        }
-
         #endregion
 
         #region Search
@@ -193,6 +207,82 @@ namespace LordaRio.UI.UserControls.SearchEngine
         public void RefreshSearchCounter()
         {
             SearchCounter = 0;
+        }
+
+        /// <summary>
+        /// A search's rows go to a new search tab, a related table's rows to the tab of the search they follow. The
+        /// rows of a search with related tables ticked are read (as its tab lists them) for the related searches.
+        /// </summary>
+        private QueryState OnSqlSearchResultGot(SqlSearchRequest request, NodeInfo result)
+        {
+            int workspaceId;
+            lock (_relatedRequests)
+            {
+                if (!_relatedRequests.TryGetValue(request, out workspaceId))
+                {
+                    SearchCounter++;
+                    workspaceId = _controller.NewSearchWorkspaceId();
+                    List<ForeignKey> keys = RelatedTablesPanel == null ? new List<ForeignKey>() : GetForeignKeys().Where(RelatedTablesPanel.TableIsChecked).ToList();
+                    if (keys.Count > 0)
+                    {
+                        _pendingRelated[result.Description.Id] = new RelatedSearch { WorkspaceId = workspaceId, Columns = Columns(SearchNode).ToList(), Keys = keys };
+                    }
+                }
+                _relatedRequests.Remove(request);
+            }
+            _controller.Notify(UGCommand.AddSqlSearchTab, new NotifyArgs { WorkspaceId = workspaceId, Data = result });
+            return QueryState.GQST_STUB;
+        }
+
+        private QueryState OnItemGot(ItemInfo item, string toElement)
+        {
+            RelatedSearch related;
+            lock (_relatedRequests)
+            {
+                if (_pendingRelated.TryGetValue(item.Description.Parent.Id, out related))
+                {
+                    related.Rows.Add(item.Data);
+                }
+            }
+            return QueryState.GQST_STUB;
+        }
+
+        /// <summary>
+        /// All rows of the result are read: each ticked table is searched for the rows whose key holds a value of
+        /// the referenced column in these rows ("Key IN (...)").
+        /// </summary>
+        private QueryState OnReadItems(ObjId id)
+        {
+            RelatedSearch related;
+            lock (_relatedRequests)
+            {
+                if (!_pendingRelated.TryGetValue(id.Id, out related))
+                {
+                    return QueryState.GQST_STUB;
+                }
+                _pendingRelated.Remove(id.Id);
+            }
+            var root = _controller.Request(UGCommand.GetRootNode, null, ControlOwned.Main.ToString()) as UGTreeNode;
+            foreach (ForeignKey key in related.Keys)
+            {
+                int column = related.Columns.FindIndex(c => string.Equals((string)c.Attribute("name"), key.RefColumn, StringComparison.OrdinalIgnoreCase));
+                bool number = Regex.IsMatch((string)related.Columns[column].Attribute("type") ?? string.Empty, "int|decimal|numeric|float|real|money|bit", RegexOptions.IgnoreCase);
+                List<string> values = related.Rows.Where(r => r.Count > column && !string.IsNullOrEmpty(r[column].Text))
+                    .Select(r => number ? r[column].Text : "'" + r[column].Text.Replace("'", "''") + "'").Distinct().ToList();
+                UGTreeNode table = root == null ? null : root.Nodes.Cast<UGTreeNode>().FirstOrDefault(n => n.NodeInfo.Description.Id == key.TableId);
+                if (values.Count == 0 || table == null)
+                {
+                    continue;
+                }
+                string query = "[" + key.Column.Replace("]", "]]") + "] IN (" + string.Join(", ", values) + ")";
+                var request = new SqlSearchRequest(table.NodeInfo.Description, SqlQuery.Criterions(SqlQuery.Parse(query)), query);
+                lock (_relatedRequests)
+                {
+                    _relatedRequests[request] = related.WorkspaceId;
+                }
+                _controller.StartSqlSearch(request);
+            }
+            return QueryState.GQST_STUB;
         }
 
         private QueryState OnParamsGot(ParamList paramList)
