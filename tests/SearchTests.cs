@@ -10,6 +10,7 @@ using LordaRio.UI.UserControls;
 using LordaRio.UI.UserForms;
 using WELVATOR;
 using WELVATOR.UserControls;
+using UGWorkspace = LordaRio.UI.UserControls.UGWorkspace;
 using Xunit;
 
 namespace Tests
@@ -108,6 +109,45 @@ namespace Tests
             }
         }
 
+        /// <summary>
+        /// The found items are listed in their tab with their preview; the ones checked there are saved.
+        /// </summary>
+        [Fact]
+        public void FoundItemsAreListedPreviewedAndTheCheckedOnesSaved()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "pelnerix-search-" + Guid.NewGuid().ToString("N"));
+            using (DbMainForm form = Open("sample.edb"))
+            {
+                Assert.Equal("budget (2)", Search(form, "budget"));
+                var tabs = (TabControl)form.Controls.Find("tabWorkspaces", true)[0];
+                UGWorkspace workspace = form.GetWorkspace((int)tabs.SelectedTab.Tag);
+                var list = workspace.ListControl.ItemList;
+                Assert.Equal(new[] { "Budget", "Re: Budget" }, list.ListItems.Select(i => i.item_info.Name));
+                list.Items[1].Selected = true;
+                WaitFor(() => workspace.PreviewTab.Views.Any(v => v.Key == "Re: Budget" && v.Value.Contains("Looks fine.")));
+
+                list.Items[1].Checked = true;
+                form.Controller.LastSaveFolder = folder;
+                var timer = new System.Windows.Forms.Timer { Interval = 100 };
+                timer.Tick += (sender, e) =>
+                {
+                    Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal);
+                    if (dialog != null)
+                    {
+                        timer.Dispose();
+                        dialog.AcceptButton.PerformClick();
+                    }
+                };
+                timer.Start();
+                form.Controller.Notify(UGCommand.RunRecover, true);
+                var panel = (NotificationPanel)form.Controls.Find("notificationPanel", true)[0];
+                WaitFor(() => panel.Messages.Any(m => m.Contains("saved to")));
+                Assert.Equal(new[] { Path.Combine("Bob Brown", "Inbox", "Re_ Budget.eml") },
+                    Directory.GetFiles(folder, "*", SearchOption.AllDirectories).Select(f => f.Substring(folder.Length + 1)));
+            }
+            Directory.Delete(folder, true);
+        }
+
         private static UGSqlQuerySearchControl SelectTable(DbMainForm form, string name)
         {
             var tree = form.GetWorkspace((int)ControlOwned.Main).TreeControl.NodeTree;
@@ -140,18 +180,29 @@ namespace Tests
         }
 
         /// <summary>
-        /// The condition typed in the box opens a tab with the matching rows of the table.
+        /// The condition typed in the box opens a tab listing the matching rows; a ticked related table adds the rows
+        /// whose foreign key refers to them.
         /// </summary>
         [Fact]
-        public void ASqlSearchOpensATabWithTheMatchingRows()
+        public void ASqlSearchListsTheMatchingRowsAndTheRelatedOnes()
         {
             using (DbMainForm form = Open("sample.mdf"))
             {
                 SelectTable(form, "dbo.Customers");
+                ((CheckBox)form.Controller.SqlController.RelatedTablesPanel.Controls.OfType<SqlTableField>().Single().Controls[0]).Checked = true;
                 Assert.Equal("dbo.Customers: City = 'Paris' OR Name LIKE 'B%'", Search(form, "City = 'Paris' OR Name LIKE 'B%'", false));
                 var tabs = (TabControl)form.Controls.Find("tabWorkspaces", true)[0];
-                var result = (UGTreeNode)form.GetWorkspace((int)tabs.SelectedTab.Tag).TreeControl.NodeTree.Nodes[0];
-                WaitFor(() => result.Text.EndsWith("(3)"));
+                UGWorkspace workspace = form.GetWorkspace((int)tabs.SelectedTab.Tag);
+                var list = workspace.ListControl.ItemList;
+                WaitFor(() => list.Items.Count == 3 && workspace.TreeControl.NodeTree.Nodes.Count == 2);
+                Assert.Equal(new[] { "Id", "Name", "City" }, list.Columns.Cast<ColumnHeader>().Select(c => c.Text));
+                Assert.Equal(new[] { "1", "2", "3" }, list.ListItems.Select(i => i.SubItems[0].Text));
+
+                TreeNode related = workspace.TreeControl.NodeTree.Nodes[1];
+                Assert.StartsWith("dbo.Orders: [CustomerId] IN (1, 2, 3)", related.Text);
+                workspace.TreeControl.NodeTree.SelectedNode = related;
+                WaitFor(() => list.Items.Count == 2);
+                Assert.Equal(new[] { "10", "11" }, list.ListItems.Select(i => i.SubItems[0].Text));
             }
         }
 

@@ -47,6 +47,12 @@ namespace LordaRio.UI
                 UGWorkspace workspace = AddWorkspace((ControlOwned)workspaceId, SearchTabText(query, null));
                 workspace.SearchQuery = query;
                 workspace.TreeVisible = false;
+                // The list shows the found items of all folders, with the columns of mail items.
+                workspace.ListControl.ItemList.CurrentNode = new NodeInfo { Name = workspace.Parent.Text };
+                foreach (string column in ProductManager.ReadResource("App/Strings/UGList/ItemColumns").Split(';'))
+                {
+                    workspace.ListControl.ItemList.Columns.Add(column, 150);
+                }
                 SelectTab(workspaceId);
             });
         }
@@ -70,6 +76,8 @@ namespace LordaRio.UI
                 if (node != null && node.TreeView.SelectedNode == null)
                 {
                     node.TreeView.SelectedNode = node;
+                    // Its row count is not known yet: the list shows as its rows come.
+                    _controller.Notify(UGCommand.ShowCtrl, "UGListControl", args.WorkspaceId.ToString());
                 }
             });
         }

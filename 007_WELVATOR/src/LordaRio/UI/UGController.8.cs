@@ -1,6 +1,5 @@
 using System.Threading;
 using AsyncClient.DataTypes;
-using AsyncClient.DataTypes.Enums;
 using AsyncClient.DataTypes.Full;
 using LordaRio.UI.Controls;
 using LordaRio.UI.UserControls;
@@ -122,7 +121,7 @@ namespace LordaRio.UI
         /// </summary>
         public UGTreeNode AddSqlSearchNode(NodeInfo result, int workspaceId)
         {
-            var node = new NodeInfo { Name = result.Name, IconId = result.IconId, CountType = result.CountType, ObjectSource = ObjectSourcesTypes.DrSqlSearch };
+            var node = new NodeInfo { Name = result.Name, IconId = result.IconId, CountType = result.CountType };
             node.Description.Id = result.Description.Id;
             node.Description.SubId = result.Description.SubId;
             node.Description.RootId = result.Description.RootId;
@@ -131,6 +130,8 @@ namespace LordaRio.UI
             {
                 TreeRootGot(node, workspaceId.ToString());
             }
+            // Added as a root, the result keeps its table: its rows have the table's columns.
+            node.Description.Parent = result.Description.Parent;
             var treeNode = Request(UGCommand.FindNode, node.Description, workspaceId.ToString()) as UGTreeNode;
             if (treeNode != null)
             {

@@ -39,7 +39,8 @@ namespace WELVATOR.UGControls
         private readonly Dictionary<string, Dictionary<string, ItemInfo>> _nodesItems = new Dictionary<string, Dictionary<string, ItemInfo>>();
         private readonly HashSet<string> _askedNodes = new HashSet<string>();
         private readonly HashSet<string> _readNodes = new HashSet<string>();
-        private readonly Dictionary<ulong, List<string>> _tableColumns = new Dictionary<ulong, List<string>>();
+        // The columns of the file's tables, for every list (a search tab's list comes after the file's parameters).
+        private static readonly Dictionary<ulong, List<string>> _tableColumns = new Dictionary<ulong, List<string>>();
         private UGController _controller;
         private NodeInfo _currentNode;
         // Check changes made by the program itself are not the user's: they raise no UGItemChecked.
@@ -256,7 +257,10 @@ namespace WELVATOR.UGControls
         private void SetColumns()
         {
             List<string> names;
-            if (!_tableColumns.TryGetValue(CurrentNode.Description.Id, out names))
+            // Tables are an MDF's (ids of an earlier file's tables don't apply); the rows of an SQL search result have
+            // the columns of its table.
+            if (!UGController.IsDrsqlOpened ||
+                (!_tableColumns.TryGetValue(CurrentNode.Description.Id, out names) && !_tableColumns.TryGetValue(CurrentNode.Description.Parent.Id, out names)))
             {
                 names = ProductManager.ReadResource("App/Strings/UGList/ItemColumns").Split(';').ToList();
             }

@@ -54,11 +54,6 @@ namespace WELVATOR.UserControls
         /// </summary>
         public Hashtable _itemsEmul = new Hashtable();
 
-        /// <summary>
-        /// The marks of every item found since the file was opened, by its full id (the list and the tree read them).
-        /// </summary>
-        public Dictionary<IdParentId, bool> SearchingItemsEmulList = new Dictionary<IdParentId, bool>();
-
         public readonly Dictionary<IdParentId, SearchItemFullInfo> _itemsHash = new Dictionary<IdParentId, SearchItemFullInfo>();
         public readonly List<SearchItemID> _searchIDs = new List<SearchItemID>();
         public readonly List<SearchItemID> _searchIDsDate = new List<SearchItemID>();
@@ -95,6 +90,15 @@ namespace WELVATOR.UserControls
         #region Properties
 
         public bool IsRunning { get; set; }
+
+        /// <summary>
+        /// The marks of every item found since the file was opened, by its full id: the controller keeps them for
+        /// the lists and the tree.
+        /// </summary>
+        public Dictionary<IdParentId, bool> SearchingItemsEmulList
+        {
+            get { return _publisher.SearchItemsEmulList; }
+        }
 
         public int RealItemCount
         {
@@ -363,11 +367,25 @@ namespace WELVATOR.UserControls
             }
         }
 
+        /// <summary>
+        /// Keeps the item's mark for the lists, and by its folder for the tree.
+        /// </summary>
         public void UpdateEmulListItem(NodeInfoStruct item, bool check)
         {
+            IdParentId key = Key(item.Description, true);
             lock (SearchingItemsEmulList)
             {
-                SearchingItemsEmulList[Key(item.Description, true)] = check;
+                SearchingItemsEmulList[key] = check;
+            }
+            var folder = new IdSubIdRootId(key.ParentId, key.SubId, key.ParentRootId);
+            Dictionary<IdSubIdRootId, Dictionary<IdParentId, bool>> folders = _publisher.SearchItemsEmulNodeList;
+            lock (folders)
+            {
+                if (!folders.ContainsKey(folder))
+                {
+                    folders[folder] = new Dictionary<IdParentId, bool>();
+                }
+                folders[folder][key] = check;
             }
         }
 
@@ -414,9 +432,10 @@ namespace WELVATOR.UserControls
         }
 
         /// <summary>
-        /// Marks one found item, and tells the search tab's list and the file's tree.
+        /// Marks one found item; the search tab's list is told unless the mark comes from it, the folder in the file's
+        /// tree always (it keeps the checked items a save takes).
         /// </summary>
-        private void SetCheck(ObjectInfo description, bool check)
+        private void SetCheck(ObjectInfo description, bool check, bool fromList = false)
         {
             IdParentId key = Key(description, false);
             lock (_itemsEmul.SyncRoot)
@@ -434,36 +453,17 @@ namespace WELVATOR.UserControls
             {
                 _itemsHash.TryGetValue(key, out info);
             }
-            if (info != null && info.ItemInfo.Checked != check)
+            ItemInfo item = info == null ? new ItemInfo { Description = description } : info.ItemInfo;
+            bool changed = item.Checked != check;
+            item.Checked = check;
+            InvokeIfRequired(() =>
             {
-                info.ItemInfo.Checked = check;
-                InvokeIfRequired(() =>
+                if (changed && !fromList && info != null)
                 {
-                    _publisher.Notify(UGCommand.SearchItemChecked, info.ItemInfo, _publisher.SearchWorkspaceId.ToString());
-                    _publisher.Notify(UGCommand.SetNodeItemCheck, info.ItemInfo, ControlOwned.Main.ToString());
-                });
-            }
-        }
-
-        /// <summary>
-        /// The marks of the found items by their folders, for the tree's list of checked items.
-        /// </summary>
-        private Dictionary<IdSubIdRootId, Dictionary<IdParentId, bool>> GetEmulNodeList()
-        {
-            var nodes = new Dictionary<IdSubIdRootId, Dictionary<IdParentId, bool>>();
-            lock (SearchingItemsEmulList)
-            {
-                foreach (KeyValuePair<IdParentId, bool> mark in SearchingItemsEmulList)
-                {
-                    var folder = new IdSubIdRootId(mark.Key.ParentId, mark.Key.SubId, mark.Key.ParentRootId);
-                    if (!nodes.ContainsKey(folder))
-                    {
-                        nodes[folder] = new Dictionary<IdParentId, bool>();
-                    }
-                    nodes[folder][mark.Key] = mark.Value;
+                    _publisher.Notify(UGCommand.SearchItemChecked, item, _publisher.SearchWorkspaceId.ToString());
                 }
-            }
-            return nodes;
+                _publisher.Notify(UGCommand.SetNodeItemCheck, item, ControlOwned.Main.ToString());
+            });
         }
 
         #endregion
@@ -487,13 +487,17 @@ namespace WELVATOR.UserControls
                     break;
                 case UGCommand.SetHtmlCheck:
                     var check = (ItemCheckStruct)obj;
-                    SetCheck(check.item, check.ckeck);
+                    SetCheck(check.item, check.ckeck, true);
                     UpdateMarkAll();
                     break;
                 case UGCommand.OpenFile:
                     lock (SearchingItemsEmulList)
                     {
                         SearchingItemsEmulList.Clear();
+                    }
+                    lock (_publisher.SearchItemsEmulNodeList)
+                    {
+                        _publisher.SearchItemsEmulNodeList.Clear();
                     }
                     lock (_itemsEmul.SyncRoot)
                     {
@@ -503,15 +507,11 @@ namespace WELVATOR.UserControls
             }
         }
 
+        /// <summary>
+        /// Nothing: the main window answers for the marks, which the controller keeps.
+        /// </summary>
         public object Query(UGCommand command, object obj)
         {
-            switch (command)
-            {
-                case UGCommand.GetSearchItemsEmulList:
-                    return SearchingItemsEmulList;
-                case UGCommand.GetSearchItemsEmulNodeList:
-                    return GetEmulNodeList();
-            }
             return null;
         }
 

@@ -58,7 +58,8 @@ namespace LordaRio.UI.UserControls
 
         private QueryState OnDataPreviewGot(ObjId id, DataInfo data, bool isNode, string toElement)
         {
-            if (toElement == ControlOwned.ToString() && _waitingId != null && id == _waitingId)
+            // A search tab shows the preview of a found item, whose folder is the file's.
+            if ((toElement == ControlOwned.ToString() || ControlOwned > ControlOwned.Destination) && _waitingId != null && id == _waitingId)
             {
                 InvokeIfRequired(() => ShowData(data));
             }

@@ -360,7 +360,8 @@ namespace LordaRio.UI.UserControls
             var key = new IdSubId(item.Description.Id, item.Description.SubId);
             lock (node.NodeInfo.Items.SyncRoot)
             {
-                if (node.NodeInfo.Items.ContainsKey(key))
+                // An item checked in the search results may not be listed yet: the folder keeps it too.
+                if (!node.AddItemInfo(item) && node.NodeInfo.Items.ContainsKey(key))
                 {
                     var entry = (NodeInfoStruct)node.NodeInfo.Items[key];
                     entry.Checked = item.Checked;
@@ -384,6 +385,21 @@ namespace LordaRio.UI.UserControls
             if (root != null)
             {
                 NodeTree.FillCheckedElementsList(ids, root);
+            }
+            // Items checked in the search results whose folders the tree has not loaded.
+            lock (mPublisher.SearchItemsEmulList)
+            {
+                foreach (KeyValuePair<IdParentId, bool> mark in mPublisher.SearchItemsEmulList.Where(m => m.Value))
+                {
+                    if (NodeTree.FindNode(new ObjId { Id = mark.Key.ParentId, SubId = mark.Key.SubId, RootId = mark.Key.ParentRootId }, NodeTree.Nodes) == null)
+                    {
+                        var id = new ObjId { Id = mark.Key.Id, SubId = mark.Key.SubId, RootId = mark.Key.RootId };
+                        id.Parent.Id = mark.Key.ParentId;
+                        id.Parent.RootId = mark.Key.ParentRootId;
+                        ids.Add(id);
+                        NodeTree._checkedItemsCount++;
+                    }
+                }
             }
             return ids;
         }
