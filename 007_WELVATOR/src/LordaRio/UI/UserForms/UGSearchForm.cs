@@ -23,7 +23,7 @@ namespace LordaRio.UI.UserForms
     /// folders chosen in the tree to the box's scope, turns the box on while a file is open and has the opened file
     /// indexed.
     /// </summary>
-    public class UGSearchForm : Form, IContainer
+    public class UGSearchForm : Form, IContainer, IMessageFilter
     {
         #region Fields
 
@@ -66,6 +66,7 @@ namespace LordaRio.UI.UserForms
             IntPtr handle = _keywordSearch.Handle;
             KeyDown += UGSearchForm_KeyDown;
             Deactivate += UGSearchForm_Deactivate;
+            Application.AddMessageFilter(this);
         }
 
         protected override bool ShowWithoutActivation
@@ -215,6 +216,23 @@ namespace LordaRio.UI.UserForms
                     HideForm();
                 }
             }));
+        }
+
+        /// <summary>
+        /// A click outside the form, its suggestion lists and the search box closes the form too: the system may not
+        /// tell the form that it has lost the focus.
+        /// </summary>
+        public bool PreFilterMessage(ref Message m)
+        {
+            const int WM_LBUTTONDOWN = 0x201;
+            const int WM_RBUTTONDOWN = 0x204;
+            Control target = Visible && (m.Msg == WM_LBUTTONDOWN || m.Msg == WM_RBUTTONDOWN) ? FromHandle(m.HWnd) : null;
+            if (target != null && target.FindForm() != this && !(target.FindForm() is TinyPG.Controls.AutoComplete) &&
+                target != _searchBox && !_searchBox.Contains(target))
+            {
+                HideForm();
+            }
+            return false;
         }
 
         private void InvokeIfRequired(MethodInvoker method)
