@@ -53,6 +53,7 @@ namespace LordaRio.UI
             AddWorkspace(ControlOwned.Main, ProductManager.ReadResource("App/Strings/DbMainForm/SourceTab"));
             InitializeSaving();
             InitializeMenus();
+            InitializeSearch();
 
             mOpen.Click += (sender, e) => ShowOpenFileDialog();
             serviceButtons1.OpenClick += (sender, e) => ShowOpenFileDialog();

@@ -33,15 +33,6 @@ namespace LordaRio.UI
     }
 }
 
-namespace LordaRio.UI.UserControls.SearchEngine
-{
-    public class SqlSearchController
-    {
-        public SqlSearchController(UGController controller) { }
-        public void RefreshSearchCounter() { }
-    }
-}
-
 namespace LordaRio.Exchange
 {
     using LordaRio.UI;
@@ -86,9 +77,6 @@ namespace LordaRio.UI
 
     public partial class DbMainForm
     {
-        private void AddSearchTab(int workspaceId, FindQuery query) { }
-        private void AddSqlSearchTab(object obj) { }
-        private void SetSearchTabCaption(UGWorkspace workspace, int count) { }
         private void EnableDestinationTab() { }
         private void ShowDestinationDialog() { }
         private void OnConnectedNotify(ConnectInfo info) { }
@@ -98,20 +86,6 @@ namespace LordaRio.UI
         private void ShowStandardInjectionForm() { }
         private void AddMailboxInfo(UGTreeNode mailbox, string xml) { }
         private void RequestMailboxes() { }
-    }
-}
-
-namespace WELVATOR.UserControls
-{
-    using AsyncClient.DataTypes.Full;
-
-    public class UGSearchHtmlControl : UserControl
-    {
-        public struct ItemCheckStruct
-        {
-            public ObjectInfo item;
-            public bool ckeck;
-        }
     }
 }
 
@@ -141,31 +115,5 @@ namespace LordaRio.UI
         public ObjId GetMailboxIdFromNode(UGTreeNode node) { return null; }
         public void StartItemsInjection(UGTreeNode node, List<ObjId> items, ControlOwned controlOwned = ControlOwned.Unknown, bool dragAndDrop = false) { }
         public void StartInjection(object obj) { }
-    }
-}
-
-namespace WELVATOR.UserControls
-{
-    /// <summary>
-    /// Until issue 12 builds UGSearchControl.cs: the engine's search field names, which the console recoverer
-    /// uses too.
-    /// </summary>
-    public class UGSearchControl
-    {
-        public static string GetSearchFieldName(SearchField field)
-        {
-            switch (field)
-            {
-                case SearchField.HasWords: return "HaveWords";
-                case SearchField.DoesntHaveWords: return "Exclude";
-                case SearchField.From: return "From";
-                case SearchField.To: return "To";
-                case SearchField.Subject: return "Subject";
-                case SearchField.DateFrom: return "DateFrom";
-                case SearchField.DateTo: return "DateTo";
-                case SearchField.HasAttach: return "HaveAtt";
-            }
-            return "";
-        }
     }
 }

@@ -154,7 +154,7 @@ namespace LordaRio.UI.UserControls
         /// </summary>
         private void AddNode(NodeInfo node)
         {
-            UGTreeNode added = NodeTree.AddElement(node, false, ControlOwned != ControlOwned.Main);
+            UGTreeNode added = NodeTree.AddElement(node, false, ControlOwned == ControlOwned.Destination);
             if (added == null)
             {
                 lock (_listMissNodes)
@@ -222,11 +222,12 @@ namespace LordaRio.UI.UserControls
         }
 
         /// <summary>
-        /// The source the tree's nodes are read from: the opened file, or the live server of a destination.
+        /// The source the tree's nodes are read from: the live server of a destination, else the opened file (its search
+        /// tabs too).
         /// </summary>
         private ObjectSourcesTypes ObjectSource
         {
-            get { return ControlOwned == ControlOwned.Main ? ObjectSourcesTypes.Main : ObjectSourcesTypes.Default; }
+            get { return ControlOwned == ControlOwned.Destination ? ObjectSourcesTypes.Default : ObjectSourcesTypes.Main; }
         }
 
         #endregion
@@ -274,6 +275,13 @@ namespace LordaRio.UI.UserControls
                 NodeInfo = node.NodeInfo
             };
             mPublisher.Notify(UGCommand.SetListCurNode, objCount, ControlOwned.ToString());
+            // The chosen folder is where the search looks.
+            if (ControlOwned == ControlOwned.Main)
+            {
+                _selectedNodes.Clear();
+                AddSelectedNodes(node);
+                mPublisher.Notify(UGCommand.SetSelectedNodes, new SetSelectedNodesParams(true, new List<UGTreeNode>(_selectedNodes)));
+            }
         }
 
         private void NodeTree_GotFocus(object sender, EventArgs e)
@@ -352,7 +360,8 @@ namespace LordaRio.UI.UserControls
             var key = new IdSubId(item.Description.Id, item.Description.SubId);
             lock (node.NodeInfo.Items.SyncRoot)
             {
-                if (node.NodeInfo.Items.ContainsKey(key))
+                // An item checked in the search results may not be listed yet: the folder keeps it too.
+                if (!node.AddItemInfo(item) && node.NodeInfo.Items.ContainsKey(key))
                 {
                     var entry = (NodeInfoStruct)node.NodeInfo.Items[key];
                     entry.Checked = item.Checked;
@@ -376,6 +385,21 @@ namespace LordaRio.UI.UserControls
             if (root != null)
             {
                 NodeTree.FillCheckedElementsList(ids, root);
+            }
+            // Items checked in the search results whose folders the tree has not loaded.
+            lock (mPublisher.SearchItemsEmulList)
+            {
+                foreach (KeyValuePair<IdParentId, bool> mark in mPublisher.SearchItemsEmulList.Where(m => m.Value))
+                {
+                    if (NodeTree.FindNode(new ObjId { Id = mark.Key.ParentId, SubId = mark.Key.SubId, RootId = mark.Key.ParentRootId }, NodeTree.Nodes) == null)
+                    {
+                        var id = new ObjId { Id = mark.Key.Id, SubId = mark.Key.SubId, RootId = mark.Key.RootId };
+                        id.Parent.Id = mark.Key.ParentId;
+                        id.Parent.RootId = mark.Key.ParentRootId;
+                        ids.Add(id);
+                        NodeTree._checkedItemsCount++;
+                    }
+                }
             }
             return ids;
         }

@@ -1,0 +1,229 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using LordaRio.UI;
+using LordaRio.UI.Common;
+using LordaRio.UI.Controls;
+using LordaRio.UI.UserControls;
+using LordaRio.UI.UserForms;
+using WELVATOR;
+using WELVATOR.UserControls;
+using UGWorkspace = LordaRio.UI.UserControls.UGWorkspace;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// The search of the main window: the query typed in the search box, run as Enter runs it, in search tabs.
+    /// </summary>
+    public class SearchTests
+    {
+        private static DbMainForm Open(string sample)
+        {
+            ProductFixture.Install();
+            var form = new DbMainForm(LicenseVersion.DemoVersion);
+            form.Show();
+            form.OpenFile(Path.Combine(ProductFixture.Bin, "data", "engine", sample));
+            WaitFor(() => Tree(form).Count == 1 && Tree(form)[0].Nodes.Count > 0 && (form.Controller.FileIndexCompleted || !form.Controller.UseIndexing));
+            return form;
+        }
+
+        private static void WaitFor(Func<bool> condition)
+        {
+            DateTime end = DateTime.Now.AddSeconds(10);
+            while (!condition() && DateTime.Now < end)
+            {
+                Application.DoEvents();
+                Thread.Sleep(20);
+            }
+            Assert.True(condition());
+        }
+
+        private static TreeNodeCollection Tree(DbMainForm form)
+        {
+            return form.GetWorkspace((int)ControlOwned.Main).TreeControl.NodeTree.Nodes;
+        }
+
+        private static UGSearchControl SearchControl(DbMainForm form)
+        {
+            return (UGSearchControl)form.Controller.Request(UGCommand.GetSearchControl);
+        }
+
+        /// <summary>
+        /// Types the query into the search box and presses Enter; gives the caption of the tab that opens.
+        /// </summary>
+        private static string Search(DbMainForm form, string query, bool counted = true)
+        {
+            int tabs = TabCount(form);
+            var box = (UGComboBox)form.Controls.Find("UGComboBox", true)[0];
+            var text = (RichTextBox)box.Controls.Find("tSearchQuery", true)[0];
+            text.Text = query;
+            text.GetType().GetMethod("OnKeyDown", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                .Invoke(text, new object[] { new KeyEventArgs(Keys.Enter) });
+            WaitFor(() => TabCount(form) == tabs + 1 && (!counted || Caption(form).EndsWith(")")));
+            return Caption(form);
+        }
+
+        private static int TabCount(DbMainForm form)
+        {
+            return ((TabControl)form.Controls.Find("tabWorkspaces", true)[0]).TabCount;
+        }
+
+        private static string Caption(DbMainForm form)
+        {
+            var tabs = (TabControl)form.Controls.Find("tabWorkspaces", true)[0];
+            return tabs.TabPages[tabs.TabCount - 1].Text;
+        }
+
+        private static string[] Found(DbMainForm form)
+        {
+            return SearchControl(form).GetHtmlCtrl()._items.Select(i => i.ItemInfo.Name).OrderBy(n => n).ToArray();
+        }
+
+        /// <summary>
+        /// Each field of the query narrows the search to the items that match it, in the folder chosen in the tree.
+        /// </summary>
+        [Fact]
+        public void EachQueryOpensATabWithItsMatchesInTheChosenFolder()
+        {
+            using (DbMainForm form = Open("sample.pst"))
+            {
+                Assert.Equal("report (2)", Search(form, "report"));
+                Assert.Equal(new[] { "Quarterly report", "Re: Quarterly report" }, Found(form));
+                Assert.Equal("report.txt (1)", Search(form, "report.txt"));
+                Assert.Equal("from:carl (1)", Search(form, "from:carl"));
+                Assert.Equal(new[] { "Lunch" }, Found(form));
+                Assert.Equal("subject:plan (1)", Search(form, "Subject:plan"));
+                Assert.Equal(new[] { "Project plan" }, Found(form));
+                Assert.Equal("-lunch to:bob (2)", Search(form, "to:bob -lunch"));
+                Assert.Equal(new[] { "Project plan", "Quarterly report" }, Found(form));
+                Assert.Equal("has:attachment (1)", Search(form, "has:attachment"));
+                Assert.Equal("after:05.03.2021 before:06.03.2021 (2)", Search(form, "newer:05.03.2021 older:06.03.2021"));
+
+                var tree = form.GetWorkspace((int)ControlOwned.Main).TreeControl.NodeTree;
+                tree.SelectedNode = Tree(form)[0].Nodes.Cast<UGTreeNode>().Single(n => n.NodeInfo.Name == "Sent Items");
+                Assert.Equal("report (1)", Search(form, "report"));
+                Assert.Equal(new[] { "Re: Quarterly report" }, Found(form));
+            }
+        }
+
+        /// <summary>
+        /// The found items are listed in their tab with their preview; the ones checked there are saved.
+        /// </summary>
+        [Fact]
+        public void FoundItemsAreListedPreviewedAndTheCheckedOnesSaved()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "pelnerix-search-" + Guid.NewGuid().ToString("N"));
+            using (DbMainForm form = Open("sample.edb"))
+            {
+                Assert.Equal("budget (2)", Search(form, "budget"));
+                var tabs = (TabControl)form.Controls.Find("tabWorkspaces", true)[0];
+                UGWorkspace workspace = form.GetWorkspace((int)tabs.SelectedTab.Tag);
+                var list = workspace.ListControl.ItemList;
+                Assert.Equal(new[] { "Budget", "Re: Budget" }, list.ListItems.Select(i => i.item_info.Name));
+                list.Items[1].Selected = true;
+                WaitFor(() => workspace.PreviewTab.Views.Any(v => v.Key == "Re: Budget" && v.Value.Contains("Looks fine.")));
+
+                list.Items[1].Checked = true;
+                form.Controller.LastSaveFolder = folder;
+                var timer = new System.Windows.Forms.Timer { Interval = 100 };
+                timer.Tick += (sender, e) =>
+                {
+                    Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal);
+                    if (dialog != null)
+                    {
+                        timer.Dispose();
+                        dialog.AcceptButton.PerformClick();
+                    }
+                };
+                timer.Start();
+                form.Controller.Notify(UGCommand.RunRecover, true);
+                var panel = (NotificationPanel)form.Controls.Find("notificationPanel", true)[0];
+                WaitFor(() => panel.Messages.Any(m => m.Contains("saved to")));
+                Assert.Equal(new[] { Path.Combine("Bob Brown", "Inbox", "Re_ Budget.eml") },
+                    Directory.GetFiles(folder, "*", SearchOption.AllDirectories).Select(f => f.Substring(folder.Length + 1)));
+            }
+            Directory.Delete(folder, true);
+        }
+
+        private static UGSqlQuerySearchControl SelectTable(DbMainForm form, string name)
+        {
+            var tree = form.GetWorkspace((int)ControlOwned.Main).TreeControl.NodeTree;
+            tree.SelectedNode = Tree(form)[0].Nodes.Cast<UGTreeNode>().Single(n => n.NodeInfo.Name == name);
+            return SearchControl(form).SqlQueryControl;
+        }
+
+        /// <summary>
+        /// The condition of the searched table: red and no Search while it is not whole or names a column the table
+        /// doesn't have, the slow-search warning for a column without index.
+        /// </summary>
+        [Fact]
+        public void TheSqlConditionIsCheckedAgainstTheTable()
+        {
+            using (DbMainForm form = Open("sample.mdf"))
+            {
+                UGSqlQuerySearchControl query = SelectTable(form, "dbo.Customers");
+                var text = (RichTextBox)query.Controls.Find("tbWhere", true)[0];
+                query.QueryText = "City = 'Paris";
+                Assert.False(query.SearchEnable);
+                Assert.Equal(System.Drawing.Color.Red, text.ForeColor);
+                query.QueryText = "Country = 'FR'";
+                Assert.False(query.SearchEnable);
+                query.QueryText = "Id > 1";
+                Assert.True(query.SearchEnable && !query.HasWarning);
+                Assert.NotEqual(System.Drawing.Color.Red, text.ForeColor);
+                query.QueryText = "Id > 1 AND City LIKE 'P%'";
+                Assert.True(query.SearchEnable && query.HasWarning);
+            }
+        }
+
+        /// <summary>
+        /// The condition typed in the box opens a tab listing the matching rows; a ticked related table adds the rows
+        /// whose foreign key refers to them.
+        /// </summary>
+        [Fact]
+        public void ASqlSearchListsTheMatchingRowsAndTheRelatedOnes()
+        {
+            using (DbMainForm form = Open("sample.mdf"))
+            {
+                SelectTable(form, "dbo.Customers");
+                ((CheckBox)form.Controller.SqlController.RelatedTablesPanel.Controls.OfType<SqlTableField>().Single().Controls[0]).Checked = true;
+                Assert.Equal("dbo.Customers: City = 'Paris' OR Name LIKE 'B%'", Search(form, "City = 'Paris' OR Name LIKE 'B%'", false));
+                var tabs = (TabControl)form.Controls.Find("tabWorkspaces", true)[0];
+                UGWorkspace workspace = form.GetWorkspace((int)tabs.SelectedTab.Tag);
+                var list = workspace.ListControl.ItemList;
+                WaitFor(() => list.Items.Count == 3 && workspace.TreeControl.NodeTree.Nodes.Count == 2);
+                Assert.Equal(new[] { "Id", "Name", "City" }, list.Columns.Cast<ColumnHeader>().Select(c => c.Text));
+                Assert.Equal(new[] { "1", "2", "3" }, list.ListItems.Select(i => i.SubItems[0].Text));
+
+                TreeNode related = workspace.TreeControl.NodeTree.Nodes[1];
+                Assert.StartsWith("dbo.Orders: [CustomerId] IN (1, 2, 3)", related.Text);
+                workspace.TreeControl.NodeTree.SelectedNode = related;
+                WaitFor(() => list.Items.Count == 2);
+                Assert.Equal(new[] { "10", "11" }, list.ListItems.Select(i => i.SubItems[0].Text));
+            }
+        }
+
+        /// <summary>
+        /// A date range must have both ends, in order; otherwise no search starts and the panel tells why.
+        /// </summary>
+        [Fact]
+        public void AReversedOrHalfDateRangeStartsNoSearch()
+        {
+            using (DbMainForm form = Open("sample.edb"))
+            {
+                var panel = (NotificationPanel)form.Controls.Find("notificationPanel", true)[0];
+                foreach (string query in new[] { "after:10.01.2022 before:01.01.2022", "after:01.01.2022" })
+                {
+                    SearchControl(form).QueryStringPelnerix = query;
+                    SearchControl(form).StartSearch();
+                }
+                Assert.Equal(1, TabCount(form));
+                Assert.Contains(panel.Messages, m => m.Contains("The end of the date range is earlier than its beginning."));
+                Assert.Contains(panel.Messages, m => m.Contains("Invalid date range submitted."));
+            }
+        }
+    }
+}
