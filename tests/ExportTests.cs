@@ -18,13 +18,21 @@ namespace Tests
     /// <summary>
     /// The export of the EDB sample into the Exchange stand-in, through the controller as the main window joins it.
     /// </summary>
-    public class ExportTests : IClassFixture<InjectorTests.ExchangeStandIn>
+    public class ExportTests : IClassFixture<InjectorTests.ExchangeStandIn>, IDisposable
     {
         private readonly InjectorTests.ExchangeStandIn _server;
 
         public ExportTests(InjectorTests.ExchangeStandIn server)
         {
             _server = server;
+        }
+
+        /// <summary>
+        /// The connection the window keeps in the user settings goes again.
+        /// </summary>
+        public void Dispose()
+        {
+            XmlManager.RemoveConnection(InjectorTests.ExchangeStandIn.Admin + " - 127.0.0.1");
         }
 
         #region Helpers

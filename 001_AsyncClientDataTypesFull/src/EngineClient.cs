@@ -126,8 +126,8 @@ namespace AsyncClient
 
         /// <summary>
         /// Opens the file: NTFY_STARTED, then either the engine's error notification (NTFY_BUILDING_TREE for a damaged or
-        /// unknown file, NTFY_FILE_OPENED_SAVED when a password is needed), or NTFY_FILE_OPENED, the file's parameters,
-        /// the tree root and NTFY_INIT_INFO.
+        /// unknown file, NTFY_FILE_OPENED_SAVED when a password is needed), or NTFY_FILE_OPENED, the engine's warnings of
+        /// the opening, the file's parameters, the tree root and NTFY_INIT_INFO.
         /// </summary>
         public void OpenFile(OpenFileParams parameters)
         {
@@ -143,6 +143,10 @@ namespace AsyncClient
                     _connected = true;
                 }
                 OnGotNotify(new Notify { Code = NotifyCode.NTFY_FILE_OPENED, Description = parameters.FileName });
+                foreach (Notify notify in _engine.GetNotifications())
+                {
+                    OnGotNotify(notify);
+                }
                 if (info.Params.Count > 0)
                 {
                     OnGotParams(info);
@@ -444,7 +448,9 @@ namespace AsyncClient
                 {
                     OnGotNotify(new Notify { Code = ex.Code, Description = ex.Message });
                 }
-                catch (Exception ex) when (session == _session)
+                // The abort of the worker at the program's end is not reported: under Mono a filter that takes it
+                // keeps the thread alive, and the program never ends.
+                catch (Exception ex) when (session == _session && !(ex is ThreadAbortException))
                 {
                     OnGotNotify(new Notify { Code = NotifyCode.OperationAborted, Description = ex.Message });
                 }

@@ -1,3 +1,4 @@
+using System.IO;
 using LordaRio.ServiceClasses;
 using LordaRio.UI.Common;
 
@@ -30,6 +31,13 @@ namespace belrara
 		}
 
 		#region Product
+
+		/// <summary>
+		/// The language of the texts, and the one before the last switch: the product's texts are English.
+		/// </summary>
+		public static string CurrentLanguage { get; set; } = "en";
+
+		public static string PreviousLanguage { get; set; } = "en";
 
 		public string CurrentProduct
 		{
@@ -65,6 +73,18 @@ namespace belrara
 		public string Resource(string xpath, string defaultValue)
 		{
 			return ProductManager.ReadResourceDefault(xpath, defaultValue);
+		}
+
+		/// <summary>
+		/// The name with each character the file system refuses in a file name replaced by "_".
+		/// </summary>
+		public static string GetValidateFileName(string name)
+		{
+			foreach (char c in Path.GetInvalidFileNameChars())
+			{
+				name = name.Replace(c, '_');
+			}
+			return name;
 		}
 
 		#endregion

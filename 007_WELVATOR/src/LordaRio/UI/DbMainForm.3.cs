@@ -14,6 +14,7 @@ using LordaRio.UI.UserControls;
 using LordaRio.UI.UserForms;
 using UiCommon.src;
 using WELVATOR;
+using WELVATOR.ServiceClasses;
 using belrara;
 
 namespace LordaRio.UI
@@ -50,6 +51,9 @@ namespace LordaRio.UI
             _controller.AddContainer(this);
             _controller.AddContainer(notificationPanel);
             AddWorkspace(ControlOwned.Main, ProductManager.ReadResource("App/Strings/DbMainForm/SourceTab"));
+            InitializeSaving();
+            InitializeMenus();
+            InitializeSearch();
 
             mOpen.Click += (sender, e) => ShowOpenFileDialog();
             serviceButtons1.OpenClick += (sender, e) => ShowOpenFileDialog();
@@ -375,6 +379,7 @@ namespace LordaRio.UI
                         Text = ProductManager.ProductName;
                         mCloseFile.Enabled = false;
                         EnableFileReload(false);
+                        ShowCheckedCount(new CheckedElementsCnt());
                         SetStatusNotify(new UGStatusInfo(StatusMessagePriority.MP_NORMAL, -1, -1, Resources.UGStatusBar.ReadyText, false));
                         break;
                 }
@@ -394,6 +399,7 @@ namespace LordaRio.UI
                     pbStatus.Value = Math.Max(0, Math.Min(status.ProgressValue, status.ProgressRange));
                 }
             });
+            UpdateProgressDialog(status);
         }
 
         private void SetStatusExNotify(UGStatusInfoEx status)
@@ -421,7 +427,7 @@ namespace LordaRio.UI
 
         private void EnableProgressDialogNotify(bool enable)
         {
-            InvokeIfRequired(() => mShowProgressDialog.Checked = enable);
+            InvokeIfRequired(() => mShowProgressDialog.Checked = _progressDialog.ShowDialogChecked = enable);
         }
 
         /// <summary>
@@ -429,6 +435,7 @@ namespace LordaRio.UI
         /// </summary>
         private void SaveAndFlushSettings()
         {
+            SaveOptions();
             Logger.FlushXml();
         }
 
@@ -453,6 +460,8 @@ namespace LordaRio.UI
             {
                 mPstEncoding.Available = UGController.IsOlrOpened;
                 mRemoveLogAndTempDatabase.Available = !UGController.IsOlrOpened;
+                mOptionsSeparator1.Available = mPstEncoding.Available;
+                mFileSeparator1.Available = mRemoveLogAndTempDatabase.Available;
             });
         }
 
@@ -587,6 +596,10 @@ namespace LordaRio.UI
                     return serviceButtons1.OpenEnabled;
                 case UGCommand.GetActivePageWorkspace:
                     return GetActivePageWorkspace();
+                case UGCommand.GetSearchItemsEmulList:
+                    return _controller.SearchItemsEmulList;
+                case UGCommand.GetSearchItemsEmulNodeList:
+                    return _controller.SearchItemsEmulNodeList;
                 case UGCommand.GetActivePageControlOwned:
                     UGWorkspace workspace = GetActivePageWorkspace();
                     return workspace == null ? ControlOwned.Main : workspace.ControlOwned;
@@ -632,8 +645,13 @@ namespace LordaRio.UI
         {
         }
 
+        /// <summary>
+        /// Keeps the "update automatically" flag in the user settings and tells the updater's window.
+        /// </summary>
         public void RefreshAutoUpdateFlag(string value)
         {
+            XmlManager.ResourceSet(XmlManager.Product, "AutoUpdateEnable", value);
+            AutoUpdateCommonResources.UpdaterInputStream("[RefreshAutoUpdateFlag]" + value);
         }
 
         #endregion

@@ -19,6 +19,7 @@ using LordaRio.UI.UserForms;
 using Microsoft.Win32;
 using UiCommon.src;
 using WELVATOR;
+using WELVATOR.ServiceClasses;
 using belrara;
 using Con = AsyncClient.DataTypes.Full.Consts;
 using static LordaRio.UI.UGController.PstEncodings;
@@ -143,6 +144,18 @@ namespace LordaRio.UI
                     // This command is accepted and does nothing here.
                     case UGCommand.ClearGetitemsStatus:
                         break;
+                    case UGCommand.RunRecover:
+                        InvokeIfRequired(() => SaveCheckedData((bool)obj));
+                        break;
+                    case UGCommand.FillCheckedElementsCount:
+                        ShowCheckedCount((CheckedElementsCnt)obj);
+                        break;
+                    case UGCommand.ClearStatusBar:
+                        ClearStatusBar();
+                        break;
+                    case UGCommand.DisableSaveButton:
+                        InvokeIfRequired(() => serviceButtons1.SaveEnabled = false);
+                        break;
 
                     case UGCommand.EnableHotkeys:
                         var enableHotkeys = (bool)obj;
@@ -194,6 +207,12 @@ namespace LordaRio.UI
                         break;
                     case UGCommand.AddSqlSearchTab:
                         AddSqlSearchTab(obj);
+                        break;
+                    case UGCommand.HideSearchTab:
+                        RemoveSearchTabs();
+                        break;
+                    case UGCommand.ChangeSearchVisibility:
+                        InvokeIfRequired(() => _searchBox.Visible = (bool)obj);
                         break;
                     case UGCommand.SelectTab:
                         var nSel = (int)obj;
@@ -296,6 +315,7 @@ namespace LordaRio.UI
                                     mCloseFile.Enabled = false;
                                             mHelpLM.Enabled = currentState == State.ST_NONE;
                                 mRemoveLogAndTempDatabase.Enabled = currentState == State.ST_NONE;
+                                serviceButtons1.UpdateOpenButtonState(_controller);
                             };
                         InvokeIfRequired(mi4);
                         break;

@@ -1,5 +1,5 @@
-// PENDING: placeholders of classes whose issues come later (new mailbox wizard: issue 17;
-// SQL export: issue 18; SQL search: issue 13). Each is replaced by its real class; this file then goes.
+// PENDING: placeholders of classes whose issues come later (new mailbox wizard: issue 17; SQL export: issue 18).
+// Each is replaced by its real class; this file then goes.
 using System.Drawing;
 using System.Windows.Forms;
 using belrara;
@@ -18,15 +18,6 @@ namespace LordaRio.UI
     public class SqlInjectionController
     {
         public SqlInjectionController(UGController controller) { }
-    }
-}
-
-namespace LordaRio.UI.UserControls.SearchEngine
-{
-    public class SqlSearchController
-    {
-        public SqlSearchController(UGController controller) { }
-        public void RefreshSearchCounter() { }
     }
 }
 
@@ -63,103 +54,4 @@ namespace LordaRio.Exchange
     public class UserInformationPage : UserControl { }
 
     public class MailboxSettingsPage : UserControl { }
-}
-
-namespace LordaRio.UI.UserControls
-{
-    using System.Collections.Generic;
-    using WELVATOR;
-
-    public class UGPreviewTab : UGContainer
-    {
-        public static Dictionary<int, bool> ShowListPreviewBySearchId = new Dictionary<int, bool>();
-    }
-}
-
-namespace WELVATOR.UGControls
-{
-    using System;
-    using System.Collections.Generic;
-    using AsyncClient.DataTypes.Full;
-    using LordaRio.UI;
-    using LordaRio.UI.Controls;
-
-    public class UGList : ListView
-    {
-        public class UGItemCheckedEventArgs : EventArgs
-        {
-            public ItemInfo Item;
-            public bool NeedSyncSearchHtml;
-        }
-
-        public delegate void ListFillCompletedHandler();
-        public delegate void LogCallbackHandler(Installation.LogType type, string text);
-
-        public event EventHandler<UGItemCheckedEventArgs> UGItemChecked;
-        public event ListFillCompletedHandler ListFillCompleted;
-        public event LogCallbackHandler LogCallback;
-
-        public int ActiveSortColumn { get; set; }
-        public int PreviousSortColumn { get; set; }
-        public bool NeedRefreshPreview { get; set; }
-        public bool NeedEnsureVisible { get; set; }
-        public NodeInfo CurrentNode { get; set; }
-        public ObjId CurrentNodeId { get; set; }
-        public int CurrentNodeStateIndex { get; set; }
-        public int LastSelectedIndex { get; set; }
-        public List<UGListItem> ListItems { get; } = new List<UGListItem>();
-
-        public void ClearList(bool all = false) { }
-        public void ClearSort() { }
-        public void FillListWithGetted() { }
-        public QueryState AddElement(ItemInfo item, ref bool added, UGTreeNode parent, bool isEmulated) { return QueryState.GQST_STUB; }
-        public Dictionary<string, ItemInfo> GetSortedList(string key, object sort) { return new Dictionary<string, ItemInfo>(); }
-        public string GetNodeKey(ObjId id) { return string.Empty; }
-        public void SetHashTableCheck(ObjectInfo info, bool check) { }
-        public void SetController(UGController controller) { }
-        public void LoadSettings(Installation inst) { }
-        public void SaveSettings(Installation inst) { }
-        public void SetItemCheck(ItemInfo item) { }
-        public void SelectItem(ObjId id) { }
-        public void SelectItem(int index, object sender) { }
-        public void SelectFirstItem() { }
-        public int GetItemCount() { return 0; }
-    }
-
-    public class UGListItem : ListViewItem
-    {
-        public ItemInfo item_info;
-    }
-}
-
-namespace LordaRio.UI
-{
-    using AsyncClient.DataTypes.Full;
-    using LordaRio.UI.Controls;
-    using LordaRio.UI.UserControls;
-    using WELVATOR;
-
-    public partial class DbMainForm
-    {
-        private void AddSearchTab(int workspaceId, FindQuery query) { }
-        private void AddSqlSearchTab(object obj) { }
-        private void SetSearchTabCaption(UGWorkspace workspace, int count) { }
-        private void ShowHelp(string page) { }
-        private void BringToFrontUpdateForm() { }
-        private void ReopenDatabaseWithLogs() { }
-    }
-}
-
-namespace WELVATOR.UserControls
-{
-    using AsyncClient.DataTypes.Full;
-
-    public class UGSearchHtmlControl : UserControl
-    {
-        public struct ItemCheckStruct
-        {
-            public ObjectInfo item;
-            public bool ckeck;
-        }
-    }
 }

@@ -174,7 +174,7 @@ namespace LordaRio.UI
         public bool ReceivedLogsNotFountNotify { get; set; }
         public bool UseOpenCache { get; set; }
         public DemoModes DemoMode { get; set; }
-        public bool EnablePstSearch { get; set; }
+        public bool EnablePstSearch { get; set; } = ProductManager.CheckBooleanResource("Options/EnablePstSearch");
         public bool StandardExportMode { get; set; }
         public ObjId CopyItemPreviewToClipboard { get; set; }
         public LiveServerMode LiveServerMode { get; private set; }
@@ -385,6 +385,7 @@ namespace LordaRio.UI
             ReceivedLogsNotFountNotify = false;
             FileName = parameters.FileName;
             LastOpenedFile = parameters.FileName;
+            ExchangeVersion = null;
             FileOpenedWithLogs = !string.IsNullOrEmpty(parameters.LogsPath);
             if (FileOpenedWithLogs)
             {
@@ -531,6 +532,7 @@ namespace LordaRio.UI
 
         public QueryState OnChangedIndex(int indexLeft, ulong total, ulong indexed, string text, bool isFull)
         {
+            FileIndexCompleted = indexed >= total;
             if (StopActions || ChangedIndex == null)
                 return QueryState.GQST_STUB;
             return ChangedIndex(indexLeft, total, indexed, text, isFull);
@@ -545,6 +547,7 @@ namespace LordaRio.UI
 
         public QueryState OnRecoverFinished()
         {
+            EndRecover();
             if (RecoverFinished != null)
             {
                 RecoverFinished();

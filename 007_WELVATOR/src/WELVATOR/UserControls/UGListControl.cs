@@ -176,7 +176,7 @@ namespace WELVATOR.UserControls
                     List<ObjId> ids = new List<ObjId>();
                     foreach (int index in ItemList.SelectedIndices)
                         ids.Add(((UGListItem)ItemList.Items[index]).item_info.Description.obj_id);
-                    DoDragDrop(ids, DragDropEffects.Move);
+                    DoDragDrop(new LordaRio.UI.DataTypes.DragDropItemsStruct { Mailbox = (UGTreeNode)mPublisher.Request(UGCommand.GetSelectedNode, null, ControlOwned.ToString()), ItemsList = ids }, DragDropEffects.Move);
                 }
             }
             catch (Exception e1)

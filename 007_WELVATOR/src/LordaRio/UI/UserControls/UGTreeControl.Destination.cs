@@ -25,11 +25,12 @@ namespace LordaRio.UI.UserControls
         }
 
         /// <summary>
-        /// The source a node is read from: the opened file, or the live server (Exchange or SQL Server) it comes from.
+        /// The source a node is read from: the live server (Exchange or SQL Server) of a destination's node, else the
+        /// opened file (its search tabs too).
         /// </summary>
         private ObjectSourcesTypes ObjectSourceOf(NodeInfo node)
         {
-            return ControlOwned == ControlOwned.Main ? ObjectSourcesTypes.Main : node.ObjectSource;
+            return ControlOwned == ControlOwned.Destination ? node.ObjectSource : ObjectSourcesTypes.Main;
         }
     }
 }
