@@ -586,7 +586,7 @@ namespace RecoveryEngine
             var data = new InjectionData { Id = id, TableName = table.Name, FirstRow = first, TotalRows = rows.Items.Count };
             data.ColumnNames.AddRange(Columns(table));
             data.ColumnTypes.AddRange(Types(table));
-            data.Rows.AddRange(rows.Items.Skip(first).Take(count).Select(Values));
+            data.Rows.AddRange(rows.Items.Skip(first).Take(count).Select(r => r.Xml.Elements("V").Select(v => (bool?)v.Attribute("null") == true ? null : v.Value).ToList()));
             return data;
         }
 

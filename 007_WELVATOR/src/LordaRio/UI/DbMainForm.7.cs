@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
+using AsyncClient.DataTypes.Enums;
+using AsyncClient.DataTypes.Full;
 using LordaRio.UI.Common;
 using LordaRio.UI.Controls;
 using LordaRio.UI.UserControls;
@@ -12,8 +14,8 @@ using belrara;
 namespace LordaRio.UI
 {
     /// <summary>
-    /// The connections to live servers: their menus, the destination tab beside the workspaces, and the export into the
-    /// original mailboxes.
+    /// The connections to live servers: their menus, the destination tab beside the workspaces, the export into the
+    /// original mailboxes and of an MDF's tables into SQL Server.
     /// </summary>
     public partial class DbMainForm
     {
@@ -22,6 +24,7 @@ namespace LordaRio.UI
         private const int MaxSavedConnections = 10;
 
         private readonly ToolStripMenuItem mStandardExport = new ToolStripMenuItem();
+        private readonly ToolStripMenuItem mSqlExport = new ToolStripMenuItem();
         private readonly ToolStripSeparator sepDisconnect = new ToolStripSeparator();
         private SplitContainer _destinationSplit;
         private StandardInjectionForm _standardInjectionForm;
@@ -35,11 +38,20 @@ namespace LordaRio.UI
         {
             mAttachToEs.Click += (sender, e) => _controller.InitEs();
             mAttachToO365.Click += (sender, e) => _controller.InitO365();
+            // Office 365 is an Exchange server: its item comes and goes with the Exchange one (SetLiveServerMode).
+            mAttachToEs.AvailableChanged += (sender, e) => mAttachToO365.Available = mAttachToEs.Available;
             mStandardExport.Text = ProductManager.ReadResource("App/Strings/DbMainForm/Menu/StandardExport");
             mStandardExport.Click += (sender, e) => _controller.Notify(UGCommand.ShowStandardInjectionForm);
-            mAllowConnections.DropDownItems.Add(mStandardExport);
-            mAllowConnections.DropDownOpening += (sender, e) => mStandardExport.Enabled = UGController.IsEdbOpened &&
-                _controller.Client.IsConnected && _controller.CurrentState == State.ST_NONE && UGController.IsDestinationOpened;
+            mAttachToSqlServer.Click += (sender, e) => _controller.InitSql();
+            mSqlExport.Text = ProductManager.ReadResource("App/Strings/DbMainForm/Menu/SqlExport");
+            mSqlExport.Click += (sender, e) => ExportCheckedTables();
+            mAllowConnections.DropDownItems.AddRange(new ToolStripItem[] { mStandardExport, mSqlExport });
+            mAllowConnections.DropDownOpening += (sender, e) =>
+            {
+                bool idle = _controller.Client.IsConnected && _controller.CurrentState == State.ST_NONE && UGController.IsDestinationOpened;
+                mStandardExport.Enabled = idle && UGController.IsEdbOpened;
+                mSqlExport.Enabled = idle && UGController.IsDrsqlOpened;
+            };
             sepDisconnect.Available = false;
             mNewConnection.DropDownItems.Add(sepDisconnect);
         }
@@ -211,6 +223,24 @@ namespace LordaRio.UI
                 }
                 _controller.Client.GetItemXmlData(mailbox.NodeInfo.Description.obj_id);
             }
+        }
+
+        /// <summary>
+        /// The checked tables of the opened MDF go into the database or schema chosen in the destination tree.
+        /// </summary>
+        private void ExportCheckedTables()
+        {
+            var destination = GetWorkspace((int)ControlOwned.Destination).TreeControl.NodeTree.SelectedNode as UGTreeNode;
+            UGTreeNode root = GetWorkspace((int)ControlOwned.Main).TreeControl.NodeTree.GetRootNode();
+            List<NodeInfo> tables = root == null ? new List<NodeInfo>()
+                : root.Nodes.OfType<UGTreeNode>().Where(n => n.StateImageIndex == (int)CheckState.Checked).Select(n => n.NodeInfo).ToList();
+            if (destination == null || destination.NodeInfo.ObjectSource != ObjectSourcesTypes.DrSqlSearch || tables.Count == 0)
+            {
+                _controller.Notify(UGCommand.AddMessage, new NotificationMessage(NotificationMessage.MessageTypes.Warning,
+                    ProductManager.ReadResource("App/Strings/SqlStrings/ChooseTablesAndDestination")));
+                return;
+            }
+            _controller.SqlInjectionController.StartInjection(tables, destination.NodeInfo.Description.obj_id);
         }
 
         private void AddMailboxInfo(UGTreeNode mailbox, string xml)

@@ -1,25 +1,8 @@
-// PENDING: placeholders of classes whose issues come later (new mailbox wizard: issue 17; SQL export: issue 18).
+// PENDING: placeholders of classes whose issues come later (new mailbox wizard: issue 17).
 // Each is replaced by its real class; this file then goes.
 using System.Drawing;
 using System.Windows.Forms;
 using belrara;
-
-namespace LordaRio.UI.UserForms
-{
-    public class ConnectSqlForm : Form
-    {
-        public ConnectSqlForm(UGController controller, ConnectInfo info) { }
-        public ConnectSqlForm(UGController controller) { }
-    }
-}
-
-namespace LordaRio.UI
-{
-    public class SqlInjectionController
-    {
-        public SqlInjectionController(UGController controller) { }
-    }
-}
 
 namespace LordaRio.Exchange
 {
