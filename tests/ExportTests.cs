@@ -6,6 +6,7 @@ using System.Threading;
 using System.Windows.Forms;
 using AsyncClient.DataTypes.Full;
 using belrara;
+using LordaRio.Exchange;
 using LordaRio.ServiceClasses;
 using LordaRio.UI;
 using LordaRio.UI.Common;
@@ -56,16 +57,21 @@ namespace Tests
             ProductFixture.Install();
             var form = new DbMainForm(LicenseVersion.DemoVersion);
             form.Show();
-            UGStartup.InitParams = new List<InitParam>
-            {
-                new InitParam { Key = "EwsUrl", Value = "http://{0}:" + _server.Port + "/EWS/Exchange.asmx" },
-                new InitParam { Key = "PowerShellUrl", Value = "http://{0}:" + _server.Port + "/PowerShell/" }
-            };
+            PointAtTheStandIn();
             form.OpenFile(file);
             WaitFor(() => Node(form, WELVATOR.ControlOwned.Main, "Anna Adams (2)") != null);
             Assert.True(form.Controller.ConnectToEsServer(new ConnectInfo
                 { Host = "127.0.0.1", Username = InjectorTests.ExchangeStandIn.Admin, Password = InjectorTests.ExchangeStandIn.Password }));
             return form;
+        }
+
+        private void PointAtTheStandIn()
+        {
+            UGStartup.InitParams = new List<InitParam>
+            {
+                new InitParam { Key = "EwsUrl", Value = "http://{0}:" + _server.Port + "/EWS/Exchange.asmx" },
+                new InitParam { Key = "PowerShellUrl", Value = "http://{0}:" + _server.Port + "/PowerShell/" }
+            };
         }
 
         private static UGTreeNode Node(DbMainForm form, WELVATOR.ControlOwned owner, params string[] path)
@@ -169,6 +175,24 @@ namespace Tests
                 WaitFor(() => Messages(form).Any(m => m.EndsWith("Export finished: 0 folder(s) and 2 item(s) created.")) && !form.Controller.IsInjection);
                 Assert.Equal(new[] { "Budget", "Welcome" }, Subjects(InjectorTests.ExchangeStandIn.Admin, "Inbox"));
             }
+        }
+
+        /// <summary>
+        /// The wizard's mailbox is created through the management shell, in a mounted database; the same logon again is
+        /// refused with the server's reason.
+        /// </summary>
+        [Fact]
+        public void MailboxCreatorCreatesAMailboxTheServerLists()
+        {
+            PointAtTheStandIn();
+            var mailbox = new MailboxCreator { Name = "Dora Dean", UserLogonName = "dora@contoso.example", Password = "Dora-1" };
+            string error;
+            Assert.True(mailbox.CreateMailboxByIp(InjectorTests.ExchangeStandIn.Admin, InjectorTests.ExchangeStandIn.Password, "127.0.0.1", out error));
+            Assert.True(mailbox.DatabaseIsMounted);
+            Assert.Contains("upn=\"dora@contoso.example\"", File.ReadAllText(Path.Combine(_server.Data, "mailboxes.xml")));
+
+            Assert.False(mailbox.CreateMailboxByIp(InjectorTests.ExchangeStandIn.Admin, InjectorTests.ExchangeStandIn.Password, "127.0.0.1", out error));
+            Assert.Contains("already used", error);
         }
     }
 }

@@ -43,6 +43,7 @@ namespace LordaRio.UI
             mStandardExport.Text = ProductManager.ReadResource("App/Strings/DbMainForm/Menu/StandardExport");
             mStandardExport.Click += (sender, e) => _controller.Notify(UGCommand.ShowStandardInjectionForm);
             mAttachToSqlServer.Click += (sender, e) => _controller.InitSql();
+            mCreateMailbox.Click += (sender, e) => _controller.CreateMailboxForm();
             mSqlExport.Text = ProductManager.ReadResource("App/Strings/DbMainForm/Menu/SqlExport");
             mSqlExport.Click += (sender, e) => ExportCheckedTables();
             mAllowConnections.DropDownItems.AddRange(new ToolStripItem[] { mStandardExport, mSqlExport });

@@ -473,6 +473,7 @@ namespace LordaRio.UI
                         }
                         break;
                     case UGCommand.SetCreateMailboxStatus:
+                        SetStatusNotify(new UGStatusInfo(StatusMessagePriority.MP_NORMAL, -1, -1, ProductManager.ReadResource("App/Strings/CreatingMailbox/Messages/CreatingMailbox"), false));
                         _progressDialog.SetCreateMailboxStatus();
                         break;
                     case UGCommand.SetLiveServerMode:

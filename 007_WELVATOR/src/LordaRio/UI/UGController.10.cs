@@ -145,7 +145,7 @@ namespace LordaRio.UI
                 account = _connectedServers.FirstOrDefault(s => s.InjectionType == InjectionTypes.Exchange &&
                                                                 string.Equals(s.Host, host, StringComparison.OrdinalIgnoreCase));
             }
-            return new ConnectionParameters { domain = host, username = account.Username, password = account.Password, guid = guid };
+            return new ConnectionParameters { domain = host, username = account.Username ?? string.Empty, password = account.Password ?? string.Empty, guid = guid };
         }
 
         /// <summary>

@@ -7,12 +7,14 @@ namespace LordaRio.UI.UserControls
     public partial class UGTreeControl
     {
         /// <summary>
-        /// The destination menu's commands on a live server's node: read its folders again, disconnect its server.
+        /// The destination menu's commands on a live server's node: read its folders again, a new mailbox on its server,
+        /// disconnect its server.
         /// </summary>
         private void InitializeInjectionContextMenu()
         {
             refreshToolStripMenuItem.Click += (sender, e) =>
                 mPublisher.GetSubLayer(_lastContextMenuNode.NodeInfo.Description.obj_id, ObjectSourceOf(_lastContextMenuNode.NodeInfo));
+            newMailboxToolStripMenuItem.Click += (sender, e) => mPublisher.CreateMailboxForm(_lastContextMenuNode.NodeInfo.Description.obj_id);
             disconnectToolStripMenuItem.Click += (sender, e) =>
             {
                 var server = _lastContextMenuNode;
