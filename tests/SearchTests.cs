@@ -128,20 +128,10 @@ namespace Tests
 
                 list.Items[1].Checked = true;
                 form.Controller.LastSaveFolder = folder;
-                var timer = new System.Windows.Forms.Timer { Interval = 100 };
-                timer.Tick += (sender, e) =>
-                {
-                    Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal);
-                    if (dialog != null)
-                    {
-                        timer.Dispose();
-                        dialog.AcceptButton.PerformClick();
-                    }
-                };
-                timer.Start();
+                // The folder dialog, then the engine's report at the end of the save.
+                DataBrowserTests.AnswerDialogs(dialog => dialog.AcceptButton, dialog => dialog.AcceptButton);
                 form.Controller.Notify(UGCommand.RunRecover, true);
-                var panel = (NotificationPanel)form.Controls.Find("notificationPanel", true)[0];
-                WaitFor(() => panel.Messages.Any(m => m.Contains("saved to")));
+                WaitFor(() => File.Exists(Path.Combine(folder, "Bob Brown", "Inbox", "Re_ Budget.eml")) && form.Controller.CurrentState == State.ST_NONE);
                 Assert.Equal(new[] { Path.Combine("Bob Brown", "Inbox", "Re_ Budget.eml") },
                     Directory.GetFiles(folder, "*", SearchOption.AllDirectories).Select(f => f.Substring(folder.Length + 1)));
             }
