@@ -21,19 +21,6 @@ namespace Tests
             return Path.Combine(ProductFixture.Bin, "data", "engine", name);
         }
 
-        /// <summary>
-        /// Pumps the window's messages until the condition holds (the engine answers on its own thread).
-        /// </summary>
-        private static void WaitFor(Func<bool> condition)
-        {
-            DateTime end = DateTime.Now.AddSeconds(10);
-            while (!condition() && DateTime.Now < end)
-            {
-                Application.DoEvents();
-                Thread.Sleep(20);
-            }
-            Assert.True(condition());
-        }
 
         private static TreeNodeCollection Tree(DbMainForm form)
         {
@@ -48,17 +35,17 @@ namespace Tests
             {
                 form.Show();
                 form.OpenFile(Sample("sample.edb"));
-                WaitFor(() => Tree(form).Count == 1 && Tree(form)[0].Nodes.Count == 2 && !Tree(form)[0].Nodes[1].Text.EndsWith("..."));
+                DataBrowserTests.Pump(() => Tree(form).Count == 1 && Tree(form)[0].Nodes.Count == 2 && !Tree(form)[0].Nodes[1].Text.EndsWith("..."));
 
                 Assert.Equal("sample.edb", Tree(form)[0].Text);
                 Assert.Equal(new[] { "Anna Adams (2)", "Bob Brown (1)" }, Tree(form)[0].Nodes.Cast<TreeNode>().Select(n => n.Text));
                 Assert.Equal(UGController.ProductsNames.Pelnerix, UGController.InitedDll);
 
                 Tree(form)[0].Nodes[0].Expand();
-                WaitFor(() => Tree(form)[0].Nodes[0].Nodes.Count == 2 && Tree(form)[0].Nodes[0].Nodes[0].Text == "Inbox (2)");
+                DataBrowserTests.Pump(() => Tree(form)[0].Nodes[0].Nodes.Count == 2 && Tree(form)[0].Nodes[0].Nodes[0].Text == "Inbox (2)");
 
                 form.Controller.CloseFile(false);
-                WaitFor(() => Tree(form).Count == 0 && !form.Controller.Client.IsConnected);
+                DataBrowserTests.Pump(() => Tree(form).Count == 0 && !form.Controller.Client.IsConnected);
             }
         }
 
@@ -84,16 +71,16 @@ namespace Tests
                 form.Show();
 
                 form.OpenFile(Sample("sample.mdf"));
-                WaitFor(() => Tree(form).Count == 1 && Tree(form)[0].Text == "sample.mdf" && Tree(form)[0].Nodes.Count == 2);
+                DataBrowserTests.Pump(() => Tree(form).Count == 1 && Tree(form)[0].Text == "sample.mdf" && Tree(form)[0].Nodes.Count == 2);
                 Assert.Equal(UGController.ProductsNames.DrSql, UGController.InitedDll);
 
                 form.OpenFile(Sample("sample.pst"));
-                WaitFor(() => Tree(form).Count == 1 && Tree(form)[0].Text == "sample.pst" && Tree(form)[0].Nodes.Count > 0);
+                DataBrowserTests.Pump(() => Tree(form).Count == 1 && Tree(form)[0].Text == "sample.pst" && Tree(form)[0].Nodes.Count > 0);
                 Assert.Equal(UGController.ProductsNames.Olr, UGController.InitedDll);
 
                 form.OpenFile(Sample("damaged.pst"));
                 var panel = (LordaRio.UI.UserControls.NotificationPanel)form.Controls.Find("notificationPanel", true)[0];
-                WaitFor(() => panel.Messages.Any(m => m.Contains("No data to recover detected in " + Sample("damaged.pst"))));
+                DataBrowserTests.Pump(() => panel.Messages.Any(m => m.Contains("No data to recover detected in " + Sample("damaged.pst"))));
                 Assert.Empty(Tree(form));
             }
         }

@@ -26,20 +26,10 @@ namespace Tests
             var form = new DbMainForm(LicenseVersion.DemoVersion);
             form.Show();
             form.OpenFile(Path.Combine(ProductFixture.Bin, "data", "engine", sample));
-            WaitFor(() => Tree(form).Count == 1 && Tree(form)[0].Nodes.Count > 0 && (form.Controller.FileIndexCompleted || !form.Controller.UseIndexing));
+            DataBrowserTests.Pump(() => Tree(form).Count == 1 && Tree(form)[0].Nodes.Count > 0 && (form.Controller.FileIndexCompleted || !form.Controller.UseIndexing));
             return form;
         }
 
-        private static void WaitFor(Func<bool> condition)
-        {
-            DateTime end = DateTime.Now.AddSeconds(10);
-            while (!condition() && DateTime.Now < end)
-            {
-                Application.DoEvents();
-                Thread.Sleep(20);
-            }
-            Assert.True(condition());
-        }
 
         private static TreeNodeCollection Tree(DbMainForm form)
         {
@@ -62,7 +52,7 @@ namespace Tests
             text.Text = query;
             text.GetType().GetMethod("OnKeyDown", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
                 .Invoke(text, new object[] { new KeyEventArgs(Keys.Enter) });
-            WaitFor(() => TabCount(form) == tabs + 1 && (!counted || Caption(form).EndsWith(")")));
+            DataBrowserTests.Pump(() => TabCount(form) == tabs + 1 && (!counted || Caption(form).EndsWith(")")));
             return Caption(form);
         }
 
@@ -124,14 +114,14 @@ namespace Tests
                 var list = workspace.ListControl.ItemList;
                 Assert.Equal(new[] { "Budget", "Re: Budget" }, list.ListItems.Select(i => i.item_info.Name));
                 list.Items[1].Selected = true;
-                WaitFor(() => workspace.PreviewTab.Views.Any(v => v.Key == "Re: Budget" && v.Value.Contains("Looks fine.")));
+                DataBrowserTests.Pump(() => workspace.PreviewTab.Views.Any(v => v.Key == "Re: Budget" && v.Value.Contains("Looks fine.")));
 
                 list.Items[1].Checked = true;
                 form.Controller.LastSaveFolder = folder;
                 // The folder dialog, then the engine's report at the end of the save.
                 DataBrowserTests.AnswerDialogs(dialog => dialog.AcceptButton, dialog => dialog.AcceptButton);
                 form.Controller.Notify(UGCommand.RunRecover, true);
-                WaitFor(() => File.Exists(Path.Combine(folder, "Bob Brown", "Inbox", "Re_ Budget.eml")) && form.Controller.CurrentState == State.ST_NONE);
+                DataBrowserTests.Pump(() => File.Exists(Path.Combine(folder, "Bob Brown", "Inbox", "Re_ Budget.eml")) && form.Controller.CurrentState == State.ST_NONE);
                 Assert.Equal(new[] { Path.Combine("Bob Brown", "Inbox", "Re_ Budget.eml") },
                     Directory.GetFiles(folder, "*", SearchOption.AllDirectories).Select(f => f.Substring(folder.Length + 1)));
             }
@@ -184,14 +174,14 @@ namespace Tests
                 var tabs = (TabControl)form.Controls.Find("tabWorkspaces", true)[0];
                 UGWorkspace workspace = form.GetWorkspace((int)tabs.SelectedTab.Tag);
                 var list = workspace.ListControl.ItemList;
-                WaitFor(() => list.Items.Count == 3 && workspace.TreeControl.NodeTree.Nodes.Count == 2);
+                DataBrowserTests.Pump(() => list.Items.Count == 3 && workspace.TreeControl.NodeTree.Nodes.Count == 2);
                 Assert.Equal(new[] { "Id", "Name", "City" }, list.Columns.Cast<ColumnHeader>().Select(c => c.Text));
                 Assert.Equal(new[] { "1", "2", "3" }, list.ListItems.Select(i => i.SubItems[0].Text));
 
                 TreeNode related = workspace.TreeControl.NodeTree.Nodes[1];
                 Assert.StartsWith("dbo.Orders: [CustomerId] IN (1, 2, 3)", related.Text);
                 workspace.TreeControl.NodeTree.SelectedNode = related;
-                WaitFor(() => list.Items.Count == 2);
+                DataBrowserTests.Pump(() => list.Items.Count == 2);
                 Assert.Equal(new[] { "10", "11" }, list.ListItems.Select(i => i.SubItems[0].Text));
             }
         }
