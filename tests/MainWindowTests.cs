@@ -21,7 +21,6 @@ namespace Tests
             return Path.Combine(ProductFixture.Bin, "data", "engine", name);
         }
 
-
         private static TreeNodeCollection Tree(DbMainForm form)
         {
             return form.GetWorkspace((int)WELVATOR.ControlOwned.Main).TreeControl.NodeTree.Nodes;
