@@ -38,16 +38,6 @@ namespace Tests
 
         #region Helpers
 
-        private static void WaitFor(Func<bool> condition)
-        {
-            DateTime end = DateTime.Now.AddSeconds(20);
-            while (!condition() && DateTime.Now < end)
-            {
-                Application.DoEvents();
-                Thread.Sleep(20);
-            }
-            Assert.True(condition());
-        }
 
         /// <summary>
         /// The main window with the file open and connected to the stand-in as its administrator.
@@ -59,7 +49,7 @@ namespace Tests
             form.Show();
             PointAtTheStandIn();
             form.OpenFile(file);
-            WaitFor(() => Node(form, WELVATOR.ControlOwned.Main, "Anna Adams (2)") != null);
+            DataBrowserTests.Pump(() => Node(form, WELVATOR.ControlOwned.Main, "Anna Adams (2)") != null);
             Assert.True(form.Controller.ConnectToEsServer(new ConnectInfo
                 { Host = "127.0.0.1", Username = InjectorTests.ExchangeStandIn.Admin, Password = InjectorTests.ExchangeStandIn.Password }));
             return form;
@@ -121,11 +111,11 @@ namespace Tests
             {
                 UGController controller = form.Controller;
                 UGTreeNode source = null, inbox = null;
-                WaitFor(() => (source = Node(form, WELVATOR.ControlOwned.Main, "Anna Adams (2)", "Inbox (2)")) != null);
-                WaitFor(() => (inbox = Node(form, WELVATOR.ControlOwned.Destination, "administrator", "Inbox")) != null);
+                DataBrowserTests.Pump(() => (source = Node(form, WELVATOR.ControlOwned.Main, "Anna Adams (2)", "Inbox (2)")) != null);
+                DataBrowserTests.Pump(() => (inbox = Node(form, WELVATOR.ControlOwned.Destination, "administrator", "Inbox")) != null);
 
                 new Thread(controller.StartInjection).Start(new WELVATOR.InjectionNodeStruct { DragAndDrop = true, SourceNode = source, CreatedNode = inbox });
-                WaitFor(() => Messages(form).Any(m => m.EndsWith("Export finished: 1 folder(s) and 2 item(s) created.")) && !controller.IsInjection);
+                DataBrowserTests.Pump(() => Messages(form).Any(m => m.EndsWith("Export finished: 1 folder(s) and 2 item(s) created.")) && !controller.IsInjection);
                 Assert.Equal(new[] { "Budget", "Welcome" }, Subjects(InjectorTests.ExchangeStandIn.Admin, "Inbox/Inbox"));
 
                 var items = new List<ObjId>();
@@ -138,11 +128,11 @@ namespace Tests
                     return QueryState.GQST_STUB;
                 };
                 controller.GetItems(source.NodeInfo.Description.obj_id);
-                WaitFor(() => items.Count == 2);
+                DataBrowserTests.Pump(() => items.Count == 2);
                 UGTreeNode copy = null;
-                WaitFor(() => (copy = Node(form, WELVATOR.ControlOwned.Destination, "administrator", "Inbox", "Inbox")) != null);
+                DataBrowserTests.Pump(() => (copy = Node(form, WELVATOR.ControlOwned.Destination, "administrator", "Inbox", "Inbox")) != null);
                 controller.StartItemsInjection(copy, items, WELVATOR.ControlOwned.Unknown, true);
-                WaitFor(() => Messages(form).Any(m => m.EndsWith("Export finished: 0 folder(s) and 2 item(s) created.")) && !controller.IsInjection);
+                DataBrowserTests.Pump(() => Messages(form).Any(m => m.EndsWith("Export finished: 0 folder(s) and 2 item(s) created.")) && !controller.IsInjection);
                 Assert.Equal(new[] { "Budget", "Budget", "Welcome", "Welcome" }, Subjects(InjectorTests.ExchangeStandIn.Admin, "Inbox/Inbox"));
                 Assert.Equal(0, controller.CreateItemErrors + controller.DaDItems.Count + controller.InjectionNodes.Count);
             }
@@ -172,7 +162,7 @@ namespace Tests
                 Assert.Equal(new[] { true, false }, dialog.FoundMailboxes.Select(m => m.Found));
 
                 new Thread(() => form.Controller.StartStandardExport(dialog.FoundMailboxes, "127.0.0.1")).Start();
-                WaitFor(() => Messages(form).Any(m => m.EndsWith("Export finished: 0 folder(s) and 2 item(s) created.")) && !form.Controller.IsInjection);
+                DataBrowserTests.Pump(() => Messages(form).Any(m => m.EndsWith("Export finished: 0 folder(s) and 2 item(s) created.")) && !form.Controller.IsInjection);
                 Assert.Equal(new[] { "Budget", "Welcome" }, Subjects(InjectorTests.ExchangeStandIn.Admin, "Inbox"));
             }
         }
