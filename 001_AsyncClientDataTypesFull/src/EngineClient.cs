@@ -126,8 +126,9 @@ namespace AsyncClient
 
         /// <summary>
         /// Opens the file: NTFY_STARTED, then either the engine's error notification (NTFY_BUILDING_TREE for a damaged or
-        /// unknown file, NTFY_FILE_OPENED_SAVED when a password is needed), or NTFY_FILE_OPENED, the engine's warnings of
-        /// the opening, the file's parameters, the tree root and NTFY_INIT_INFO.
+        /// unknown file, NTFY_FILE_OPENED_SAVED when a password is needed), or the file's parameters, the tree root (known
+        /// before the file is said to be opened, so that its id can be asked for at once), NTFY_FILE_OPENED, the engine's
+        /// warnings of the opening and NTFY_INIT_INFO.
         /// </summary>
         public void OpenFile(OpenFileParams parameters)
         {
@@ -142,16 +143,16 @@ namespace AsyncClient
                     info = _engine.GetParams();
                     _connected = true;
                 }
-                OnGotNotify(new Notify { Code = NotifyCode.NTFY_FILE_OPENED, Description = parameters.FileName });
-                foreach (Notify notify in _engine.GetNotifications())
-                {
-                    OnGotNotify(notify);
-                }
                 if (info.Params.Count > 0)
                 {
                     OnGotParams(info);
                 }
                 OnGotTreeRoot(root);
+                OnGotNotify(new Notify { Code = NotifyCode.NTFY_FILE_OPENED, Description = parameters.FileName });
+                foreach (Notify notify in _engine.GetNotifications())
+                {
+                    OnGotNotify(notify);
+                }
                 OnGotNotify(new Notify { Code = NotifyCode.NTFY_INIT_INFO });
             }, false);
         }
