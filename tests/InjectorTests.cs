@@ -6,7 +6,6 @@ using System.Linq;
 using System.Management.Automation;
 using System.Management.Automation.Runspaces;
 using System.Net;
-using System.Net.Sockets;
 using System.Security;
 using System.Text;
 using System.Xml.Linq;
@@ -39,10 +38,7 @@ namespace Tests
 
             public ExchangeStandIn()
             {
-                var free = new TcpListener(IPAddress.Loopback, 0);
-                free.Start();
-                Port = ((IPEndPoint)free.LocalEndpoint).Port;
-                free.Stop();
+                Port = ProductFixture.FreePort();
                 string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ExchangeServer.exe");
                 var start = new ProcessStartInfo("mono", String.Format("\"{0}\" {1} \"{2}\" {3} {4}", exe, Port, Data, Admin, Password))
                 {

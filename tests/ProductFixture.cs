@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using LordaRio.UI.Common;
 using Xunit;
 
@@ -16,6 +18,18 @@ namespace Tests
     {
         public static readonly string Bin = AppDomain.CurrentDomain.BaseDirectory;
         public static readonly string ShippedXml = Path.Combine(Bin, "shipped", "pelnerix.xml");
+
+        /// <summary>
+        /// A port of 127.0.0.1 that nothing listens on now, for a stand-in server of a test.
+        /// </summary>
+        public static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
 
         public static string Install(string xmlText = null)
         {

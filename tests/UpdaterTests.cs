@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
@@ -23,10 +22,7 @@ namespace Tests
 
         private static Mode Check(HttpStatusCode status, string feedVersion, params string[] args)
         {
-            var free = new TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            string url = "http://127.0.0.1:" + ((IPEndPoint)free.LocalEndpoint).Port + "/";
-            free.Stop();
+            string url = "http://127.0.0.1:" + ProductFixture.FreePort() + "/";
 
             string xml = Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), "pelnerix.xml");
             File.WriteAllText(xml, Regex.Replace(File.ReadAllText(ProductFixture.ShippedXml), "<UpdateUrl>[^<]*", "<UpdateUrl>" + url + "update.xml"));

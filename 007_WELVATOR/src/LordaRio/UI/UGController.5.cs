@@ -55,7 +55,21 @@ namespace LordaRio.UI
 
         public void Log(Installation.LogType type, string text)
         {
-            Logger.Log(type == Installation.LogType.error ? LogType.Error : type == Installation.LogType.warning ? LogType.Warning : LogType.Info, text);
+            Inst.Log(type, text);
+        }
+
+        /// <summary>
+        /// The encoding of saved data as a number: 1 ANSI, 2 Unicode.
+        /// </summary>
+        public int PSTEncoding
+        {
+            get { return PstEncoding == PstEncodings.Ansi ? 1 : 2; }
+            set { PstEncoding = value == 1 ? PstEncodings.Ansi : PstEncodings.Unicode; }
+        }
+
+        public UGClient m_client
+        {
+            get { return Client; }
         }
     }
 }

@@ -25,20 +25,6 @@ namespace LordaRio.UI
             DemoMode = license == LicenseVersion.Demo ? DemoModes.Green : DemoModes.None;
         }
 
-        #region Properties
-
-        /// <summary>
-        /// The encoding of saved data: 1 ANSI, 2 Unicode.
-        /// </summary>
-        public int PSTEncoding { get; set; } = 2;
-
-        public UGClient m_client
-        {
-            get { return Client; }
-        }
-
-        #endregion
-
         #region Console
 
         /// <summary>
@@ -52,7 +38,7 @@ namespace LordaRio.UI
 
         public static void SetEncoding(ref Recover recover, UGController controller)
         {
-            recover.Unicode = controller.PSTEncoding != 1;
+            recover.Unicode = controller.PstEncoding == PstEncodings.Unicode;
         }
 
         /// <summary>

@@ -314,8 +314,7 @@ namespace WELVATOR.UserControls
             InvokeIfRequired(() => _browser.DocumentText = html);
             if (RealItemCount == 0 && _searchEnded && _publisher != null)
             {
-                string text = System.Text.RegularExpressions.Regex.Replace(html.Replace("<br/>", " "), "<[^>]*>", string.Empty);
-                _publisher.Notify(UGCommand.AddMessage, new WizardMessage(WizardMessage.MessageTypes.Info, WebUtility.HtmlDecode(text).Trim()));
+                _publisher.Notify(UGCommand.AddMessage, new WizardMessage(WizardMessage.MessageTypes.Info, html));
             }
         }
 

@@ -1,5 +1,4 @@
 using System;
-using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using LordaRio.UI.Common;
 using belrara;
@@ -15,7 +14,6 @@ namespace LordaRio.UI.UserControls
     {
         #region Fields
 
-        private static readonly Regex _htmlTag = new Regex("<[^>]+>");
         private readonly ListView _lvMessages = new ListView();
 
         #endregion
@@ -82,7 +80,7 @@ namespace LordaRio.UI.UserControls
                     }
                 }
             }
-            string text = System.Net.WebUtility.HtmlDecode(_htmlTag.Replace(message.Message ?? string.Empty, string.Empty));
+            string text = UGPreviewTab.PlainText(message.Message).Replace("\r\n", " ");
             var item = new ListViewItem(DateTime.Now.ToString("HH:mm:ss") + "  " + text) { Tag = message };
             _lvMessages.Items.Add(item);
             item.EnsureVisible();
