@@ -42,13 +42,3 @@ namespace TAFactory.IconPack
         }
     }
 }
-
-namespace TAFactory
-{
-    /// <summary>
-    /// The library's root namespace, which the program imports.
-    /// </summary>
-    internal static class IconPackInfo
-    {
-    }
-}

@@ -14,6 +14,7 @@ namespace WELVATOR.UserForms
 
     private void InitializeComponent()
     {
+      System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(UGHyperLinkForm));
       this.simpleLabel = new System.Windows.Forms.Label();
       this.okButton = new System.Windows.Forms.Button();
       this.iconBox = new System.Windows.Forms.PictureBox();
@@ -48,9 +49,8 @@ namespace WELVATOR.UserForms
       //
       // iconBox
       //
-      // The icon's art is not in the sources: a blank placeholder.
-      this.iconBox.Image = new System.Drawing.Bitmap(32, 32);
-      this.iconBox.InitialImage = this.iconBox.Image;
+      this.iconBox.Image = ((System.Drawing.Image)(resources.GetObject("iconBox.Image")));
+      this.iconBox.InitialImage = ((System.Drawing.Image)(resources.GetObject("iconBox.InitialImage")));
       this.iconBox.Location = new System.Drawing.Point(13, 9);
       this.iconBox.Name = "iconBox";
       this.iconBox.Size = new System.Drawing.Size(54, 50);
