@@ -63,7 +63,19 @@ namespace Tests
             }
         }
 
-        private static readonly string Location = "/AppLocation=" + Path.GetTempPath();
+        private static readonly string Location = "/AppLocation=" + InstalledFolder();
+
+        /// <summary>
+        /// The main program's folder as it hands it to the updater: &lt;root&gt;/pelnerix with pelnerix.exe and pelnerix.xml.
+        /// </summary>
+        private static string InstalledFolder()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "pelnerix-update-" + Guid.NewGuid().ToString("N"), "pelnerix");
+            Directory.CreateDirectory(folder);
+            File.Copy(ProductFixture.ShippedXml, Path.Combine(folder, "pelnerix.xml"));
+            File.WriteAllText(Path.Combine(folder, "pelnerix.exe"), "");
+            return folder;
+        }
 
         [Fact]
         public void NewerFeedVersionOpensTheUpdateWindowUnlessNotToBeReminded()
