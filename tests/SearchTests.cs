@@ -128,6 +128,31 @@ namespace Tests
             Directory.Delete(folder, true);
         }
 
+        /// <summary>
+        /// Opening another file, as File > Open does, leaves nothing of the last file's search: no tab, no scope or
+        /// query in the box, no tick; the next search runs in the whole new file.
+        /// </summary>
+        [Fact]
+        public void OpeningAnotherFileLeavesNoSearchOrTickOfTheLastOne()
+        {
+            using (DbMainForm form = Open("sample.edb"))
+            {
+                var tree = form.GetWorkspace((int)ControlOwned.Main).TreeControl.NodeTree;
+                tree.SelectedNode = Tree(form)[0].Nodes[0];
+                Assert.Equal("budget (1)", Search(form, "budget"));
+                var tabs = (TabControl)form.Controls.Find("tabWorkspaces", true)[0];
+                form.GetWorkspace((int)tabs.SelectedTab.Tag).ListControl.ItemList.Items[0].Checked = true;
+                Assert.Single(form.Controller.GetCheckedElements());
+
+                form.OpenFile(Path.Combine(ProductFixture.Bin, "data", "engine", "sample.pst"));
+                DataBrowserTests.Pump(() => Tree(form).Count == 1 && Tree(form)[0].Text == "sample.pst" && Tree(form)[0].Nodes.Count > 0 && form.Controller.FileIndexCompleted);
+                Assert.Equal(1, TabCount(form));
+                Assert.Equal("", ((RichTextBox)form.Controls.Find("tSearchQuery", true)[0]).Text);
+                Assert.Empty(form.Controller.GetCheckedElements());
+                Assert.Equal("report (2)", Search(form, "report"));
+            }
+        }
+
         private static UGSqlQuerySearchControl SelectTable(DbMainForm form, string name)
         {
             var tree = form.GetWorkspace((int)ControlOwned.Main).TreeControl.NodeTree;

@@ -140,7 +140,7 @@ namespace RecoveryEngine
         public ParamList GetParams()
         {
             var list = new ParamList();
-            string version = (string)_root.Xml.Attribute("version");
+            string version = _root.Xml.Name == "Edb" ? (string)_root.Xml.Attribute("version") : null;
             if (version != null)
             {
                 list.Params.Add(new InitParam { Key = "version", Value = version });

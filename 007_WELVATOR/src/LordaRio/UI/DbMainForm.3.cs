@@ -35,6 +35,7 @@ namespace LordaRio.UI
         private readonly List<ToolStripMenuItem> _disconnectItemsList = new List<ToolStripMenuItem>();
         private UGProgressDialog _progressDialog;
         private System.Windows.Forms.Control _focusedControlBeforeShowSearchForm;
+        private string _openLogsPath = string.Empty;
 
         #endregion
 
@@ -248,17 +249,12 @@ namespace LordaRio.UI
 
         /// <summary>
         /// Opens the file (with its logs folder, for a database read with its transaction logs) in place of the one
-        /// open now.
+        /// open now. Every control resets itself on UGCommand.OpenFile; the window opens the file on it.
         /// </summary>
         public void OpenFile(string fileName, string logsPath = "")
         {
-            OpenFileByName(new OpenFileParams
-            {
-                FileName = fileName,
-                UseCache = true,
-                CheckNetwork = true,
-                LogsPath = logsPath
-            });
+            _openLogsPath = logsPath;
+            _controller.Notify(UGCommand.OpenFile, fileName);
         }
 
         private void OpenFileByName(OpenFileParams parameters)
@@ -270,6 +266,9 @@ namespace LordaRio.UI
                     _controller.StopActions = true;
                     _controller.Client.Close();
                     _controller.Notify(UGCommand.DspchNotifyGot, new Notify { Code = NotifyCode.NTFY_CLEAR_FILE_INFO }, ControlOwned.Main.ToString());
+                    _controller.Notify(UGCommand.ClearSearchPanel, null, ControlOwned.Main.ToString());
+                    _controller.Notify(UGCommand.ClearSearchStructs, null, ControlOwned.Main.ToString());
+                    _controller.Notify(UGCommand.ResetSearchControl, null, ControlOwned.Main.ToString());
                 }
                 if (!File.Exists(parameters.FileName))
                 {
@@ -294,14 +293,16 @@ namespace LordaRio.UI
         }
 
         /// <summary>
-        /// Opens the file again: the one named, or the one open now (after the engine asked to reopen it).
+        /// Opens the file named (with the logs folder OpenFile was given), or the one open now again (after the engine
+        /// asked to reopen it). It runs after the other controls have reset themselves on the same command.
         /// </summary>
         private void OpenFileNotify(string fileName)
         {
             string name = string.IsNullOrEmpty(fileName) ? _controller.FileName : fileName;
+            string logsPath = string.IsNullOrEmpty(fileName) ? (_controller.FileOpenedWithLogs ? _controller.LastLogsFolderName : string.Empty) : _openLogsPath;
             if (!string.IsNullOrEmpty(name))
             {
-                InvokeIfRequired(() => OpenFile(name, _controller.FileOpenedWithLogs ? _controller.LastLogsFolderName : string.Empty));
+                BeginInvoke((MethodInvoker)(() => OpenFileByName(new OpenFileParams { FileName = name, UseCache = true, CheckNetwork = true, LogsPath = logsPath })));
             }
         }
 

@@ -55,6 +55,7 @@ namespace LordaRio.UI
                     OnSaveClick();
                 }
             });
+            _hotKeys.Add(Keys.Control | Keys.M, () => _searchBox.SwitchSearchMod());
             Shown += (sender, e) => StartUpdateCheck();
             LoadOptions();
         }

@@ -39,11 +39,12 @@ namespace LordaRio.Sdk.Utility
         }
 
         /// <summary>
-        /// Runs the action of a pressed shortcut while the owner window is active.
+        /// Runs the action of a pressed shortcut while the focus is in the owner window (Form.ActiveForm stays null
+        /// under Mono without a window manager).
         /// </summary>
         public bool PreFilterMessage(ref Message m)
         {
-            if (!_enabled || m.Msg != WM_KEYDOWN || Form.ActiveForm != _owner)
+            if (!_enabled || m.Msg != WM_KEYDOWN || !_owner.ContainsFocus)
             {
                 return false;
             }

@@ -13,6 +13,7 @@ namespace LordaRio.UI.UserControls
     using LordaRio.UI.Controls;
     using LordaRio.UI.DataTypes;
     using WELVATOR;
+    using WELVATOR.ServiceClasses;
     using WELVATOR.UGControls;
 
     public partial class UGTreeControl
@@ -397,6 +398,7 @@ namespace LordaRio.UI.UserControls
                     }
                 }
             }
+            mPublisher.Notify(UGCommand.FillCheckedElementsCount, new CheckedElementsCnt { checked_nodes = NodeTree._checkedNodesCount, checked_itemes = NodeTree._checkedItemsCount });
             return ids;
         }
 

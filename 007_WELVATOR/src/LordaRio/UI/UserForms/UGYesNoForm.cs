@@ -77,7 +77,9 @@ namespace LordaRio.UI.UserForms
                 {
                     continue;
                 }
-                var label = new Label { Text = control.Text, AutoSize = true, MaximumSize = new Size(420, 0), Location = new Point(left, top) };
+                // Sized to its wrapped text: an AutoSize label with a MaximumSize clips its last line under Mono.
+                var label = new Label { Text = control.Text, Location = new Point(left, top) };
+                label.Size = TextRenderer.MeasureText(control.Text, label.Font, new Size(420, 0), TextFormatFlags.WordBreak);
                 Controls.Add(label);
                 top = label.Bottom + Spacer;
                 width = Math.Max(width, label.Right);
