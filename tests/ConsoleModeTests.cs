@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using Xunit;
 
 namespace Tests
@@ -15,6 +16,7 @@ namespace Tests
         private static readonly string ProgramFolder = Path.GetFullPath(Path.Combine(ProductFixture.Bin, "..", "..", "..", "..",
             "007_WELVATOR", "bin", Path.GetFileName(Path.GetFullPath(Path.Combine(ProductFixture.Bin, ".."))), "pelnerix"));
         private static readonly string Edb = Path.Combine(Samples, "sample.edb");
+        private const string DemoLimit = "The demo version does not save the data of this file. To save it, order the full version at https://www.lordario.example/order\n";
 
         private static int Run(out string output, params string[] args)
         {
@@ -72,8 +74,17 @@ namespace Tests
             Assert.Equal("2 item(s), 1 attachment(s) and 0 table(s) saved to " + outDir + ".\n", output);
             Assert.Contains("Subject: Budget", File.ReadAllText(Path.Combine(outDir, "Anna Adams", "Inbox", "Budget.eml")));
             Assert.False(Directory.Exists(Path.Combine(outDir, "Bob Brown")));
+
+            // The demo edition exports nothing of a PST file.
+            outDir = NewFolder();
+            Assert.Equal(1, Run(out output, Path.Combine(Samples, "sample.pst"), "/auto", "/e", "/items={1}", "/outdir=" + outDir));
+            Assert.Equal(DemoLimit, output);
+            Assert.Empty(Directory.GetFileSystemEntries(outDir));
         }
 
+        /// <summary>
+        /// The demo edition saves the Exchange Server 2013 EDB alone: the PST and a 2016 EDB get the demo limit's text.
+        /// </summary>
         [Fact]
         public void BatchRecoversEachMatchingFileIntoTheTarget()
         {
@@ -83,11 +94,13 @@ namespace Tests
             {
                 File.Copy(Path.Combine(Samples, name), Path.Combine(input, name));
             }
+            File.WriteAllText(Path.Combine(input, "sample2016.edb"), File.ReadAllText(Edb).Replace("Exchange Server 2013", "Exchange Server 2016"));
             string output;
-            Assert.Equal(0, Run(out output, "/ug", Path.Combine(input, "sample.*"), target));
-            Assert.EndsWith("Total files: 2, Recovered files: 2\n", output);
+            Assert.Equal(0, Run(out output, "/ug", Path.Combine(input, "sample*.*"), target));
+            Assert.Equal(2, output.Split('\n').Count(line => line + "\n" == DemoLimit));
+            Assert.EndsWith("Total files: 3, Recovered files: 1\n", output);
             Assert.True(File.Exists(Path.Combine(target, "sample.edb", "Bob Brown", "Inbox", "Re_ Budget.eml")));
-            Assert.True(File.Exists(Path.Combine(target, "sample.pst", "Inbox", "Lunch.eml")));
+            Assert.Equal(new[] { Path.Combine(target, "sample.edb") }, Directory.GetDirectories(target));
 
             Assert.Equal(3, Run(out output, "/ug", Path.Combine(input, "*.pst"), Path.Combine(target, "missing")));
             Assert.Equal("The target folder does not exist.\n", output);

@@ -165,17 +165,30 @@ namespace injector.sqlwrapper
         }
 
         /// <summary>
-        /// The number of sub-nodes; for a table its number of rows.
+        /// The number of sub-nodes; a table has none.
         /// </summary>
         public int GetSubCnt(ObjId id)
         {
+            return GetSubLayer(id).Count;
+        }
+
+        /// <summary>
+        /// The count the destination tree shows beside a node: the rows of a table, the tables of a schema or database,
+        /// the databases of a server.
+        /// </summary>
+        public int GetItemsCnt(ObjId id)
+        {
             ObjInfo obj = Find(id);
-            if (obj.Type != ObjectTypes.Table)
+            switch (obj.Type)
             {
-                return GetSubLayer(id).Count;
+                case ObjectTypes.Table:
+                    GetSubLayer(obj.ParentUIObj);
+                    return obj.LoadInfo.TotalCnt;
+                case ObjectTypes.Database:
+                    return GetSubLayer(id).Sum(schema => GetSubCnt(schema.Description.obj_id));
+                default:
+                    return GetSubCnt(id);
             }
-            GetSubLayer(obj.ParentUIObj);
-            return obj.LoadInfo.TotalCnt;
         }
 
         /// <summary>

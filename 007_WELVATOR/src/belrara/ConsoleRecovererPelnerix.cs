@@ -125,6 +125,15 @@ namespace belrara
                 // missing email is dropped from PelnerixItems by OnGotDataInfo.
                 if (data.Code == AsyncClient.DataTypes.Enums.NotifyCode.Attached)
                 {
+                    // The saving switches keep the demo limit: its text is printed and nothing is exported.
+                    if ((PelnerixParameter == PelnerixParametrs._E || PelnerixParameter == PelnerixParametrs._Ea || PelnerixParameter == PelnerixParametrs._Pm)
+                        && Controller.CheckDemoLimitations())
+                    {
+                        Controller.StopActions = true;
+                        PelnerixResult = 1;
+                        OperationComplete = true;
+                        return QueryState.Breaked;
+                    }
                     CheckEmailItems();
                     if (PelnerixParameter == PelnerixParametrs._Pm)
                     {

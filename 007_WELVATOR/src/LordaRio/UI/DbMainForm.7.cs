@@ -241,6 +241,11 @@ namespace LordaRio.UI
                     ProductManager.ReadResource("App/Strings/SqlStrings/ChooseTablesAndDestination")));
                 return;
             }
+            // The export keeps the demo limit, as the drop export does.
+            if (_controller.CheckDemoLimitations())
+            {
+                return;
+            }
             _controller.SqlInjectionController.StartInjection(tables, destination.NodeInfo.Description.obj_id);
         }
 

@@ -52,9 +52,9 @@ namespace LordaRio.UI
                 || DemoMode == DemoModes.Red)
             {
                 string str = string.Format(Dialogs.DemoLimitMessageText, ProductManager.OrderUrl);
-                // In command-line mode the message is printed and no dialog is shown, but the
+                // In command-line and console modes the message is printed and no dialog is shown, but the
                 // result is still true so the caller stops.
-                if (ServiceClasses.UGStartup.RunMode == MainMode.CommandLine)
+                if (ServiceClasses.UGStartup.RunMode == MainMode.CommandLine || ServiceClasses.UGStartup.RunMode == MainMode.Console)
                 {
                     Console.WriteLine(str);
                     return true;

@@ -429,6 +429,21 @@ namespace LordaRio.UI
             {
                 Client.GetItemsCnt(obj);
             }
+            else if (source == ObjectSourcesTypes.DrSqlSearch && ItemsCntGot != null)
+            {
+                // A SQL Server node shows its count beside its name: a table its rows, a schema or database its tables.
+                new System.Threading.Thread(() =>
+                {
+                    try
+                    {
+                        ItemsCntGot(obj, SqlWrapper.GetItemsCnt(obj), ControlOwned.Destination.ToString());
+                    }
+                    catch (Exception ex)
+                    {
+                        Log(LogType.FileError, "GetItemsCntSql Error: " + ex.Message + " " + ex.StackTrace);
+                    }
+                }) { Name = "GetItemsCntConnection" }.Start();
+            }
         }
 
         /// <summary>

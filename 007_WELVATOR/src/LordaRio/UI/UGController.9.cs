@@ -58,7 +58,8 @@ namespace LordaRio.UI
 
         /// <summary>
         /// The silent batch's step: opens the file with the engine its extension picks and saves all of it into
-        /// targetDir. False when the engine cannot open it or finds nothing to recover; its text is printed.
+        /// targetDir. False when the engine cannot open it, finds nothing to recover or the demo limit keeps it;
+        /// its text is printed.
         /// </summary>
         public bool RecoverFile(string fileName, string targetDir)
         {
@@ -67,6 +68,12 @@ namespace LordaRio.UI
             {
                 NodeGotHandler rootGot = (node, toElement) =>
                 {
+                    // The file's version is known once its root comes: a file the demo limit keeps is not saved.
+                    if (CheckDemoLimitations())
+                    {
+                        done.Set();
+                        return QueryState.GQST_STUB;
+                    }
                     var recover = new Recover { Fname = targetDir };
                     recover.Items.Add(node.Description.obj_id);
                     SetEncoding(ref recover, this);
