@@ -91,6 +91,22 @@ namespace Tests
             return ((NotificationPanel)form.Controls.Find("notificationPanel", true)[0]).Messages;
         }
 
+        private static List<ObjId> Items(UGController controller, UGTreeNode folder)
+        {
+            var items = new List<ObjId>();
+            controller.ItemGot += (item, owner) =>
+            {
+                if (owner == WELVATOR.ControlOwned.Main.ToString())
+                {
+                    items.Add(item.Description.obj_id);
+                }
+                return QueryState.GQST_STUB;
+            };
+            controller.GetItems(folder.NodeInfo.Description.obj_id);
+            DataBrowserTests.Pump(() => items.Count == folder.TotalItemsCount);
+            return items;
+        }
+
         private string[] Subjects(string mailbox, string folder)
         {
             return Directory.GetFiles(Path.Combine(_server.Data, mailbox, folder), "*.xml")
@@ -110,6 +126,7 @@ namespace Tests
             using (DbMainForm form = Open(sample))
             {
                 UGController controller = form.Controller;
+                controller.ShowMailboxMismatchWarning = false;
                 UGTreeNode source = null, inbox = null;
                 DataBrowserTests.Pump(() => (source = Node(form, WELVATOR.ControlOwned.Main, "Anna Adams (2)", "Inbox (2)")) != null);
                 DataBrowserTests.Pump(() => (inbox = Node(form, WELVATOR.ControlOwned.Destination, "administrator", "Inbox")) != null);
@@ -118,23 +135,37 @@ namespace Tests
                 DataBrowserTests.Pump(() => Messages(form).Any(m => m.EndsWith("Export finished: 1 folder(s) and 2 item(s) created.")) && !controller.IsInjection);
                 Assert.Equal(new[] { "Budget", "Welcome" }, Subjects(InjectorTests.ExchangeStandIn.Admin, "Inbox/Inbox"));
 
-                var items = new List<ObjId>();
-                controller.ItemGot += (item, owner) =>
-                {
-                    if (owner == WELVATOR.ControlOwned.Main.ToString())
-                    {
-                        items.Add(item.Description.obj_id);
-                    }
-                    return QueryState.GQST_STUB;
-                };
-                controller.GetItems(source.NodeInfo.Description.obj_id);
-                DataBrowserTests.Pump(() => items.Count == 2);
+                List<ObjId> items = Items(controller, source);
                 UGTreeNode copy = null;
                 DataBrowserTests.Pump(() => (copy = Node(form, WELVATOR.ControlOwned.Destination, "administrator", "Inbox", "Inbox")) != null);
                 controller.StartItemsInjection(copy, items, WELVATOR.ControlOwned.Unknown, true);
                 DataBrowserTests.Pump(() => Messages(form).Any(m => m.EndsWith("Export finished: 0 folder(s) and 2 item(s) created.")) && !controller.IsInjection);
                 Assert.Equal(new[] { "Budget", "Budget", "Welcome", "Welcome" }, Subjects(InjectorTests.ExchangeStandIn.Admin, "Inbox/Inbox"));
                 Assert.Equal(0, controller.CreateItemErrors + controller.DaDItems.Count + controller.InjectionNodes.Count);
+            }
+        }
+
+        /// <summary>
+        /// Items of another mailbox ask once per export whether to go on: No exports nothing, Yes all of them.
+        /// </summary>
+        [Fact]
+        public void ItemsOfAnotherMailboxAskWhetherToGoOn()
+        {
+            using (DbMainForm form = Open(Path.Combine(ProductFixture.Bin, "data", "engine", "sample.edb")))
+            {
+                UGController controller = form.Controller;
+                UGTreeNode source = null, drafts = null;
+                DataBrowserTests.Pump(() => (source = Node(form, WELVATOR.ControlOwned.Main, "Anna Adams (2)", "Inbox (2)")) != null);
+                DataBrowserTests.Pump(() => (drafts = Node(form, WELVATOR.ControlOwned.Destination, "administrator", "Drafts")) != null);
+                List<ObjId> items = Items(controller, source);
+                foreach (string answer in new[] { "No", "Yes" })
+                {
+                    DataBrowserTests.AnswerDialogs(dialog => dialog.Controls.OfType<Button>().Single(b => b.Text == answer));
+                    controller.StartItemsInjection(drafts, items, WELVATOR.ControlOwned.Unknown, true);
+                    DataBrowserTests.Pump(() => !controller.IsInjection);
+                }
+                Assert.Equal(new[] { "Budget", "Welcome" }, Subjects(InjectorTests.ExchangeStandIn.Admin, "Drafts"));
+                Assert.EndsWith("Export finished: 0 folder(s) and 0 item(s) created.", Messages(form).First(m => m.Contains("Export finished")));
             }
         }
 

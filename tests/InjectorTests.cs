@@ -219,6 +219,24 @@ namespace Tests
         }
 
         [Fact]
+        public void AFolderIsCreatedRenamedAndRemovedOnTheServer()
+        {
+            NodeInfo journal = Folder(Mailbox(), "Journal");
+            string folders = Path.Combine(_server.Data, ExchangeStandIn.Admin, "Journal");
+            _injector.CreateFolderOriginal(journal.Description, "<Item><ItemPath>2023</ItemPath></Item>");
+            ObjId created = Folder(journal, "2023").Description;
+
+            _injector.RenameFolder(created, "2024");
+            Assert.Equal(new[] { "2024" }, Directory.GetDirectories(folders).Select(Path.GetFileName));
+            Assert.Equal(created, Folder(journal, "2024").Description);
+            Assert.Throws<EswEditFolderException>(() => _injector.RenameFolder(journal.Description, "Diary"));
+
+            _injector.RemoveFolder(created);
+            Assert.Empty(Directory.GetDirectories(folders));
+            Assert.Empty(_injector.GetSubLayer(journal.Description));
+        }
+
+        [Fact]
         public void StandardExportPutsTheItemIntoItsPathInTheMailboxOfTheGuid()
         {
             ConnectionParameters parameters = Account();

@@ -1,5 +1,5 @@
 // Stand-in for a Microsoft Exchange server as the injector reaches it: Exchange Web Services (SOAP at /EWS/Exchange.asmx:
-// GetFolder, FindFolder, CreateFolder, CreateItem, with impersonation) and the management shell (cmdlets POSTed by the
+// GetFolder, FindFolder, CreateFolder, UpdateFolder (its name), DeleteFolder, CreateItem, with impersonation) and the management shell (cmdlets POSTed by the
 // PowerShell stand-in to /PowerShell/: Get-Mailbox, New-Mailbox, Get-MailboxDatabase). Both take Basic authentication
 // against the mailboxes' logons.
 //
@@ -322,6 +322,15 @@ namespace ExchangeServer
                     foreach (XElement folder in operation.Element(M + "Folders").Elements())
                         messages.Add(Message(name, M + "Folders", () => CreateFolder(parent, folder)));
                     break;
+                case "UpdateFolder":
+                    foreach (XElement change in operation.Element(M + "FolderChanges").Elements())
+                        messages.Add(Message(name, M + "Folders", () => RenameFolder(Folder(user, mailbox, change.Elements().First()),
+                            change.Descendants(T + "DisplayName").Single())));
+                    break;
+                case "DeleteFolder":
+                    foreach (XElement id in operation.Element(M + "FolderIds").Elements())
+                        messages.Add(Message(name, null, () => DeleteFolder(Folder(user, mailbox, id))));
+                    break;
                 case "CreateItem":
                     string target = Folder(user, mailbox, operation.Element(M + "SavedItemFolderId").Elements().First());
                     foreach (XElement item in operation.Element(M + "Items").Elements())
@@ -348,7 +357,7 @@ namespace ExchangeServer
             {
                 object content = payload();
                 message.Add(new XAttribute("ResponseClass", "Success"), new XElement(M + "ResponseCode", "NoError"),
-                    payloadName == M + "RootFolder" ? content : new XElement(payloadName, content));
+                    payloadName == M + "RootFolder" || payloadName == null ? content : new XElement(payloadName, content));
             }
             catch (EwsError error)
             {
@@ -454,15 +463,48 @@ namespace ExchangeServer
 
         private static XElement CreateFolder(string parent, XElement folder)
         {
-            string name = (string)folder.Element(T + "DisplayName");
+            string path = NewFolderPath(parent, (string)folder.Element(T + "DisplayName"));
+            Directory.CreateDirectory(path);
+            SetClass(path, (string)folder.Element(T + "FolderClass"));
+            return new XElement(folder.Name, new XElement(T + "FolderId", IdAttributes(path)));
+        }
+
+        private static string NewFolderPath(string parent, string name)
+        {
             if (String.IsNullOrWhiteSpace(name) || name.IndexOfAny(new[] { '/', '\\', '\0' }) >= 0 || name == "." || name == "..")
                 throw new EwsError("ErrorInvalidRequest", "The folder name is not valid.");
             string path = Path.Combine(parent, name);
             if (Directory.Exists(path))
                 throw new EwsError("ErrorFolderExists", "A folder with the specified name already exists.");
-            Directory.CreateDirectory(path);
-            SetClass(path, (string)folder.Element(T + "FolderClass"));
-            return new XElement(folder.Name, new XElement(T + "FolderId", IdAttributes(path)));
+            return path;
+        }
+
+        /// <summary>
+        /// A mailbox's root and its default folders can't be renamed or deleted.
+        /// </summary>
+        private static void CheckNotDistinguished(string path)
+        {
+            string parent = Path.GetDirectoryName(path);
+            if (parent == _root || Path.GetDirectoryName(parent) == _root && DefaultFolders.Any(f => f[1] == Path.GetFileName(path)))
+                throw new EwsError("ErrorDeleteDistinguishedFolder", "Distinguished folders cannot be deleted or renamed.");
+        }
+
+        /// <summary>
+        /// The folder's directory takes the name (the SetFolderField's DisplayName); its id follows its new path.
+        /// </summary>
+        private static XElement RenameFolder(string path, XElement name)
+        {
+            CheckNotDistinguished(path);
+            string renamed = NewFolderPath(Path.GetDirectoryName(path), name.Value);
+            Directory.Move(path, renamed);
+            return new XElement(T + "Folder", new XElement(T + "FolderId", IdAttributes(renamed)));
+        }
+
+        private static XElement DeleteFolder(string path)
+        {
+            CheckNotDistinguished(path);
+            Directory.Delete(path, true);
+            return null;
         }
 
         /// <summary>

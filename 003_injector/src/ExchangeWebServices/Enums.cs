@@ -268,6 +268,24 @@ namespace injector.ExchangeWebServices
     }
 
     [Serializable, XmlType(Namespace = Ns.Types)]
+    public enum DisposalType
+    {
+        HardDelete,
+        SoftDelete,
+        MoveToDeletedItems
+    }
+
+    /// <summary>
+    /// The folder fields ESWrapper changes (the schema's list is much longer).
+    /// </summary>
+    [Serializable, XmlType(Namespace = Ns.Types)]
+    public enum UnindexedFieldURIType
+    {
+        [XmlEnum("folder:DisplayName")]
+        folderDisplayName
+    }
+
+    [Serializable, XmlType(Namespace = Ns.Types)]
     public enum ResponseClassType
     {
         Success,
@@ -284,6 +302,7 @@ namespace injector.ExchangeWebServices
         NoError,
         ErrorAccessDenied,
         ErrorCreateItemAccessDenied,
+        ErrorDeleteDistinguishedFolder,
         ErrorFolderExists,
         ErrorFolderNotFound,
         ErrorImpersonateUserDenied,

@@ -5,12 +5,13 @@ using System.Web.Services.Protocols;
 using System.Xml.Serialization;
 
 // The requests, responses and service binding of the Exchange Web Services proxy (messages.xsd, Services.wsdl) for the
-// operations ESWrapper calls: GetFolder, FindFolder, CreateFolder, CreateItem.
+// operations ESWrapper calls: GetFolder, FindFolder, CreateFolder, UpdateFolder, DeleteFolder, CreateItem.
 namespace injector.ExchangeWebServices
 {
     #region Requests
 
     [XmlInclude(typeof(GetFolderType)), XmlInclude(typeof(FindFolderType)), XmlInclude(typeof(CreateFolderType)), XmlInclude(typeof(CreateItemType))]
+    [XmlInclude(typeof(UpdateFolderType)), XmlInclude(typeof(DeleteFolderType))]
     [Serializable, XmlType(Namespace = Ns.Messages)]
     public abstract class BaseRequestType
     {
@@ -49,6 +50,42 @@ namespace injector.ExchangeWebServices
     }
 
     [Serializable, XmlType(Namespace = Ns.Messages)]
+    public class UpdateFolderType : BaseRequestType
+    {
+        [XmlArrayItem("FolderChange", Namespace = Ns.Types, IsNullable = false)]
+        public FolderChangeType[] FolderChanges;
+    }
+
+    [Serializable, XmlType(Namespace = Ns.Types)]
+    public class FolderChangeType
+    {
+        [XmlElement("DistinguishedFolderId", typeof(DistinguishedFolderIdType))]
+        [XmlElement("FolderId", typeof(FolderIdType))]
+        public BaseFolderIdType Item;
+        [XmlArrayItem("SetFolderField", typeof(SetFolderFieldType), IsNullable = false)]
+        public SetFolderFieldType[] Updates;
+    }
+
+    [Serializable, XmlType(Namespace = Ns.Types)]
+    public class SetFolderFieldType
+    {
+        [XmlElement("FieldURI", typeof(PathToUnindexedFieldType))]
+        public BasePathToElementType Item;
+        [XmlElement("Folder", typeof(FolderType))]
+        public BaseFolderType Item1;
+    }
+
+    [Serializable, XmlType(Namespace = Ns.Messages)]
+    public class DeleteFolderType : BaseRequestType
+    {
+        [XmlArrayItem("DistinguishedFolderId", typeof(DistinguishedFolderIdType), Namespace = Ns.Types, IsNullable = false)]
+        [XmlArrayItem("FolderId", typeof(FolderIdType), Namespace = Ns.Types, IsNullable = false)]
+        public BaseFolderIdType[] FolderIds;
+        [XmlAttribute]
+        public DisposalType DeleteType;
+    }
+
+    [Serializable, XmlType(Namespace = Ns.Messages)]
     public class CreateItemType : BaseRequestType
     {
         public TargetFolderIdType SavedItemFolderId;
@@ -80,6 +117,7 @@ namespace injector.ExchangeWebServices
 
     [XmlInclude(typeof(GetFolderResponseType)), XmlInclude(typeof(FindFolderResponseType))]
     [XmlInclude(typeof(CreateFolderResponseType)), XmlInclude(typeof(CreateItemResponseType))]
+    [XmlInclude(typeof(UpdateFolderResponseType)), XmlInclude(typeof(DeleteFolderResponseType))]
     [Serializable, XmlType(Namespace = Ns.Messages)]
     public class BaseResponseMessageType
     {
@@ -107,12 +145,24 @@ namespace injector.ExchangeWebServices
     }
 
     [Serializable, XmlType(Namespace = Ns.Messages)]
+    public class UpdateFolderResponseType : BaseResponseMessageType
+    {
+    }
+
+    [Serializable, XmlType(Namespace = Ns.Messages)]
+    public class DeleteFolderResponseType : BaseResponseMessageType
+    {
+    }
+
+    [Serializable, XmlType(Namespace = Ns.Messages)]
     public class ArrayOfResponseMessagesType
     {
         [XmlElement("CreateFolderResponseMessage", typeof(FolderInfoResponseMessageType))]
         [XmlElement("CreateItemResponseMessage", typeof(ItemInfoResponseMessageType))]
+        [XmlElement("DeleteFolderResponseMessage", typeof(ResponseMessageType))]
         [XmlElement("FindFolderResponseMessage", typeof(FindFolderResponseMessageType))]
         [XmlElement("GetFolderResponseMessage", typeof(FolderInfoResponseMessageType))]
+        [XmlElement("UpdateFolderResponseMessage", typeof(FolderInfoResponseMessageType))]
         [XmlChoiceIdentifier("ItemsElementName")]
         public ResponseMessageType[] Items;
         [XmlElement("ItemsElementName"), XmlIgnore]
@@ -124,8 +174,10 @@ namespace injector.ExchangeWebServices
     {
         CreateFolderResponseMessage,
         CreateItemResponseMessage,
+        DeleteFolderResponseMessage,
         FindFolderResponseMessage,
-        GetFolderResponseMessage
+        GetFolderResponseMessage,
+        UpdateFolderResponseMessage
     }
 
     [XmlInclude(typeof(ItemInfoResponseMessageType)), XmlInclude(typeof(FolderInfoResponseMessageType))]
@@ -219,6 +271,26 @@ namespace injector.ExchangeWebServices
         public CreateFolderResponseType CreateFolder([XmlElement("CreateFolder", Namespace = Ns.Messages)] CreateFolderType CreateFolder1)
         {
             return (CreateFolderResponseType)Invoke("CreateFolder", new object[] { CreateFolder1 })[0];
+        }
+
+        [SoapHeader("ExchangeImpersonation")]
+        [SoapHeader("RequestServerVersionValue")]
+        [SoapHeader("ServerVersionInfoValue", Direction = SoapHeaderDirection.Out)]
+        [SoapDocumentMethod(Ns.Messages + "/UpdateFolder", Use = SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Bare)]
+        [return: XmlElement("UpdateFolderResponse", Namespace = Ns.Messages)]
+        public UpdateFolderResponseType UpdateFolder([XmlElement("UpdateFolder", Namespace = Ns.Messages)] UpdateFolderType UpdateFolder1)
+        {
+            return (UpdateFolderResponseType)Invoke("UpdateFolder", new object[] { UpdateFolder1 })[0];
+        }
+
+        [SoapHeader("ExchangeImpersonation")]
+        [SoapHeader("RequestServerVersionValue")]
+        [SoapHeader("ServerVersionInfoValue", Direction = SoapHeaderDirection.Out)]
+        [SoapDocumentMethod(Ns.Messages + "/DeleteFolder", Use = SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Bare)]
+        [return: XmlElement("DeleteFolderResponse", Namespace = Ns.Messages)]
+        public DeleteFolderResponseType DeleteFolder([XmlElement("DeleteFolder", Namespace = Ns.Messages)] DeleteFolderType DeleteFolder1)
+        {
+            return (DeleteFolderResponseType)Invoke("DeleteFolder", new object[] { DeleteFolder1 })[0];
         }
 
         [SoapHeader("ExchangeImpersonation")]

@@ -278,7 +278,7 @@ namespace injector.ExchangeWebServices
         public string[] Items;
     }
 
-    [XmlInclude(typeof(PathToExtendedFieldType))]
+    [XmlInclude(typeof(PathToExtendedFieldType)), XmlInclude(typeof(PathToUnindexedFieldType))]
     [Serializable, XmlType(Namespace = Ns.Types)]
     public abstract class BasePathToElementType
     {
@@ -303,6 +303,13 @@ namespace injector.ExchangeWebServices
         public bool PropertyIdSpecified;
         [XmlAttribute]
         public MapiPropertyTypeType PropertyType;
+    }
+
+    [Serializable, XmlType(Namespace = Ns.Types)]
+    public class PathToUnindexedFieldType : BasePathToElementType
+    {
+        [XmlAttribute]
+        public UnindexedFieldURIType FieldURI;
     }
 
     [Serializable, XmlType(Namespace = Ns.Types)]

@@ -179,6 +179,52 @@ namespace injector.eswrapper
         }
 
         /// <summary>
+        /// Gives the folder the name; returns its id (with its new change key).
+        /// </summary>
+        public FolderIdType RenameFolder(BaseFolderIdType id, string name)
+        {
+            var request = new UpdateFolderType
+            {
+                FolderChanges = new[]
+                {
+                    new FolderChangeType
+                    {
+                        Item = id,
+                        Updates = new[]
+                        {
+                            new SetFolderFieldType
+                            {
+                                Item = new PathToUnindexedFieldType { FieldURI = UnindexedFieldURIType.folderDisplayName },
+                                Item1 = new FolderType { DisplayName = name }
+                            }
+                        }
+                    }
+                }
+            };
+            BaseResponseMessageType response;
+            lock (_binding)
+            {
+                response = _binding.UpdateFolder(request);
+            }
+            var message = (FolderInfoResponseMessageType)Check(response, (text, code) => new EswEditFolderException(text));
+            return message.Folders[0].FolderId;
+        }
+
+        /// <summary>
+        /// Deletes the folder with everything in it for good.
+        /// </summary>
+        public void DeleteFolder(BaseFolderIdType id)
+        {
+            var request = new DeleteFolderType { FolderIds = new[] { id }, DeleteType = DisposalType.HardDelete };
+            BaseResponseMessageType response;
+            lock (_binding)
+            {
+                response = _binding.DeleteFolder(request);
+            }
+            Check(response, (text, code) => new EswEditFolderException(text));
+        }
+
+        /// <summary>
         /// Saves the item in the folder (nothing is sent) and returns its id.
         /// </summary>
         public ItemIdType CreateItem(ItemType item, BaseFolderIdType folder)

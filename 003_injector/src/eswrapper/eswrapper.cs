@@ -585,6 +585,60 @@ public class EswInternalException : EswException
         }
 
         /// <summary>
+        /// Gives the folder of the node the name on the server; a refusal gives EswEditFolderException.
+        /// </summary>
+        public void RenameFolder(ObjId folderId, string name)
+        {
+            Node node = GetNode(folderId);
+            FolderIdType id = EditFolder(node, () => node.Mailbox.RenameFolder(node.FolderId, name));
+            lock (_nodes)
+            {
+                _nodesByKey.Remove(node.Connection.RootId + ":" + ((FolderIdType)node.FolderId).Id);
+                _nodesByKey[node.Connection.RootId + ":" + id.Id] = node;
+            }
+            node.FolderId = id;
+            node.Info.Name = name;
+        }
+
+        /// <summary>
+        /// Deletes the folder of the node, with its items and folders, from the server.
+        /// </summary>
+        public void RemoveFolder(ObjId folderId)
+        {
+            Node node = GetNode(folderId);
+            EditFolder(node, () =>
+            {
+                node.Mailbox.DeleteFolder(node.FolderId);
+                return node.FolderId;
+            });
+            lock (_nodes)
+            {
+                _nodes.Remove(node.Info.Description.Id);
+                _nodesByKey.Remove(node.Connection.RootId + ":" + ((FolderIdType)node.FolderId).Id);
+            }
+        }
+
+        private T EditFolder<T>(Node node, Func<T> edit)
+        {
+            if (node.Info.Description.Type != FolderNode)
+            {
+                throw new EswEditFolderException(node.Info.Name + " is not a folder");
+            }
+            try
+            {
+                return Call(node.Connection, edit);
+            }
+            catch (WebException ex)
+            {
+                throw new EswEditFolderException(WebErrorText(ex), ex);
+            }
+            catch (SoapException ex)
+            {
+                throw new EswEditFolderException(ex.Message, ex);
+            }
+        }
+
+        /// <summary>
         /// The dates of the item, local times, as UTC.
         /// </summary>
         private static void ToUniversalTime(ItemType item)

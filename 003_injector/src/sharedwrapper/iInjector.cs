@@ -64,6 +64,16 @@ namespace injector.sharedwrapper
         void CreateFolderOriginal(ObjId destinationId, string xml);
 
         /// <summary>
+        /// Gives the folder the name in the destination.
+        /// </summary>
+        void RenameFolder(ObjId folderId, string name);
+
+        /// <summary>
+        /// Deletes the folder, with all it holds, from the destination.
+        /// </summary>
+        void RemoveFolder(ObjId folderId);
+
+        /// <summary>
         /// Creates the item of the engine's item XML in the destination folder; null when it was not created.
         /// </summary>
         ItemInfo CreateItemInFolder(ObjId destinationId, string xml, bool checkMailbox, bool originalFolder);

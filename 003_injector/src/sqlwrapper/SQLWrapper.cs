@@ -211,6 +211,16 @@ namespace injector.sqlwrapper
             throw new NotSupportedException("SQL Server has no folders to create.");
         }
 
+        public void RenameFolder(ObjId folderId, string name)
+        {
+            throw new NotSupportedException("SQL Server has no folders to rename.");
+        }
+
+        public void RemoveFolder(ObjId folderId)
+        {
+            throw new NotSupportedException("SQL Server has no folders to remove.");
+        }
+
         /// <summary>
         /// SQL Server has no items: only tables are exported into it (CreateTable, InsertRows).
         /// </summary>

@@ -6,13 +6,14 @@ namespace WELVATOR
 {
 	/// <summary>
 	/// Which tree and list a control or a message belongs to: the opened file (Main) or a live server (Destination).
-	/// Search tabs get their own numbers from 2 on. The older controls name the first two main (or OBJECT) and second.
+	/// The file's controls (Main, and its search tabs, numbered on from 1) are the ones at or above zero; the
+	/// destination's is below. The older controls name the first two main (or OBJECT) and second.
 	/// </summary>
 	public enum ControlOwned
 	{
 		Unknown = -1,
 		Main = 0,
-		Destination = 1,
+		Destination = -2,
 		main = Main,
 		OBJECT = Main,
 		second = Destination

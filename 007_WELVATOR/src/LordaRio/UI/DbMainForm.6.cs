@@ -112,7 +112,7 @@ namespace LordaRio.UI
         {
             InvokeIfRequired(() =>
             {
-                foreach (int controlOwned in _workspaces.Keys.Where(k => k > (int)ControlOwned.Destination).ToList())
+                foreach (int controlOwned in _workspaces.Keys.Where(k => k > (int)ControlOwned.Main).ToList())
                 {
                     UGWorkspace workspace = _workspaces[controlOwned];
                     workspace.RemoveController(_controller);

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
@@ -175,6 +176,7 @@ namespace LordaRio.UI
             DaDItemCount = 0;
             IsInjection = true;
             CurrentState = State.ST_SAVING;
+            StartTimer();
             Notify(UGCommand.EnableExportMode, true);
         }
 
@@ -289,7 +291,6 @@ namespace LordaRio.UI
             {
                 CreateFolderIsProcessing = false;
             }
-            CreatedFoldersCount++;
             NodeInfo folder = EsInjector.GetSubLayer(parent).First(n => string.Equals(n.Name, source.NodeInfo.Name, StringComparison.OrdinalIgnoreCase));
             return Request(UGCommand.FindNode, folder.Description.obj_id, ControlOwned.Destination.ToString()) as UGTreeNode ?? new UGTreeNode(folder);
         }
@@ -306,11 +307,21 @@ namespace LordaRio.UI
                 {
                     return true;
                 }
-                if (EsInjector.CreateItemInFolder(node.NodeInfo.Description.obj_id, xml, false, false) != null)
+                // Only an EDB's items have a mailbox to compare with the destination's.
+                bool checkMailbox = ShowMailboxMismatchWarning && !MailboxMismatchAnswer && IsEdbOpened;
+                if (EsInjector.CreateItemInFolder(node.NodeInfo.Description.obj_id, xml, checkMailbox, false) != null)
                 {
                     CreatedItemsCount++;
                     return true;
                 }
+            }
+            catch (EswMailboxMismatchException ex)
+            {
+                if (AskMailboxMismatch(ex.Message))
+                {
+                    return CreateItemInFolder(node, xml);
+                }
+                return false;
             }
             catch (Exception ex)
             {
@@ -342,6 +353,22 @@ namespace LordaRio.UI
         }
 
         /// <summary>
+        /// Items of one mailbox go into another (the destination's address): asked once per export whether to go on. The
+        /// answer Yes stays in MailboxMismatchAnswer for the rest of the export; No cancels it.
+        /// </summary>
+        private bool AskMailboxMismatch(string mailbox)
+        {
+            if (!CancelInjectionFlag)
+            {
+                string text = string.Format(ProductManager.ReadResource("App/Strings/ESStrings/MailboxMismatchQuestion"), mailbox);
+                MainForm.Invoke((MethodInvoker)(() => MailboxMismatchAnswer =
+                    ShowYesNoDialog(text, ProductManager.ProductName, MainForm.Icon, SystemIcons.Question, MainForm) == DialogResult.Yes));
+                CancelInjectionFlag = !MailboxMismatchAnswer;
+            }
+            return MailboxMismatchAnswer;
+        }
+
+        /// <summary>
         /// An item the injector created: the destination list shows it when its folder is listed.
         /// </summary>
         public void OnGotItemConnection(ItemInfo item, ObjId folderId)
@@ -354,10 +381,14 @@ namespace LordaRio.UI
 
         /// <summary>
         /// A folder the injector created: it goes into the destination tree, among the folders the program may rename or
-        /// remove (CreatedObjectsIdsList, by mailbox).
+        /// remove (CreatedObjectsIdsList, by mailbox); one of an export counts in its report.
         /// </summary>
         public void OnFolderCreateEs(NodeInfo folder, ObjId parentId)
         {
+            if (IsInjection)
+            {
+                CreatedFoldersCount++;
+            }
             var parent = Request(UGCommand.FindNode, parentId, ControlOwned.Destination.ToString()) as UGTreeNode;
             if (parent != null)
             {

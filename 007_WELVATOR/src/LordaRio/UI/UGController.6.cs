@@ -79,9 +79,17 @@ namespace LordaRio.UI
             string text = string.Format(ProductManager.ReadResource("App/Strings/Saving/SavingTo"), folder);
             SetStatusEx(StatusMessagePriority.MP_RECOVER, text, 0, _saveCount, 0, _saveReport, false, (int)ControlOwned.Main);
             Notify(UGCommand.AddMessage, new NotificationMessage(NotificationMessage.MessageTypes.Information, text));
+            StartTimer();
+            Client.Recover(new Recover { Fname = folder, Items = ids, Unicode = PstEncoding == PstEncodings.Unicode });
+        }
+
+        /// <summary>
+        /// The progress dialog's elapsed time, sent each second from now on (a save or an export) until _saveTimer goes.
+        /// </summary>
+        private void StartTimer()
+        {
             _saveStarted = DateTime.Now;
             _saveTimer = new Timer(state => Notify(UGCommand.SendTimerTime, DateTime.Now - _saveStarted), null, 0, 1000);
-            Client.Recover(new Recover { Fname = folder, Items = ids, Unicode = PstEncoding == PstEncodings.Unicode });
         }
 
         /// <summary>

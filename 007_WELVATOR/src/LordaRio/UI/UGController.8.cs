@@ -16,9 +16,9 @@ namespace LordaRio.UI
         #region Fields
 
         /// <summary>
-        /// The last workspace number given to a search tab; the tabs count on from the destination's.
+        /// The last workspace number given to a search tab; the tabs count on from the file's (Main).
         /// </summary>
-        private int _lastSearchWorkspaceId = (int)ControlOwned.Destination;
+        private int _lastSearchWorkspaceId = (int)ControlOwned.Main;
 
         #endregion
 

@@ -296,6 +296,7 @@ namespace LordaRio.UI.UserControls
         private void NodeTree_AfterLabelEdit(object sender, NodeLabelEditEventArgs e)
         {
             _renameNode = false;
+            EndFolderEdit((UGTreeNode)e.Node, e);
         }
 
         private void NodeTree_KeyDown(object sender, KeyEventArgs e)

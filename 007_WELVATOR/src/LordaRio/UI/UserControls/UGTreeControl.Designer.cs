@@ -30,6 +30,7 @@ namespace LordaRio.UI.UserControls
             NodeTree.Dock = DockStyle.Fill;
             NodeTree.BorderStyle = BorderStyle.None;
             NodeTree.HideSelection = false;
+            NodeTree.LabelEdit = true;
             NodeTree.ImageList = ProcessImagelist;
             NodeTree.StateImageList = CheckBoxStateList;
             NodeTree.Name = "NodeTree";
