@@ -288,6 +288,7 @@ namespace Tests
         [Fact]
         public void DiagnosticsReportTheConnectionAndWhereTheyStopped()
         {
+            Mailbox();
             ConnectionParameters parameters = Account();
             parameters.guid = _server.AdminGuid;
             parameters.sourceName = ExchangeStandIn.Admin;
@@ -295,9 +296,16 @@ namespace Tests
             List<string> report = _injector.GetDiagnostics(parameters);
 
             Assert.Equal("@@ESDiagnostics/MailboxGUIDText|" + parameters.guid + "@@", report[1]);
-            // This machine has no domain: the directory check fails and the error ends the report.
-            Assert.Equal("@@ESDiagnostics/ADConnectionText@@@@##RESDiagnostics/FailText@@", report[2]);
-            Assert.StartsWith("@@##RESDiagnostics/ErrorMessage", report.Last());
+            Assert.Equal("@@ESDiagnostics/ADConnectionText@@@@ESDiagnostics/OkMsg@@", report[2]);
+            Assert.Equal("@@ESDiagnostics/DomainControllerFoundInADParamText|127.0.0.1@@", report[3]);
+            Assert.Equal("@@ESDiagnostics/MailboxFoundInADText@@@@ESDiagnostics/YesMsg@@", report[4]);
+            // The next step, port 443, passes only where the stand-in listens on that port.
+            Assert.Equal("@@ESDiagnostics/PingServer@@@@ESDiagnostics/SuccessText@@", report[8]);
+
+            parameters.guid = Guid.NewGuid().ToString();
+            report = _injector.GetDiagnostics(parameters);
+            Assert.Equal("@@ESDiagnostics/MailboxFoundInADText@@@@##RESDiagnostics/NoMsg@@", report[4]);
+            Assert.Equal("@@##RESDiagnostics/ErrorMessageText@@@@##RCanNotFindMailboxInADText@@", report.Last());
         }
 
         [Fact]
