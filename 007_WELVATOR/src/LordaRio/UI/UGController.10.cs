@@ -317,11 +317,8 @@ namespace LordaRio.UI
             }
             catch (EswMailboxMismatchException ex)
             {
-                if (AskMailboxMismatch(ex.Message))
-                {
-                    return CreateItemInFolder(node, xml);
-                }
-                return false;
+                // Declined, the item is left out without an error.
+                return !AskMailboxMismatch(ex.Message) || CreateItemInFolder(node, xml);
             }
             catch (Exception ex)
             {
@@ -464,7 +461,8 @@ namespace LordaRio.UI
 
         /// <summary>
         /// The export of the checked source mailboxes into the mailboxes with their GUIDs on the host (the found ones of the
-        /// standard injection dialog): their folders are read into the tree, then a run starts per found mailbox.
+        /// standard injection dialog): their folders are read into the tree (those of a mailbox not found too, or it would
+        /// wait for them in WaitInjectionNodes for good), then a run starts per found mailbox.
         /// </summary>
         public void StartStandardExport(List<StandardInjectionStruct> found, string host)
         {
@@ -472,7 +470,7 @@ namespace LordaRio.UI
             FoundMailboxes.Clear();
             FoundMailboxes.AddRange(found);
             StandartInjectionFlag = true;
-            foreach (StandardInjectionStruct mailbox in found.Where(m => m.Found))
+            foreach (StandardInjectionStruct mailbox in found)
             {
                 LoadSubnodes(mailbox.Mailbox);
             }
