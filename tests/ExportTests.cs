@@ -146,7 +146,8 @@ namespace Tests
         }
 
         /// <summary>
-        /// Items of another mailbox ask once per export whether to go on: No exports nothing, Yes all of them.
+        /// Items of another mailbox ask once per export whether to go on: No exports nothing (a dropped folder is not even
+        /// copied), Yes all of them.
         /// </summary>
         [Fact]
         public void ItemsOfAnotherMailboxAskWhetherToGoOn()
@@ -157,6 +158,11 @@ namespace Tests
                 UGTreeNode source = null, drafts = null;
                 DataBrowserTests.Pump(() => (source = Node(form, WELVATOR.ControlOwned.Main, "Anna Adams (2)", "Inbox (2)")) != null);
                 DataBrowserTests.Pump(() => (drafts = Node(form, WELVATOR.ControlOwned.Destination, "administrator", "Drafts")) != null);
+                DataBrowserTests.AnswerDialogs(dialog => dialog.Controls.OfType<Button>().Single(b => b.Text == "No"));
+                new Thread(controller.StartInjection).Start(new WELVATOR.InjectionNodeStruct { DragAndDrop = true, SourceNode = source, CreatedNode = drafts });
+                DataBrowserTests.Pump(() => Messages(form).Any(m => m.Contains("Export finished")) && !controller.IsInjection);
+                Assert.False(Directory.Exists(Path.Combine(_server.Data, InjectorTests.ExchangeStandIn.Admin, "Drafts", "Inbox")));
+
                 List<ObjId> items = Items(controller, source);
                 foreach (string answer in new[] { "No", "Yes" })
                 {

@@ -601,6 +601,21 @@ public class EswInternalException : EswException
         }
 
         /// <summary>
+        /// The MailboxGUID of the XML (an item's, or a mailbox's of the engine's GUID list) must be the one of the
+        /// destination's mailbox: EswMailboxMismatchException with the destination mailbox's address when it is not.
+        /// </summary>
+        public void CheckMailbox(ObjId destinationId, string xml)
+        {
+            Node destination = GetNode(destinationId);
+            var parser = new XmlItemParser(xml, destination.Mailbox, destination.Connection.Version);
+            Node mailbox = MailboxOf(destination, parser);
+            if (!SameGuid(parser.GetMailboxGUID(), mailbox.Mailbox.MailboxGuid))
+            {
+                throw new EswMailboxMismatchException(mailbox.Mailbox.Address);
+            }
+        }
+
+        /// <summary>
         /// Deletes the folder of the node, with its items and folders, from the server.
         /// </summary>
         public void RemoveFolder(ObjId folderId)

@@ -74,6 +74,11 @@ namespace injector.sharedwrapper
         void RemoveFolder(ObjId folderId);
 
         /// <summary>
+        /// Throws EswMailboxMismatchException when the MailboxGUID of the XML is not the destination mailbox's.
+        /// </summary>
+        void CheckMailbox(ObjId destinationId, string xml);
+
+        /// <summary>
         /// Creates the item of the engine's item XML in the destination folder; null when it was not created.
         /// </summary>
         ItemInfo CreateItemInFolder(ObjId destinationId, string xml, bool checkMailbox, bool originalFolder);

@@ -234,6 +234,11 @@ namespace injector.sqlwrapper
             throw new NotSupportedException("SQL Server has no folders to remove.");
         }
 
+        public void CheckMailbox(ObjId destinationId, string xml)
+        {
+            throw new NotSupportedException("SQL Server has no mailboxes.");
+        }
+
         /// <summary>
         /// SQL Server has no items: only tables are exported into it (CreateTable, InsertRows).
         /// </summary>

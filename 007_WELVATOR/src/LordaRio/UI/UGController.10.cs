@@ -176,6 +176,8 @@ namespace LordaRio.UI
             DaDItemCount = 0;
             IsInjection = true;
             CurrentState = State.ST_SAVING;
+            // The progress dialog shows no read speed for an export, as for the SQL export.
+            Notify(UGCommand.SetInitializingStatus);
             StartTimer();
             Notify(UGCommand.EnableExportMode, true);
         }
@@ -219,6 +221,10 @@ namespace LordaRio.UI
             Interlocked.Increment(ref PerformedNodesInjectionCount);
             try
             {
+                if (!MailboxesMatch(ins.SourceNode, ins.CreatedNode))
+                {
+                    return;
+                }
                 LoadSubnodes(ins.SourceNode);
                 int items = AddInjectionNodes(ins.SourceNode, ins.CreatedNode, ins.DragAndDrop, true);
                 DaDItemCount += items;
@@ -347,6 +353,45 @@ namespace LordaRio.UI
             }
             CreateItemErrors++;
             return false;
+        }
+
+        /// <summary>
+        /// Before a dropped folder's copies are made: with the mismatch warning on, a folder of an EDB mailbox that is not
+        /// the destination's asks whether to go on. The mailbox's GUID comes with the root's GUID list (the node waits for
+        /// it in WaitGuidMailboxesList).
+        /// </summary>
+        private bool MailboxesMatch(UGTreeNode source, UGTreeNode destination)
+        {
+            if (!ShowMailboxMismatchWarning || MailboxMismatchAnswer || !IsEdbOpened)
+            {
+                return true;
+            }
+            UGTreeNode mailbox = source;
+            while (mailbox.Parent != null && mailbox.Parent.Parent != null)
+            {
+                mailbox = (UGTreeNode)mailbox.Parent;
+            }
+            if (mailbox.GuidXml == null)
+            {
+                lock (WaitGuidMailboxesList)
+                {
+                    WaitGuidMailboxesList.Add(mailbox);
+                }
+                Client.GetItemXmlData(((UGTreeNode)mailbox.Parent).NodeInfo.Description.obj_id);
+                for (int i = 0; i < 100 && mailbox.GuidXml == null; i++)
+                {
+                    Thread.Sleep(100);
+                }
+            }
+            try
+            {
+                EsInjector.CheckMailbox(destination.NodeInfo.Description.obj_id, mailbox.GuidXml);
+            }
+            catch (EswMailboxMismatchException ex)
+            {
+                return AskMailboxMismatch(ex.Message);
+            }
+            return true;
         }
 
         /// <summary>
