@@ -134,6 +134,9 @@ namespace Tests
                 new Thread(controller.StartInjection).Start(new WELVATOR.InjectionNodeStruct { DragAndDrop = true, SourceNode = source, CreatedNode = inbox });
                 DataBrowserTests.Pump(() => Messages(form).Any(m => m.EndsWith("Export finished: 1 folder(s) and 2 item(s) created.")) && !controller.IsInjection);
                 Assert.Equal(new[] { "Budget", "Welcome" }, Subjects(InjectorTests.ExchangeStandIn.Admin, "Inbox/Inbox"));
+                // The user closes the progress dialog: the next run brings it back, with its own total.
+                WELVATOR.UGProgressDialog progress = Application.OpenForms.OfType<WELVATOR.UGProgressDialog>().Single(d => d.Owner == form);
+                progress.CloseDialog();
 
                 List<ObjId> items = Items(controller, source);
                 UGTreeNode copy = null;
@@ -141,6 +144,8 @@ namespace Tests
                 controller.StartItemsInjection(copy, items, WELVATOR.ControlOwned.Unknown, true);
                 DataBrowserTests.Pump(() => Messages(form).Any(m => m.EndsWith("Export finished: 0 folder(s) and 2 item(s) created.")) && !controller.IsInjection);
                 Assert.Equal(new[] { "Budget", "Budget", "Welcome", "Welcome" }, Subjects(InjectorTests.ExchangeStandIn.Admin, "Inbox/Inbox"));
+                Assert.True(progress.Visible);
+                Assert.Equal(2, controller.TotalMsgCount);
                 Assert.Equal(0, controller.CreateItemErrors + controller.DaDItems.Count + controller.InjectionNodes.Count);
             }
         }
@@ -201,6 +206,8 @@ namespace Tests
                 new Thread(() => form.Controller.StartStandardExport(dialog.FoundMailboxes, "127.0.0.1")).Start();
                 DataBrowserTests.Pump(() => Messages(form).Any(m => m.EndsWith("Export finished: 0 folder(s) and 2 item(s) created.")) && !form.Controller.IsInjection);
                 Assert.Equal(new[] { "Budget", "Welcome" }, Subjects(InjectorTests.ExchangeStandIn.Admin, "Inbox"));
+                // Messages alone, not the mailbox's folders.
+                Assert.Equal(2, form.Controller.TotalMsgCount);
             }
         }
 

@@ -174,9 +174,11 @@ namespace LordaRio.UI
             SelectedInjectionMode = false;
             FailedIdList.Clear();
             DaDItemCount = 0;
+            TotalMsgCount = 0;
             IsInjection = true;
             CurrentState = State.ST_SAVING;
-            // The progress dialog shows no read speed for an export, as for the SQL export.
+            // The progress dialog comes back as for a save, and shows no read speed for an export, as for the SQL export.
+            Notify(UGCommand.ReInitProgress);
             Notify(UGCommand.SetInitializingStatus);
             StartTimer();
             Notify(UGCommand.EnableExportMode, true);
@@ -540,8 +542,9 @@ namespace LordaRio.UI
                 node.InjectionEnd = total == 0;
                 InjectionNodes[i] = node;
             }
-            DaDItemCount += total;
-            TotalMsgCount += total;
+            int messages = checkedNodes.Sum(n => CountBelow(n, 0));
+            DaDItemCount += messages;
+            TotalMsgCount += messages;
             foreach (UGTreeNode node in checkedNodes)
             {
                 Client.GetItemXmlData(node.NodeInfo.Description.obj_id, true);
@@ -574,9 +577,9 @@ namespace LordaRio.UI
             return node.StateImageIndex == (int)CheckState.Indeterminate ? RealNodes(node).Sum(n => CountChecked(n, checkedNodes)) : 0;
         }
 
-        private static int CountBelow(UGTreeNode node)
+        private static int CountBelow(UGTreeNode node, int perFolder = 1)
         {
-            return (int)Math.Max(0, node.TotalItemsCount) + RealNodes(node).Sum(n => 1 + CountBelow(n));
+            return (int)Math.Max(0, node.TotalItemsCount) + RealNodes(node).Sum(n => perFolder + CountBelow(n, perFolder));
         }
 
         #endregion

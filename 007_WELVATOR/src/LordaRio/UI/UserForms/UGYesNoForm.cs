@@ -77,9 +77,11 @@ namespace LordaRio.UI.UserForms
                 {
                     continue;
                 }
-                // Sized to its wrapped text: an AutoSize label with a MaximumSize clips its last line under Mono.
+                // Sized to its wrapped text: an AutoSize label with a MaximumSize clips its last line under Mono, and so
+                // does the measured height, as Mono draws underscores and the tails of g, j, p, y a few pixels below it.
                 var label = new Label { Text = control.Text, Location = new Point(left, top) };
                 label.Size = TextRenderer.MeasureText(control.Text, label.Font, new Size(420, 0), TextFormatFlags.WordBreak);
+                label.Height += label.Font.Height / 4;
                 Controls.Add(label);
                 top = label.Bottom + Spacer;
                 width = Math.Max(width, label.Right);
