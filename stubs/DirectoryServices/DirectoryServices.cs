@@ -15,16 +15,11 @@ namespace System.DirectoryServices
 {
     public enum SearchScope
     {
-        Base,
-        OneLevel,
-        Subtree
+        Subtree = 2
     }
 
     public enum ReferralChasingOption
     {
-        None = 0,
-        Subordinate = 32,
-        External = 64,
         All = 96
     }
 
@@ -141,11 +136,7 @@ namespace System.DirectoryServices.ActiveDirectory
 {
     public enum DirectoryContextType
     {
-        Domain,
-        Forest,
-        DirectoryServer,
-        ConfigurationSet,
-        ApplicationPartition
+        Domain
     }
 
     public class DirectoryContext

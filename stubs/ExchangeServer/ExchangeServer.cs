@@ -1,7 +1,7 @@
 // Stand-in for a Microsoft Exchange server as the injector reaches it: Exchange Web Services (SOAP at /EWS/Exchange.asmx:
-// GetFolder, FindFolder, CreateFolder, UpdateFolder (its name), DeleteFolder, CreateItem, with impersonation) and the management shell (cmdlets POSTed by the
-// PowerShell stand-in to /PowerShell/: Get-Mailbox, New-Mailbox, Get-MailboxDatabase). Both take Basic authentication
-// against the mailboxes' logons.
+// GetFolder, FindFolder, CreateFolder, UpdateFolder (its name), DeleteFolder, CreateItem, with impersonation) and the
+// management shell (cmdlets POSTed by the PowerShell stand-in to /PowerShell/: Get-Mailbox, New-Mailbox,
+// Get-MailboxDatabase). Both take Basic authentication against the mailboxes' logons.
 //
 //   mono ExchangeServer.exe <port> <data folder> [<administrator logon> <password>]
 //

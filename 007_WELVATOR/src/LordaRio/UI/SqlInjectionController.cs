@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Threading;
 using AsyncClient.DataTypes.Enums;
 using AsyncClient.DataTypes.Full;
 using AsyncClient.Interfaces.DataTypes;
@@ -29,8 +28,6 @@ namespace LordaRio.UI
         private int _total;
         private int _exportedTables;
         private int _exportedRows;
-        private Timer _timer;
-        private DateTime _started;
 
         #endregion
 
@@ -58,8 +55,7 @@ namespace LordaRio.UI
             _controller.Notify(UGCommand.EnableExportMode, true);
             // The progress dialog shows no read speed here, and the time elapsed as a save shows it.
             _controller.Notify(UGCommand.SetInitializingStatus);
-            _started = DateTime.Now;
-            _timer = new Timer(state => _controller.Notify(UGCommand.SendTimerTime, DateTime.Now - _started), null, 0, 1000);
+            _controller.StartTimer();
             NextTable();
         }
 
@@ -135,7 +131,7 @@ namespace LordaRio.UI
         private void EndInjection()
         {
             _table = null;
-            _timer.Dispose();
+            _controller.StopTimer();
             _controller.Notify(UGCommand.AddMessage, new NotificationMessage(NotificationMessage.MessageTypes.Information,
                 string.Format(ProductManager.ReadResource("App/Strings/SqlStrings/ExportResults"), _exportedTables, _exportedRows)));
             _controller.SetStatus(StatusMessagePriority.MP_RECOVER, Resources.UGStatusBar.ReadyText, -1, -1, true);

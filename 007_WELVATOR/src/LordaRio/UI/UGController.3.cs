@@ -161,7 +161,7 @@ namespace LordaRio.UI
                 MailboxMismatchAnswer = false;
 
                 ExceptionMessagesList.Clear();
-                _saveTimer.Dispose();
+                StopTimer();
 
                 SetStatus(StatusMessagePriority.MP_RECOVER, UGStatusBar.ReadyText, -1, -1, true, InjectionControlOwned);
                 CurrentState = State.ST_NONE;

@@ -84,12 +84,17 @@ namespace LordaRio.UI
         }
 
         /// <summary>
-        /// The progress dialog's elapsed time, sent each second from now on (a save or an export) until _saveTimer goes.
+        /// The progress dialog's elapsed time, sent each second from now on (a save or an export) until StopTimer.
         /// </summary>
-        private void StartTimer()
+        public void StartTimer()
         {
             _saveStarted = DateTime.Now;
             _saveTimer = new Timer(state => Notify(UGCommand.SendTimerTime, DateTime.Now - _saveStarted), null, 0, 1000);
+        }
+
+        public void StopTimer()
+        {
+            _saveTimer.Dispose();
         }
 
         /// <summary>
@@ -101,7 +106,7 @@ namespace LordaRio.UI
             {
                 return;
             }
-            _saveTimer.Dispose();
+            StopTimer();
             Log(LogType.Info, "[UGController]EndRecover" + (StopSaving ? " (stopped)" : string.Empty));
             CurrentState = State.ST_NONE;
             SetStatusEx(StatusMessagePriority.MP_RECOVER, UGStatusBar.ReadyText, _saveCount, _saveCount, 0, _saveReport, false, (int)ControlOwned.Main);
