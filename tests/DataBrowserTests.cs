@@ -212,8 +212,9 @@ namespace Tests
             Pump(() => form.Controller.Initialized);
             form.OpenFile(Path.Combine(Samples, sample));
             UGTree tree = form.GetWorkspace((int)ControlOwned.Main).TreeControl.NodeTree;
+            // A folder with sub-folders can be opened once its placeholder is there.
             Pump(() => tree.GetRootNode() != null && tree.GetRootNode().Nodes.Count > 0 &&
-                       tree.GetRootNode().Nodes.Cast<UGTreeNode>().All(n => n.ItemsCountGot && n.SubnodesCountGot));
+                       tree.GetRootNode().Nodes.Cast<UGTreeNode>().All(n => n.ItemsCountGot && n.SubnodesCountGot && (n.TotalNodesCount == 0 || n.Nodes.Count > 0)));
             return form;
         }
 

@@ -114,8 +114,8 @@ namespace UiCommon.src
 
             if (LauchedFromMainApp)
             {
-                updater.BeginOutputReadLine();
                 _updaterProcess = updater;
+                updater.BeginOutputReadLine();
             }
         }
 
