@@ -233,7 +233,7 @@ namespace Tests
         }
 
         /// <summary>
-        /// Answers the next modal dialogs that open, each with the button its function picks.
+        /// Answers the next modal dialogs that open, each with the button its function picks (none yet: it waits).
         /// </summary>
         internal static void AnswerDialogs(params Func<Form, IButtonControl>[] buttons)
         {
@@ -243,14 +243,16 @@ namespace Tests
             timer.Tick += (sender, e) =>
             {
                 Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal && f.Visible && f != answered);
-                if (dialog != null)
+                IButtonControl button = dialog == null ? null : answers.Peek()(dialog);
+                if (button != null)
                 {
                     answered = dialog;
-                    if (answers.Count == 1)
+                    answers.Dequeue();
+                    if (answers.Count == 0)
                     {
                         timer.Dispose();
                     }
-                    answers.Dequeue()(dialog).PerformClick();
+                    button.PerformClick();
                 }
             };
             timer.Start();

@@ -181,8 +181,8 @@ namespace Tests
         }
 
         /// <summary>
-        /// The dialog finds the checked mailbox whose GUID is on the server (and not the other), and the export puts its
-        /// items into their folders there.
+        /// The dialog lists each checked mailbox once, found by its GUID on the server or not, each time it opens; the export
+        /// puts the found one's items into their folders there.
         /// </summary>
         [Fact]
         public void StandardExportMatchesMailboxesByGuid()
@@ -191,19 +191,30 @@ namespace Tests
             File.WriteAllText(sample, File.ReadAllText(Path.Combine(ProductFixture.Bin, "data", "engine", "sample.edb"))
                 .Replace("5b2f1c3e-8a4d-4e6b-9f21-0c7d3a9e4b15", _server.AdminGuid));
             using (DbMainForm form = Open(sample))
-            using (var dialog = new StandardInjectionForm(form.Controller, form.Icon))
             {
-                UGTreeNode anna = Node(form, WELVATOR.ControlOwned.Main, "Anna Adams (2)");
-                UGTreeNode bob = Node(form, WELVATOR.ControlOwned.Main, "Bob Brown (1)");
-                anna.StateImageIndex = (int)CheckState.Checked;
-                dialog.Show();
-                dialog.hostText.Text = form.Controller.GetExchangeHost();
-                dialog.RequestedMailboxes = 2;
-                dialog.AddMailbox(anna, "<Item><MailboxGUID>" + _server.AdminGuid + "</MailboxGUID></Item>");
-                dialog.AddMailbox(bob, "<Item><MailboxGUID>c81d7e20-3f5a-4b9c-a6e4-2d0f8b1c7a93</MailboxGUID></Item>");
-                Assert.Equal(new[] { true, false }, dialog.FoundMailboxes.Select(m => m.Found));
-
-                new Thread(() => form.Controller.StartStandardExport(dialog.FoundMailboxes, "127.0.0.1")).Start();
+                Node(form, WELVATOR.ControlOwned.Main, "Anna Adams (2)").StateImageIndex = (int)CheckState.Checked;
+                Node(form, WELVATOR.ControlOwned.Main, "Bob Brown (1)").StateImageIndex = (int)CheckState.Checked;
+                var details = new List<string>();
+                foreach (string button in new[] { "btCancel", "btCancel", "btCancel", "btExport" })
+                {
+                    // Answered once both mailboxes are in and Export is on.
+                    DataBrowserTests.AnswerDialogs(dialog =>
+                    {
+                        if (!dialog.Controls.Find("btExport", true)[0].Enabled)
+                        {
+                            return null;
+                        }
+                        details.Add(dialog.Controls.Find("mailboxesTable", true)[0].Text);
+                        return (Button)dialog.Controls.Find(button, true)[0];
+                    });
+                    form.Controller.Notify(WELVATOR.UGCommand.ShowStandardInjectionForm);
+                }
+                string[] mailboxes =
+                {
+                    "Export from source mailbox 'Anna Adams' to destination mailbox administrator",
+                    "Source mailbox 'Bob Brown' could not to be matched to destination mailbox: 1 folder will not be exported."
+                };
+                Assert.Equal(4, details.Count(d => mailboxes.SequenceEqual(d.Split('\n').Where(l => l.Contains(" mailbox '")))));
                 DataBrowserTests.Pump(() => Messages(form).Any(m => m.EndsWith("Export finished: 0 folder(s) and 2 item(s) created.")) && !form.Controller.IsInjection);
                 Assert.Equal(new[] { "Budget", "Welcome" }, Subjects(InjectorTests.ExchangeStandIn.Admin, "Inbox"));
                 // Messages alone, not the mailbox's folders.

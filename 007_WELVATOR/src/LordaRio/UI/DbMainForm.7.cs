@@ -216,12 +216,13 @@ namespace LordaRio.UI
             {
                 _standardInjectionForm.EnableForm();
             }
+            // Every mailbox is listed before the first is asked for: an answer holds this lock while it waits for this thread.
+            lock (_controller.RequestMailboxes)
+            {
+                _controller.RequestMailboxes.AddRange(mailboxes);
+            }
             foreach (UGTreeNode mailbox in mailboxes)
             {
-                lock (_controller.RequestMailboxes)
-                {
-                    _controller.RequestMailboxes.Add(mailbox);
-                }
                 _controller.Client.GetItemXmlData(mailbox.NodeInfo.Description.obj_id);
             }
         }
