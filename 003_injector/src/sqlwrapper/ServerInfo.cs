@@ -45,10 +45,10 @@ namespace injector.sqlwrapper
             string[] names = fullName.Split(new string[] { "].[" }, StringSplitOptions.RemoveEmptyEntries);
             if (names.Length == 2)
             {
-                // Only the outer brackets are trimmed. For "[dbo].[Orders]" this gives Schema
-                // "dbo" and Name "Orders". Doubled "]]" inside is not unescaped here.
-                Name = names[1].TrimEnd(']');
-                Schema = names[0].TrimStart('[');
+                // The outer brackets are cut off and a doubled "]]" inside is turned back into "]".
+                // For "[dbo].[Orders]" this gives Schema "dbo" and Name "Orders".
+                Name = names[1].Remove(names[1].Length - 1).Replace("]]", "]");
+                Schema = names[0].Substring(1).Replace("]]", "]");
 
             }          
         }
@@ -79,8 +79,8 @@ namespace injector.sqlwrapper
         // Get full object name
         public string FullName { get { return Schema + "." + Name; } }        
 
-        // Get full object name for SQL
-        public string FullNameSQL { get { return "[" + Schema + "].[" + Name + "]"; } }
+        // Get full object name for SQL, a "]" in it doubled
+        public string FullNameSQL { get { return "[" + Schema.Replace("]", "]]") + "].[" + Name.Replace("]", "]]") + "]"; } }
 
         // Return as single string object name
         public override string ToString() { return Name; }
