@@ -1,17 +1,21 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Management.Automation;
 using System.Management.Automation.Runspaces;
 using System.Net;
+using System.Reflection;
 using System.Security;
 using System.Text;
+using System.Threading;
 using System.Xml.Linq;
 using AsyncClient.DataTypes.Enums;
 using AsyncClient.DataTypes.Full;
 using injector;
+using injector.ExchangeWebServices;
 using injector.eswrapper;
 using injector.eswrapper.LZFU;
 using injector.sqlwrapper;
@@ -104,6 +108,24 @@ namespace Tests
             return secure;
         }
 
+        /// <summary>
+        /// A second, ordinary account, created through the management shell.
+        /// </summary>
+        private void NewMailbox(string name, string logon, string password)
+        {
+            var shell = new WSManConnectionInfo(new Uri("http://127.0.0.1:" + _server.Port + "/PowerShell/"), ESWrapper.ExchangeShellUri,
+                new PSCredential(ExchangeStandIn.Admin, Secure(ExchangeStandIn.Password)));
+            using (Runspace runspace = RunspaceFactory.CreateRunspace(shell))
+            using (PowerShell powerShell = PowerShell.Create())
+            {
+                runspace.Open();
+                powerShell.Runspace = runspace;
+                powerShell.AddCommand("New-Mailbox").AddParameter("Name", name).AddParameter("UserPrincipalName", logon)
+                    .AddParameter("Password", Secure(password)).Invoke();
+                Assert.False(powerShell.HadErrors);
+            }
+        }
+
         private static string Sample(string name)
         {
             return File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "injector", name));
@@ -180,6 +202,47 @@ namespace Tests
             Assert.Equal("Revenue Q1: 42\n", Encoding.ASCII.GetString(Convert.FromBase64String(Field(attachment, "Content"))));
             byte[] rtf = LZFu.decode(Convert.FromBase64String(Field(message, "#0x1009")));
             Assert.Equal("{\\rtf1\\ansi\\ansicpg1252\\pard Please find the report attached.}\r\n", Encoding.ASCII.GetString(rtf));
+
+            // Text that loads only once cleaned (a control character), with a character reference of three hex digits.
+            _injector.CreateItemInFolder(inbox.Description, Sample("message.xml").Replace("<Subject>Quarterly report", "<Subject>\u0001Quarterly report &#x41A;"), false, false);
+            Assert.Equal("Quarterly report \u041A", Field(ReadBack("Inbox", "Quarterly report \u041A"), "Subject"));
+        }
+
+        /// <summary>
+        /// A live contact written back as the engine's item XML (XmlCreator) on a machine of another culture, then
+        /// created again on one whose time separator is '.': its dates come back as they were.
+        /// </summary>
+        [Fact]
+        public void AContactWrittenAsXmlUnderAnotherCultureIsCreatedWithItsDates()
+        {
+            var contact = new ContactItemType
+            {
+                Subject = "Carla Diaz",
+                Birthday = new DateTime(1985, 3, 4),
+                BirthdaySpecified = true,
+                WeddingAnniversary = new DateTime(2010, 6, 19),
+                WeddingAnniversarySpecified = true,
+                DateTimeSent = new DateTime(2024, 2, 5, 16, 30, 0),
+                ReminderDueBy = new DateTime(2024, 2, 7, 9, 0, 0),
+                ReminderDueBySpecified = true
+            };
+            Type creator = typeof(ESWrapper).Assembly.GetType("injector.eswrapper.xmlparser.XmlCreator");
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            try
+            {
+                Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US");
+                string xml = (string)creator.GetMethod("CreateXml").Invoke(Activator.CreateInstance(creator), new object[] { contact, null });
+                Thread.CurrentThread.CurrentCulture = new CultureInfo("fi-FI");
+                _injector.CreateItemInFolder(Folder(Mailbox(), "Contacts").Description, xml, false, false);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
+
+            XElement item = ReadBack("Contacts", "Carla Diaz");
+            Assert.Equal(new[] { "1985-03-04T00:00:00", "2010-06-19T00:00:00", "2024-02-05T16:30:00Z", "2024-02-07T09:00:00" },
+                new[] { Field(item, "Birthday"), Field(item, "WeddingAnniversary"), Field(item, "#0x0039"), Field(item, "ReminderDueBy") });
         }
 
         [Theory]
@@ -266,18 +329,7 @@ namespace Tests
         [Fact]
         public void AnAccountWithoutImpersonationRightsReachesOnlyItsOwnMailbox()
         {
-            // A second, ordinary account, created through the management shell.
-            var shell = new WSManConnectionInfo(new Uri("http://127.0.0.1:" + _server.Port + "/PowerShell/"), ESWrapper.ExchangeShellUri,
-                new PSCredential(ExchangeStandIn.Admin, Secure(ExchangeStandIn.Password)));
-            using (Runspace runspace = RunspaceFactory.CreateRunspace(shell))
-            using (PowerShell powerShell = PowerShell.Create())
-            {
-                runspace.Open();
-                powerShell.Runspace = runspace;
-                powerShell.AddCommand("New-Mailbox").AddParameter("Name", "Ben Kuhn").AddParameter("UserPrincipalName", "ben@contoso.example")
-                    .AddParameter("Password", Secure("B3n-pass")).Invoke();
-                Assert.False(powerShell.HadErrors);
-            }
+            NewMailbox("Ben Kuhn", "ben@contoso.example", "B3n-pass");
             var parameters = new ConnectionParameters { domain = "127.0.0.1", username = "ben@contoso.example", password = "B3n-pass", sourceName = ExchangeStandIn.Admin };
 
             Assert.Null(_injector.Connect(parameters));
@@ -306,6 +358,25 @@ namespace Tests
             report = _injector.GetDiagnostics(parameters);
             Assert.Equal("@@ESDiagnostics/MailboxFoundInADText@@@@##RESDiagnostics/NoMsg@@", report[4]);
             Assert.Equal("@@##RESDiagnostics/ErrorMessageText@@@@##RCanNotFindMailboxInADText@@", report.Last());
+        }
+
+        /// <summary>
+        /// The expert check's last step: the impersonated connect fails (the mailbox's store is gone) while the plain
+        /// one works, which is told as an impersonation error.
+        /// </summary>
+        [Fact]
+        public void ExpertDiagnosticsTellAnImpersonationErrorWhenOnlyThePlainConnectWorks()
+        {
+            NewMailbox("Carl Frey", "carl@contoso.example", "C4rl-pass");
+            Directory.Delete(Path.Combine(_server.Data, "carl@contoso.example"), true);
+            ConnectionParameters parameters = Account();
+            parameters.sourceName = "carl@contoso.example";
+            MethodInfo check = typeof(ESWrapper).Assembly.GetType("injector.eswrapper.Diagnostics")
+                .GetMethod("HardCheckImpersonationAndConnection", BindingFlags.NonPublic | BindingFlags.Static);
+
+            var error = Assert.Throws<TargetInvocationException>(() => check.Invoke(null, new object[] { parameters, _injector }));
+
+            Assert.Equal("@@ESDiagnostics/ImpersonationError@@", error.InnerException.Message);
         }
 
         [Fact]

@@ -149,8 +149,7 @@ namespace injector.eswrapper
 
         /// <summary>
         /// Each failing step adds its line and then throws, so later steps are never listed. The
-        /// catch then adds the error line. This relies on errMessage being non-null whenever a flag
-        /// is false; otherwise StartsWith throws out of this method.
+        /// catch then adds the error line, if the step left an error message.
         /// </summary>
         private static List<string> GetString(DiagnosticsInfo ci)
         {
@@ -222,6 +221,9 @@ namespace injector.eswrapper
             }
             catch (Exception)
             {
+                // A step can fail without an error message (no IPv4 address for the port check).
+                if (ci.errMessage == null)
+                    return result;
                 // Messages that are not "@@" keys are plain text. They are wrapped as a parameter
                 // of the error key, not appended after it.
                 if (!ci.errMessage.StartsWith("@"))
@@ -252,13 +254,13 @@ namespace injector.eswrapper
             }
 
             // Web service errors carry a stack trace. The text is cut from the first ':' to "at
-            // Microsoft". This assumes both are present, with the colon first; otherwise Substring
-            // throws.
+            // Microsoft" when both are present, with the colon first.
             if (errMsg.Contains("System.Web.Services"))
             {
                 int sqrtL = errMsg.IndexOf(':');
                 int toDel = errMsg.IndexOf("at Microsoft", StringComparison.Ordinal) - sqrtL;
-                return errMsg.Substring(sqrtL, toDel);
+                if (sqrtL >= 0 && toDel > 0)
+                    return errMsg.Substring(sqrtL, toDel);
             }
             // Any "401" anywhere in the text, including the stack trace, is taken as a login
             // failure. This check runs before the "/EWS" check.
@@ -283,9 +285,12 @@ namespace injector.eswrapper
             if (String.IsNullOrEmpty(host)) return false;
             host = host.Trim();
 
-            Ping sender = new Ping();
-            Logger.WriteLine("Pinging IP: " + host);
-            PingReply pingReply = sender.Send(host, 10000); // 10 sec timeout
+            PingReply pingReply;
+            using (Ping sender = new Ping())
+            {
+                Logger.WriteLine("Pinging IP: " + host);
+                pingReply = sender.Send(host, 10000); // 10 sec timeout
+            }
             if (pingReply.Status == IPStatus.Success)
             {
                 Logger.WriteLine("Pinged Successfully");
@@ -308,9 +313,12 @@ namespace injector.eswrapper
             if (String.IsNullOrEmpty(host)) return long.MaxValue; 
             host = host.Trim();
 
-            Ping sender = new Ping();
-            Logger.WriteLine("Pinging IP: " + host);
-            PingReply pingReply = sender.Send(host, timeout); 
+            PingReply pingReply;
+            using (Ping sender = new Ping())
+            {
+                Logger.WriteLine("Pinging IP: " + host);
+                pingReply = sender.Send(host, timeout);
+            }
             if (pingReply.Status == IPStatus.Success)
             {
                 Logger.WriteLine("Pinged Successfully (" + pingReply.RoundtripTime + " ms)");
@@ -348,12 +356,14 @@ namespace injector.eswrapper
                 if (ipAddress == null) return false;
                 // Connect is blocking and has no timeout of its own here, so an unreachable port
                 // can stall for the OS connect timeout.
-                Socket masterSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-                masterSocket.Connect(ipAddress, port);
-                
-                if (masterSocket.Connected)
+                using (Socket masterSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp))
                 {
-                    return true;
+                    masterSocket.Connect(ipAddress, port);
+
+                    if (masterSocket.Connected)
+                    {
+                        return true;
+                    }
                 }
 
                 return false;
@@ -371,17 +381,20 @@ namespace injector.eswrapper
             // Chases all referrals so that mailboxes in other domains of the forest can be found.
             // It throws rather than returning false when nothing matches, so the result is never
             // false.
-            var dSearch = new DirectorySearcher(DE) { ReferralChasing = ReferralChasingOption.All };
-            string filter;            
+            SearchResult findOne;
+            using (var dSearch = new DirectorySearcher(DE) { ReferralChasing = ReferralChasingOption.All })
             {
-                filter = "(&(objectClass=user)(msExchMailboxGuid=" + ESWUtils.GetADGuidString(mailboxGUID) + "))";
+                string filter;
+                {
+                    filter = "(&(objectClass=user)(msExchMailboxGuid=" + ESWUtils.GetADGuidString(mailboxGUID) + "))";
+                }
+                dSearch.Filter = filter;
+                dSearch.SearchScope = SearchScope.Subtree;
+                dSearch.PropertiesToLoad.Add("mail");
+                dSearch.PropertiesToLoad.Add("displayname");
+                dSearch.PropertiesToLoad.Add("samaccountname");
+                findOne = dSearch.FindOne();
             }
-            dSearch.Filter = filter;
-            dSearch.SearchScope = SearchScope.Subtree;
-            dSearch.PropertiesToLoad.Add("mail");
-            dSearch.PropertiesToLoad.Add("displayname");
-            dSearch.PropertiesToLoad.Add("samaccountname");
-            var findOne = dSearch.FindOne();
             if (findOne == null)
             {
                 throw new EswFindMailboxException("@@##RCanNotFindMailboxInADText@@");
@@ -526,11 +539,11 @@ namespace injector.eswrapper
                 // Login error
                 throw new EswException("@@ESDiagnostics/LoginError@@");
             }
-            catch (EswException)
+            catch (EswException ex)
             {
                 // The first attempt's error is preferred because it describes the requested
-                // impersonated connection.
-                if (savedEx != null)
+                // impersonated connection, unless the plain connect worked: then it was the impersonation.
+                if (savedEx != null && ex.Message != "@@ESDiagnostics/ImpersonationError@@")
                     throw savedEx;
                 throw;
             }

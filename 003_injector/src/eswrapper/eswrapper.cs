@@ -668,7 +668,7 @@ public class EswInternalException : EswException
                 if (property.ExtendedFieldURI.PropertyType == MapiPropertyTypeType.SystemTime
                     && DateTime.TryParseExact(property.Item as string, "yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture, DateTimeStyles.AssumeLocal, out local))
                 {
-                    property.Item = local.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ");
+                    property.Item = local.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture);
                 }
             }
         }

@@ -244,10 +244,9 @@ namespace injector.eswrapper.xmlparser
             if (contactItem.AssistantName != null)
                 contactNode.AppendChild(m_XmlDoc.CreateElement("AssistantName")).InnerText = contactItem.AssistantName;
 
-            // Dates are written with DateTime.ToString() under the current culture, which need not
-            // match the de-DE format used when reading them back.
+            // Dates are written in the de-DE format ("24.12.1980 00:00:00") that GetProperties reads back.
             if (contactItem.BirthdaySpecified)
-                contactNode.AppendChild(m_XmlDoc.CreateElement("Birthday")).InnerText = contactItem.Birthday.ToString();
+                contactNode.AppendChild(m_XmlDoc.CreateElement("Birthday")).InnerText = contactItem.Birthday.ToString(new CultureInfo("de-DE", false));
 
             if (contactItem.BusinessHomePage != null)
                 contactNode.AppendChild(m_XmlDoc.CreateElement("BusinessHomePage")).InnerText = contactItem.BusinessHomePage;
@@ -369,7 +368,7 @@ namespace injector.eswrapper.xmlparser
             // Same culture rule as Birthday.
             if (contactItem.WeddingAnniversarySpecified)
                 contactNode.AppendChild(m_XmlDoc.CreateElement("WeddingAnniversary")).InnerText =
-                                                          contactItem.WeddingAnniversary.ToString();
+                                                          contactItem.WeddingAnniversary.ToString(new CultureInfo("de-DE", false));
 
             return contactNode;
         }

@@ -100,9 +100,9 @@ namespace injector.eswrapper.xmlparser
             String res = invalidXMLCodeUnits.Replace(text, "");
 
             // Adds the missing ';' to a two-digit hex character reference. For example, "&#x41A"
-            // becomes "&#x41;A". A reference that is already terminated, or that sits at the very
-            // end of the text, is not matched.
-            var badSymbols = new Regex("&#x([A-Za-z0-9][A-Za-z0-9])(?=[^;])");
+            // becomes "&#x41;A". A reference that is already terminated (also one of more digits,
+            // such as "&#x41A;"), or that sits at the very end of the text, is not matched.
+            var badSymbols = new Regex("&#x([A-Za-z0-9][A-Za-z0-9])(?=[^;])(?![A-Za-z0-9]*;)");
             res = badSymbols.Replace(res, m => "&#x" + m.Groups[1].Value + ";");
 
             // Finds each '<' that starts a word and has a "&gt;" somewhere after it on the same
@@ -237,8 +237,8 @@ namespace injector.eswrapper.xmlparser
             {
                 List<ExtendedPropertyType> listExtProps = new List<ExtendedPropertyType>();
 
-                listExtProps.Add(CreateExtendedProperty("00062002-0000-0000-C000-000000000046", 33293, MapiPropertyTypeType.SystemTime, DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ssZ")));
-                listExtProps.Add(CreateExtendedProperty("00062002-0000-0000-C000-000000000046", 33294, MapiPropertyTypeType.SystemTime, DateTime.Now.AddHours(1).ToString("yyyy-MM-ddTHH:mm:ssZ")));
+                listExtProps.Add(CreateExtendedProperty("00062002-0000-0000-C000-000000000046", 33293, MapiPropertyTypeType.SystemTime, DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ssZ", System.Globalization.CultureInfo.InvariantCulture)));
+                listExtProps.Add(CreateExtendedProperty("00062002-0000-0000-C000-000000000046", 33294, MapiPropertyTypeType.SystemTime, DateTime.Now.AddHours(1).ToString("yyyy-MM-ddTHH:mm:ssZ", System.Globalization.CultureInfo.InvariantCulture)));
                
 
                 AddExtendedPropsToItem(ref item, listExtProps);
@@ -443,45 +443,45 @@ namespace injector.eswrapper.xmlparser
                 // Each date is parsed as de-DE and written with a literal Z, with no time-zone
                 // conversion.
                 listExtProps.Add(CreateExtendedProperty(12295, MapiPropertyTypeType.SystemTime, 
-                    DateTime.Parse(value, new System.Globalization.CultureInfo("de-DE", false)).ToString("yyyy-MM-ddTHH:mm:ssZ")));
+                    DateTime.Parse(value, new System.Globalization.CultureInfo("de-DE", false)).ToString("yyyy-MM-ddTHH:mm:ssZ", System.Globalization.CultureInfo.InvariantCulture)));
             }
 
             if (TryToGetNodeValue(ref value, "DateTimeSent", node))
             {
                 listExtProps.Add(CreateExtendedProperty(57, MapiPropertyTypeType.SystemTime,
-                    DateTime.Parse(value, new System.Globalization.CultureInfo("de-DE", false)).ToString("yyyy-MM-ddTHH:mm:ssZ")));
+                    DateTime.Parse(value, new System.Globalization.CultureInfo("de-DE", false)).ToString("yyyy-MM-ddTHH:mm:ssZ", System.Globalization.CultureInfo.InvariantCulture)));
             }
 
             if (TryToGetNodeValue(ref value, "DateTimeReceived", node))
             {
                 listExtProps.Add(CreateExtendedProperty(3590, MapiPropertyTypeType.SystemTime, 
-                    DateTime.Parse(value, new System.Globalization.CultureInfo("de-DE", false)).ToString("yyyy-MM-ddTHH:mm:ssZ")));
+                    DateTime.Parse(value, new System.Globalization.CultureInfo("de-DE", false)).ToString("yyyy-MM-ddTHH:mm:ssZ", System.Globalization.CultureInfo.InvariantCulture)));
             }
 
             if (TryToGetNodeValue(ref value, "DateTimeDelivery", node))
             {
                 listExtProps.Add(CreateExtendedProperty(16, MapiPropertyTypeType.SystemTime,
-                    DateTime.Parse(value, new System.Globalization.CultureInfo("de-DE", false)).ToString("yyyy-MM-ddTHH:mm:ssZ")));
+                    DateTime.Parse(value, new System.Globalization.CultureInfo("de-DE", false)).ToString("yyyy-MM-ddTHH:mm:ssZ", System.Globalization.CultureInfo.InvariantCulture)));
             }
             if (TryToGetNodeValue(ref value, "DateTimeReport", node))
             {
                 listExtProps.Add(CreateExtendedProperty(50, MapiPropertyTypeType.SystemTime,
-                    DateTime.Parse(value, new System.Globalization.CultureInfo("de-DE", false)).ToString("yyyy-MM-ddTHH:mm:ssZ")));
+                    DateTime.Parse(value, new System.Globalization.CultureInfo("de-DE", false)).ToString("yyyy-MM-ddTHH:mm:ssZ", System.Globalization.CultureInfo.InvariantCulture)));
             }
             if (TryToGetNodeValue(ref value, "DateTimeProviderSubmit", node))
             {
                 listExtProps.Add(CreateExtendedProperty(72, MapiPropertyTypeType.SystemTime, 
-                    DateTime.Parse(value, new System.Globalization.CultureInfo("de-DE", false)).ToString("yyyy-MM-ddTHH:mm:ssZ")));
+                    DateTime.Parse(value, new System.Globalization.CultureInfo("de-DE", false)).ToString("yyyy-MM-ddTHH:mm:ssZ", System.Globalization.CultureInfo.InvariantCulture)));
             }
             if (TryToGetNodeValue(ref value, "DateTimeOriginalSubmit", node))
             {
                 listExtProps.Add(CreateExtendedProperty(78, MapiPropertyTypeType.SystemTime, 
-                    DateTime.Parse(value, new System.Globalization.CultureInfo("de-DE", false)).ToString("yyyy-MM-ddTHH:mm:ssZ")));
+                    DateTime.Parse(value, new System.Globalization.CultureInfo("de-DE", false)).ToString("yyyy-MM-ddTHH:mm:ssZ", System.Globalization.CultureInfo.InvariantCulture)));
             }
             if (TryToGetNodeValue(ref value, "DateTimeOriginalDelivery", node))
             {
                 listExtProps.Add(CreateExtendedProperty(85, MapiPropertyTypeType.SystemTime,
-                    DateTime.Parse(value, new System.Globalization.CultureInfo("de-DE", false)).ToString("yyyy-MM-ddTHH:mm:ssZ")));
+                    DateTime.Parse(value, new System.Globalization.CultureInfo("de-DE", false)).ToString("yyyy-MM-ddTHH:mm:ssZ", System.Globalization.CultureInfo.InvariantCulture)));
             }
             if (TryToGetNodeValue(ref value, "IconIdx", node))
             {
@@ -760,13 +760,13 @@ namespace injector.eswrapper.xmlparser
                 nodeCommon.AppendChild(m_XmlDoc.CreateElement("Culture")).InnerText = item.Culture;
             }
 
-            // The three dates are written with the current culture's default format, not de-DE.
+            // The three dates are written in the de-DE format that GetProperties reads back.
             // They are always written, even when they are not specified.
-            nodeCommon.AppendChild(m_XmlDoc.CreateElement("DateTimeCreated")).InnerText = item.DateTimeCreated.ToString();
+            nodeCommon.AppendChild(m_XmlDoc.CreateElement("DateTimeCreated")).InnerText = item.DateTimeCreated.ToString(new System.Globalization.CultureInfo("de-DE", false));
 
-            nodeCommon.AppendChild(m_XmlDoc.CreateElement("DateTimeReceived")).InnerText = item.DateTimeReceived.ToString();
+            nodeCommon.AppendChild(m_XmlDoc.CreateElement("DateTimeReceived")).InnerText = item.DateTimeReceived.ToString(new System.Globalization.CultureInfo("de-DE", false));
 
-            nodeCommon.AppendChild(m_XmlDoc.CreateElement("DateTimeSent")).InnerText = item.DateTimeSent.ToString();
+            nodeCommon.AppendChild(m_XmlDoc.CreateElement("DateTimeSent")).InnerText = item.DateTimeSent.ToString(new System.Globalization.CultureInfo("de-DE", false));
 
             if (item.ImportanceSpecified)
             {
@@ -788,7 +788,7 @@ namespace injector.eswrapper.xmlparser
 
             if (item.ReminderDueBySpecified)
             {
-                nodeCommon.AppendChild(m_XmlDoc.CreateElement("ReminderDueBy")).InnerText = item.ReminderDueBy.ToString();
+                nodeCommon.AppendChild(m_XmlDoc.CreateElement("ReminderDueBy")).InnerText = item.ReminderDueBy.ToString(new System.Globalization.CultureInfo("de-DE", false));
             }
 
             if (item.SensitivitySpecified)

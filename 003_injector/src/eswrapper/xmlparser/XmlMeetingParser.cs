@@ -36,7 +36,7 @@ namespace injector.eswrapper.xmlparser
                 xproperties.Add(CreateExtendedProperty("00062002-0000-0000-C000-000000000046", 0x8208, MapiPropertyTypeType.String, value));
 
             if (TryToGetNodeValue(ref value, "ConferenceType", m_node))
-                xproperties.Add(CreateExtendedProperty("00062002-0000-0000-C000-000000000046", 0x8241, MapiPropertyTypeType.Long, value));
+                xproperties.Add(CreateExtendedProperty("00062002-0000-0000-C000-000000000046", 0x8241, MapiPropertyTypeType.Integer, value));
 
             // ReminderIsSet must be numeric, for example "1" becomes "true" and "0" becomes
             // "false". Text such as "true" throws FormatException.
@@ -47,21 +47,21 @@ namespace injector.eswrapper.xmlparser
             // conversion. For example "31.12.2020 14:30" becomes "2020-12-31T14:30:00Z".
             // Unparseable text throws.
             if (TryToGetNodeValue(ref value, "ReminderTime", m_node))
-                xproperties.Add(CreateExtendedProperty("6ED8DA90-450B-101B-98DA-00AA003F1305", 0x801D, MapiPropertyTypeType.String, DateTime.Parse(value, new System.Globalization.CultureInfo("de-DE", false)).ToString("yyyy-MM-ddTHH:mm:ssZ")));
+                xproperties.Add(CreateExtendedProperty("6ED8DA90-450B-101B-98DA-00AA003F1305", 0x801D, MapiPropertyTypeType.String, DateTime.Parse(value, new System.Globalization.CultureInfo("de-DE", false)).ToString("yyyy-MM-ddTHH:mm:ssZ", System.Globalization.CultureInfo.InvariantCulture)));
 
             // StartDate and EndDate use plain property tags 0x60 and 0x61, not a named property
             // set.
             if (TryToGetNodeValue(ref value, "StartDate", m_node))
-                xproperties.Add(CreateExtendedProperty(0x60, MapiPropertyTypeType.SystemTime, DateTime.Parse(value, new System.Globalization.CultureInfo("de-DE", false)).ToString("yyyy-MM-ddTHH:mm:ssZ")));
+                xproperties.Add(CreateExtendedProperty(0x60, MapiPropertyTypeType.SystemTime, DateTime.Parse(value, new System.Globalization.CultureInfo("de-DE", false)).ToString("yyyy-MM-ddTHH:mm:ssZ", System.Globalization.CultureInfo.InvariantCulture)));
 
             if (TryToGetNodeValue(ref value, "EndDate", m_node))
-                xproperties.Add(CreateExtendedProperty(0x61, MapiPropertyTypeType.SystemTime, DateTime.Parse(value, new System.Globalization.CultureInfo("de-DE", false)).ToString("yyyy-MM-ddTHH:mm:ssZ")));
+                xproperties.Add(CreateExtendedProperty(0x61, MapiPropertyTypeType.SystemTime, DateTime.Parse(value, new System.Globalization.CultureInfo("de-DE", false)).ToString("yyyy-MM-ddTHH:mm:ssZ", System.Globalization.CultureInfo.InvariantCulture)));
 
             if (TryToGetNodeValue(ref value, "AppointmentStart", m_node))
-                xproperties.Add(CreateExtendedProperty("00062002-0000-0000-C000-000000000046", 0x820D, MapiPropertyTypeType.SystemTime, DateTime.Parse(value, new System.Globalization.CultureInfo("de-DE", false)).ToString("yyyy-MM-ddTHH:mm:ssZ")));
+                xproperties.Add(CreateExtendedProperty("00062002-0000-0000-C000-000000000046", 0x820D, MapiPropertyTypeType.SystemTime, DateTime.Parse(value, new System.Globalization.CultureInfo("de-DE", false)).ToString("yyyy-MM-ddTHH:mm:ssZ", System.Globalization.CultureInfo.InvariantCulture)));
 
             if (TryToGetNodeValue(ref value, "AppointmentEnd", m_node))
-                xproperties.Add(CreateExtendedProperty("00062002-0000-0000-C000-000000000046", 0x820E, MapiPropertyTypeType.SystemTime, DateTime.Parse(value, new System.Globalization.CultureInfo("de-DE", false)).ToString("yyyy-MM-ddTHH:mm:ssZ")));
+                xproperties.Add(CreateExtendedProperty("00062002-0000-0000-C000-000000000046", 0x820E, MapiPropertyTypeType.SystemTime, DateTime.Parse(value, new System.Globalization.CultureInfo("de-DE", false)).ToString("yyyy-MM-ddTHH:mm:ssZ", System.Globalization.CultureInfo.InvariantCulture)));
 
             if (TryToGetNodeValue(ref value, "AppointmentState", m_node))
                 xproperties.Add(CreateExtendedProperty("00062002-0000-0000-C000-000000000046", 0x8217, MapiPropertyTypeType.Integer, value));
@@ -79,10 +79,10 @@ namespace injector.eswrapper.xmlparser
                 xproperties.Add(CreateExtendedProperty("6ED8DA90-450B-101B-98DA-00AA003F1305", 0x0026, MapiPropertyTypeType.Integer, value));
 
             if (TryToGetNodeValue(ref value, "CommonStart", m_node))
-                xproperties.Add(CreateExtendedProperty("00062008-0000-0000-C000-000000000046", 0x8516, MapiPropertyTypeType.SystemTime, DateTime.Parse(value, new System.Globalization.CultureInfo("de-DE", false)).ToString("yyyy-MM-ddTHH:mm:ssZ")));
+                xproperties.Add(CreateExtendedProperty("00062008-0000-0000-C000-000000000046", 0x8516, MapiPropertyTypeType.SystemTime, DateTime.Parse(value, new System.Globalization.CultureInfo("de-DE", false)).ToString("yyyy-MM-ddTHH:mm:ssZ", System.Globalization.CultureInfo.InvariantCulture)));
 
             if (TryToGetNodeValue(ref value, "CommonEnd", m_node))
-                xproperties.Add(CreateExtendedProperty("00062008-0000-0000-C000-000000000046", 0x8517, MapiPropertyTypeType.SystemTime, DateTime.Parse(value, new System.Globalization.CultureInfo("de-DE", false)).ToString("yyyy-MM-ddTHH:mm:ssZ")));
+                xproperties.Add(CreateExtendedProperty("00062008-0000-0000-C000-000000000046", 0x8517, MapiPropertyTypeType.SystemTime, DateTime.Parse(value, new System.Globalization.CultureInfo("de-DE", false)).ToString("yyyy-MM-ddTHH:mm:ssZ", System.Globalization.CultureInfo.InvariantCulture)));
 
             if (TryToGetNodeValue(ref value, "Where", m_node))
                 xproperties.Add(CreateExtendedProperty("6ED8DA90-450B-101B-98DA-00AA003F1305", 0x0002, MapiPropertyTypeType.String, value));
