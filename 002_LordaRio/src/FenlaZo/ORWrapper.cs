@@ -14,6 +14,8 @@ namespace FenlaZo
     {
         #region Fields
         private string _logFilePath = "";
+        // protection.dll is taken from the program's own folder, whatever the current directory.
+        private static readonly string _protectionDllPath = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "protection.dll");
         private IntPtr _hExe = (IntPtr) 0;
         private WriteDiagLog _wdl; // calls in global.cpp routines.
         private SetStatusLabel _ssl;
@@ -119,7 +121,7 @@ namespace FenlaZo
             // Not necessary to deinit, but It's better do it.
             _wdl = null;
             _ssl = null;
-            _ssl = null;
+            _spb = null;
             _recends = null;
             // PELNERIX_Shutdown is called before FreeLibrary, because its address is invalid once the
             // module is unloaded. Its exceptions are swallowed so the library is still freed. The
@@ -302,13 +304,13 @@ namespace FenlaZo
         /// </summary>
         private byte[] CryptFilename(string file, ref byte[] signature, int licenseVersion, string productStringId)
         {
-            if (!System.IO.File.Exists("protection.dll"))
+            if (!System.IO.File.Exists(_protectionDllPath))
                 throw new System.IO.FileNotFoundException(string.Format(LordaRio.Resources.Errors.DllNotFoundMessageMask, "protection.dll"));
 
-            // protection.dll is resolved relative to the current directory and loaded on each
+            // protection.dll is taken from the program's folder and loaded on each
             // call. If it is missing, FileNotFoundException is thrown, and RunRecover maps that to
             // -2.
-            var asm = Assembly.LoadFrom("protection.dll");
+            var asm = Assembly.LoadFrom(_protectionDllPath);
             var type = asm.GetType("LordaRio.Protection.ProtectionCrypt");
             if (type == null)
                 throw new TypeLoadException("The type ProtectionCrypt was not found.");
@@ -328,10 +330,10 @@ namespace FenlaZo
         /// </summary>
         private byte[] CryptFilenameWithLog(string file, ref byte[] signature, int licenseVersion, string wLogName)
         {
-            if (!System.IO.File.Exists("protection.dll"))
+            if (!System.IO.File.Exists(_protectionDllPath))
                 throw new System.IO.FileNotFoundException(string.Format(LordaRio.Resources.Errors.DllNotFoundMessageMask, "protection.dll"));
 
-            var asm = Assembly.LoadFrom("protection.dll");
+            var asm = Assembly.LoadFrom(_protectionDllPath);
             var type = asm.GetType("LordaRio.Protection.ProtectionCrypt");
             if (type == null)
                 throw new TypeLoadException("The type ProtectionCrypt was not found.");
@@ -349,10 +351,10 @@ namespace FenlaZo
         /// </summary>
         public override string GetProtectionLogPath()
         {
-            if (!System.IO.File.Exists("protection.dll"))
+            if (!System.IO.File.Exists(_protectionDllPath))
                 throw new System.IO.FileNotFoundException(string.Format(LordaRio.Resources.Errors.DllNotFoundMessageMask, "protection.dll"));
 
-            var asm = Assembly.LoadFrom("protection.dll");
+            var asm = Assembly.LoadFrom(_protectionDllPath);
             var type = asm.GetType("LordaRio.Protection.ProtectionCrypt");
             if (type == null)
                 throw new TypeLoadException("The type ProtectionCrypt was not found.");
@@ -486,7 +488,10 @@ namespace FenlaZo
             int retCode = get(ref dwForceUseBerkeleyDb, ref dwDisableLlRec, ref dwDisableSpaceCheck, ref dwDefaultMsgClassNum, ref stringArrPtr);
             // The native side fills a null-terminated array of wide string pointers, which is
             // converted into the list.
-            sMsgClassList = ConvertStringArrayToList(stringArrPtr);
+            if (stringArrPtr != IntPtr.Zero)
+            {
+                sMsgClassList = ConvertStringArrayToList(stringArrPtr);
+            }
 
             return retCode;
         }
@@ -859,10 +864,10 @@ namespace FenlaZo
                 return null;
             }
             // The extensions buffer is 128 bytes, which holds 64 UTF-16 chars, and the whole
-            // buffer is decoded.
+            // buffer is decoded; trailing zero chars are trimmed.
             byte[] results = new byte[128];
             getext(results);
-            return Encoding.Unicode.GetString(results);
+            return Encoding.Unicode.GetString(results).TrimEnd('\0');
         }
 
         private delegate void GetSupportedExtensionsDeleg(
@@ -896,7 +901,9 @@ namespace FenlaZo
                 Marshal.StructureToPtr(paramInfos[i], structPtr, false);
                 ptrAsLAddr += Marshal.SizeOf(typeof(ParamInfo));
             }
-            return check(ref pBitmask, allocatedData, paramCnt);
+            int result = check(ref pBitmask, allocatedData, paramCnt);
+            Marshal.FreeHGlobal(allocatedData);
+            return result;
 
         }
 
@@ -965,7 +972,7 @@ namespace FenlaZo
         /// <returns></returns>
         private RecoveryResults RefineResults(RecoveryResults rResults)
         {
-            int cnt = 0;
+            int cnt = (rResults.ArrNames.Length > 0 && rResults.ArrNames[0] == " ") ? 1 : 0;
             foreach (string name in rResults.ArrNames)
             {
                 if (name != " ")
@@ -982,8 +989,7 @@ namespace FenlaZo
             for (int i = 0; i < rResults.ArrNames.Length; i++)
             {
                 // A continuation at index 0 has no previous row, so it is kept as an ordinary row.
-                // It was not counted in cnt, though, so all four arrays are sized from the same
-                // count.
+                // It is counted in cnt, from which all four arrays are sized.
                 if (rResults.ArrNames[i] == " " && i > 0)
                 {
                     refResult.ArrValues[j - 1] += rResults.ArrValues[i];
