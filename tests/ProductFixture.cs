@@ -12,7 +12,7 @@ namespace Tests
     /// <summary>
     /// An installation of the main program in a temporary folder: &lt;root&gt;/pelnerix/pelnerix.xml, the
     /// shipped product XML (with the product's icon), read by XmlManager as the program reads it. protection.dll is loaded from the
-    /// current directory, the test output folder.
+    /// program's folder, the test output folder.
     /// </summary>
     public static class ProductFixture
     {

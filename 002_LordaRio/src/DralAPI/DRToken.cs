@@ -85,7 +85,15 @@ namespace DralAPI
                 return false;
             }
 
-            this.setToken(token);
+            try
+            {
+                this.setToken(token);
+            }
+            catch (Exception)
+            {
+                LordaRio.ServiceClasses.Logger.Log(LordaRio.ServiceClasses.LogType.Error, "Malformed token. Authentication Error.", false);
+                return false;
+            }
             if (!this.isValid())
             {
                 LordaRio.ServiceClasses.Logger.Log(LordaRio.ServiceClasses.LogType.Error, "Invalid token. Authentication Error.", false);

@@ -104,7 +104,7 @@ namespace LordaRio.Resources
             return path;
         }
 
-        private const string IconsAssemblyName = "resources.dll";
+        private static readonly string IconsAssemblyName = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "resources.dll");
         private const string IconsNamespace = "LordaRio.Icons";
         private static Assembly _iconsAssembly;
 

@@ -582,18 +582,18 @@ namespace LordaRio.UI
                 if (CommonUtils.CheckServerCoreOs())
                     this.bSupport.Visible = false;
 
-				// File.Exists and Assembly.LoadFrom both resolve this relative name against the
-				// current working directory.
-				if (!File.Exists("LicenseManager.dll"))
+				// The library is taken from the program's own folder, whatever the current directory.
+				string lmPath = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "LicenseManager.dll");
+				if (!File.Exists(lmPath))
 					throw new FileNotFoundException(string.Format(Resources.Errors.DllNotFoundMessageMask, "LicenseManager.dll"));
 
-				var lm = Assembly.LoadFrom("LicenseManager.dll");
+				var lm = Assembly.LoadFrom(lmPath);
 
 				this.TPanelsOrlm			= lm.GetType("LordaRio.LicenseManager.PanelsOrlm");
 				this._panelsOrlm			= Activator.CreateInstance(this.TPanelsOrlm);
 				
 				// Fields are fetched by name from the library type. Renaming one there makes the
-				// cast or the lookup fail, and the catch below only logs it.
+				// cast or the lookup fail, and the catch below logs it and passes it on.
 				TPanelsOrlm.GetMethod("InitializeStrings").Invoke(_panelsOrlm, new object[] {});
 
 				var buttonHelp = (Button)CommonUtils.GetFieldValueByReflection(this.TPanelsOrlm, this._panelsOrlm,"pFooter_bHelp");
@@ -640,9 +640,9 @@ namespace LordaRio.UI
 					this._wizard.AddPage(pageKey,null, (par & LaunchLmParams.RmcActivation) == 0, ProductManager.ReadResource(@"App/Strings/LicenseManager/Panels/Key/EnterLicenseKey"),
 						ProductManager.ReadResource(@"App/Strings/LicenseManager/Panels/Key/EnterLicenseKeyDesc"), "", ""); 
 				// The expired-key warning goes on the key page, or on the authentication page when
-				// RMC authentication is enabled.
+				// RMC authentication is enabled and that page was added.
 				if ((par & LaunchLmParams.ExpiredKey) == LaunchLmParams.ExpiredKey) {
-                    if (!ProductManager.CheckBooleanResource(@"Options/UseRMCAuthentication"))
+                    if (!ProductManager.CheckBooleanResource(@"Options/UseRMCAuthentication") || (par & LaunchLmParams.RmcActivation) == 0)
                     {
                         var tmp = (Panel)CommonUtils.GetFieldValueByReflection(this.TPanelsOrlm, this._panelsOrlm, "pKey");
                         this._wizard.GetPage(tmp).AddMessage(NotificationMessage.MessageTypes.Warning, _expiredCurrentKeyError, "");
@@ -673,6 +673,7 @@ namespace LordaRio.UI
 			catch(Exception error) 
 			{
 				Log(LogType.Error, "UI_LaunchLicenseManager_error " + error.Message + " " + error.StackTrace);
+				throw;
 			}
 		}
 
@@ -708,7 +709,8 @@ namespace LordaRio.UI
 						Log(LogType.Info, "Wizard ended successfully");
 						// Re-read after a successful wizard, because activation or deactivation
 						// changes the key worker's license type.
-						this._license				= (LicenseVersion)this._keyWorker.LicenseType;
+						if (this._keyWorker != null)
+							this._license			= (LicenseVersion)this._keyWorker.LicenseType;
 
 						if (this._wizard.Result.Activation)
 						{
@@ -765,7 +767,9 @@ namespace LordaRio.UI
 			}
 
 			// Writes the stored license back and resets SerialProcessingWas before CheckLicense
-			// runs; the result is not used here.
+			// runs; the result is not used here. Custom license mode has no key worker for this.
+			if (this._keyWorker == null)
+				return;
 			this._keyWorker.LicenseType 		= (int)this._license;
 			Log(LogType.Info, "Assigned license");
 
@@ -1019,6 +1023,9 @@ namespace LordaRio.UI
 
         protected override bool ProcessCmdKey(ref Message msg, Keys keyData)
         {
+            // Without a wizard (no licence manager shown) the keys are processed as usual.
+            if (this._wizard == null)
+                return base.ProcessCmdKey(ref msg, keyData);
             switch (keyData)
             {
                 // Alt+N, Alt+P and Alt+C drive the wizard's Next, Previous and Cancel buttons.

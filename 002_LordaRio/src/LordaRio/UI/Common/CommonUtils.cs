@@ -83,11 +83,11 @@ namespace LordaRio.UI.Common
         }
 
         /// <summary>
-        /// The licence key worker of protection.dll, loaded from the current directory as XmlManager loads it.
+        /// The licence key worker of protection.dll, loaded from the program's own folder as XmlManager loads it.
         /// </summary>
         public static IKey GetKeyWorker()
         {
-            var asm = Assembly.LoadFrom("protection.dll");
+            var asm = Assembly.LoadFrom(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "protection.dll"));
             return (IKey)Activator.CreateInstance(asm.GetType("LordaRio.Protection.Key"));
         }
 

@@ -228,13 +228,14 @@ namespace LordaRio.UI.Common
 
         private static string GetSign(string toSign)
         {
-            if (!File.Exists("protection.dll"))
+            string dllPath = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "protection.dll");
+            if (!File.Exists(dllPath))
             {
                 Logger.Log(LogType.Error,
-                    $"GetSign failed. protection.dll not found. CurrentDir={Environment.CurrentDirectory}");
+                    $"GetSign failed. protection.dll not found. Path={dllPath}");
                 throw new FileNotFoundException(string.Format(Errors.DllNotFoundMessageMask, "protection.dll"));
             }
-            var asm = Assembly.LoadFrom("protection.dll");
+            var asm = Assembly.LoadFrom(dllPath);
             var mi = asm.GetType("LordaRio.Protection.Signer").GetMethod("GetSign");
             string result = (string) mi.Invoke(null, new object[] {toSign});
             return result;
@@ -334,11 +335,6 @@ namespace LordaRio.UI.Common
                     value = value.Replace("&amp;", "&");
                 }
 
-                if (product != Product)  //обратная загрузка документов для основного продукта
-                {
-                    LoadXmlDocuments(Product);
-                }
-
                 return value;
             }
             catch (InvalidSignException) //перехватываем ошибки подписи дальше по стеку
@@ -348,6 +344,13 @@ namespace LordaRio.UI.Common
             catch (Exception err) //все остальные исключения
             {
                 throw new ResourceNotExistsException(ResourceNotExistsMessage, err);
+            }
+            finally
+            {
+                if (product != Product)  //обратная загрузка документов для основного продукта
+                {
+                    LoadXmlDocuments(Product);
+                }
             }
 
         }
@@ -551,6 +554,11 @@ namespace LordaRio.UI.Common
                 if (destDriveInfo.AvailableFreeSpace > destFileInfo.Length)
                 {
                     xmlDoc.Save(destPath);
+                }
+                else
+                {
+                    Log(LogType.Warning, $"ResourceSet failed. Not enough disk space for [{destPath}]");
+                    return "Not enough disk space: " + destPath;
                 }
                 if (firstTime)
                 {
