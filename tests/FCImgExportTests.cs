@@ -20,11 +20,13 @@ namespace Tests
             return export.BeginCapture();
         }
 
-        [Fact]
-        public void DataFileIsRenderedToPngWithAnimationOffAndLogged()
+        [Theory]
+        [InlineData("")]
+        [InlineData("<?xml version=\"1.0\" encoding=\"utf-8\"?>\n")]
+        public void DataFileIsRenderedToPngWithAnimationOffAndLogged(string declaration)
         {
             string data = Path.Combine(_dir, "data.xml"), png = Path.Combine(_dir, "chart.png");
-            File.WriteAllText(data, "<chart bgColor='EEF3FA' animation='1'><set value='1'/><set value='2' color='D64646'/></chart>");
+            File.WriteAllText(data, declaration + "<chart bgColor='EEF3FA' animation='1'><set value='1'/><set value='2' color='D64646'/></chart>");
             File.Delete(Path.Combine(_dir, "export.log"));
 
             Assert.Equal("Success", Capture(Path.Combine(_dir, "Column2D.swf"), "", data, png));

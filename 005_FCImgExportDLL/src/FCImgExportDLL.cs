@@ -160,6 +160,7 @@ namespace FCImgExportDLL
             catch (Exception ex)
             {
                 args[7] = ex.ToString();
+                Dispose();
             }
         }
 
@@ -295,9 +296,9 @@ namespace FCImgExportDLL
             Boolean blnAnimation = false;
             xDoc.LoadXml(sXML);
             XmlAttribute xAtt;
-            if (xDoc.ChildNodes[0].Name.ToLower().Equals("chart") == true)
+            if (xDoc.DocumentElement.Name.ToLower().Equals("chart") == true)
             {
-                foreach (XmlAttribute x in xDoc.ChildNodes[0].Attributes)
+                foreach (XmlAttribute x in xDoc.DocumentElement.Attributes)
                 {
                     if (x.Name.ToLower().Equals("animation") == true)
                     {
@@ -313,7 +314,7 @@ namespace FCImgExportDLL
                 {
                     xAtt = xDoc.CreateAttribute("animation");
                     xAtt.Value = "0";
-                    xDoc.ChildNodes[0].Attributes.Append(xAtt);
+                    xDoc.DocumentElement.Attributes.Append(xAtt);
                 }
                 sXML = xDoc.OuterXml;
             }
@@ -329,7 +330,7 @@ namespace FCImgExportDLL
         }
         private System.Drawing.Imaging.ImageFormat GetImageFormat(string filename)
         {
-            string extension = filename.ToLower();
+            string extension = Path.GetExtension(filename).ToLower();
             System.Drawing.Imaging.ImageFormat imgFormat;
             if (extension.Contains(".jpg"))
             {
@@ -400,6 +401,7 @@ namespace FCImgExportDLL
             gr.Dispose();
             mg.DrawImage(bmp, new Rectangle(0, 0, bmp.Width, bmp.Height));
             mg.Dispose();
+            tempMeta.Dispose();
             bmpClone.Dispose();
         }
         private System.Drawing.Imaging.ImageCodecInfo GetEncoder(System.Drawing.Imaging.ImageFormat format)
@@ -467,6 +469,7 @@ namespace FCImgExportDLL
             g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighQuality;
             g.DrawImage(bitmap, new Point(bitmap.Size));
             g.Dispose();
+            bitmap.Dispose();
             return bInter;
         }
 
