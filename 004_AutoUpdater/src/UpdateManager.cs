@@ -429,9 +429,9 @@ namespace AutoUpdater
 				string[] currentArr = current.Split(delim);
 				string[] fromServerArr = xmlVer.Split(delim);
 
-				for ( int i = 0; i < currentArr.Length; i++ )
+				for ( int i = 0; i < Math.Max ( currentArr.Length, fromServerArr.Length ); i++ )
 				{
-					int result = CompareStrings ( fromServerArr[i], currentArr[i] );
+					int result = CompareStrings ( i < fromServerArr.Length ? fromServerArr[i] : "0", i < currentArr.Length ? currentArr[i] : "0" );
 
 					if ( result < 0 )
                     {
