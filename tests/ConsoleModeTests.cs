@@ -74,6 +74,11 @@ namespace Tests
             Assert.Equal("2 item(s), 1 attachment(s) and 0 table(s) saved to " + outDir + ".\n", output);
             Assert.Contains("Subject: Budget", File.ReadAllText(Path.Combine(outDir, "Anna Adams", "Inbox", "Budget.eml")));
             Assert.False(Directory.Exists(Path.Combine(outDir, "Bob Brown")));
+            // A message ID given before the action switch is exported as well.
+            outDir = Path.Combine(NewFolder(), "export");
+            Assert.Equal(0, Run(out output, Edb, "/auto", "/items={4-1-0-1-1:3-1-0-0}", "/e", "/outdir=" + outDir));
+            Assert.Equal("1 item(s), 1 attachment(s) and 0 table(s) saved to " + outDir + ".\n", output);
+            Assert.Contains("Subject: Budget", File.ReadAllText(Path.Combine(outDir, "Anna Adams", "Inbox", "Budget.eml")));
 
             // The demo edition exports nothing of a PST file.
             outDir = NewFolder();

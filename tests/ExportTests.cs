@@ -86,6 +86,15 @@ namespace Tests
             return node;
         }
 
+        /// <summary>
+        /// Closes the dialog without any of its buttons; gives a button that does nothing.
+        /// </summary>
+        private static IButtonControl Closed(Form dialog)
+        {
+            dialog.Close();
+            return new Button();
+        }
+
         private static string[] Messages(DbMainForm form)
         {
             return ((NotificationPanel)form.Controls.Find("notificationPanel", true)[0]).Messages;
@@ -151,8 +160,8 @@ namespace Tests
         }
 
         /// <summary>
-        /// Items of another mailbox ask once per export whether to go on: No exports nothing (a dropped folder is not even
-        /// copied), Yes all of them.
+        /// Items of another mailbox ask once per export whether to go on: No, or closing the question, exports nothing (a
+        /// dropped folder is not even copied), Yes all of them.
         /// </summary>
         [Fact]
         public void ItemsOfAnotherMailboxAskWhetherToGoOn()
@@ -169,9 +178,10 @@ namespace Tests
                 Assert.False(Directory.Exists(Path.Combine(_server.Data, InjectorTests.ExchangeStandIn.Admin, "Drafts", "Inbox")));
 
                 List<ObjId> items = Items(controller, source);
-                foreach (string answer in new[] { "No", "Yes" })
+                foreach (string answer in new[] { null, "No", "Yes" })
                 {
-                    DataBrowserTests.AnswerDialogs(dialog => dialog.Controls.OfType<Button>().Single(b => b.Text == answer));
+                    // No answer: the question's window is closed (its close box, Alt+F4).
+                    DataBrowserTests.AnswerDialogs(dialog => answer == null ? Closed(dialog) : dialog.Controls.OfType<Button>().Single(b => b.Text == answer));
                     controller.StartItemsInjection(drafts, items, WELVATOR.ControlOwned.Unknown, true);
                     DataBrowserTests.Pump(() => !controller.IsInjection);
                 }

@@ -96,7 +96,31 @@ namespace Tests
                 tree.SelectedNode = Tree(form)[0].Nodes.Cast<UGTreeNode>().Single(n => n.NodeInfo.Name == "Sent Items");
                 Assert.Equal("report (1)", Search(form, "report"));
                 Assert.Equal(new[] { "Re: Quarterly report" }, Found(form));
+
+                // A right-click on a folder offers the search in it, which takes that folder as the scope.
+                ContextMenuStrip menu = RightClick(form, Tree(form)[0].Nodes.Cast<UGTreeNode>().Single(n => n.NodeInfo.Name == "Inbox"));
+                Assert.True(menu.Visible && menu.Items["folderMenuItem"].Available && menu.Items["folderMenuItem"].Enabled);
+                menu.Items["folderMenuItem"].PerformClick();
+                menu.Close();
+                Assert.Equal("report (1)", Search(form, "report"));
+                Assert.Equal(new[] { "Quarterly report" }, Found(form));
             }
+        }
+
+        /// <summary>
+        /// Right-clicks the node in the tree of the file, as the mouse does: the node's click, then the button's release; gives
+        /// the tree's node menu.
+        /// </summary>
+        private static ContextMenuStrip RightClick(DbMainForm form, UGTreeNode node)
+        {
+            LordaRio.UI.UserControls.UGTreeControl control = form.GetWorkspace((int)ControlOwned.Main).TreeControl;
+            System.Drawing.Rectangle bounds = node.Bounds;
+            var flags = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
+            typeof(TreeView).GetMethod("OnNodeMouseClick", flags).Invoke(control.NodeTree,
+                new object[] { new TreeNodeMouseClickEventArgs(node, MouseButtons.Right, 1, bounds.X + 2, bounds.Y + 2) });
+            typeof(Control).GetMethod("OnMouseUp", flags).Invoke(control.NodeTree,
+                new object[] { new MouseEventArgs(MouseButtons.Right, 1, bounds.X + 2, bounds.Y + 2, 0) });
+            return (ContextMenuStrip)typeof(LordaRio.UI.UserControls.UGTreeControl).GetField("_nodeContextMenu", flags).GetValue(control);
         }
 
         /// <summary>

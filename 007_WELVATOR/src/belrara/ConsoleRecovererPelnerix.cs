@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using LordaRio.UI;
 using LordaRio.UI.Controls;
 using WELVATOR;
@@ -739,6 +740,8 @@ namespace belrara
                 Controller = new UGController(Inst, License);
                 PelnerixRecoverer = true;
                 var pelnerixParametrs = ParsePelnerixParametrs(parametrs);
+                // The item switches go last, so ParseItem knows the action whatever the order given.
+                pelnerixParametrs = pelnerixParametrs.OrderBy(p => p.ToLower().StartsWith(_Items) && !p.ToLower().StartsWith(_ItemsCount)).ToArray();
                 // An empty switch list, or no action switch at all (checked after the loop),
                 // yields BadArgsCount.
                 if (pelnerixParametrs.Length == 0)

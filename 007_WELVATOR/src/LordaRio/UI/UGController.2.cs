@@ -124,9 +124,9 @@ namespace LordaRio.UI
             };
             var dialog = new UGYesNoForm(form, formIcon, caption, bodyIcon, false, "");
             dialog.ShowDialog(owner);
-            // The form reports 1 for the "No" button, so any other value, including closing the
-            // dialog without a choice, is treated as Yes.
-            return dialog.ReturnValue == 1 ? DialogResult.No : DialogResult.Yes;
+            // The form reports 2 for the "Yes" button, so any other value, including closing the
+            // dialog without a choice, is treated as No.
+            return dialog.ReturnValue == 2 ? DialogResult.Yes : DialogResult.No;
         }
 
         public static ItemId ConstructItemIdFromObjId(ObjId itemId)

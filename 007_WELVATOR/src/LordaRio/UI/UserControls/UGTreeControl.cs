@@ -608,10 +608,12 @@ namespace LordaRio.UI.UserControls
                             InjectionContextMenu.Show(NodeTree, e.Location);
                         }
                     }
-                    // For EDB sources the search, collapse and clear menu is shown. For a node,
-                    // its items keep the visibility set in NodeTree_NodeMouseClick. On empty space
-                    // the search items are hidden and collapse and clear stay.
-                    if ((int) ControlOwned >= 0 && UGController.IsEdbOpened &&
+                    // For EDB sources, and OLR ones with PST search on, the search, collapse and
+                    // clear menu is shown. For a node, its items keep the visibility set in
+                    // NodeTree_NodeMouseClick. On empty space the search items are hidden and
+                    // collapse and clear stay.
+                    if ((int) ControlOwned >= 0 &&
+                        (UGController.IsEdbOpened || (UGController.IsOlrOpened && mPublisher.EnablePstSearch)) &&
                         NodeTree.Nodes.Count > 0 && mPublisher.CurrentState != State.ST_PARSING)
                     {
                         if (node == null)
