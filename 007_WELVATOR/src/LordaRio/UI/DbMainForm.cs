@@ -431,6 +431,7 @@ namespace LordaRio.UI
                                     _controller.ReopenPasswordProtectionPstAfterClose = false;
                                     _controller.CloseFile(false);
                                 }
+                                dlg.Dispose();
                             };
                         InvokeIfRequired(mi3);
                         break;

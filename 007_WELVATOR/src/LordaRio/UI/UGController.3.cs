@@ -854,7 +854,10 @@ namespace LordaRio.UI
 
                 // The node is registered before its thread starts, so results arriving from that
                 // thread can find it.
-                InjectionNodes.Add(ins);
+                lock (InjectionNodes)
+                {
+                    InjectionNodes.Add(ins);
+                }
 
                 var sid = new StandardInjection
                               {

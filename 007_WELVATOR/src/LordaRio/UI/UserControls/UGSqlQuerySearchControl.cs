@@ -410,6 +410,7 @@ namespace LordaRio.UI.UserControls
                 Pen p1 = new Pen(Color.FromArgb(180, 180, 180), 1);
                 Rectangle rec = new Rectangle(p.ClientRectangle.X, p.ClientRectangle.Y, p.ClientRectangle.Width - 1, p.ClientRectangle.Height - 1);
                 e.Graphics.DrawRectangle(p1, rec);
+                p1.Dispose();
             }
         }
 

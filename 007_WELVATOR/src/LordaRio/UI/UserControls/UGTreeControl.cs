@@ -396,7 +396,7 @@ namespace LordaRio.UI.UserControls
                     // scrolls down
                     Microsoft.API.Win32.SendMessage(NodeTree.Handle, 277, 1, 0);
                 }
-                else if (p.Y < NodeTree.Top + 20)
+                else if (p.Y < 20)
                 {
                     // scrolls up
                     Microsoft.API.Win32.SendMessage(NodeTree.Handle, 277, 0, 0);
