@@ -38,6 +38,12 @@ namespace Tests
                 UGTree tree = workspace.TreeControl.NodeTree;
                 var list = workspace.ListControl.ItemList;
                 UGTreeNode inbox = Node(tree, "Inbox");
+                // With no folder chosen the list has no folder to give its checks to.
+                tree.SelectedNode = null;
+                workspace.ListControl.ModifyTreeBox(null);
+                Assert.Equal(UGTree.m_FALSE, tree.GetRootNode().StateImageIndex);
+                // Another node of the same folder is the same key of a set.
+                Assert.Contains(new UGTreeNode(inbox.NodeInfo), new System.Collections.Generic.HashSet<UGTreeNode> { inbox });
                 inbox.Expand();
                 tree.SelectedNode = inbox;
                 Pump(() => list.Items.Count == 2);
@@ -66,6 +72,19 @@ namespace Tests
                 list.Items[1].Checked = true;
                 Assert.Equal(UGTree.m_TRUE, inbox.StateImageIndex);
                 Assert.Equal(new[] { "Inbox" }, form.Controller.GetCheckedElements().Select(id => Name(tree, list, id)));
+
+                // A check box set from the list: the folder's siblings decide its parent's check.
+                UGTreeNode sent = Node(tree, "Sent Items");
+                sent.Checked = true;
+                tree.SetTreeCheckBoxes(sent, UGTree.m_TRUE, true, true);
+                Assert.False(tree.GetRootNode().Checked);
+                Assert.Equal(UGTree.m_UNKNOWN, tree.GetRootNode().StateImageIndex);
+                foreach (TreeNode folder in tree.GetRootNode().Nodes)
+                {
+                    folder.Checked = true;
+                }
+                tree.SetTreeCheckBoxes(sent, UGTree.m_TRUE, true, true);
+                Assert.True(tree.GetRootNode().Checked);
             }
         }
 
@@ -108,6 +127,25 @@ namespace Tests
                     Directory.GetFiles(folder, "*", SearchOption.AllDirectories).Select(f => f.Substring(folder.Length + 1)).OrderBy(f => f));
                 Assert.Equal("item,amount\nrent,1000", File.ReadAllText(Path.Combine(folder, "Anna Adams/Inbox/Budget_budget.csv")));
                 Assert.Contains("Subject: Re: Budget", File.ReadAllText(Path.Combine(folder, "Bob Brown/Inbox/Re_ Budget.eml")));
+
+                // The progress dialog after an export's status and a save's, with the same two report rows, is as high
+                // as after the save alone; a status with no report rows keeps its speed and time rows inside it.
+                var progress = (UGProgressDialog)typeof(DbMainForm).GetField("_progressDialog", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+                int height = progress.Height;
+                var rows = new System.Collections.Generic.List<AsyncClient.DataTypes.Full.ReportRow>
+                {
+                    new AsyncClient.DataTypes.Full.ReportRow { Description = "Folders:", Number = 1 },
+                    new AsyncClient.DataTypes.Full.ReportRow { Description = "Items:", Number = 2 }
+                };
+                form.Controller.SetStatusEx(StatusMessagePriority.MP_RECOVER, "Exporting", 1, 2, 0, rows, true, (int)ControlOwned.Main);
+                Assert.True(progress.Height < height);
+                form.Controller.SetStatusEx(StatusMessagePriority.MP_RECOVER, "Saving", 1, 2, 0, rows, false, (int)ControlOwned.Main);
+                Assert.Equal(height, progress.Height);
+                rows.Clear();
+                progress.UpdateStatus(new UGStatusInfoEx(StatusMessagePriority.MP_RECOVER, "Saved", 2, 2, 0, rows, false));
+                Control status = progress.Controls["lStatusText"], time = progress.Controls["lTimeElapsed"];
+                Assert.Equal("Saved", status.Text);
+                Assert.True(time.Top > status.Bottom && time.Bottom < progress.Controls["cbShowDialog"].Top);
             }
             Directory.Delete(folder, true);
         }

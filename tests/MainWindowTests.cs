@@ -43,6 +43,12 @@ namespace Tests
                 Tree(form)[0].Nodes[0].Expand();
                 DataBrowserTests.Pump(() => Tree(form)[0].Nodes[0].Nodes.Count == 2 && Tree(form)[0].Nodes[0].Nodes[0].Text == "Inbox (2)");
 
+                // A folder of a mailbox loses the "..." that waits for its count.
+                var inbox = (UGTreeNode)Tree(form)[0].Nodes[0].Nodes[0];
+                inbox.Text = "Inbox...";
+                form.GetWorkspace((int)WELVATOR.ControlOwned.Main).TreeControl.NodeTree.DeletePoints(inbox);
+                Assert.Equal("Inbox", inbox.Text);
+
                 form.Controller.CloseFile(false);
                 DataBrowserTests.Pump(() => Tree(form).Count == 0 && !form.Controller.Client.IsConnected);
             }
@@ -81,6 +87,50 @@ namespace Tests
                 var panel = (LordaRio.UI.UserControls.NotificationPanel)form.Controls.Find("notificationPanel", true)[0];
                 DataBrowserTests.Pump(() => panel.Messages.Any(m => m.Contains("No data to recover detected in " + Sample("damaged.pst"))));
                 Assert.Empty(Tree(form));
+
+                // A disabled notice keeps no link.
+                form.Controller.Notify(WELVATOR.UGCommand.AddMessage, new NotificationMessage(NotificationMessage.MessageTypes.Disabled,
+                    "See <a href=\"https://www.lordario.example\">the web site</a>."));
+                var shown = (NotificationMessage)panel.Controls.OfType<ListView>().Single().Items.Cast<ListViewItem>().Last().Tag;
+                Assert.Equal("See <span href=\"https://www.lordario.example\">the web site</span>.", shown.Message);
+            }
+        }
+
+        /// <summary>
+        /// A picture button repainted in part (as when a window uncovers part of it) draws that part as the whole
+        /// button's paint does.
+        /// </summary>
+        [Fact]
+        public void PictureButtonRepaintedInPartDrawsAsAWhole()
+        {
+            var paint = typeof(Control).GetMethod("OnPaint", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            using (var icon = new System.Drawing.Bitmap(16, 16))
+            using (var button = new WELVATOR.UserControls.PictureButton { Size = new System.Drawing.Size(200, 40), Image = icon, Text = "Save" })
+            using (var whole = new System.Drawing.Bitmap(200, 40))
+            using (var part = new System.Drawing.Bitmap(200, 40))
+            {
+                using (var graphics = System.Drawing.Graphics.FromImage(icon))
+                {
+                    graphics.Clear(System.Drawing.Color.Red);
+                }
+                var lower = new System.Drawing.Rectangle(0, 20, 200, 20);
+                using (var graphics = System.Drawing.Graphics.FromImage(whole))
+                {
+                    graphics.SetClip(lower);
+                    paint.Invoke(button, new object[] { new PaintEventArgs(graphics, button.ClientRectangle) });
+                }
+                using (var graphics = System.Drawing.Graphics.FromImage(part))
+                {
+                    graphics.SetClip(lower);
+                    paint.Invoke(button, new object[] { new PaintEventArgs(graphics, lower) });
+                }
+                for (int x = 0; x < 200; x++)
+                {
+                    for (int y = 20; y < 40; y++)
+                    {
+                        Assert.Equal(whole.GetPixel(x, y), part.GetPixel(x, y));
+                    }
+                }
             }
         }
     }

@@ -27,6 +27,10 @@ namespace WELVATOR
 
         List<LabelXmlPath> _reportRows = new List<LabelXmlPath>();
 
+        // The status text's two fonts, made once: the report labels share the status text's font.
+        readonly Font _statusFont = new Font("Microsoft Sans Serif", 9F);
+        readonly Font _statusBoldFont = new Font("Microsoft Sans Serif", 9F, FontStyle.Bold);
+
         public bool ShowDialogChecked { get; set; }
         public bool IsHidden { get; set; }
 
@@ -114,7 +118,7 @@ namespace WELVATOR
                 {
                     del = delegate
                     {
-                        lStatusText.Font = new Font("Microsoft Sans Serif", 9F);
+                        lStatusText.Font = _statusFont;
                         lStatusText.Text = info.Text;
                         if (lStatusText.Text == UGStrings.ReadyText)
                             StatusReadyText = true;
@@ -147,9 +151,9 @@ namespace WELVATOR
                 pbProgress.Value = pbProgress.Maximum;
 
                 if (info.Text == UGStrings.ReadyText)
-                    lStatusText.Font = new Font("Microsoft Sans Serif", 9F, FontStyle.Bold);
+                    lStatusText.Font = _statusBoldFont;
                 else
-                    lStatusText.Font = new Font("Microsoft Sans Serif", 9F);
+                    lStatusText.Font = _statusFont;
 
                 lStatusText.Text = info.Text;
                 if (lStatusText.Text == UGStrings.ReadyText)
@@ -202,7 +206,7 @@ namespace WELVATOR
             if (info == null)
                 return;
 
-            bool changedToEs = false;
+            bool modeChanged = false;
             // Acts only on a change of mode, so repeated updates in the same mode never shrink or
             // grow DialogHeight twice.
             if (info.SaveToES && !SaveToES)
@@ -219,7 +223,7 @@ namespace WELVATOR
                 lReadSpeedValue.Visible = false;
 
                 SaveToES = true;
-                changedToEs = true;
+                modeChanged = true;
             }
             else if (SaveToES && !info.SaveToES)
             {
@@ -232,6 +236,7 @@ namespace WELVATOR
                 lReadSpeedValue.Visible = true;
 
                 SaveToES = false;
+                modeChanged = true;
             }
 
             if (!ProgressDialogInit)
@@ -242,9 +247,9 @@ namespace WELVATOR
             cbShowDialog.Checked = ShowDialogChecked;
 
             if (info.Text == UGStrings.ReadyText)
-                lStatusText.Font = new Font("Microsoft Sans Serif", 9F, FontStyle.Bold);
+                lStatusText.Font = _statusBoldFont;
             else
-                lStatusText.Font = new Font("Microsoft Sans Serif", 9F);
+                lStatusText.Font = _statusFont;
 
             lStatusText.Text = info.Text;
             if (lStatusText.Text == UGStrings.ReadyText)
@@ -270,9 +275,9 @@ namespace WELVATOR
             pbProgress.Value = info.ProgressValue < info.ProgressRange ? info.ProgressValue : info.ProgressRange;
 
             // _reportRows holds two labels per report row (description, value), so a count other
-            // than twice the report size means the row set changed; a switch into save mode also
-            // forces a rebuild so the height is recomputed from the reduced DialogHeight.
-            if (_reportRows.Count != info.Report.Count * 2 || changedToEs)
+            // than twice the report size means the row set changed; a switch into or out of save
+            // mode also forces a rebuild so the height is recomputed from the changed DialogHeight.
+            if (_reportRows.Count != info.Report.Count * 2 || modeChanged)
                 InitializeReport(info.Report);
 
             FillReport(info.Report);
@@ -353,9 +358,10 @@ namespace WELVATOR
             }
 
             // Uses the last description label (Count - 2) as the bottom of the report. An empty
-            // report leaves _reportRows empty, and the index becomes -2 here.
-            lReadSpeed.Location = new Point(lReadSpeed.Location.X, _reportRows[_reportRows.Count - 2].Lable.Location.Y + _reportRows[_reportRows.Count - 2].Lable.Size.Height + rowMargin);
-            lReadSpeedValue.Location = new Point(lReadSpeedValue.Location.X, _reportRows[_reportRows.Count - 2].Lable.Location.Y + _reportRows[_reportRows.Count - 2].Lable.Size.Height + rowMargin);
+            // report has no rows, so the status text is the bottom.
+            Label last = _reportRows.Count > 0 ? _reportRows[_reportRows.Count - 2].Lable : lStatusText;
+            lReadSpeed.Location = new Point(lReadSpeed.Location.X, last.Location.Y + last.Size.Height + rowMargin);
+            lReadSpeedValue.Location = new Point(lReadSpeedValue.Location.X, last.Location.Y + last.Size.Height + rowMargin);
             
             if (lReadSpeed.Visible)
             {
@@ -364,8 +370,8 @@ namespace WELVATOR
             }
             else
             {
-                lTimeElapsed.Location = new Point(lTimeElapsed.Location.X, _reportRows[_reportRows.Count - 2].Lable.Location.Y + _reportRows[_reportRows.Count - 2].Lable.Size.Height + rowMargin);
-                lTimeElapsedValue.Location = new Point(lTimeElapsedValue.Location.X, _reportRows[_reportRows.Count - 2].Lable.Location.Y + _reportRows[_reportRows.Count - 2].Lable.Size.Height + rowMargin);
+                lTimeElapsed.Location = new Point(lTimeElapsed.Location.X, last.Location.Y + last.Size.Height + rowMargin);
+                lTimeElapsedValue.Location = new Point(lTimeElapsedValue.Location.X, last.Location.Y + last.Size.Height + rowMargin);
             }
 
             CheckOffSets();
@@ -507,7 +513,7 @@ namespace WELVATOR
                     _reportRows[i].Lable.Text = "0";
             }
 
-            lStatusText.Font = new Font("Microsoft Sans Serif", 9F);
+            lStatusText.Font = _statusFont;
             lStatusText.Text = UGStrings.Initializing;
             lReadSpeed.Visible = false;
             lReadSpeedValue.Text = "";
@@ -568,7 +574,7 @@ namespace WELVATOR
         {
             MethodInvoker del = delegate
             {
-                lStatusText.Font = new Font("Microsoft Sans Serif", 9F);
+                lStatusText.Font = _statusFont;
                 lStatusText.Text = _controller.Inst.Resource("App/Strings/CreatingMailbox/Messages/CreatingMailbox", "Creating the mailbox...");
                 lReadSpeed.Visible = lReadSpeedValue.Visible = false;
                 IsHidden = false;

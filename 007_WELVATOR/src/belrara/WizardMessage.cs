@@ -64,7 +64,6 @@ namespace belrara
         public WizardMessage(MessageId messageId, MessageTypes type, string message, string path = "")
         {
             ID = messageId;
-            Type = type;
             var resultMsg = "";
             XmlPath = path;
             // Error gets a plain prefix, while Warning and Tip get a bold one. Intro, Info and
@@ -89,7 +88,8 @@ namespace belrara
                     break;
             }
             Message = resultMsg;
-
+            // Set once Message holds the text, so a Disabled notice's links are converted.
+            Type = type;
         }
 
         /// <summary>

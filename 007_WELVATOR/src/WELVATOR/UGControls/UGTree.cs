@@ -540,8 +540,7 @@ namespace LordaRio.UI.Controls
         }
 
         /// <summary>
-        /// Strips a trailing "..." from a node addressed through its parent's top-level index. Any
-        /// exception, such as a node without a parent, is ignored.
+        /// Strips a trailing "..." from the node's text. Any exception is ignored.
         /// </summary>
         public void DeletePoints(UGTreeNode node)
         {
@@ -550,9 +549,9 @@ namespace LordaRio.UI.Controls
                 try
                 {
 
-                    if (Nodes[node.Parent.Index].Nodes[node.Index].Text.EndsWith("..."))
+                    if (node.Text.EndsWith("..."))
                     {
-                        Nodes[node.Parent.Index].Nodes[node.Index].Text = Nodes[0].Nodes[node.Index].Text.Substring(0, Nodes[0].Nodes[node.Index].Text.Length - 3);
+                        node.Text = node.Text.Substring(0, node.Text.Length - 3);
                     }
                  }
                 catch
@@ -837,6 +836,8 @@ namespace LordaRio.UI.Controls
                                                       ref cbRect, ref cbRect); //Draw indeterminate
                     gfx.ReleaseHdc(hdc);
                     StateImageList.Images.Add(imgUnchecked);
+                    gfx.Dispose();
+                    imgUnchecked.Dispose();
 
                     // This flag limits the rebuild to once per control. Later paint messages go
                     // straight to the base handler.
@@ -1591,8 +1592,8 @@ namespace LordaRio.UI.Controls
 
         /// <summary>
         /// Runs only for a node that has a parent and when nRoot is set. The parent's items count
-        /// alongside the children. All checked sets the parent checked, none unchecks it, and a mix
-        /// makes it indeterminate. Example: 1 of 3 items checked gives indeterminate.
+        /// alongside the node and its siblings. All checked sets the parent checked, none unchecks
+        /// it, and a mix makes it indeterminate. Example: 1 of 3 items checked gives indeterminate.
         /// </summary>
         public void SetTreeCheckBoxes(UGTreeNode hItem, int nCurS, bool nRoot, bool bFromList)
         {
@@ -1602,7 +1603,7 @@ namespace LordaRio.UI.Controls
                 bool allChecked = true;
                 bool oneChecked = false;
 
-                foreach (UGTreeNode ch in hItem.Nodes)
+                foreach (UGTreeNode ch in hItem.Parent.Nodes)
                 {
                     if ((!bFromList && !ch.Checked && hItem != ch) || (!bFromList && ch.Checked && hItem == ch) || (bFromList && !ch.Checked))
                     {

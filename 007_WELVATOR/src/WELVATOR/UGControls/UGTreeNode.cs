@@ -71,8 +71,8 @@ namespace LordaRio.UI.Controls
         }
 
         /// <summary>
-        /// Equality uses NodeInfo reference equality, but GetHashCode also mixes in the base hash,
-        /// so two equal nodes can hash differently.
+        /// Equality uses NodeInfo reference equality, and GetHashCode is the NodeInfo's hash, so two
+        /// equal nodes hash alike.
         /// </summary>
         public override bool Equals(object obj)
         {
@@ -91,7 +91,7 @@ namespace LordaRio.UI.Controls
         public override int GetHashCode()
         {
             // Throws if node_info is null.
-            return base.GetHashCode() ^ m_info.GetHashCode();
+            return m_info.GetHashCode();
         }
 
         /// <summary>

@@ -53,9 +53,9 @@ namespace WELVATOR.UserControls
 
             if (Image != null)
                 if (Enabled)
-                    e.Graphics.DrawImage(Image, imageOffset, (e.ClipRectangle.Height - (SystemInformation.SmallIconSize.Height)) / 2, imageSize.Width, imageSize.Height);
+                    e.Graphics.DrawImage(Image, imageOffset, (ClientRectangle.Height - (SystemInformation.SmallIconSize.Height)) / 2, imageSize.Width, imageSize.Height);
                 else
-                    ControlPaint.DrawImageDisabled(e.Graphics, Image, imageOffset, (e.ClipRectangle.Height - (SystemInformation.SmallIconSize.Height)) / 2, Color.Transparent);
+                    ControlPaint.DrawImageDisabled(e.Graphics, Image, imageOffset, (ClientRectangle.Height - (SystemInformation.SmallIconSize.Height)) / 2, Color.Transparent);
 
             if (!string.IsNullOrEmpty(Text))
             {
@@ -64,17 +64,18 @@ namespace WELVATOR.UserControls
                 stringFormat.Alignment = StringAlignment.Center;
                 stringFormat.HotkeyPrefix = System.Drawing.Text.HotkeyPrefix.Show;
                 stringFormat.LineAlignment = StringAlignment.Center;
-                RectangleF textRectangle = new RectangleF(TextOffset, (e.ClipRectangle.Height - size.Height) / 2, size.Width, size.Height);
+                RectangleF textRectangle = new RectangleF(TextOffset, (ClientRectangle.Height - size.Height) / 2, size.Width, size.Height);
                 // Centre the caption right of the icon only if the spare width per side is at
                 // least imageOffset. E.g. width 200, text 100: (200 - 10 - 16 - 100) / 2 = 37 ≥
                 // 10.
-                if ((e.ClipRectangle.Width - imageOffset - imageSize.Width - size.Width) / 2 >= imageOffset)
-                    textRectangle = new RectangleF(imageOffset + imageSize.Width, (e.ClipRectangle.Height - size.Height) / 2, e.ClipRectangle.Width - imageOffset - imageSize.Width - 2, size.Height);
+                if ((ClientRectangle.Width - imageOffset - imageSize.Width - size.Width) / 2 >= imageOffset)
+                    textRectangle = new RectangleF(imageOffset + imageSize.Width, (ClientRectangle.Height - size.Height) / 2, ClientRectangle.Width - imageOffset - imageSize.Width - 2, size.Height);
 
                 if (Enabled)
-                    e.Graphics.DrawString(Text, Font, new SolidBrush(SystemColors.MenuText), textRectangle, stringFormat);
+                    e.Graphics.DrawString(Text, Font, SystemBrushes.MenuText, textRectangle, stringFormat);
                 else
                     ControlPaint.DrawStringDisabled(e.Graphics, Text, Font, Color.Transparent, textRectangle, stringFormat);
+                stringFormat.Dispose();
             }
         }
     }

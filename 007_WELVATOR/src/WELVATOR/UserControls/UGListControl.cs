@@ -412,13 +412,13 @@ namespace WELVATOR.UserControls
                 }
                 QueryState state = QueryState.Complete;
                 bool added = false;
-                // The counter runs on the calling thread and is reset only by ClearCtrl, ClearList
-                // and SetListCurNode. After the 100th item for the current node, showList swaps
-                // the placeholders for the list once, and _needShowList keeps it from doing that
+                // The counter runs on the UI thread and is reset only by ClearCtrl, ClearList and
+                // SetListCurNode. After the 100th item for the current node, showList swaps the
+                // placeholders for the list once, and _needShowList keeps it from doing that
                 // again.
-                _itemCounter++;
                 MethodInvoker showList = () =>
                 {
+                    _itemCounter++;
                     if (_itemCounter >= 100 && _needShowList)
                     {
                         ShowItemList(show: true);
@@ -938,7 +938,8 @@ namespace WELVATOR.UserControls
         /// <summary>
         /// This recomputes a node's tree check state from its items and its children's states. The
         /// result is 1 when everything is checked, 0 when nothing is checked, and 2 (mixed)
-        /// otherwise. With a null hPar, the node selected in the tree is used.
+        /// otherwise. With a null hPar, the node selected in the tree is used; with none selected
+        /// there is no tree state to update.
         /// </summary>
         public void ModifyTreeBox(UGTreeNode hPar)
         {
@@ -994,6 +995,10 @@ namespace WELVATOR.UserControls
                         anyChecked = true;
                     }
                 }
+            }
+            if (node == null)
+            {
+                return;
             }
             UGTreeNode child = null;
             if (node.Nodes.Count > 0)
