@@ -207,7 +207,7 @@ namespace belrara
                 // Changing ClientSize moves the bottom-anchored warning and OK button, so the
                 // layout pass is run again afterwards. If the warning ends at y=220, the client
                 // height becomes 232.
-                this.ClientSize = new System.Drawing.Size(this.Size.Width, pAbout_lWarning.Bounds.Bottom + 12);
+                this.ClientSize = new System.Drawing.Size(this.ClientSize.Width, pAbout_lWarning.Bounds.Bottom + 12);
                 ResizeAbout(false, inst);
             }
         }
@@ -265,6 +265,7 @@ namespace belrara
             {
                 Icon ProductIcon = Icon.ExtractAssociatedIcon(ProductFile);
                 imageList1.Images.Add(ProductIcon);
+                ProductIcon.Dispose();
                 pAbout_lIcon.ImageIndex = imageList1.Images.Count - 1;
             }
             catch (Exception e)

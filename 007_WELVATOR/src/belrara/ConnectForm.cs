@@ -59,6 +59,7 @@ namespace belrara
             // text width. The first division is integer: Width 409 with 32-pixel icons gives 172.
             double horCenter = (Width - SystemInformation.IconSize.Width * 2) / 2 - g.MeasureString(Text.Trim(), Font).Width / 2;
             double spaceWidth = g.MeasureString(" ", Font).Width;
+            g.Dispose();
             string space = " ";
             for (double i = 0; i + spaceWidth < horCenter; i += spaceWidth)
                 space += " ";

@@ -385,17 +385,16 @@ namespace belrara
                     string str = "<A href=\"";
                     var txt = "openfile:";
                     int index = attributeValue.IndexOf(str + txt);
-                    if (index != -1)
+                    while (index != -1)
                     {
                         // txt.Length - 5 is 4, so this removes the four characters after the quote
-                        // and keeps "file:". The first and last "openfile:" links in the saved
-                        // file then become plain file links. Any links between them are left
-                        // unchanged.
+                        // and keeps "file:". Every "openfile:" link in the saved file then becomes
+                        // a plain file link.
                         attributeValue = attributeValue.Substring(0, index + str.Length) + attributeValue.Substring(index + str.Length + (txt.Length - 5));
+                        index = attributeValue.IndexOf(str + txt);
                     }
-                    // This runs after the first replacement. If only one "openfile:" link existed,
-                    // LastIndexOf no longer finds it and returns -1, so the link is not changed
-                    // twice.
+                    // This runs after the replacements. No "openfile:" link is left, so
+                    // LastIndexOf returns -1 and no link is changed twice.
                     index = attributeValue.LastIndexOf(str + txt);
                     if (index != -1)
                     {
@@ -588,8 +587,7 @@ namespace belrara
                     if (results.ArrRating.Length > 0)
                     {
                         // Rating "3" is shown as good, "2" as average, and any other first value
-                        // as low. An empty array still shows "not supported" only when the rating
-                        // row is added, which the Length check prevents.
+                        // as low. An empty array shows "not supported".
                         if (string.Compare(results.ArrRating[0], "3") == 0)
                         {
                             text2 = RatingGood;
@@ -602,9 +600,9 @@ namespace belrara
                         {
                             text2 = RatingLow;
                         }
-
-                        this.AppendTableSection(text, text2);
                     }
+
+                    this.AppendTableSection(text, text2);
                 }
             }
 

@@ -465,6 +465,8 @@ namespace WELVATOR.UserControls
                         Installation.CurrentLanguage = Installation.PreviousLanguage;
                     }
 
+                    // The matches label is formatted in the new language.
+                    Installation.CurrentLanguage = CurrLang;
                     if (this.lCurrentItemsNotAll)
                     {
                         this.lCurrentItems.Text = string.Format(UGStrings.SearchMatchesMask, this._beginIndex, this._endIndex, this.ugSearchHtmlControl1.RealItemCount);
@@ -473,8 +475,6 @@ namespace WELVATOR.UserControls
                     {
                         this.lCurrentItems.Text = string.Format(UGStrings.FoundMatchesMask, this.ugSearchHtmlControl1.RealItemCount);
                     }
-
-                    Installation.CurrentLanguage = CurrLang;
                 }
 
                 // The handler is detached while the sort items are rebuilt, so clearing and
@@ -545,7 +545,7 @@ namespace WELVATOR.UserControls
         {
             try
             {
-                if (e.KeyCode != Keys.Up || e.KeyCode != Keys.Down)
+                if (e.KeyCode != Keys.Up && e.KeyCode != Keys.Down)
                 {
                     this._needCancelSortKeyPress = true;
                 }
@@ -588,8 +588,11 @@ namespace WELVATOR.UserControls
                     end = this.ugSearchHtmlControl1.RealItemCount;
                 }
 
-                this.linkPrevoius.Enabled = currentPage > 0;
-                this.linkNext.Enabled = currentPage < this.ugSearchHtmlControl1.PageCount - 1;
+                if (!this.Searching)
+                {
+                    this.linkPrevoius.Enabled = currentPage > 0;
+                    this.linkNext.Enabled = currentPage < this.ugSearchHtmlControl1.PageCount - 1;
+                }
 
                 if (begin >= 0)
                 {
