@@ -1,6 +1,7 @@
 using System;
 using System.Windows.Forms;
 using LordaRio.UI.Common;
+using UiCommon.src;
 
 namespace AutoUpdater
 {
@@ -25,7 +26,7 @@ namespace AutoUpdater
             catch
             {
                 // Any unhandled failure, including parsing or update errors, maps to exit code 3.
-                return 3;
+                return (int)AutoUpdateCommonResources.UpdaterMode.ExceptionInUpdater;
             }
         }
     }

@@ -161,13 +161,13 @@ namespace AutoUpdater
 
 					if ( response != null )
 					{
-						switch ( (int)response.StatusCode )
+						switch ( response.StatusCode )
 						{
-							case 404:
+							case HttpStatusCode.NotFound:
 								{
 									return (int)AutoUpdateCommonResources.UpdaterMode.FileNotFound;
 								}
-							case 503:
+							case HttpStatusCode.ServiceUnavailable:
 								{
 									return (int)AutoUpdateCommonResources.UpdaterMode.ServerNotAvailable;
 								}
@@ -633,7 +633,7 @@ namespace AutoUpdater
 
 		private void StopTimer()
 		{
-			_waitClosingTimer.Change ( -1, -1 );
+			_waitClosingTimer.Change ( Timeout.Infinite, Timeout.Infinite );
 			_waitClosingTimer.Dispose();
 		}
 
