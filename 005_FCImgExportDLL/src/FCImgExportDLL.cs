@@ -149,9 +149,9 @@ namespace FCImgExportDLL
             Dispose();
         }   
                 
-        public void StartProcessThread(object oSSH)
+        public void StartProcessThread(object oArgs)
         {
-            string[] args = oSSH as string[];
+            string[] args = oArgs as string[];
             try
             {
                 _DPI = Convert.ToSingle(args[6]);                
