@@ -35,8 +35,8 @@ namespace LordaRio.UI
         /// </summary>
         private bool                    _quitOnLicenseFail     = false;
 		private readonly MainMode		_runMode;        
-        private System.Drawing.Icon     _mSmallIcon                 = null;
-		private System.Drawing.Icon     _mBigIcon                   = null;
+        private System.Drawing.Icon     _smallIcon                  = null;
+		private System.Drawing.Icon     _bigIcon                    = null;
 		/// <summary>
 		/// Horizontal layout of pContainer. MaxX is its designed left edge, Offset its right
 		/// margin, and MinX equals Offset. With the designed client width 784, X 176 and width 580,
@@ -60,7 +60,7 @@ namespace LordaRio.UI
         /// Assigned only in the constructor. ui_Resize does nothing while this is false, so resize
         /// events raised before it is set are ignored.
         /// </summary>
-        private readonly bool           _mBResizeEnable = false;        //m-block resize
+        private readonly bool           _resizeEnabled = false;
 
         public bool NeedReloadLicense;
 
@@ -230,7 +230,7 @@ namespace LordaRio.UI
 
 				// Enabled only after CalculateSize and AttachEventHandlers, so the Resize handler
 				// cannot act on half-computed offsets.
-				this._mBResizeEnable = true;
+				this._resizeEnabled = true;
 				LoadIcon(ProductManager.InternalProductHandle);
 
 				DateTime   dt    = ProductManager.GetDateTime();
@@ -445,12 +445,12 @@ namespace LordaRio.UI
 
 			try
 			{                
-                _mBigIcon     = new Icon(path);
-                _mSmallIcon   = new Icon(_mBigIcon, new Size(16, 16));
+                _bigIcon      = new Icon(path);
+                _smallIcon    = new Icon(_bigIcon, new Size(16, 16));
 				// 0x80 is WM_SETICON. A true wParam sets the big icon and false sets the small
 				// 16x16 one.
-				SendMessage(this.Handle.ToInt32(), 0x80, true, _mBigIcon.Handle); 
-				SendMessage(this.Handle.ToInt32(), 0x80, false, _mSmallIcon.Handle);
+				SendMessage(this.Handle.ToInt32(), 0x80, true, _bigIcon.Handle); 
+				SendMessage(this.Handle.ToInt32(), 0x80, false, _smallIcon.Handle);
 			}
 			catch (Exception error)
 			{
@@ -821,7 +821,7 @@ namespace LordaRio.UI
 		{
 			try
 			{
-				if (!this._mBResizeEnable)
+				if (!this._resizeEnabled)
 					return;
 
             	// Example with MaxX 176, width 580 and offset 28: a client width of at least 784
