@@ -298,16 +298,14 @@ namespace LordaRio.UI.Common
                 XmlNode currentNode = xmlDoc.SelectSingleNode(sxPath);
                 if (currentNode == null)
                 {
-                    resArr[0] = "0";
-                    return resArr[0];
+                    return "0";
                 }
                 value = "";
                 XmlNodeList currentNodeList = currentNode.SelectNodes(resource.TrimEnd('\0'));
 
                 if (count == true)
                 {
-                    resArr[0] = currentNodeList.Count.ToString(CultureInfo.InvariantCulture);
-                    return resArr[0];
+                    return currentNodeList.Count.ToString(CultureInfo.InvariantCulture);
                 }
 
                 switch (currentNodeList.Count)
@@ -621,10 +619,9 @@ namespace LordaRio.UI.Common
                 if (startIndex != -1)
                 {
                     string newPath = path.Substring(0, startIndex);
-                    string newPathForC = newPath;
                     if (newPath.Length > 0)
                     {
-                        XmlNode nextNode = doc.SelectSingleNode(newPathForC);
+                        XmlNode nextNode = doc.SelectSingleNode(newPath);
                         if (nextNode == null)
                         {
                             if (createIfNotExist)
@@ -634,7 +631,7 @@ namespace LordaRio.UI.Common
                                 nextNode = doc.CreateNode(XmlNodeType.Element, name, "");
                                 nextNode.InnerText = "";
                                 currentNode.AppendChild(nextNode);
-                                currentNode = doc.SelectSingleNode(newPathForC);
+                                currentNode = doc.SelectSingleNode(newPath);
                             }
                             else
                                 return null;
@@ -716,7 +713,7 @@ namespace LordaRio.UI.Common
             return rv;
         }
 
-        public static void SaveConnection(string menuItemText, string host, int maxSavedConnections, InjectionTypes injectionType, string userName = "", string password = "", string mailbowOwnerAddress = "", string encryptedPassword = "", bool useImpersonation = false)
+        public static void SaveConnection(string menuItemText, string host, int maxSavedConnections, InjectionTypes injectionType, string userName = "", string password = "", string mailboxOwnerAddress = "", string encryptedPassword = "", bool useImpersonation = false)
         {
             try
             {
@@ -779,10 +776,10 @@ namespace LordaRio.UI.Common
                     }
                 }
 
-                if (!string.IsNullOrEmpty(mailbowOwnerAddress))
+                if (!string.IsNullOrEmpty(mailboxOwnerAddress))
                 {
                     var mailboxOwnerAddressNode = _xmlDocUser.CreateNode(XmlNodeType.Element, MailboxOwnerAddressTag, "");
-                    mailboxOwnerAddressNode.InnerText = mailbowOwnerAddress;
+                    mailboxOwnerAddressNode.InnerText = mailboxOwnerAddress;
                     newNode.AppendChild(mailboxOwnerAddressNode);
                 }
 
