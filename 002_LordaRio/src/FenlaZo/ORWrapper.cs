@@ -443,8 +443,7 @@ namespace FenlaZo
             IntPtr ptrSetBreakFlag = DllImports.GetProcAddress(_hExe, "SetBreakFlag");
             if (ptrSetBreakFlag == IntPtr.Zero)
             {
-                WrapperErrors err = WrapperErrors.SetBreakFlagLoad;
-                Log(err.ToString() + " Failed to load SetBreakFlag");
+                Log(WrapperErrors.SetBreakFlagLoad.ToString() + " Failed to load SetBreakFlag");
                 return -1;
             }
             var setBreakFlag = Marshal.GetDelegateForFunctionPointer(ptrSetBreakFlag, typeof(SetBreakFlagDeleg)) as SetBreakFlagDeleg;
@@ -464,8 +463,7 @@ namespace FenlaZo
             // native return code is still passed back.
             if (stringStreamPtr != IntPtr.Zero)
             {
-                var lst = ConvertStringStreamToList(stringStreamPtr);
-                mailboxes = lst;
+                mailboxes = ConvertStringStreamToList(stringStreamPtr);
             }
             return getMailResult;
         }
@@ -511,8 +509,7 @@ namespace FenlaZo
             // The trailing zeros give the default class name a wide terminator once it is encoded.
             sDefaultMsgClass += "\0\0";
             var sdefBytes = new System.Text.UnicodeEncoding().GetBytes(sDefaultMsgClass);
-            int ret = set(dwForceUseBerkeleyDb, dwDisableLlRec, dwDisableSpaceCheck, sdefBytes);
-            return ret;
+            return set(dwForceUseBerkeleyDb, dwDisableLlRec, dwDisableSpaceCheck, sdefBytes);
         }
 
         /// <summary>
