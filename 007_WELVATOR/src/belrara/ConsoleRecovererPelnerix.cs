@@ -171,14 +171,14 @@ namespace belrara
                     }
                 }
                 // Search and timed export cannot proceed until indexing ends. IndexComplete also
-                // gates CheckPnEndCollection.
+                // gates CheckPmEndCollection.
                 if (data.Code == AsyncClient.DataTypes.Enums.NotifyCode.IndexComplete)
                 {
                     IndexComplete = true;
                     if (PelnerixParameter == PelnerixParametrs._Pm)
                     {
                         WriteTime(Inst.Resource("App/Resources/DllStrings/" + Inst.CurrentProduct + "/IndexingTimeMsg", "Indexing time: "));
-                        CheckPnEndCollection();
+                        CheckPmEndCollection();
                     }
                     else if (PelnerixParameter == PelnerixParametrs._S)
                     {
@@ -218,14 +218,12 @@ namespace belrara
         {
             lock (PelnerixItems)
             {
-                List<ObjId> outIdList;
                 List<ObjId> idList = new List<ObjId>();
                 foreach (ItemStruct item in PelnerixItems)
                 {
                     idList.Add(item.Id);
                 }
-                outIdList = idList;
-                return outIdList;
+                return idList;
             }
         }
 
@@ -531,7 +529,7 @@ namespace belrara
                 }
                 // The timed export may have got every item before the missing folders were known.
                 if (notFound && PelnerixParameter == PelnerixParametrs._Pm)
-                    CheckPnEndCollection();
+                    CheckPmEndCollection();
             }
         }
 
@@ -578,7 +576,7 @@ namespace belrara
                     if (PelnerixParameter == PelnerixParametrs._Pm)
                     {
                         PmItems.Add(item.Description.obj_id);
-                        CheckPnEndCollection();
+                        CheckPmEndCollection();
                     }
                 }
                 CheckEndOperation();
@@ -590,7 +588,7 @@ namespace belrara
             return QueryState.Breaked;
         }
 
-        private void CheckPnEndCollection()
+        private void CheckPmEndCollection()
         {
             lock (PelnerixItems)
             {
@@ -679,10 +677,10 @@ namespace belrara
                     }
                     else
                     {
-                        TreeNodeStruct node2 = FindNode(nodeId, node.SubNodes);
-                        if (node2 != null)
+                        TreeNodeStruct found = FindNode(nodeId, node.SubNodes);
+                        if (found != null)
                         {
-                            return node2;
+                            return found;
                         }
                     }
                 }
@@ -727,8 +725,7 @@ namespace belrara
                 return CheckPelnerixParametrs(pelnerixArgs);
             }
 
-            res = ProcessParams(ref args, ref offset);
-            return res;
+            return ProcessParams(ref args, ref offset);
         }
 
         private ConsoleResult CheckPelnerixParametrs(string parametrs)
@@ -1097,10 +1094,10 @@ namespace belrara
                     // Skips the switch name plus two characters, which assumes "=" and "{" follow
                     // it. The text up to the first "}" becomes the query.
                     string query = parametrs.Substring(index + _Query.Length + 2);
-                    int equalIndex = query.IndexOf("}");
-                    if (equalIndex != -1)
+                    int closeIndex = query.IndexOf("}");
+                    if (closeIndex != -1)
                     {
-                        query = query.Substring(0, equalIndex);
+                        query = query.Substring(0, closeIndex);
                         ParseQueryParam(query);
                         isSearchFieldSet = true;
                         // Removes "={...}" and keeps only the switch name. The later loop in
