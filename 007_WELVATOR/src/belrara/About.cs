@@ -95,8 +95,6 @@ namespace belrara
 		{
             // Loads the user documents before the User/Activation values are read below.
             inst.LoadXmlUserDocuments();
-			int HeightInit = pAbout_lLicense.Height;
-			bool result = false;
 			this.inst = inst;
 
 			// Reads this.inst, so it has to run after the field is set.
@@ -149,11 +147,9 @@ namespace belrara
 			if (pAbout_lProduct.Left + pAbout_lProduct.Width > this.Width)
 				this.Width = pAbout_lProduct.Left + pAbout_lProduct.Width + 12;
 			
-			result = true;
-			
 			ResizeAbout(true, inst);
 				
-			return result;
+			return true;
 		}
 
         /// <summary>
