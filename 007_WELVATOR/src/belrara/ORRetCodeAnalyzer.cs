@@ -127,7 +127,7 @@ namespace belrara
             // The three NDR codes all become or_ntr, so they share one message. This must run
             // before the switch because the raw NDR values have no case of their own.
             if (Code == NdrCodeA || Code == NdrCodeB || Code == NdrCodeC)
-                Code = (int )OR_Codes.or_ntr;
+                Code = (int)OR_Codes.or_ntr;
             
             //Set Ups the Default Values.
             IsSuccess = false;            

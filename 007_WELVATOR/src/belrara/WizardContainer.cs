@@ -23,8 +23,7 @@ namespace belrara
         /// </summary>
         public bool CreatePanelFrom(Panel pSource)
         {
-            if
-                (pSource == null)
+            if (pSource == null)
                 return false;
             m_Panel = new Panel();
             m_Panel.Parent = pSource.Parent;
