@@ -62,8 +62,8 @@ namespace belrara
                     {
                         EmptyDelegate TempInvoker = (delegate
                         {
-                            StatusChangeArg arg2 = new StatusChangeArg(text);
-                            this.fr(this, arg2);
+                            StatusChangeArg arg = new StatusChangeArg(text);
+                            this.fr(this, arg);
                             return;
                         });
                         this.BeginInvoke(TempInvoker);
@@ -141,8 +141,8 @@ namespace belrara
                     {
                         EmptyDelegate TempInvoker = (delegate
                         {
-                            ProgressChangeArg arg2 = new ProgressChangeArg(percent);
-                            this.fs(this, arg2);
+                            ProgressChangeArg arg = new ProgressChangeArg(percent);
+                            this.fs(this, arg);
                             return;
                         });
                         this.BeginInvoke(TempInvoker);
@@ -234,31 +234,31 @@ namespace belrara
                 HtmlElement parent = children[children.Count - 1];
                 if (parent != null)
                 {
-                    HtmlElement htmlElement = wMessages.Document.CreateElement("table");
-                    if (htmlElement != null)
+                    HtmlElement table = wMessages.Document.CreateElement("table");
+                    if (table != null)
                     {
-                        htmlElement.Style = this.ReportTableStyle;
-                        parent.AppendChild(htmlElement);
-                        HtmlElement htmlElement2 = wMessages.Document.CreateElement("tbody");
-                        if (htmlElement2 != null)
+                        table.Style = this.ReportTableStyle;
+                        parent.AppendChild(table);
+                        HtmlElement tableBody = wMessages.Document.CreateElement("tbody");
+                        if (tableBody != null)
                         {
-                            htmlElement.AppendChild(htmlElement2);
-                            HtmlElement htmlElement3 = wMessages.Document.CreateElement("tr");
-                            if (htmlElement3 != null)
+                            table.AppendChild(tableBody);
+                            HtmlElement row = wMessages.Document.CreateElement("tr");
+                            if (row != null)
                             {
-                                htmlElement2.AppendChild(htmlElement3);
-                                HtmlElement htmlElement4 = wMessages.Document.CreateElement("td");
-                                if (htmlElement4 != null)
+                                tableBody.AppendChild(row);
+                                HtmlElement leftCell = wMessages.Document.CreateElement("td");
+                                if (leftCell != null)
                                 {
-                                    htmlElement4.Style = this.ReportTableFirstColStyle;
-                                    htmlElement4.InnerHtml = "<div style=\"width:17em\">" + left + "</div>";
-                                    htmlElement3.AppendChild(htmlElement4);
+                                    leftCell.Style = this.ReportTableFirstColStyle;
+                                    leftCell.InnerHtml = "<div style=\"width:17em\">" + left + "</div>";
+                                    row.AppendChild(leftCell);
                                 }
-                                HtmlElement htmlElement5 = wMessages.Document.CreateElement("td");
-                                if (htmlElement5 != null)
+                                HtmlElement rightCell = wMessages.Document.CreateElement("td");
+                                if (rightCell != null)
                                 {
-                                    htmlElement3.AppendChild(htmlElement5);
-                                    htmlElement5.InnerHtml = right;
+                                    row.AppendChild(rightCell);
+                                    rightCell.InnerHtml = right;
                                     // Columns for paths and analysis text are wrapped with
                                     // break-all, so long unbroken strings wrap instead of widening
                                     // the table. The plain InnerHtml set just above is then
@@ -268,11 +268,11 @@ namespace belrara
                                         || left == this.ReportTableResultLocationSectionName 
                                         || left == this.ReportTableAnalysisSectionName)
                                     {
-                                        htmlElement5.InnerHtml = "<div style=\"word-break:break-all\">" + right + "</div>";
+                                        rightCell.InnerHtml = "<div style=\"word-break:break-all\">" + right + "</div>";
                                     }
                                     // Later AddRightColText calls write into the right cell of the
                                     // row added most recently.
-                                    this.SecondColElement = htmlElement5;
+                                    this.SecondColElement = rightCell;
                                 }
                             }
                         }
@@ -310,14 +310,14 @@ namespace belrara
 
         private void WriteReportToDisk(DateTime recoverStartTime, bool reportCompleted)
         {
-            string text = this._inst.AppDataPath;
-            if (!text.EndsWith("\\"))
+            string folder = this._inst.AppDataPath;
+            if (!folder.EndsWith("\\"))
             {
-                text += '\\';
+                folder += '\\';
             }
-            text += this._inst.Resource("App/Resources/ui/ReportsFolder", "Reports");
-            text = text + "\\" + this._inst.CurrentProduct;
-            Directory.CreateDirectory(text);
+            folder += this._inst.Resource("App/Resources/ui/ReportsFolder", "Reports");
+            folder = folder + "\\" + this._inst.CurrentProduct;
+            Directory.CreateDirectory(folder);
             // The name goes from day to second, for example
             // RecoverySession_05-03-2024_09-07-02.html. Two saves in the same second with the same
             // start time write to the same file.
@@ -337,25 +337,24 @@ namespace belrara
             {
                 return;
             }
-            HtmlElementCollection elementsByTagName = wizard.wMessages.Document.GetElementsByTagName("html");
-            if (elementsByTagName != null && elementsByTagName.Count > 0)
+            HtmlElementCollection htmlTags = wizard.wMessages.Document.GetElementsByTagName("html");
+            if (htmlTags != null && htmlTags.Count > 0)
             {
-                HtmlElement htmlElement = elementsByTagName[0];
-                HtmlElementCollection elementsByTagName2 = wizard.wMessages.Document.GetElementsByTagName("head");
-                if (elementsByTagName2 != null && elementsByTagName2.Count > 0)
+                HtmlElement html = htmlTags[0];
+                HtmlElementCollection heads = wizard.wMessages.Document.GetElementsByTagName("head");
+                if (heads != null && heads.Count > 0)
                 {
-                    HtmlElementCollection elementsByTagName3 = wizard.wMessages.Document.GetElementsByTagName("meta");
-                    foreach (HtmlElement htmlElement2 in elementsByTagName3)
+                    HtmlElementCollection metas = wizard.wMessages.Document.GetElementsByTagName("meta");
+                    foreach (HtmlElement meta in metas)
                     {
                         // Any earlier "files" meta tag is removed first, so that repeated saves of
                         // the same document do not pile up duplicate file lists.
-                        if (!string.IsNullOrEmpty(htmlElement2.GetAttribute("files")))
+                        if (!string.IsNullOrEmpty(meta.GetAttribute("files")))
                         {
-                            htmlElement2.OuterHtml = "";
+                            meta.OuterHtml = "";
                         }
                     }
-                    HtmlElement htmlElement3;
-                    htmlElement3 = wizard.wMessages.Document.CreateElement("meta");
+                    HtmlElement filesMeta = wizard.wMessages.Document.CreateElement("meta");
                     string recoveredFiles = null;
                     foreach (FileToRecover file in _limit.Items)
                     {
@@ -363,42 +362,42 @@ namespace belrara
                         // _limit.Items is empty, recoveredFiles stays null.
                         recoveredFiles = recoveredFiles + file.Path + ";";
                     }
-                    htmlElement3.SetAttribute("files", recoveredFiles);
-                    elementsByTagName2[elementsByTagName2.Count - 1].AppendChild(htmlElement3);
-                    int num = 1;
-                    int num2 = 0;
-                    while (num2 != num)
+                    filesMeta.SetAttribute("files", recoveredFiles);
+                    heads[heads.Count - 1].AppendChild(filesMeta);
+                    int closingTag = 1;
+                    int closingTagAfter = 0;
+                    while (closingTagAfter != closingTag)
                     {
                         // Writing the "content" attribute changes the length of OuterHtml, which
                         // moves the position of the closing tag. The loop repeats until the stored
                         // position equals the position measured after the write. For example, 1234
                         // may become 1236 once its own digits are inserted, so a second pass is
                         // needed.
-                        num = htmlElement.OuterHtml.IndexOf("</HTML>");
-                        htmlElement3.SetAttribute("content", num.ToString(CultureInfo.InvariantCulture));
-                        num2 = htmlElement.OuterHtml.IndexOf("</HTML>");
+                        closingTag = html.OuterHtml.IndexOf("</HTML>");
+                        filesMeta.SetAttribute("content", closingTag.ToString(CultureInfo.InvariantCulture));
+                        closingTagAfter = html.OuterHtml.IndexOf("</HTML>");
                     }
                 }
-                string attributeValue = htmlElement.OuterHtml;
+                string page = html.OuterHtml;
                 try
                 {
-                    string str = "<A href=\"";
-                    var txt = "openfile:";
-                    int index = attributeValue.IndexOf(str + txt);
+                    string anchorStart = "<A href=\"";
+                    var openFile = "openfile:";
+                    int index = page.IndexOf(anchorStart + openFile);
                     while (index != -1)
                     {
-                        // txt.Length - 5 is 4, so this removes the four characters after the quote
+                        // openFile.Length - 5 is 4, so this removes the four characters after the quote
                         // and keeps "file:". Every "openfile:" link in the saved file then becomes
                         // a plain file link.
-                        attributeValue = attributeValue.Substring(0, index + str.Length) + attributeValue.Substring(index + str.Length + (txt.Length - 5));
-                        index = attributeValue.IndexOf(str + txt);
+                        page = page.Substring(0, index + anchorStart.Length) + page.Substring(index + anchorStart.Length + (openFile.Length - 5));
+                        index = page.IndexOf(anchorStart + openFile);
                     }
                     // This runs after the replacements. No "openfile:" link is left, so
                     // LastIndexOf returns -1 and no link is changed twice.
-                    index = attributeValue.LastIndexOf(str + txt);
+                    index = page.LastIndexOf(anchorStart + openFile);
                     if (index != -1)
                     {
-                        attributeValue = attributeValue.Substring(0, index + str.Length) + attributeValue.Substring(index + str.Length + (txt.Length - 5));
+                        page = page.Substring(0, index + anchorStart.Length) + page.Substring(index + anchorStart.Length + (openFile.Length - 5));
                     }
                 }
                 catch (Exception e)
@@ -407,10 +406,9 @@ namespace belrara
                     Log(Installation.LogType.error, "WriteReportToDisk Error: " + e.Message + " " + e.StackTrace);
                 }
 
-                string htmlReport = attributeValue;
-                System.IO.File.WriteAllText(text + "\\" + fileName, htmlReport);
+                System.IO.File.WriteAllText(folder + "\\" + fileName, page);
 
-                ReportPath = text + "\\" + fileName;
+                ReportPath = folder + "\\" + fileName;
                 // ReportPath is set even when reportCompleted is false. Only the completed case
                 // raises ft.
                 if (reportCompleted)
@@ -442,22 +440,22 @@ namespace belrara
         }
         private void WriteEndFileInfo(int i, int result, string product, string path, string resultpath, string[] AsscociatedFiles, ORWrapper.RecoveryResults results)
         {
-            string text;
+            string section;
             bool flag = false;
-            bool flag2 = false;
-            string text2 = "";
+            bool success = false;
+            string content = "";
             if (this._license == ui.LicenseVersion.trail)
             {
                 flag = true;
             }
 
-            // GetCodeInfo fills in text2 with the message for the result code and flag2 with
+            // GetCodeInfo fills in content with the message for the result code and success with
             // whether it counts as a success. Both are used by every section below.
-            ORRetCodeAnalyzer.GetCodeInfo(result, this._inst, ref text2, ref flag2);
+            ORRetCodeAnalyzer.GetCodeInfo(result, this._inst, ref content, ref success);
 
             if (_inst != null)
             {
-                if (flag2)
+                if (success)
                 {
                     this.Log(Installation.LogType.info, "Source file:" + path + "; Recovered to:" 
                         + resultpath + "; With code:" + result.ToString(CultureInfo.InvariantCulture));
@@ -471,157 +469,153 @@ namespace belrara
 
             // The result-code message goes into the right cell of the row added last, before any
             // of the rows for this file's results.
-            this.AddRightColText(text2, true);
-            int num = 0;
-            if (flag2)
+            this.AddRightColText(content, true);
+            int index = 0;
+            if (success)
             {
-                text2 = "<DIV style=\"WORD-BREAK: break-all\">";
+                content = "<DIV style=\"WORD-BREAK: break-all\">";
                 if (AsscociatedFiles != null)
                 {
-                    text = this.ReportTableAssociatedFileSectionName;
-                    for (num = 0; num < AsscociatedFiles.Length; num++)
+                    section = this.ReportTableAssociatedFileSectionName;
+                    for (index = 0; index < AsscociatedFiles.Length; index++)
                     {
-                        text2 += WebUtility.HtmlEncode(AsscociatedFiles[num]);
-                        if (num != AsscociatedFiles.Length - 1)
+                        content += WebUtility.HtmlEncode(AsscociatedFiles[index]);
+                        if (index != AsscociatedFiles.Length - 1)
                         {
-                            text2 += "<br>";
+                            content += "<br>";
                         }
                     }
-                    text2 += "</DIV>";
+                    content += "</DIV>";
                     if (AsscociatedFiles.Length > 0)
                     {
-                        this.AppendTableSection(text, text2);
-                        this.Log(Installation.LogType.info, text + "  " + text2);
+                        this.AppendTableSection(section, content);
+                        this.Log(Installation.LogType.info, section + "  " + content);
                     }
                 }
             }
-            text = this.ReportTableFileRecoveryTime;
-            text2 = "";
+            section = this.ReportTableFileRecoveryTime;
+            content = "";
             // The day count is shown only when it is above zero. For example, 1 day and 2:03:04
             // shows as "01:01:02:03:04", and without days it shows "02:03:04".
             if (this._timeElapsed.Days > 0)
             {
-                int num2 = this._timeElapsed.Days;
-                text2 = num2.ToString("0#") + ":";
+                content = this._timeElapsed.Days.ToString("0#") + ":";
             }
-            string text3 = text2;
-            text2 = text3 + this._timeElapsed.Hours.ToString("0#") + ":" + this._timeElapsed.Minutes.ToString("0#") + ":" + this._timeElapsed.Seconds.ToString("0#");
-            this.AppendTableSection(text, text2);
+            content += this._timeElapsed.Hours.ToString("0#") + ":" + this._timeElapsed.Minutes.ToString("0#") + ":" + this._timeElapsed.Seconds.ToString("0#");
+            this.AppendTableSection(section, content);
             // Analysis and rating sections are skipped for NDR codes and for -1000.
             if (!ORRetCodeAnalyzer.IsCodeNdr(result) && result != -1000)
             {
-                if (flag2)
+                if (success)
                 {
-                    text = this.ReportTableAnalysisSectionName;
-                    text2 = "";
+                    section = this.ReportTableAnalysisSectionName;
+                    content = "";
                     // ArrNames sets the loop bound, so ArrDesc and ArrValues need at least as many
                     // entries. Only entries with a non-empty description are shown.
                     if (results.ArrNames != null && results.ArrNames.Length > 0 && results.ArrDesc != null && results.ArrDesc.Length > 0)
                     {
-                        for (num = 0; num < results.ArrNames.Length; num++)
+                        for (index = 0; index < results.ArrNames.Length; index++)
                         {
-                            if (results.ArrDesc[num].Length > 0)
+                            if (results.ArrDesc[index].Length > 0)
                             {
-                                string text4 = text2;
-                                text2 = text4 + WebUtility.HtmlEncode(results.ArrNames[num]) + ": " + WebUtility.HtmlEncode(results.ArrValues[num]) + "<br>";
+                                content += WebUtility.HtmlEncode(results.ArrNames[index]) + ": " + WebUtility.HtmlEncode(results.ArrValues[index]) + "<br>";
                             }
                         }
-                        this.AppendTableSection(text, text2);
-                        this.Log(Installation.LogType.info, text + "  " + text2);
+                        this.AppendTableSection(section, content);
+                        this.Log(Installation.LogType.info, section + "  " + content);
                     }
                 }
             }
-            text2 = "";
-            text = this.ReportTableResultLocationSectionName;
+            content = "";
+            section = this.ReportTableResultLocationSectionName;
             if (resultpath != null)
             {
-                if (flag2)
+                if (success)
                 {
                     SetPathEnd(ref resultpath);
                     // Converting to UTF-8 bytes and back gives the same text for valid strings.
                     byte[] bytes = Encoding.UTF8.GetBytes(resultpath);
-                    string text5 = Encoding.UTF8.GetString(bytes);
-                    string text6 = string.Format("<a href=\"openfile:{0}\"> {1} </a>", WebUtility.HtmlEncode(text5), WebUtility.HtmlEncode(resultpath));
-                    text2 += text6;
+                    string utf8Path = Encoding.UTF8.GetString(bytes);
+                    string link = string.Format("<a href=\"openfile:{0}\"> {1} </a>", WebUtility.HtmlEncode(utf8Path), WebUtility.HtmlEncode(resultpath));
+                    content += link;
                     // For product "adr" the result-location row is left out.
                     if (this._inst.CurrentProduct.ToLower() != "adr")
                     {
-                        this.AppendTableSection(text, text2);
+                        this.AppendTableSection(section, content);
                     }
                 }
             }
-            text = "";
-            text2 = "";
+            section = "";
+            content = "";
             // A launch link is offered only for these products. "qbr" gets one only outside a
             // suite, and it uses its own link text.
             if (product == "lnr" || product == "myr" || product == "ibr" || product == "msr" || product == "ora" || product == "sar" || (product == "qbr" && !this._inst.IsSuite))
             {
                 if (resultpath != null)
                 {
-                    if (flag2)
+                    if (success)
                     {
                         // In the format, {0} is the path, {2} is the product and {1} is the
                         // visible text. The row has an empty left column.
-                        text2 = "<a class=\"mainlink\" href=\"launchexec:{0};{2}\"> {1} </a>";
+                        content = "<a class=\"mainlink\" href=\"launchexec:{0};{2}\"> {1} </a>";
                         if (product.ToLower() == "qbr")
                         {
-                            text2 = string.Format(text2, WebUtility.HtmlEncode(resultpath), this.QbrLaunchSetCompanyTime, product);
+                            content = string.Format(content, WebUtility.HtmlEncode(resultpath), this.QbrLaunchSetCompanyTime, product);
                         }
                         else
                         {
-                            text2 = string.Format(text2, WebUtility.HtmlEncode(resultpath), this.LaunchExecText, product);
+                            content = string.Format(content, WebUtility.HtmlEncode(resultpath), this.LaunchExecText, product);
                         }
 
-                        this.AppendTableSection(text, text2);
+                        this.AppendTableSection(section, content);
                     }
                 }
             }
 
             if (!ORRetCodeAnalyzer.IsCodeNdr(result) && result != -1000)
             {
-                if (flag2 && results.ArrRating != null)
+                if (success && results.ArrRating != null)
                 {
-                    text2 = "";
-                    text = this.ReportTableRecoverabilitySectionName;
-                    text2 = RatingNotSupported;
+                    content = "";
+                    section = this.ReportTableRecoverabilitySectionName;
+                    content = RatingNotSupported;
                     if (results.ArrRating.Length > 0)
                     {
                         // Rating "3" is shown as good, "2" as average, and any other first value
                         // as low. An empty array shows "not supported".
                         if (string.Compare(results.ArrRating[0], "3") == 0)
                         {
-                            text2 = RatingGood;
+                            content = RatingGood;
                         }
                         else if (string.Compare(results.ArrRating[0], "2") == 0)
                         {
-                            text2 = RatingAverage;
+                            content = RatingAverage;
                         }
                         else
                         {
-                            text2 = RatingLow;
+                            content = RatingLow;
                         }
                     }
 
-                    this.AppendTableSection(text, text2);
+                    this.AppendTableSection(section, content);
                 }
             }
 
-            text = this.ReportTableLocationOfLogFiles;
-            string path2 = this._inst.GetProductFolder();
+            section = this.ReportTableLocationOfLogFiles;
+            string logFolder = this._inst.GetProductFolder();
             // The trailing backslash points the link at the folder itself.
-            if (!path2.EndsWith("\\"))
+            if (!logFolder.EndsWith("\\"))
             {
-                path2 += "\\";
+                logFolder += "\\";
             }
-            string text7 = string.Format("<a href=\"openfile:{0}\">{1}</a>", path2, path2);
-            text2 = text7;
-            this.AppendTableSection(text, text2);
-            text2 = "";
+            content = string.Format("<a href=\"openfile:{0}\">{1}</a>", logFolder, logFolder);
+            this.AppendTableSection(section, content);
+            content = "";
             if (flag)
             {
-                text = "";
-                text2 = string.Format("<a href=\"{0}\">{1} {2}<a>", this.OrderUrl, PurchaseProduct, this._inst.Resource("App/Resources/DllStrings/" + this._inst.CurrentProduct + "/gen/Product", this._inst.CurrentProduct));
-                this.AppendTableSection(text, text2);
+                section = "";
+                content = string.Format("<a href=\"{0}\">{1} {2}<a>", this.OrderUrl, PurchaseProduct, this._inst.Resource("App/Resources/DllStrings/" + this._inst.CurrentProduct + "/gen/Product", this._inst.CurrentProduct));
+                this.AppendTableSection(section, content);
             }
             this.CheckForScroll();
         }
@@ -648,37 +642,37 @@ namespace belrara
                         this.AppendFileSection("white");
                     }
                 }
-                string text = this.ReportTableFileSectionName;
-                string text2 = "<b>";
-                text2 = text2 + WebUtility.HtmlEncode(path) + "</b><br>";
+                string section = this.ReportTableFileSectionName;
+                string content = "<b>";
+                content = content + WebUtility.HtmlEncode(path) + "</b><br>";
                 // FileInfo fails on an invalid path or a missing file. The catch logs the error,
                 // and the report is left with only the section added so far.
                 FileInfo fileInfo = new FileInfo(path);
-                DateTime date_ = fileInfo.LastWriteTime;
+                DateTime lastWrite = fileInfo.LastWriteTime;
                 CultureInfo currentCulture = Thread.CurrentThread.CurrentCulture;
                 // The culture is swapped only while formatting the date. If an exception is thrown
                 // here, the catch below does not put the original culture back.
                 Thread.CurrentThread.CurrentCulture = GetCulture(Installation.CurrentLanguage);
                 string tablefiletimeformat = this.ReportTableFileTimeFormat;
-                text2 += date_.ToString(tablefiletimeformat);
+                content += lastWrite.ToString(tablefiletimeformat);
                 Thread.CurrentThread.CurrentCulture = currentCulture;
-                text2 += "<br>";
-                long num = fileInfo.Length;
-                string text3 = num.ToString("#,#", CultureInfo.InvariantCulture);
+                content += "<br>";
+                long length = fileInfo.Length;
+                string size = length.ToString("#,#", CultureInfo.InvariantCulture);
                 // The "#,#" format gives an empty string for zero, so "0" is filled in. For
                 // example, 1234567 becomes "1,234,567 bytes".
-                if (text3.Length == 0 && num == 0L)
+                if (size.Length == 0 && length == 0L)
                 {
-                    text3 = "0";
+                    size = "0";
                 }
-                text3 += " bytes";
-                text2 += text3;
-                this.AppendTableSection(text, text2);
-                this.Log(Installation.LogType.info, "File Size: " + text2);
-                text = this.ReportTableTypeSectionName;
-                text2 = FileToRecover.GetFileType(path);
-                this.AppendTableSection(text, text2);
-                this.Log(Installation.LogType.info, "File Type: " + text2);
+                size += " bytes";
+                content += size;
+                this.AppendTableSection(section, content);
+                this.Log(Installation.LogType.info, "File Size: " + content);
+                section = this.ReportTableTypeSectionName;
+                content = FileToRecover.GetFileType(path);
+                this.AppendTableSection(section, content);
+                this.Log(Installation.LogType.info, "File Type: " + content);
                 this.CheckForScroll();
             }
             catch (Exception exception)
@@ -689,17 +683,14 @@ namespace belrara
 
         private void WriteRecoveryInProgress()
         {
-            string text = this.ReportTableRecoverySectionName;
-            string text2 = "";
-            this.AppendTableSection(text, text2);
+            this.AppendTableSection(this.ReportTableRecoverySectionName, "");
         }
 
         private CultureInfo GetCulture(string language)
         {
-            string text = language;
-            if (text != null)
+            if (language != null)
             {
-                switch (text)
+                switch (language)
                 {
                     case "en":
                         return new CultureInfo("en-US");
@@ -732,81 +723,77 @@ namespace belrara
             WebBrowser wMessages = wizard.wMessages;
             // The UTF-16 charset meta is added to every "<head>" found in the template.
             this.template = this.template.Replace("<head>", "<head><meta http-equiv=\"Content-Type\" content=\"text/html; charset=UTF-16\"/>");
-            string text = this.template + "<body><div class=\"page\" style=\"" + this.ReportPageClassStyle + "\">";
+            string page = this.template + "<body><div class=\"page\" style=\"" + this.ReportPageClassStyle + "\">";
             DateTime now = DateTime.Now;
             CultureInfo currentCulture = Thread.CurrentThread.CurrentCulture;
             Thread.CurrentThread.CurrentCulture = this.GetCulture(Installation.CurrentLanguage);
             string reportHederTimeFormat = this.ReportHederTimeFormat;
-            string text2 = "<p>" + this.ReportHederName;
-            text2 += "<br>";
-            text2 += now.ToString(reportHederTimeFormat);
+            string header = "<p>" + this.ReportHederName;
+            header += "<br>";
+            header += now.ToString(reportHederTimeFormat);
             Thread.CurrentThread.CurrentCulture = currentCulture;
-            text2 += "<p>";
-            text2 = text2 + this.ReportHeaderCreatedBy + " " + this._inst.Resource("App/Resources/DllStrings/" + this._inst.CurrentProduct + "/gen/Product", this._inst.CurrentProduct);
-            DateTime now2 = DateTime.Now;
-            DateTime dateTime = DateTime.Now;
+            header += "<p>";
+            header = header + this.ReportHeaderCreatedBy + " " + this._inst.Resource("App/Resources/DllStrings/" + this._inst.CurrentProduct + "/gen/Product", this._inst.CurrentProduct);
+            DateTime uiBuildTime = DateTime.Now;
+            DateTime engineBuildTime = DateTime.Now;
             string reportHeaderBuildFormat = this.ReportHeaderBuildFormat;
-            string text3 = "";
+            string buildInfo = "";
             string text4 = "";
             // The linker timestamp of the UI executable is shown first. The engine DLL's time is
             // added after it, when found.
-            if (Misc.RetrieveLinkerTimestamp(Application.ExecutablePath, ref now2, ref text4))
+            if (Misc.RetrieveLinkerTimestamp(Application.ExecutablePath, ref uiBuildTime, ref text4))
             {
-                text3 = text3 + " / UI " + now2.ToString(reportHeaderBuildFormat);
+                buildInfo = buildInfo + " / UI " + uiBuildTime.ToString(reportHeaderBuildFormat);
             }
             // _recoverLicense chooses the DLL here, while the license line below uses _license.
             if (this._recoverLicense == ui.LicenseVersion.trail)
             {
                 // For trial licenses the "dd" DLL is preferred over "demo". Licensed builds prefer
                 // "df" over "dll". Only one of them is shown.
-                string path = this._inst.ProductPath(this._inst.CurrentProduct) + "\\" + this._inst.CurrentProduct + "demo.dll";
-                string text5 = this._inst.ProductPath(this._inst.CurrentProduct) + "\\" + this._inst.CurrentProduct + "dd.dll";
-                if (System.IO.File.Exists(text5))
+                string demoDll = this._inst.ProductPath(this._inst.CurrentProduct) + "\\" + this._inst.CurrentProduct + "demo.dll";
+                string ddDll = this._inst.ProductPath(this._inst.CurrentProduct) + "\\" + this._inst.CurrentProduct + "dd.dll";
+                if (System.IO.File.Exists(ddDll))
                 {
-                    if (Misc.RetrieveLinkerTimestamp(text5, ref dateTime, ref text4))
+                    if (Misc.RetrieveLinkerTimestamp(ddDll, ref engineBuildTime, ref text4))
                     {
-                        string text6 = text3;
-                        text3 = text6 + " / " + this._inst.CurrentProduct.ToUpper() + " " + dateTime.ToString(reportHeaderBuildFormat);
+                        buildInfo += " / " + this._inst.CurrentProduct.ToUpper() + " " + engineBuildTime.ToString(reportHeaderBuildFormat);
                     }
                 }
-                else if (System.IO.File.Exists(path) && Misc.RetrieveLinkerTimestamp(path, ref dateTime, ref text4))
+                else if (System.IO.File.Exists(demoDll) && Misc.RetrieveLinkerTimestamp(demoDll, ref engineBuildTime, ref text4))
                 {
-                    string text7 = text3;
-                    text3 = text7 + " / " + this._inst.CurrentProduct.ToUpper() + " " + dateTime.ToString(reportHeaderBuildFormat);
+                    buildInfo += " / " + this._inst.CurrentProduct.ToUpper() + " " + engineBuildTime.ToString(reportHeaderBuildFormat);
                 }
             }
             else
             {
-                string path2 = this._inst.ProductPath(this._inst.CurrentProduct) + "\\" + this._inst.CurrentProduct + "dll.dll";
-                string text8 = this._inst.ProductPath(this._inst.CurrentProduct) + "\\" + this._inst.CurrentProduct + "df.dll";
-                if (System.IO.File.Exists(text8))
+                string dllDll = this._inst.ProductPath(this._inst.CurrentProduct) + "\\" + this._inst.CurrentProduct + "dll.dll";
+                string dfDll = this._inst.ProductPath(this._inst.CurrentProduct) + "\\" + this._inst.CurrentProduct + "df.dll";
+                if (System.IO.File.Exists(dfDll))
                 {
-                    if (Misc.RetrieveLinkerTimestamp(text8, ref dateTime, ref text4))
+                    if (Misc.RetrieveLinkerTimestamp(dfDll, ref engineBuildTime, ref text4))
                     {
-                        string text9 = text3;
-                        text3 = text9 + " / " + this._inst.CurrentProduct.ToUpper() + " " + dateTime.ToString(reportHeaderBuildFormat);
+                        buildInfo += " / " + this._inst.CurrentProduct.ToUpper() + " " + engineBuildTime.ToString(reportHeaderBuildFormat);
                     }
                 }
-                else if (System.IO.File.Exists(path2) && Misc.RetrieveLinkerTimestamp(path2, ref dateTime, ref text4))
+                else if (System.IO.File.Exists(dllDll) && Misc.RetrieveLinkerTimestamp(dllDll, ref engineBuildTime, ref text4))
                 {
-                    string text10 = text3;
-                    text3 = text10 + " / " + this._inst.CurrentProduct.ToUpper() + " " + dateTime.ToString(reportHeaderBuildFormat);
+                    buildInfo += " / " + this._inst.CurrentProduct.ToUpper() + " " + engineBuildTime.ToString(reportHeaderBuildFormat);
                 }
             }
 
             if (this._inst != null)
             {
-                this.Log(Installation.LogType.info, "Buildinfo info:|" + text3);
+                this.Log(Installation.LogType.info, "Buildinfo info:|" + buildInfo);
             }
 
-            text2 += text3;
+            header += buildInfo;
             string name = Enum.GetName(typeof(ui.LicenseVersion), this._license);
-            text2 += "<br>";
-            text2 += this._inst.Resource("App/Resources/ui/statusStrip/toolStripStatusLabelLicense/Text[@Name='" + name + "']", "Unknown version");
-            text = text + text2 + "</div></body></html>";
+            header += "<br>";
+            header += this._inst.Resource("App/Resources/ui/statusStrip/toolStripStatusLabelLicense/Text[@Name='" + name + "']", "Unknown version");
+            page = page + header + "</div></body></html>";
             // OpenNew replaces the whole document, so any earlier report content is dropped.
             wMessages.Document.OpenNew(false);
-            wMessages.Document.Write(text);
+            wMessages.Document.Write(page);
             this.CheckForScroll();
         }
 
@@ -823,13 +810,13 @@ namespace belrara
         private void AddReportText(string str)
         {
             this.pReportMessages.Add(str);
-            string text = str;
-            text = text.Trim();
+            string trimmed = str;
+            trimmed = trimmed.Trim();
             // Resource gets the string itself as both key and default. An equal result means no
             // resource matched, and the raw text is shown. A match is shown with its newlines
             // turned into <br>.
-            string text2 = this._inst.Resource(str, str);
-            if (string.Compare(text2, str) == 0)
+            string resource = this._inst.Resource(str, str);
+            if (string.Compare(resource, str) == 0)
             {
                 if (!str.EndsWith(" "))
                 {
@@ -841,7 +828,7 @@ namespace belrara
                 }
                 // The pass-end marker is added onto the current line instead of starting a new
                 // one. The comparison ignores case and is made on the trimmed text.
-                if (string.Compare(text, this.ReportTableRecoveryPassEnd, true) == 0)
+                if (string.Compare(trimmed, this.ReportTableRecoveryPassEnd, true) == 0)
                 {
                     this.AddRightColText(str, false);
                 }
@@ -852,16 +839,16 @@ namespace belrara
             }
             else
             {
-                text2 = text2.Replace("\n", "<br>");
-                this.AddRightColText(text2, false);
+                resource = resource.Replace("\n", "<br>");
+                this.AddRightColText(resource, false);
             }
         }
 
         private void WriteFileErrorInfo(string message)
         {
-            string text = this._inst.Resource("App/Resources/ui/Errors/RecoveryFailed", "Recovery failed:");
-            string text2 = WebUtility.HtmlEncode(message);
-            this.AppendTableSection(text, text2);
+            string section = this._inst.Resource("App/Resources/ui/Errors/RecoveryFailed", "Recovery failed:");
+            string content = WebUtility.HtmlEncode(message);
+            this.AppendTableSection(section, content);
         }
 
         protected override void Dispose(bool disposing)
