@@ -75,11 +75,11 @@ namespace LordaRio.UI
         private readonly List<ConnectInfo> _connectedServers = new List<ConnectInfo>();
         private string _rootGuids;
 
-        private NotifyGotHandler mw;
-        private RealtimeIndexEndedHandler my;
-        private ParamsGotHandler mz;
-        private InjectionDataGotHandler na;
-        private CreationScriptGotHandler nb;
+        private NotifyGotHandler _notifyGot;
+        private RealtimeIndexEndedHandler _realtimeIndexEnded;
+        private ParamsGotHandler _paramsGot;
+        private InjectionDataGotHandler _injectionDataGot;
+        private CreationScriptGotHandler _creationScriptGot;
 
         #endregion
 
@@ -95,32 +95,32 @@ namespace LordaRio.UI
 
         public event NotifyGotHandler NotifyGot
         {
-            add { mw += value; }
-            remove { mw -= value; }
+            add { _notifyGot += value; }
+            remove { _notifyGot -= value; }
         }
 
         public event RealtimeIndexEndedHandler RealtimeIndexEnded
         {
-            add { my += value; }
-            remove { my -= value; }
+            add { _realtimeIndexEnded += value; }
+            remove { _realtimeIndexEnded -= value; }
         }
 
         public event ParamsGotHandler ParamsGot
         {
-            add { mz += value; }
-            remove { mz -= value; }
+            add { _paramsGot += value; }
+            remove { _paramsGot -= value; }
         }
 
         public event InjectionDataGotHandler InjectionDataGot
         {
-            add { na += value; }
-            remove { na -= value; }
+            add { _injectionDataGot += value; }
+            remove { _injectionDataGot -= value; }
         }
 
         public event CreationScriptGotHandler CreationScriptGot
         {
-            add { nb += value; }
-            remove { nb -= value; }
+            add { _creationScriptGot += value; }
+            remove { _creationScriptGot -= value; }
         }
 
         public event NodeGotHandler TreeRootGot;

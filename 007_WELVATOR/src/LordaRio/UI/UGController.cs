@@ -220,9 +220,9 @@ namespace LordaRio.UI
             Logger.Log(LogType.FileInfo, "[UGController]OnGotNotify " + data.Code);
             // In console recovery mode the handler takes over completely, and none of the
             // interface handling below runs.
-            if (this.mw != null && ConsoleRecoverer)
+            if (_notifyGot != null && ConsoleRecoverer)
             {
-                return this.mw(data);
+                return _notifyGot(data);
             }
             if (StopActions)
             {
@@ -307,9 +307,9 @@ namespace LordaRio.UI
             }
             // This handler is called for every code that gets past the filters above, after the
             // main dispatch.
-            if (mw != null)
+            if (_notifyGot != null)
             {
-                this.mw(data);
+                _notifyGot(data);
             }
             if (data.Code == NotifyCode.NTFY_CONNECT_LOST)
             {
@@ -634,9 +634,9 @@ namespace LordaRio.UI
             {
                 return QueryState.GQST_STUB;
             }
-            if (this.my != null)
+            if (_realtimeIndexEnded != null)
             {
-                this.my(task);
+                _realtimeIndexEnded(task);
             }
             return QueryState.GQST_STUB;
         }
@@ -658,9 +658,9 @@ namespace LordaRio.UI
                     Console.WriteLine(param.Value);
                 }
             }
-            if (this.mz != null)
+            if (_paramsGot != null)
             {
-                this.mz(paramList);
+                _paramsGot(paramList);
             }
             return QueryState.GQST_STUB;
         }
@@ -691,9 +691,9 @@ namespace LordaRio.UI
             {
                 return QueryState.GQST_STUB;
             }
-            if (na != null)
+            if (_injectionDataGot != null)
             {
-                na(injectionInfo);
+                _injectionDataGot(injectionInfo);
             }
             return QueryState.GQST_STUB;
         }
@@ -705,9 +705,9 @@ namespace LordaRio.UI
                 return QueryState.GQST_STUB;
             }
 
-            if (nb != null)
+            if (_creationScriptGot != null)
             {
-                nb(id, script);
+                _creationScriptGot(id, script);
             }
 
             return QueryState.GQST_STUB;
