@@ -67,9 +67,9 @@ namespace Tests
             {
                 closer.Tick += (sender, e) =>
                 {
-                    if (UserFormManager.MActiveForm != null && UserFormManager.MActiveForm.Visible)
+                    if (UserFormManager.ActiveForm != null && UserFormManager.ActiveForm.Visible)
                     {
-                        UserFormManager.MActiveForm.Close();
+                        UserFormManager.ActiveForm.Close();
                     }
                 };
                 closer.Start();

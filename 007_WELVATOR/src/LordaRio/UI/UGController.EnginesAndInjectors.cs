@@ -132,7 +132,7 @@ namespace LordaRio.UI
         public static ItemId ConstructItemIdFromObjId(ObjId itemId)
         {
             // This assumes Parent is non-null; a parentless ObjId throws NullReferenceException.
-            var id = new ItemId
+            return new ItemId
             {
                 Id = itemId.Id,
                 SubId = itemId.SubId,
@@ -140,7 +140,6 @@ namespace LordaRio.UI
                 ParentId = itemId.Parent.Id,
                 ParentRootId = itemId.Parent.RootId
             };
-            return id;
         }
 
         public bool IsFileOpenEnabled()
@@ -235,8 +234,7 @@ namespace LordaRio.UI
             {
                 return false;
             }
-            var flag = (bool)result;
-            return flag;
+            return (bool)result;
         }
 
         public static bool ShowItemPreview(ObjectSourcesTypes objectSourceType, int workspaceId)
@@ -614,7 +612,7 @@ namespace LordaRio.UI
 
         public void SetPreview(string previewData, string tabCaption, ControlOwned co)
         {
-            var pi = new DataInfo
+            var preview = new DataInfo
             {
                 Views = new List<Data>
                 {
@@ -633,7 +631,7 @@ namespace LordaRio.UI
             Notify(UGCommand.HidePageNavigation, null, co.ToString());
             Notify(UGCommand.ShowCtrl, "UGPreviewTab", co.ToString());
 
-            Notify(UGCommand.ShowPreview, pi, co.ToString());
+            Notify(UGCommand.ShowPreview, preview, co.ToString());
         }
 
         public static bool IsDestinationOpened { get; set; }
@@ -772,8 +770,7 @@ namespace LordaRio.UI
         public DialogResult InitEs(string originalMailbox = "", string host = "")
         {
             var form = new ConnectEsForm(this, MainForm.Icon, originalMailbox, host);
-            DialogResult res = form.ShowDialog(MainForm);
-            return res;
+            return form.ShowDialog(MainForm);
         }
 
         public void CreateMailboxForm(ObjId objId = null)
@@ -933,15 +930,13 @@ namespace LordaRio.UI
         public DialogResult InitO365()
         {
             var form = new ConnectO365Form(this, MainForm.Icon);
-            var res = form.ShowDialog(MainForm);
-            return res;
+            return form.ShowDialog(MainForm);
         }
 
         public DialogResult InitSql(string originalMailbox = "", string host = "")
         {
             var form = new ConnectSqlForm(this);
-            DialogResult res = form.ShowDialog(MainForm);
-            return res;
+            return form.ShowDialog(MainForm);
         }
     }
 }

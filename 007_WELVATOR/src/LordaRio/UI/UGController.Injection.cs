@@ -75,9 +75,9 @@ namespace LordaRio.UI
                 {
                     if (ExportToMailboxRootException)
                     {
-                        String it = ProductManager.ReadResource("App/Strings/ESStrings/ImpossibleToSaveSelectedItemsToMailboxRoot");
-                        ShowMessageBox(it);
-                        Notify(UGCommand.AddMessage, new NotificationMessage(NotificationMessage.MessageTypes.M_ERROR, it, ""), "");
+                        String text = ProductManager.ReadResource("App/Strings/ESStrings/ImpossibleToSaveSelectedItemsToMailboxRoot");
+                        ShowMessageBox(text);
+                        Notify(UGCommand.AddMessage, new NotificationMessage(NotificationMessage.MessageTypes.M_ERROR, text, ""), "");
                     }
                     if (BadDestinationException)
                     {
@@ -86,24 +86,24 @@ namespace LordaRio.UI
                         // added to the list.
                         if (!ExportToMailboxRootException)
                         {
-                            String it = ProductManager.ReadResource("App/Strings/ESStrings/ImpossibleToSaveSelectedItems");
-                            ShowMessageBox(it);
+                            String text = ProductManager.ReadResource("App/Strings/ESStrings/ImpossibleToSaveSelectedItems");
+                            ShowMessageBox(text);
                         }
-                        String it2 = ProductManager.ReadResource("App/Strings/ESStrings/ImpossibleToSaveSelectedItemsHtml");
-                        Notify(UGCommand.AddMessage, new NotificationMessage(NotificationMessage.MessageTypes.M_ERROR, it2, ""), "");
+                        String htmlText = ProductManager.ReadResource("App/Strings/ESStrings/ImpossibleToSaveSelectedItemsHtml");
+                        Notify(UGCommand.AddMessage, new NotificationMessage(NotificationMessage.MessageTypes.M_ERROR, htmlText, ""), "");
                     }
                 }
                 else
                 {
                     if (BadDestinationException)
                     {
-                        String it = ProductManager.ReadResource("App/Strings/ESStrings/ImpossibleToSaveSomeItems");
-                        Notify(UGCommand.AddMessage, new NotificationMessage(NotificationMessage.MessageTypes.M_ERROR, it, ""), "");
+                        String text = ProductManager.ReadResource("App/Strings/ESStrings/ImpossibleToSaveSomeItems");
+                        Notify(UGCommand.AddMessage, new NotificationMessage(NotificationMessage.MessageTypes.M_ERROR, text, ""), "");
                     }
                     if (ExportToMailboxRootException)
                     {
-                        String it = ProductManager.ReadResource("App/Strings/ESStrings/ImpossibleToSaveSomeItemsToMailboxRoot");
-                        Notify(UGCommand.AddMessage, new NotificationMessage(NotificationMessage.MessageTypes.M_ERROR, it, ""), "");
+                        String text = ProductManager.ReadResource("App/Strings/ESStrings/ImpossibleToSaveSomeItemsToMailboxRoot");
+                        Notify(UGCommand.AddMessage, new NotificationMessage(NotificationMessage.MessageTypes.M_ERROR, text, ""), "");
                     }
                 }
 
@@ -325,13 +325,12 @@ namespace LordaRio.UI
 
         public QueryState OnGotItemXmlData(ObjId obj, AsyncClient.DataTypes.Full.DataInfo data)
         {
-            var utf = Encoding.UTF8;
             string xmlText;
             if ((data.Views.Count > 0) && (data.Views[0].Files.Count > 0))
             {
                 // The body is decoded as UTF-8, and trailing NUL padding is trimmed before the
                 // text is used as XML.
-                xmlText = utf.GetString(data.Views[0].Files[0].Body).TrimEnd(new[] { '\0' });
+                xmlText = Encoding.UTF8.GetString(data.Views[0].Files[0].Body).TrimEnd(new[] { '\0' });
             }
             else
             {
@@ -448,7 +447,7 @@ namespace LordaRio.UI
                                 RequestMailboxes[i].NodeInfo.Description.RootId == obj.RootId &&
                                 RequestMailboxes[i].NodeInfo.Description.SubId == obj.SubId)
                             {
-                                var xmlSruct = new MailboxXmlStruct
+                                var xmlStruct = new MailboxXmlStruct
                                                    {
                                                        	Mailbox = RequestMailboxes[i],
                                                        	XmlText = xmlText
@@ -456,7 +455,7 @@ namespace LordaRio.UI
                                 // Each mailbox request is answered once. It is removed before
                                 // notifying, so a repeated item is not shown twice.
                                 RequestMailboxes.RemoveAt(i);
-                                Notify(UGCommand.AddMailboxInfo, xmlSruct, "");
+                                Notify(UGCommand.AddMailboxInfo, xmlStruct, "");
                                 return QueryState.TRUE;
                             }
                         }
@@ -637,8 +636,8 @@ namespace LordaRio.UI
             for (int i = 0; i < InjectionNodes.Count; i++)
             {
                 InjectionNodeStruct node = InjectionNodes[i];
-                UGTreeNode founded = ItemInUGTreeNode(node.SourceNode, obj);
-                if (founded != null)
+                UGTreeNode found = ItemInUGTreeNode(node.SourceNode, obj);
+                if (found != null)
                 {
                     standardInjectionControlOwned = node.ControlOwned;
                     // An item for a node that has already finished is not consumed here. It goes
@@ -661,7 +660,7 @@ namespace LordaRio.UI
 
                     // If the object is itself a folder node, a folder is created from the XML
                     // instead of an item.
-                    UGTreeNode dir = ItemIsNode(founded, obj);
+                    UGTreeNode dir = ItemIsNode(found, obj);
                     if (dir != null)
                     {
                         try

@@ -67,7 +67,7 @@ namespace LordaRio.UI
         private readonly object _syncObj = new object();
         private string _dllName;
         private ImageList _imageList;
-        private Init _mInit;
+        private Init _init;
         private State _currentState = State.ST_NONE;
         private iInjector _esInjector;
         private iInjector _sqlInjector;

@@ -57,14 +57,13 @@ namespace LordaRio.UI
         /// </summary>
         Control ConstructButton(string name, bool isDefault, GuiCommand command)
         {
-            var control = new Control
+            return new Control
                               {
                                   Text = name,
                                   Type = ControlType.Button,
                                   DefaultButton = isDefault,
                                   CmdGui = command
                               };
-            return control;
         }
         #endregion
 
@@ -320,11 +319,11 @@ namespace LordaRio.UI
                 // split into two parts produces no message at all.
                 if (!String.IsNullOrEmpty(data.Description))
                 {
-                    string [] separator = data.Description.Split(new[] { ';' });
-                    if (separator.Length == 2)
+                    string [] parts = data.Description.Split(new[] { ';' });
+                    if (parts.Length == 2)
                     {
-                        string exchangeName = separator[0];
-                        string databaseName = separator[1];
+                        string exchangeName = parts[0];
+                        string databaseName = parts[1];
                         msg = String.Format(msg, exchangeName, databaseName);
                         Notify(UGCommand.AddMessage, new NotificationMessage(NotificationMessage.MessageId.RestoreConnectionLost, NotificationMessage.MessageTypes.Warning, msg, "", true, true), "");
                     }
@@ -437,14 +436,14 @@ namespace LordaRio.UI
             }
 
             var formRet = 
-                new FormRet(() => { if (UserFormManager.MActiveForm != null)
+                new FormRet(() => { if (UserFormManager.ActiveForm != null)
                                     {
                                         // The short pauses before and after closing give the old
                                         // form time to close before the next one is shown.
                                         Thread.Sleep(20);
-                                        UserFormManager.MActiveForm.AllowClosing = true;
-                                        UserFormManager.MActiveForm.Close();
-                                        UserFormManager.MActiveForm = null;
+                                        UserFormManager.ActiveForm.AllowClosing = true;
+                                        UserFormManager.ActiveForm.Close();
+                                        UserFormManager.ActiveForm = null;
                                         Thread.Sleep(20);
                                     }
                                     return 0;}
@@ -575,7 +574,7 @@ namespace LordaRio.UI
                         string fname = fields[1].Text;
                         if (fname.Length > 0)
                         {
-                            var init = new Init
+                            _init = new Init
                             {
                                 InContainer = false,
                                 OpenExisting = false,
@@ -583,8 +582,7 @@ namespace LordaRio.UI
                                 FullScan = false,
                                 Fname = fname,
                             };
-                            _mInit = init;
-                            Notify(UGCommand.OpenContainer, _mInit, "");
+                            Notify(UGCommand.OpenContainer, _init, "");
                         }
                     }
                     break;

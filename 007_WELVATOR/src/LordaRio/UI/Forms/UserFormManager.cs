@@ -22,7 +22,7 @@ namespace LordaRio.UI.Forms
         /// <summary>
         /// The dialog now shown, which the controller closes when the engine sends the next one.
         /// </summary>
-        public static UGForm MActiveForm;
+        public static UGForm ActiveForm;
 
         /// <summary>
         /// Shows the form modally over the active window and returns the index of the chosen control.
@@ -38,13 +38,13 @@ namespace LordaRio.UI.Forms
             {
                 dialog = new UGYesNoForm(form, icon, caption, bodyIcon, false, string.Empty);
             }
-            MActiveForm = dialog;
+            ActiveForm = dialog;
             using (dialog)
             {
                 dialog.ShowDialog(Form.ActiveForm);
-                if (MActiveForm == dialog)
+                if (ActiveForm == dialog)
                 {
-                    MActiveForm = null;
+                    ActiveForm = null;
                 }
                 if (dialog.ReturnValue >= 0)
                 {
