@@ -28,7 +28,7 @@ namespace injector.eswrapper
         /// </summary>
         public static List<string> GetDiagnostics(ConnectionParameters pars, ESWrapper mailbox)
         {
-            DiagnosticsInfo ci = new DiagnosticsInfo(pars);
+            DiagnosticsInfo info = new DiagnosticsInfo(pars);
             try
             {
                 Logger.WriteLine("*Getting Diagnostics*");
@@ -42,7 +42,7 @@ namespace injector.eswrapper
                 DomainController domCtrl = Domain.GetDomain(new DirectoryContext(DirectoryContextType.Domain)).FindDomainController();
                 if (domCtrl != null)
                 {
-                    ci.sDomainController = domCtrl.Name;
+                    info.sDomainController = domCtrl.Name;
                 }
                 // The directory lookup runs only for a real mailbox GUID. It must match the
                 // PF_GUID checks in GetString, or the report would flag a step that never ran.
@@ -50,27 +50,27 @@ namespace injector.eswrapper
                 {
                     Logger.WriteLine("**Looking for AD");
 
-                    string aDE = ESWUtils.GetDirectoryEntry("defaultNamingContext").Path.ToString();
-                    Logger.WriteLine("aDE: " + aDE);
-                    ci.bADConnected = true;
+                    string namingContext = ESWUtils.GetDirectoryEntry("defaultNamingContext").Path;
+                    Logger.WriteLine("aDE: " + namingContext);
+                    info.bADConnected = true;
                     Logger.WriteLine("**Looking for Mailbox in AD");
                     // Check if we can find mailbox in AD...                    
-                    ci.bADMailboxFound = FindmailboxInAD(aDE, pars.guid);
+                    info.bADMailboxFound = FindMailboxInAD(namingContext, pars.guid);
                     Logger.WriteLine("username: " + pars.username);
                     Logger.WriteLine("address: " + pars.sourceName);
                     Logger.WriteLine("domain: " + pars.domain);
                 }
                 Logger.WriteLine("**Pinging server");
-                ci.bServerPinged = PingServer(pars.domain);
+                info.bServerPinged = PingServer(pars.domain);
 
                 Logger.WriteLine("**Pinging 443 port");
-                ci.bServerPingedWithPort = CheckPort(pars.domain, 443, false);
+                info.bServerPingedWithPort = CheckPort(pars.domain, 443, false);
 
                 // An open port 443 proves the host is reachable even when ICMP echo is blocked, so
                 // it overrides a failed ping.
-                if (ci.bServerPingedWithPort)
+                if (info.bServerPingedWithPort)
                 {
-                    ci.bServerPinged = true;
+                    info.bServerPinged = true;
                 }
 
                 Logger.WriteLine("**Trying to connect to Mailbox");
@@ -80,25 +80,25 @@ namespace injector.eswrapper
                 {
                     throw new EswException("@@##RUnableToConnectToMailboxText@@");
                 }
-                ci.bMailboxMatched = true;
+                info.bMailboxMatched = true;
             }
-            catch (EswADException aEx)
+            catch (EswADException ex)
             {
-                ci.bADConnected = false;
-                ci.errMessage = aEx.Message;
-                Logger.WriteError(aEx);
+                info.bADConnected = false;
+                info.errMessage = ex.Message;
+                Logger.WriteError(ex);
             }
-            catch (EswException aEx)
+            catch (EswException ex)
             {
-                ci.errMessage = aEx.Message;
-                Logger.WriteError(aEx);
+                info.errMessage = ex.Message;
+                Logger.WriteError(ex);
             }
-            catch (Exception aEx)
+            catch (Exception ex)
             {
-                ci.errMessage = aEx.Message;
-                Logger.WriteError(aEx);
+                info.errMessage = ex.Message;
+                Logger.WriteError(ex);
             }
-            return GetString(ci);
+            return GetString(info);
         }
 
         /// <summary>
@@ -106,19 +106,19 @@ namespace injector.eswrapper
         /// message. A domain-name failure stops everything at once. A ping failure is kept and
         /// reported only if port 443 also fails, so the ping error wins over the port error.
         /// </summary>
-        public static string GetDiagnosticsForExpert(ConnectionParameters CP, ESWrapper mailbox)
+        public static string GetDiagnosticsForExpert(ConnectionParameters parameters, ESWrapper mailbox)
         {
             Logger.WriteLine("*Getting Diagnostics for Expert mode*");
-            Logger.WriteLine("username: " + CP.username);            
-            Logger.WriteLine("address: " + CP.sourceName);
-            Logger.WriteLine("domain: " + CP.domain);
+            Logger.WriteLine("username: " + parameters.username);            
+            Logger.WriteLine("address: " + parameters.sourceName);
+            Logger.WriteLine("domain: " + parameters.domain);
             try
             {
                 string errorMessage = null;
-                HardCheckDomainName(CP.domain);
+                HardCheckDomainName(parameters.domain);
                 try
                 {
-                    HardCheckPingServer(CP.domain);
+                    HardCheckPingServer(parameters.domain);
                 }
                 catch (EswException ex)
                 {
@@ -126,7 +126,7 @@ namespace injector.eswrapper
                 }
                 try
                 {
-                    HardCheck443Port(CP.domain);
+                    HardCheck443Port(parameters.domain);
                 }
                 catch (EswException ex)
                 {
@@ -138,7 +138,7 @@ namespace injector.eswrapper
                     return ex.Message;
                 }
 
-                HardCheckImpersonationAndConnection(CP, mailbox);
+                HardCheckImpersonationAndConnection(parameters, mailbox);
             }
             catch (EswException ex)
             {
@@ -151,20 +151,20 @@ namespace injector.eswrapper
         /// Each failing step adds its line and then throws, so later steps are never listed. The
         /// catch then adds the error line, if the step left an error message.
         /// </summary>
-        private static List<string> GetString(DiagnosticsInfo ci)
+        private static List<string> GetString(DiagnosticsInfo info)
         {
             List<string> result = new List<string>();
             try
             {
-                result.Add(String.Format("@@ESDiagnostics/CurrentUserText|{0}@@", ci.sCurrentUser));
-                if (ci.sMailboxGUID != PF_GUID)
+                result.Add(String.Format("@@ESDiagnostics/CurrentUserText|{0}@@", info.sCurrentUser));
+                if (info.sMailboxGUID != PF_GUID)
                 {
-                    result.Add(String.Format("@@ESDiagnostics/MailboxGUIDText|{0}@@", ci.sMailboxGUID));
+                    result.Add(String.Format("@@ESDiagnostics/MailboxGUIDText|{0}@@", info.sMailboxGUID));
                 }
-                if (ci.sMailboxGUID != PF_GUID)
+                if (info.sMailboxGUID != PF_GUID)
                 {
                     // Check AD Connection
-                    if (ci.bADConnected)
+                    if (info.bADConnected)
                         result.Add("@@ESDiagnostics/ADConnectionText@@@@ESDiagnostics/OkMsg@@");
                     else
                     {
@@ -173,13 +173,13 @@ namespace injector.eswrapper
                     }
                 }
                 // Check domain controller
-                result.Add((String.IsNullOrEmpty(ci.sDomainController))
+                result.Add((String.IsNullOrEmpty(info.sDomainController))
                     ? "@@ESDiagnostics/DomainControllerFoundInADText@@@@##RESDiagnostics/UnavailableText@@"
-                    : String.Format("@@ESDiagnostics/DomainControllerFoundInADParamText|{0}@@", ci.sDomainController));
-                if (ci.sMailboxGUID != PF_GUID)
+                    : String.Format("@@ESDiagnostics/DomainControllerFoundInADParamText|{0}@@", info.sDomainController));
+                if (info.sMailboxGUID != PF_GUID)
                 {
                     // Check mailbox in AD
-                    if (ci.bADMailboxFound)
+                    if (info.bADMailboxFound)
                         result.Add("@@ESDiagnostics/MailboxFoundInADText@@@@ESDiagnostics/YesMsg@@");
                     else
                     {
@@ -187,23 +187,23 @@ namespace injector.eswrapper
                         throw new Exception();
                     }
 
-                    result.Add(String.Format("@@ESDiagnostics/HostText|{0}@@", ci.sHost));
-                    result.Add(String.Format("@@ESDiagnostics/MailboxUsernameText|{0}@@", ci.sMbUsername));
-                    result.Add(String.Format("@@ESDiagnostics/MailboxSMTPText|{0}@@", ci.SMTP));
+                    result.Add(String.Format("@@ESDiagnostics/HostText|{0}@@", info.sHost));
+                    result.Add(String.Format("@@ESDiagnostics/MailboxUsernameText|{0}@@", info.sMbUsername));
+                    result.Add(String.Format("@@ESDiagnostics/MailboxSMTPText|{0}@@", info.SMTP));
                 }
                 else
                 {
-                    result.Add(String.Format("@@ESDiagnostics/HostText|{0}@@", ci.sHost));
+                    result.Add(String.Format("@@ESDiagnostics/HostText|{0}@@", info.sHost));
                 }
                 
-                    if (ci.bServerPinged)
+                    if (info.bServerPinged)
                         result.Add("@@ESDiagnostics/PingServer@@@@ESDiagnostics/SuccessText@@");
                     else
                     {
                         result.Add("@@ESDiagnostics/PingServer@@@@##RESDiagnostics/FailText@@");
                         throw new Exception();
                     }
-                    if (ci.bServerPingedWithPort)
+                    if (info.bServerPingedWithPort)
                         result.Add("@@ESDiagnostics/PortResponding@@@@ESDiagnostics/YesMsg@@");
                     else
                     {
@@ -211,7 +211,7 @@ namespace injector.eswrapper
                         throw new Exception();
                     }
                     // Check connection
-                    if (ci.bMailboxMatched)
+                    if (info.bMailboxMatched)
                         result.Add("@@ESDiagnostics/MailboxFoundInES@@@@ESDiagnostics/YesMsg@@");
                     else
                     {
@@ -222,17 +222,17 @@ namespace injector.eswrapper
             catch (Exception)
             {
                 // A step can fail without an error message (no IPv4 address for the port check).
-                if (ci.errMessage == null)
+                if (info.errMessage == null)
                     return result;
                 // Messages that are not "@@" keys are plain text. They are wrapped as a parameter
                 // of the error key, not appended after it.
-                if (!ci.errMessage.StartsWith("@"))
+                if (!info.errMessage.StartsWith("@"))
                 {
-                    result.Add("@@##RESDiagnostics/ErrorMessageParamText|" + GetErrorMessage(ci.errMessage) + "@@");
+                    result.Add("@@##RESDiagnostics/ErrorMessageParamText|" + GetErrorMessage(info.errMessage) + "@@");
                 }
                 else
                 {
-                    result.Add("@@##RESDiagnostics/ErrorMessageText@@" + GetErrorMessage(ci.errMessage));
+                    result.Add("@@##RESDiagnostics/ErrorMessageText@@" + GetErrorMessage(info.errMessage));
                 }
             }
             return result;
@@ -257,10 +257,10 @@ namespace injector.eswrapper
             // Microsoft" when both are present, with the colon first.
             if (errMsg.Contains("System.Web.Services"))
             {
-                int sqrtL = errMsg.IndexOf(':');
-                int toDel = errMsg.IndexOf("at Microsoft", StringComparison.Ordinal) - sqrtL;
-                if (sqrtL >= 0 && toDel > 0)
-                    return errMsg.Substring(sqrtL, toDel);
+                int colon = errMsg.IndexOf(':');
+                int length = errMsg.IndexOf("at Microsoft", StringComparison.Ordinal) - colon;
+                if (colon >= 0 && length > 0)
+                    return errMsg.Substring(colon, length);
             }
             // Any "401" anywhere in the text, including the stack trace, is taken as a login
             // failure. This check runs before the "/EWS" check.
@@ -376,19 +376,15 @@ namespace injector.eswrapper
         }
 
         // Find particular mailbox in AD, using GUID
-        private static bool FindmailboxInAD(string DE, string mailboxGUID)
+        private static bool FindMailboxInAD(string searchRoot, string mailboxGUID)
         {
             // Chases all referrals so that mailboxes in other domains of the forest can be found.
             // It throws rather than returning false when nothing matches, so the result is never
             // false.
             SearchResult findOne;
-            using (var dSearch = new DirectorySearcher(DE) { ReferralChasing = ReferralChasingOption.All })
+            using (var dSearch = new DirectorySearcher(searchRoot) { ReferralChasing = ReferralChasingOption.All })
             {
-                string filter;
-                {
-                    filter = "(&(objectClass=user)(msExchMailboxGuid=" + ESWUtils.GetADGuidString(mailboxGUID) + "))";
-                }
-                dSearch.Filter = filter;
+                dSearch.Filter = "(&(objectClass=user)(msExchMailboxGuid=" + ESWUtils.GetADGuidString(mailboxGUID) + "))";
                 dSearch.SearchScope = SearchScope.Subtree;
                 dSearch.PropertiesToLoad.Add("mail");
                 dSearch.PropertiesToLoad.Add("displayname");
@@ -496,21 +492,20 @@ namespace injector.eswrapper
         /// it retries without impersonation to tell an impersonation problem from bad credentials.
         /// It either returns true or throws.
         /// </summary>
-        private static bool HardCheckImpersonationAndConnection(ConnectionParameters CP, ESWrapper mailbox)
+        private static bool HardCheckImpersonationAndConnection(ConnectionParameters parameters, ESWrapper mailbox)
         {
             EswException savedEx = null;
             // Try to connect with impersonation
             try
             {
-                var result = mailbox.Connect(CP);
-                if (result != null)
+                if (mailbox.Connect(parameters) != null)
                     return true;
             }
             catch (EswException ex)
             {
                 // Without impersonation, a recognised error is final, because a second attempt
                 // would be the same call.
-                if (CP.sourceName == null)
+                if (parameters.sourceName == null)
                 {
                     string exceptText = GetEwsExceptionText(ex);
                     if (!exceptText.Equals("@@ESDiagnostics/UnknownError@@"))
@@ -529,9 +524,8 @@ namespace injector.eswrapper
             {
                 // This mutates the caller's ConnectionParameters. sourceName stays null after the
                 // call.
-                CP.sourceName = null;
-                var result = mailbox.Connect(CP);
-                if (result != null)
+                parameters.sourceName = null;
+                if (mailbox.Connect(parameters) != null)
                 {
                     // Impersonation error
                     throw new EswException("@@ESDiagnostics/ImpersonationError@@");
