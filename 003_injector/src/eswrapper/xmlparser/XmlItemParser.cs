@@ -294,17 +294,17 @@ namespace injector.eswrapper.xmlparser
         {
             // BEGIN CUSTOM CODE: Creates a collection of attachment objects that will be added to the message before it is saved.
 
-            XmlNodeList attachmnetsNodes = m_node.SelectNodes("CommonProps/Attachments/Attachment");
+            XmlNodeList attachmentNodes = m_node.SelectNodes("CommonProps/Attachments/Attachment");
 
-            if(attachmnetsNodes.Count == 0)
+            if(attachmentNodes.Count == 0)
             {
                 return null;
             }
             List<AttachmentType> list = new List<AttachmentType>();
 
-            for(int i = 0; i <attachmnetsNodes.Count; i++)
+            for(int i = 0; i <attachmentNodes.Count; i++)
             {
-                AttachmentType att = GetAttachment(attachmnetsNodes[i]);
+                AttachmentType att = GetAttachment(attachmentNodes[i]);
                 if(att != null)
                 {
                     list.Add(att);
@@ -334,11 +334,11 @@ namespace injector.eswrapper.xmlparser
             // start from the properties which are in the Item instance
             string value = "";
 
-            XmlNode d = node.SelectSingleNode("Body");
-            if (d != null)
+            XmlNode bodyNode = node.SelectSingleNode("Body");
+            if (bodyNode != null)
             {
-                var htmlBody = d.SelectSingleNode("HtmlBody");
-                var textBody = d.SelectSingleNode("PlainBody");
+                var htmlBody = bodyNode.SelectSingleNode("HtmlBody");
+                var textBody = bodyNode.SelectSingleNode("PlainBody");
 
                 var body = new BodyType();
                 // HTML wins over plain text. If both bodies are empty or absent, Body is set to
@@ -368,13 +368,13 @@ namespace injector.eswrapper.xmlparser
                 item.Body = body;
             }
 
-            XmlNodeList l = node.SelectNodes("Categories/Category");
-            if (l != null && l.Count > 0)
+            XmlNodeList categoryNodes = node.SelectNodes("Categories/Category");
+            if (categoryNodes != null && categoryNodes.Count > 0)
             {
-                string[] categories = new string[l.Count];
-                for (int i = 0; i < l.Count; i++)
+                string[] categories = new string[categoryNodes.Count];
+                for (int i = 0; i < categoryNodes.Count; i++)
                 {
-                    categories[i] = l[i].InnerText;
+                    categories[i] = categoryNodes[i].InnerText;
                 }
                 item.Categories = categories;
             }
@@ -401,12 +401,12 @@ namespace injector.eswrapper.xmlparser
             {
                 item.ReminderMinutesBeforeStart = value;
             }
-            XmlNode n = node.SelectSingleNode("ReminderDueBy");
-            if (n != null)
+            XmlNode reminderNode = node.SelectSingleNode("ReminderDueBy");
+            if (reminderNode != null)
             {
                 // The de-DE culture expects the day before the month. This is the same culture
                 // used for every date parsed below.
-                item.ReminderDueBy = DateTime.Parse(n.InnerText, new System.Globalization.CultureInfo("de-DE", false));
+                item.ReminderDueBy = DateTime.Parse(reminderNode.InnerText, new System.Globalization.CultureInfo("de-DE", false));
                 item.ReminderDueBySpecified = true;
             }
             else
@@ -486,7 +486,7 @@ namespace injector.eswrapper.xmlparser
             if (TryToGetNodeValue(ref value, "IconIdx", node))
             {
                 listExtProps.Add(CreateExtendedProperty(4224, MapiPropertyTypeType.Integer,
-                    value.ToString()));
+                    value));
             }
             AddExtendedPropsToItem(ref item, listExtProps);
 
@@ -522,12 +522,12 @@ namespace injector.eswrapper.xmlparser
         /// </summary>
         public ParserError GetExtProperties(ref ItemType item)
         {
-            XmlNodeList n = m_node.SelectNodes("ExtendedProps/ExtendedProp");
-            if (n.Count == 0)
+            XmlNodeList propertyNodes = m_node.SelectNodes("ExtendedProps/ExtendedProp");
+            if (propertyNodes.Count == 0)
                 return ParserError.NoNode;
             List<ExtendedPropertyType> listExtProps = new List<ExtendedPropertyType>();
             
-            foreach(XmlNode xmlProp in n)
+            foreach(XmlNode xmlProp in propertyNodes)
             {
                 string value = "";
                 string tag = "";
@@ -563,19 +563,19 @@ namespace injector.eswrapper.xmlparser
                         // A full 32-bit tag keeps only its upper 16-bit id. For example,
                         // 0x0E060040 becomes 0x0E06, which is 3590. A value of 65535 or less is
                         // taken as the id already.
-                        int tagTemp = (int)((intTag > 65535) ? (intTag >> 16) : intTag);
-                        if (!CheckPropertyForCurrentExchangeVersion(tagTemp))
+                        int propertyId = (int)((intTag > 65535) ? (intTag >> 16) : intTag);
+                        if (!CheckPropertyForCurrentExchangeVersion(propertyId))
                         {
                             continue;
                         }
-                        NeedToChangeTagValue(tagTemp, ref value);
+                        NeedToChangeTagValue(propertyId, ref value);
                         // Ids below 0x8000 are sent as plain tagged properties. Higher ids are
                         // named properties and need a GUID, so without one the property is dropped
                         // with a warning.
-                        if (tagTemp < 32768)
+                        if (propertyId < 32768)
                         {
                             listExtProps.Add(
-                                CreateExtendedProperty(tagTemp, enumType, value)
+                                CreateExtendedProperty(propertyId, enumType, value)
                                 );
                         }
                         else
@@ -584,7 +584,7 @@ namespace injector.eswrapper.xmlparser
                             if (TryToGetNodeValue(ref guid, "GUID", xmlProp))
                             {
                                 listExtProps.Add(
-                                    CreateExtendedProperty(guid, tagTemp, enumType, value)
+                                    CreateExtendedProperty(guid, propertyId, enumType, value)
                                     );
                             }
                             else
@@ -677,9 +677,9 @@ namespace injector.eswrapper.xmlparser
             // call therefore gives a new id for meeting items.
             if (item.ItemClass.Contains("Schedule.Meeting"))
             {
-                string b = "040000008200E00074C5B7101A82E008000000000000000000000000000000000000000010000000";
-                Guid a = Guid.NewGuid();
-                string value = GetObjectIdStringFromUid(b + a.ToString().ToUpper().Replace("-", ""));
+                string prefix = "040000008200E00074C5B7101A82E008000000000000000000000000000000000000000010000000";
+                Guid uid = Guid.NewGuid();
+                string value = GetObjectIdStringFromUid(prefix + uid.ToString().ToUpper().Replace("-", ""));
 
                 listExtProps.Add(
                     CreateExtendedProperty("6ED8DA90-450B-101B-98DA-00AA003F1305", 3, MapiPropertyTypeType.Binary, value)
@@ -735,11 +735,11 @@ namespace injector.eswrapper.xmlparser
                 // Tag 4105 holds the LZFu-compressed RTF that GetProperties writes. It is
                 // decompressed and emitted as base64 in CDATA, with the trailing NUL bytes of the
                 // RTF left out.
-                ExtendedPropertyType passwd = ESWUtils.GetExtendedPropertyByID(item.ExtendedProperty, 4105);
-                if (passwd != null)
+                ExtendedPropertyType rtfProperty = ESWUtils.GetExtendedPropertyByID(item.ExtendedProperty, 4105);
+                if (rtfProperty != null)
                 {
                     XmlNode bodyRtfNode = bodyNode.AppendChild(m_XmlDoc.CreateElement("RtfBody"));
-                    byte[] rtf = LZFu.decode(System.Convert.FromBase64String((string)passwd.Item));
+                    byte[] rtf = LZFu.decode(System.Convert.FromBase64String((string)rtfProperty.Item));
                     string strRtfBody = Convert.ToBase64String(rtf, 0, Array.FindLastIndex(rtf, b => b != 0) + 1);
                     XmlCDataSection rtfBodyCD = m_XmlDoc.CreateCDataSection(strRtfBody);
                     bodyRtfNode.AppendChild(rtfBodyCD);
@@ -749,9 +749,9 @@ namespace injector.eswrapper.xmlparser
             if (null != item.Categories && item.Categories.Length > 0)
             {
                 XmlNode categoriesNode = nodeCommon.AppendChild(m_XmlDoc.CreateElement("Categories"));
-                foreach (string item_ in item.Categories)
+                foreach (string category in item.Categories)
                 {
-                    categoriesNode.AppendChild(m_XmlDoc.CreateElement("Category")).InnerText = item_;
+                    categoriesNode.AppendChild(m_XmlDoc.CreateElement("Category")).InnerText = category;
                 }
             }
 
@@ -802,30 +802,30 @@ namespace injector.eswrapper.xmlparser
             }
 
 
-            ExtendedPropertyType temp = ESWUtils.GetExtendedPropertyByID(item.ExtendedProperty, 16);       //DelieveryTime
-            if (temp != null)
+            ExtendedPropertyType dateProperty = ESWUtils.GetExtendedPropertyByID(item.ExtendedProperty, 16);       //DelieveryTime
+            if (dateProperty != null)
             {
-                nodeCommon.AppendChild(m_XmlDoc.CreateElement("DateTimeDelivery")).InnerText = (String)temp.Item;
+                nodeCommon.AppendChild(m_XmlDoc.CreateElement("DateTimeDelivery")).InnerText = (String)dateProperty.Item;
             }
-            temp = ESWUtils.GetExtendedPropertyByID(item.ExtendedProperty, 50);         //DateTimeReport
-            if (temp != null)
+            dateProperty = ESWUtils.GetExtendedPropertyByID(item.ExtendedProperty, 50);         //DateTimeReport
+            if (dateProperty != null)
             {
-                nodeCommon.AppendChild(m_XmlDoc.CreateElement("DateTimeReport")).InnerText = (String)temp.Item;
+                nodeCommon.AppendChild(m_XmlDoc.CreateElement("DateTimeReport")).InnerText = (String)dateProperty.Item;
             }
-            temp = ESWUtils.GetExtendedPropertyByID(item.ExtendedProperty, 72);         //DT provider submit
-            if (temp != null)
+            dateProperty = ESWUtils.GetExtendedPropertyByID(item.ExtendedProperty, 72);         //DT provider submit
+            if (dateProperty != null)
             {
-                nodeCommon.AppendChild(m_XmlDoc.CreateElement("DateTimeProviderSubmit")).InnerText = (String)temp.Item;
+                nodeCommon.AppendChild(m_XmlDoc.CreateElement("DateTimeProviderSubmit")).InnerText = (String)dateProperty.Item;
             }
-            temp = ESWUtils.GetExtendedPropertyByID(item.ExtendedProperty, 0x004e);         //dt original submit 
-            if (temp != null)
+            dateProperty = ESWUtils.GetExtendedPropertyByID(item.ExtendedProperty, 0x004e);         //dt original submit 
+            if (dateProperty != null)
             {
-                nodeCommon.AppendChild(m_XmlDoc.CreateElement("DateTimeOriginalSubmit")).InnerText = (String)temp.Item;
+                nodeCommon.AppendChild(m_XmlDoc.CreateElement("DateTimeOriginalSubmit")).InnerText = (String)dateProperty.Item;
             }
-            temp = ESWUtils.GetExtendedPropertyByID(item.ExtendedProperty, 0x0055);         //dt original delivery
-            if (temp != null)
+            dateProperty = ESWUtils.GetExtendedPropertyByID(item.ExtendedProperty, 0x0055);         //dt original delivery
+            if (dateProperty != null)
             {
-                nodeCommon.AppendChild(m_XmlDoc.CreateElement("DateTimeOriginalDelivery")).InnerText = (String)temp.Item;
+                nodeCommon.AppendChild(m_XmlDoc.CreateElement("DateTimeOriginalDelivery")).InnerText = (String)dateProperty.Item;
             }
 
             return nodeCommon;
@@ -959,18 +959,18 @@ namespace injector.eswrapper.xmlparser
         {
             if (tag == 33304)
             {
-                string s = GetMailboxManager().GetExchangeProductName();
+                string productName = GetMailboxManager().GetExchangeProductName();
 
-                if (s.Contains("CU7") || s.Contains("CU8") || s.Contains("CU9") || s.Contains("CU10")
-                    || s.Contains("CU11") || s.Contains("CU12") || verES == ExchangeVersion.ES2016)
+                if (productName.Contains("CU7") || productName.Contains("CU8") || productName.Contains("CU9") || productName.Contains("CU10")
+                    || productName.Contains("CU11") || productName.Contains("CU12") || verES == ExchangeVersion.ES2016)
                 {
-                    string[] arr = new string[]
+                    string[] responseNames = new string[]
                     { "Unknown", "Organizer", "Tentative", "Accept", "Decline", "NoResponseReceived" };
 
-                    int n = int.Parse(value);
-                    if (n < arr.Length)
+                    int index = int.Parse(value);
+                    if (index < responseNames.Length)
                     {
-                        value = arr[n];
+                        value = responseNames[index];
                     }
                     
                 }
