@@ -30,16 +30,16 @@ namespace injector.eswrapper.xmlparser
             contact.ItemClass = m_classType;
             //----------------
             //----------------
-            string enumName = "";
+            string value = "";
 
             contact.AssistantName = TryToGetNodeValue("AssistantName", m_node);
 
-            if (TryToGetNodeValue(ref enumName, "Birthday", m_node))
+            if (TryToGetNodeValue(ref value, "Birthday", m_node))
             {
                 // Dates are always parsed with the de-DE culture, so input such as "24.12.1980"
                 // means day 24, month 12; a text that does not fit that culture throws
                 // FormatException out of this method.
-                contact.Birthday = DateTime.Parse(enumName, new CultureInfo("de-DE", false));
+                contact.Birthday = DateTime.Parse(value, new CultureInfo("de-DE", false));
                 contact.BirthdaySpecified = true;
             }
 
@@ -85,13 +85,13 @@ namespace injector.eswrapper.xmlparser
                     // An entry without a Key leaves its slot in the array null, so the array
                     // length always equals the number of DictionaryEntry nodes, not the number of
                     // usable entries.
-                    if (TryToGetNodeValue(ref enumName, "Key", emailNodes[i]))
+                    if (TryToGetNodeValue(ref value, "Key", emailNodes[i]))
                     {
                         contact.EmailAddresses[i] = new ExchangeWebServices.EmailAddressDictionaryEntryType();
                         contact.EmailAddresses[i].Value = TryToGetNodeValue("Value", emailNodes[i]);
                         // The Key text must match an EmailAddressKeyType member name, since it is
                         // turned into the enum by name.
-                        contact.EmailAddresses[i].Key = GetEnumByName<ExchangeWebServices.EmailAddressKeyType>(enumName);
+                        contact.EmailAddresses[i].Key = GetEnumByName<ExchangeWebServices.EmailAddressKeyType>(value);
 
                         // Name is read only when the target version is newer than ES2010; for
                         // ES2010 and older it stays null.
@@ -104,9 +104,9 @@ namespace injector.eswrapper.xmlparser
             contact.FileAs = TryToGetNodeValue("FileAs", m_node);
 
 
-            if (TryToGetNodeValue(ref enumName, "FileAsMapping", m_node))
+            if (TryToGetNodeValue(ref value, "FileAsMapping", m_node))
             {
-                contact.FileAsMapping = GetEnumByName<ExchangeWebServices.FileAsMappingType>(enumName);
+                contact.FileAsMapping = GetEnumByName<ExchangeWebServices.FileAsMappingType>(value);
                 contact.FileAsMappingSpecified = true;
             }
             //------------
@@ -118,11 +118,11 @@ namespace injector.eswrapper.xmlparser
                 {
                     // As with e-mail entries, an entry without a Key leaves a null slot in the
                     // array.
-                    if (TryToGetNodeValue(ref enumName, "Key", imadrNodes[i]))
+                    if (TryToGetNodeValue(ref value, "Key", imadrNodes[i]))
                     {
                         contact.ImAddresses[i] = new ExchangeWebServices.ImAddressDictionaryEntryType();
                         contact.ImAddresses[i].Value = TryToGetNodeValue("Value", imadrNodes[i]);
-                        contact.ImAddresses[i].Key = GetEnumByName<ExchangeWebServices.ImAddressKeyType>(enumName);
+                        contact.ImAddresses[i].Key = GetEnumByName<ExchangeWebServices.ImAddressKeyType>(value);
                     }
                 }
             }
@@ -143,11 +143,11 @@ namespace injector.eswrapper.xmlparser
                 {
                     // As with e-mail entries, an entry without a Key leaves a null slot in the
                     // array.
-                    if (TryToGetNodeValue(ref enumName, "Key", phonesNodes[i]))
+                    if (TryToGetNodeValue(ref value, "Key", phonesNodes[i]))
                     {
                         contact.PhoneNumbers[i] = new ExchangeWebServices.PhoneNumberDictionaryEntryType();
                         contact.PhoneNumbers[i].Value = TryToGetNodeValue("Value", phonesNodes[i]);
-                        contact.PhoneNumbers[i].Key = GetEnumByName<ExchangeWebServices.PhoneNumberKeyType>(enumName);
+                        contact.PhoneNumbers[i].Key = GetEnumByName<ExchangeWebServices.PhoneNumberKeyType>(value);
                     }
                 }
             }
@@ -161,10 +161,10 @@ namespace injector.eswrapper.xmlparser
                 {
                     // As with e-mail entries, an entry without a Key leaves a null slot; missing
                     // address parts stay as TryToGetNodeValue returns them.
-                    if (TryToGetNodeValue(ref enumName, "Key", phadrNodes[i]))
+                    if (TryToGetNodeValue(ref value, "Key", phadrNodes[i]))
                     {
                         contact.PhysicalAddresses[i] = new ExchangeWebServices.PhysicalAddressDictionaryEntryType();
-                        contact.PhysicalAddresses[i].Key = GetEnumByName<ExchangeWebServices.PhysicalAddressKeyType>(enumName);
+                        contact.PhysicalAddresses[i].Key = GetEnumByName<ExchangeWebServices.PhysicalAddressKeyType>(value);
 
                         contact.PhysicalAddresses[i].City = TryToGetNodeValue("City", phadrNodes[i]);
                         contact.PhysicalAddresses[i].CountryOrRegion = TryToGetNodeValue("Country", phadrNodes[i]);
@@ -174,11 +174,11 @@ namespace injector.eswrapper.xmlparser
                     }
                 }
             }
-            if (TryToGetNodeValue(ref enumName, "PostalAddressIndex", m_node))
+            if (TryToGetNodeValue(ref value, "PostalAddressIndex", m_node))
             {
                 // The *Specified flag must be set with the value, or the enum is left out when the
                 // item is sent.
-                contact.PostalAddressIndex = GetEnumByName<ExchangeWebServices.PhysicalAddressIndexType>(enumName);
+                contact.PostalAddressIndex = GetEnumByName<ExchangeWebServices.PhysicalAddressIndexType>(value);
                 contact.PostalAddressIndexSpecified = true;
             }
             //-------------
@@ -186,10 +186,10 @@ namespace injector.eswrapper.xmlparser
             //-------------
             contact.SpouseName = TryToGetNodeValue("SpouseName", m_node);
 
-            if (TryToGetNodeValue(ref enumName, "WeddingAnniversary", m_node))
+            if (TryToGetNodeValue(ref value, "WeddingAnniversary", m_node))
             {
                 // Same de-DE parsing rule as Birthday.
-                contact.WeddingAnniversary = DateTime.Parse(enumName, new CultureInfo("de-DE", false));
+                contact.WeddingAnniversary = DateTime.Parse(value, new CultureInfo("de-DE", false));
                 contact.WeddingAnniversarySpecified = true;
             }
 
@@ -198,12 +198,12 @@ namespace injector.eswrapper.xmlparser
             List<ExchangeWebServices.ExtendedPropertyType> extPropList = new List<ExchangeWebServices.ExtendedPropertyType>();
             // The title has no direct contact field here, so it goes in as extended property 14917
             // of string type.
-            if (TryToGetNodeValue(ref enumName, "CompleteName/Title", m_node))
+            if (TryToGetNodeValue(ref value, "CompleteName/Title", m_node))
                 {
                     extPropList.Add(CreateExtendedProperty(
                                     14917, 
                                     ExchangeWebServices.MapiPropertyTypeType.String, 
-                                    enumName));
+                                    value));
                 } 
 
             // The sender is stored only through the two MAPI sender properties, and only when
