@@ -51,31 +51,31 @@ namespace injector.eswrapper.xmlparser
                 distList.Members = new MemberType[xmlMembers.Count];
                 for (int idx = 0; idx < xmlMembers.Count; ++idx)
                 {
-                    XmlNode xmln = xmlMembers[idx];
-                    MemberType xmlMember = new MemberType();
+                    XmlNode memberNode = xmlMembers[idx];
+                    MemberType member = new MemberType();
 
-                    xmlMember.Key = TryToGetNodeValue("Key", xmln);
+                    member.Key = TryToGetNodeValue("Key", memberNode);
 
                     // Status is only marked as specified when the element exists. Otherwise the
                     // serializer leaves it out.
-                    if (TryToGetNodeValue(ref value, "Status", xmln))
+                    if (TryToGetNodeValue(ref value, "Status", memberNode))
                     {
-                        xmlMember.Status = GetEnumByName<MemberStatusType>(value);
-                        xmlMember.StatusSpecified = true;
+                        member.Status = GetEnumByName<MemberStatusType>(value);
+                        member.StatusSpecified = true;
                     }
 
-                    // xEmail is null when a member has no Mailbox child, and the lookups below
+                    // mailboxNode is null when a member has no Mailbox child, and the lookups below
                     // receive that null node.
-                    XmlNode xEmail = xmln.SelectSingleNode("Mailbox");
-                    xmlMember.Mailbox = new EmailAddressType();
-                    xmlMember.Mailbox.EmailAddress = TryToGetNodeValue("Address", xEmail);
+                    XmlNode mailboxNode = memberNode.SelectSingleNode("Mailbox");
+                    member.Mailbox = new EmailAddressType();
+                    member.Mailbox.EmailAddress = TryToGetNodeValue("Address", mailboxNode);
                     // MailboxTypeSpecified is set without any check, so the value from
                     // GetEnumByName is always sent, even when the MailboxType element is absent.
-                    xmlMember.Mailbox.MailboxType = GetEnumByName<injector.ExchangeWebServices.MailboxTypeType>(TryToGetNodeValue("MailboxType", xEmail));
-                    xmlMember.Mailbox.MailboxTypeSpecified = true;
-                    xmlMember.Mailbox.Name = TryToGetNodeValue("Name", xEmail);
-                    xmlMember.Mailbox.RoutingType = TryToGetNodeValue("RoutingType", xEmail);
-                    distList.Members[idx] = xmlMember;
+                    member.Mailbox.MailboxType = GetEnumByName<injector.ExchangeWebServices.MailboxTypeType>(TryToGetNodeValue("MailboxType", mailboxNode));
+                    member.Mailbox.MailboxTypeSpecified = true;
+                    member.Mailbox.Name = TryToGetNodeValue("Name", mailboxNode);
+                    member.Mailbox.RoutingType = TryToGetNodeValue("RoutingType", mailboxNode);
+                    distList.Members[idx] = member;
                 }
             }
 
