@@ -58,19 +58,19 @@ namespace injector.eswrapper.xmlparser
             // The values are passed through as raw text. Tags 0x8B00 and 0x8B02 to 0x8B05 must
             // match the IDs that GetXml looks up below.
             if (TryToGetNodeValue(ref value, "NoteColor", m_node))
-                xproperties.Add(this.CreateExtendedProperty("0006200E-0000-0000-C000-000000000046", 0x8B00, ExchangeWebServices.MapiPropertyTypeType.Integer, (object)value));
+                xproperties.Add(this.CreateExtendedProperty("0006200E-0000-0000-C000-000000000046", 0x8B00, ExchangeWebServices.MapiPropertyTypeType.Integer, value));
             
             if (TryToGetNodeValue(ref value, "NoteHeight", m_node))
-                xproperties.Add(this.CreateExtendedProperty("0006200E-0000-0000-C000-000000000046", 0x8B02, ExchangeWebServices.MapiPropertyTypeType.Integer, (object)value));
+                xproperties.Add(this.CreateExtendedProperty("0006200E-0000-0000-C000-000000000046", 0x8B02, ExchangeWebServices.MapiPropertyTypeType.Integer, value));
             
             if (TryToGetNodeValue(ref value, "NoteLeft", m_node))
-                xproperties.Add(this.CreateExtendedProperty("0006200E-0000-0000-C000-000000000046", 0x8B04, ExchangeWebServices.MapiPropertyTypeType.Integer, (object)value));
+                xproperties.Add(this.CreateExtendedProperty("0006200E-0000-0000-C000-000000000046", 0x8B04, ExchangeWebServices.MapiPropertyTypeType.Integer, value));
             
             if (TryToGetNodeValue(ref value, "NoteTop", m_node))
-                xproperties.Add(this.CreateExtendedProperty("0006200E-0000-0000-C000-000000000046", 0x8B05, ExchangeWebServices.MapiPropertyTypeType.Integer, (object)value));
+                xproperties.Add(this.CreateExtendedProperty("0006200E-0000-0000-C000-000000000046", 0x8B05, ExchangeWebServices.MapiPropertyTypeType.Integer, value));
             
             if (TryToGetNodeValue(ref value, "NoteWidth", m_node))
-                xproperties.Add(this.CreateExtendedProperty("0006200E-0000-0000-C000-000000000046", 0x8B03, ExchangeWebServices.MapiPropertyTypeType.Integer, (object)value));
+                xproperties.Add(this.CreateExtendedProperty("0006200E-0000-0000-C000-000000000046", 0x8B03, ExchangeWebServices.MapiPropertyTypeType.Integer, value));
 
             AddExtendedPropsToItem(ref item, xproperties);
 
