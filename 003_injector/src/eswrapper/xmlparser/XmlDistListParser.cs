@@ -89,8 +89,8 @@ namespace injector.eswrapper.xmlparser
                 EmailAddressType ea = this.GetEmailAddress(xmlFrom);
                 if (ea != null)
                 {
-                    xproperties.Add(this.CreateExtendedProperty(0xC1F, injector.ExchangeWebServices.MapiPropertyTypeType.String, ea.EmailAddress));
-                    xproperties.Add(this.CreateExtendedProperty(0xC1A, injector.ExchangeWebServices.MapiPropertyTypeType.String, ea.Name));
+                    xproperties.Add(this.CreateExtendedProperty((int)MapiProperties.PidTagSenderEmailAddress, injector.ExchangeWebServices.MapiPropertyTypeType.String, ea.EmailAddress));
+                    xproperties.Add(this.CreateExtendedProperty((int)MapiProperties.PidTagSenderName, injector.ExchangeWebServices.MapiPropertyTypeType.String, ea.Name));
                     xproperties.Add(this.CreateExtendedProperty(66, injector.ExchangeWebServices.MapiPropertyTypeType.String, ea.Name));
                 }
             }

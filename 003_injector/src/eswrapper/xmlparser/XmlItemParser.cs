@@ -629,10 +629,10 @@ namespace injector.eswrapper.xmlparser
             if (email.From != null)
             {
                 listExtProps.Add(
-                    CreateExtendedProperty(3098, MapiPropertyTypeType.String, email.From.Item.Name)
+                    CreateExtendedProperty((int)MapiProperties.PidTagSenderName, MapiPropertyTypeType.String, email.From.Item.Name)
                     );
                 listExtProps.Add(
-                    CreateExtendedProperty(3103, MapiPropertyTypeType.String, email.From.Item.EmailAddress)
+                    CreateExtendedProperty((int)MapiProperties.PidTagSenderEmailAddress, MapiPropertyTypeType.String, email.From.Item.EmailAddress)
                     );
             }
 
@@ -656,10 +656,10 @@ namespace injector.eswrapper.xmlparser
             if (post.From != null)
             {
                 listExtProps.Add(
-                    CreateExtendedProperty(3098, MapiPropertyTypeType.String, post.From.Item.Name)
+                    CreateExtendedProperty((int)MapiProperties.PidTagSenderName, MapiPropertyTypeType.String, post.From.Item.Name)
                     );
                 listExtProps.Add(
-                    CreateExtendedProperty(3103, MapiPropertyTypeType.String, post.From.Item.EmailAddress)
+                    CreateExtendedProperty((int)MapiProperties.PidTagSenderEmailAddress, MapiPropertyTypeType.String, post.From.Item.EmailAddress)
                     );
 
                 listExtProps.Add(
