@@ -520,7 +520,7 @@ namespace injector.sqlwrapper
         }
 
         /// <summary>
-        /// The injector's own log (InitLog's folder), until the injector has a shared one.
+        /// The SQL injector's own log, sqlwrapper.log in InitLog's folder.
         /// </summary>
         private void Log(string text)
         {
