@@ -356,11 +356,11 @@ namespace injector.eswrapper
                 if (ipAddress == null) return false;
                 // Connect is blocking and has no timeout of its own here, so an unreachable port
                 // can stall for the OS connect timeout.
-                using (Socket masterSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp))
+                using (Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp))
                 {
-                    masterSocket.Connect(ipAddress, port);
+                    socket.Connect(ipAddress, port);
 
-                    if (masterSocket.Connected)
+                    if (socket.Connected)
                     {
                         return true;
                     }
@@ -381,17 +381,17 @@ namespace injector.eswrapper
             // Chases all referrals so that mailboxes in other domains of the forest can be found.
             // It throws rather than returning false when nothing matches, so the result is never
             // false.
-            SearchResult findOne;
-            using (var dSearch = new DirectorySearcher(searchRoot) { ReferralChasing = ReferralChasingOption.All })
+            SearchResult found;
+            using (var searcher = new DirectorySearcher(searchRoot) { ReferralChasing = ReferralChasingOption.All })
             {
-                dSearch.Filter = "(&(objectClass=user)(msExchMailboxGuid=" + ESWUtils.GetADGuidString(mailboxGUID) + "))";
-                dSearch.SearchScope = SearchScope.Subtree;
-                dSearch.PropertiesToLoad.Add("mail");
-                dSearch.PropertiesToLoad.Add("displayname");
-                dSearch.PropertiesToLoad.Add("samaccountname");
-                findOne = dSearch.FindOne();
+                searcher.Filter = "(&(objectClass=user)(msExchMailboxGuid=" + ESWUtils.GetADGuidString(mailboxGUID) + "))";
+                searcher.SearchScope = SearchScope.Subtree;
+                searcher.PropertiesToLoad.Add("mail");
+                searcher.PropertiesToLoad.Add("displayname");
+                searcher.PropertiesToLoad.Add("samaccountname");
+                found = searcher.FindOne();
             }
-            if (findOne == null)
+            if (found == null)
             {
                 throw new EswFindMailboxException("@@##RCanNotFindMailboxInADText@@");
             }
