@@ -37,64 +37,63 @@ namespace LordaRio.ServiceClasses
             }
             Inst = new Installation(executablePath, true);
             Inst.SetLogPath();
-            string[] strArray = Program.ParseCommandLine();
-            string str2 = "";
-            foreach (string str3 in strArray)
+            string[] args = Program.ParseCommandLine();
+            string commandLine = "";
+            foreach (string arg in args)
             {
                 // Arguments are joined with no separator, so the logged line is only for reading
                 // and cannot be split back into arguments.
-                str2 = str2 + str3;
+                commandLine = commandLine + arg;
             }
-            Inst.Log(Installation.LogType.info, "[UGStartup]CMD=" + str2);
+            Inst.Log(Installation.LogType.info, "[UGStartup]CMD=" + commandLine);
             List<string> list = new List<string>();
-            string[] strArray2 = strArray;
-            for (int i = 0; i < strArray2.Length; i++)
+            for (int i = 0; i < args.Length; i++)
             {
-                string str4 = strArray2[i];
+                string arg = args[i];
                 // Every "/ug" switch is dropped wherever it appears, so it never counts as a file
                 // or target argument.
-                if (str4 != UGParam)
+                if (arg != UGParam)
                 {
-                    list.Add(str4);
+                    list.Add(arg);
                 }
             }
-            strArray = list.ToArray();
-            bool flag = false;
-            bool flag2 = false;
-            bool flag3 = false;
-            int num2 = 0;
+            args = list.ToArray();
+            bool fileRootFound = false;
+            bool targetDirFound = false;
+            bool hadArguments = false;
+            int argumentCount = 0;
             int j;
             // Arguments are read as a file pattern whose folder exists, followed by the target
-            // folder. Arguments before the first existing folder are counted in num2 and skipped.
+            // folder. Arguments before the first existing folder are counted in argumentCount and skipped.
             // Anything after the target is ignored.
-            for (j = 0; j < strArray.Length; j++)
+            for (j = 0; j < args.Length; j++)
             {
-                if (flag)
+                if (fileRootFound)
                 {
-                    Inst.Log(Installation.LogType.info, "[UGStartup]Target dir=" + strArray[j]);
-                    _TargetDir = strArray[j];
+                    Inst.Log(Installation.LogType.info, "[UGStartup]Target dir=" + args[j]);
+                    _TargetDir = args[j];
                     if (!Directory.Exists(_TargetDir))
                     {
                         break;
                     }
-                    flag2 = true;
+                    targetDirFound = true;
                     break;
                 }
-                flag3 = true;
-                num2++;
-                string path = strArray[j];
+                hadArguments = true;
+                argumentCount++;
+                string path = args[j];
                 // For "C:\in\*.pst" the last backslash (or the platform's separator, "/" under
                 // Mono) is at 5, giving root "C:\in\" and mask "*.pst". With no separator the
                 // index is -1 and the root is empty, which Directory.Exists rejects.
-                int length = path.LastIndexOfAny(new[] { '\\', Path.DirectorySeparatorChar });
-                _FileRoot = path.Substring(0, length + 1);
+                int separatorIndex = path.LastIndexOfAny(new[] { '\\', Path.DirectorySeparatorChar });
+                _FileRoot = path.Substring(0, separatorIndex + 1);
                 if (Directory.Exists(_FileRoot))
                 {
-                    flag = true;
+                    fileRootFound = true;
                     // The mask must be at least three characters after the separator.
-                    if (path.Length >= ((length + 1) + 3))
+                    if (path.Length >= ((separatorIndex + 1) + 3))
                     {
-                        _FileMask = path.Substring(length + 1);
+                        _FileMask = path.Substring(separatorIndex + 1);
                     }
                     else
                     {
@@ -106,11 +105,11 @@ namespace LordaRio.ServiceClasses
             }
             // With no target argument, j equals the argument count and the result is a count
             // error. A break on a missing target leaves j short of the count.
-            if (!flag || !flag2)
+            if (!fileRootFound || !targetDirFound)
             {
-                if (flag && !flag2)
+                if (fileRootFound && !targetDirFound)
                 {
-                    if (j == strArray.Length)
+                    if (j == args.Length)
                     {
                         Inst.Log(Installation.LogType.warning, "[UGStartup]BadArgumentsCount");
                         CmdCheckRes = ConsoleResult.BADRGUMENTSCOUNT;
@@ -120,11 +119,11 @@ namespace LordaRio.ServiceClasses
                         CmdCheckRes = ConsoleResult.TARGETDIRDOESNTEXIST;
                     }
                 }
-                else if (flag3)
+                else if (hadArguments)
                 {
                     // Exactly two arguments with no existing file folder are reported as a missing
                     // file folder. Any other count is reported as a bad count.
-                    if (num2 == 2)
+                    if (argumentCount == 2)
                     {
                         Inst.Log(Installation.LogType.warning, "[UGStartup]File dir not exists");
                         CmdCheckRes = ConsoleResult.FILEDIRDOESNTEXIST;
@@ -155,9 +154,9 @@ namespace LordaRio.ServiceClasses
                 }
                 else
                 {
-                    foreach (string str6 in files)
+                    foreach (string file in files)
                     {
-                        _FilePaths.Add(str6);
+                        _FilePaths.Add(file);
                     }
                     // Sorted so the batch runs in a fixed order, whatever order the file system
                     // returned.
