@@ -2,7 +2,6 @@ using System;
 using System.Windows.Forms;
 using AsyncClient.DataTypes.Full;
 using WELVATOR;
-using UGTreeView = LordaRio.UI.Controls.UGTree;
 
 namespace LordaRio.UI.Controls
 {
@@ -36,7 +35,7 @@ namespace LordaRio.UI.Controls
             // from.
             set
             {
-                if (value != UGTreeView.m_UNKNOWN)
+                if (value != UGTree.m_UNKNOWN)
                 {
                     _stateBeforeUnknown = value;
                 }
@@ -51,21 +50,21 @@ namespace LordaRio.UI.Controls
             set { m_info = value; }
         }
 
-        public UGTreeNode(NodeInfo id)
+        public UGTreeNode(NodeInfo info)
             : base()
         {
-            StateBeforeUnknown = UGTreeView.m_FALSE;
-            m_info = id;
+            StateBeforeUnknown = UGTree.m_FALSE;
+            m_info = info;
             ItemsCount = 0;
             // -1 marks the total count as not yet known.
             TotalItemsCount = -1;
         }
 
-        public UGTreeNode(string name, NodeInfo id)
+        public UGTreeNode(string name, NodeInfo info)
             : base(name)
         {
-            StateBeforeUnknown = UGTreeView.m_FALSE;
-            m_info = id;
+            StateBeforeUnknown = UGTree.m_FALSE;
+            m_info = info;
             ItemsCount = 0;
             TotalItemsCount = -1;
         }
@@ -104,9 +103,9 @@ namespace LordaRio.UI.Controls
             get
             {
                 string path = node_info.Name;
-                for (UGTreeNode Parent = (UGTreeNode)this.Parent; Parent != null; Parent = (UGTreeNode)Parent.Parent)
+                for (UGTreeNode parent = (UGTreeNode)this.Parent; parent != null; parent = (UGTreeNode)parent.Parent)
                 {
-                    path = Parent.node_info.Name + " - " + path;
+                    path = parent.node_info.Name + " - " + path;
                 }
                 return path;
 
