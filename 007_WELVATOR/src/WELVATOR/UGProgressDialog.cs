@@ -178,8 +178,7 @@ namespace WELVATOR
                     // hidden.
                     if (!this.Visible)
                     {
-                        object result = _controller.Request(UGCommand.GetMainForm, null, "");
-                        MainFrame parent = (MainFrame)result;
+                        MainFrame parent = (MainFrame)_controller.Request(UGCommand.GetMainForm, null, "");
                         CenterDialog(parent);
                         Show(parent);
                     }

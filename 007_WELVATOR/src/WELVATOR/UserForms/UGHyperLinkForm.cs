@@ -19,8 +19,8 @@ namespace WELVATOR.UserForms
     public UGHyperLinkForm(UserForm form, Icon ic, string caption, Icon body_icon) : this(form, ic, caption)
     {
       // Both images get their own bitmap copy.
-      iconBox.Image =(Image)body_icon.ToBitmap();
-      iconBox.InitialImage =(Image)body_icon.ToBitmap();
+      iconBox.Image = body_icon.ToBitmap();
+      iconBox.InitialImage = body_icon.ToBitmap();
     }
 
     /// <summary>
