@@ -1476,11 +1476,6 @@ namespace LordaRio.UI.Controls
             if (container != null)
             {
                 UGController controller = container.GetPublisher();
-                ObjCount state_struct = new ObjCount()
-                {
-                    state = state,
-                    obj_id = node.node_info.Description.obj_id
-                };
 
                 if (state == 0)
                 {
@@ -1497,26 +1492,26 @@ namespace LordaRio.UI.Controls
                 {
                     // Updated entries are collected first and written back afterwards, because the
                     // collection cannot be written while its keys are being enumerated.
-                    Hashtable novoe_zna4enie = new Hashtable();
+                    Hashtable newValues = new Hashtable();
                     foreach (IdSubId node_id in node.node_info.Items.Keys)
                     {
                         var node_info = (NodeInfoStruct)node.node_info.Items[node_id];
 
                         node_info.Checked = state == 1 ? true : false;
 
-                        novoe_zna4enie.Add(node_id, node_info);
+                        newValues.Add(node_id, node_info);
                     }
 
-                    foreach (DictionaryEntry para in novoe_zna4enie)
+                    foreach (DictionaryEntry entry in newValues)
                     {
-                        node.node_info.Items[para.Key] = para.Value;
+                        node.node_info.Items[entry.Key] = entry.Value;
                     }
                 };
 
                 NodeCheckChangedEnum node_state_changed = new NodeCheckChangedEnum()
                 {
-                    obj_id = state_struct.obj_id,
-                    state = state_struct.state
+                    obj_id = node.node_info.Description.obj_id,
+                    state = state
                 };
 
                 controller.Notify(UGCommand.NodeCheckChanged, node_state_changed);
