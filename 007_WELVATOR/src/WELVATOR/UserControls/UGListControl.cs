@@ -179,9 +179,9 @@ namespace WELVATOR.UserControls
                     DoDragDrop(new LordaRio.UI.DataTypes.DragDropItemsStruct { Mailbox = (UGTreeNode)mPublisher.Request(UGCommand.GetSelectedNode, null, ControlOwned.ToString()), ItemsList = ids }, DragDropEffects.Move);
                 }
             }
-            catch (Exception e1)
+            catch (Exception ex)
             {
-                Log(belrara.Installation.LogType.error, "ItemList_ItemDrag Error: " + e1.Message + " " + e1.StackTrace);
+                Log(belrara.Installation.LogType.error, "ItemList_ItemDrag Error: " + ex.Message + " " + ex.StackTrace);
             }
         }
 
@@ -193,9 +193,9 @@ namespace WELVATOR.UserControls
                     return;
                 e.Effect = DragDropEffects.Move;
             }
-            catch (Exception e1)
+            catch (Exception ex)
             {
-                Log(belrara.Installation.LogType.error, "ItemList_DragEnter Error: " + e1.Message + " " + e1.StackTrace);
+                Log(belrara.Installation.LogType.error, "ItemList_DragEnter Error: " + ex.Message + " " + ex.StackTrace);
             }
         }
 
@@ -213,9 +213,9 @@ namespace WELVATOR.UserControls
                     mPublisher.StartItemsInjection(targetNode, ids);
                 }
 
-                // While saving is in progress (current_state not 0) and not into ES, node drops
+                // While saving is in progress (current_state not ST_NONE) and not into ES, node drops
                 // are refused with a message instead of being started.
-                if (mPublisher.current_state != 0 && !mPublisher.SaveToES)
+                if (mPublisher.current_state != State.ST_NONE && !mPublisher.SaveToES)
                 {
                     string message = mPublisher.Inst.Resource("App/UG/OperationIsNotAvailableText", "Operation is not available, as saving process is in progress. Wait until saving process finishes and try again.");
                     mPublisher.Notify(UGCommand.AddMessage, new belrara.WizardMessage(belrara.WizardMessage.MessageTypes.Error, message, ""), "");
@@ -268,9 +268,9 @@ namespace WELVATOR.UserControls
                 else
                     invalidate();
             }
-            catch (Exception e1)
+            catch (Exception ex)
             {
-                Log(belrara.Installation.LogType.error, "ListSizeChanged Error: " + e1.Message + " " + e1.StackTrace);
+                Log(belrara.Installation.LogType.error, "ListSizeChanged Error: " + ex.Message + " " + ex.StackTrace);
             }
         }
 
@@ -280,9 +280,9 @@ namespace WELVATOR.UserControls
             {
                 focused = true;
             }
-            catch (Exception e1)
+            catch (Exception ex)
             {
-                Log(belrara.Installation.LogType.error, "_GotFocus Error: " + e1.Message + " " + e1.StackTrace);
+                Log(belrara.Installation.LogType.error, "_GotFocus Error: " + ex.Message + " " + ex.StackTrace);
             }
         }
 
@@ -292,9 +292,9 @@ namespace WELVATOR.UserControls
             {
                 focused = false;
             }
-            catch (Exception e1)
+            catch (Exception ex)
             {
-                Log(belrara.Installation.LogType.error, "_LostFocus Error: " + e1.Message + " " + e1.StackTrace);
+                Log(belrara.Installation.LogType.error, "_LostFocus Error: " + ex.Message + " " + ex.StackTrace);
             }
         }
 
@@ -335,12 +335,12 @@ namespace WELVATOR.UserControls
                 // echo back.
                 if (e.NeedSyncSearchHtml)
                 {
-                    SynchronizeSearchHtml2(item.Description, item.Checked);
+                    SynchronizeSearchHtml(item.Description, item.Checked);
                 }
             }
-            catch (Exception e2)
+            catch (Exception ex)
             {
-                Log(belrara.Installation.LogType.error, "ItemList_UGItemChecked Error: " + e2.Message + " " + e2.StackTrace);
+                Log(belrara.Installation.LogType.error, "ItemList_UGItemChecked Error: " + ex.Message + " " + ex.StackTrace);
             }
         }
 
@@ -351,9 +351,9 @@ namespace WELVATOR.UserControls
                 CorrectNoItemsLabelPos();
                 CorrectGettingItemsLabelPos();
             }
-            catch (Exception e1)
+            catch (Exception ex)
             {
-                Log(belrara.Installation.LogType.error, "UGListControl_SizeChanged Error: " + e1.Message + " " + e1.StackTrace);
+                Log(belrara.Installation.LogType.error, "UGListControl_SizeChanged Error: " + ex.Message + " " + ex.StackTrace);
             }
         }
 
@@ -427,8 +427,8 @@ namespace WELVATOR.UserControls
                 };
                 // The stop check is repeated before each blocking Invoke. A stop request that
                 // arrives between the steps can then end the call early, but only for the control
-                // whose ControlOwned is 0.
-                if (mPublisher.NeedStopActions && ControlOwned == 0)
+                // whose ControlOwned is Main.
+                if (mPublisher.NeedStopActions && ControlOwned == WELVATOR.ControlOwned.Main)
                 {
                     return QueryState.Complete;
                 }
@@ -461,7 +461,7 @@ namespace WELVATOR.UserControls
                             isEmulated = true;
                             item.Checked = searchItemsEmulList[key];
                         }
-                        UGTreeNode parentNode = (UGTreeNode)mPublisher.Request(UGCommand.FindNode, ((ObjId)item.Description).Parent, "");
+                        UGTreeNode parentNode = (UGTreeNode)mPublisher.Request(UGCommand.FindNode, item.Description.Parent, "");
                         // An item whose parent node can't be found in the tree is dropped, and the
                         // call returns Complete with added still false.
                         if (parentNode != null)
@@ -476,7 +476,7 @@ namespace WELVATOR.UserControls
                         }
                     }
                 };
-                if (mPublisher.NeedStopActions && ControlOwned == 0)
+                if (mPublisher.NeedStopActions && ControlOwned == WELVATOR.ControlOwned.Main)
                 {
                     return QueryState.Complete;
                 }
@@ -492,7 +492,7 @@ namespace WELVATOR.UserControls
                             mPublisher.Notify(UGCommand.ListItemAdded, item, ControlOwned.ToString());
                         }
                     };
-                    if (mPublisher.NeedStopActions && ControlOwned == 0)
+                    if (mPublisher.NeedStopActions && ControlOwned == WELVATOR.ControlOwned.Main)
                     {
                         return QueryState.Complete;
                     }
@@ -927,7 +927,7 @@ namespace WELVATOR.UserControls
         /// <summary>
         /// This forwards one item's check state to the search HTML view.
         /// </summary>
-        public void SynchronizeSearchHtml2(ObjectInfo item, bool ckeck)
+        public void SynchronizeSearchHtml(ObjectInfo item, bool ckeck)
         {
             UGSearchHtmlControl.ItemCheckStruct itemCheckStruct = default(UGSearchHtmlControl.ItemCheckStruct);
             itemCheckStruct.item = item;
