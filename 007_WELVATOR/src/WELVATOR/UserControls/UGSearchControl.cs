@@ -581,8 +581,8 @@ namespace WELVATOR.UserControls
                 }
 
                 // page
-                int begin = currentPage * 30 + 1;
-                int end = begin + 30 - 1;
+                int begin = currentPage * UGSearchHtmlControl.PageSize + 1;
+                int end = begin + UGSearchHtmlControl.PageSize - 1;
                 if (end > this.ugSearchHtmlControl1.RealItemCount)
                 {
                     end = this.ugSearchHtmlControl1.RealItemCount;
@@ -1052,7 +1052,7 @@ namespace WELVATOR.UserControls
             {
                 this.Log(LogType.info, "[UGSearchControl] ThreadProcSearch Start");
 
-                MethodInvoker mw = () =>
+                MethodInvoker disableControls = () =>
                 {
                     //// Disable buttons while the search continues
                     this.Searching = true;
@@ -1064,11 +1064,11 @@ namespace WELVATOR.UserControls
 
                 if (this.InvokeRequired)
                 {
-                    this.Invoke(mw);
+                    this.Invoke(disableControls);
                 }
                 else
                 {
-                    mw.Invoke();
+                    disableControls.Invoke();
                 }
 
                 this.ugSearchHtmlControl1.RefreshSearchingItemsEmulList();
@@ -1116,8 +1116,8 @@ namespace WELVATOR.UserControls
                     // The tree decides the item's initial mark. GetCheck returning 1 marks the
                     // item directly.
                     UGTreeNode itemNode = (UGTreeNode)this.mPublisher.Request(UGCommand.GetItemParentNodeById, searchItemId.ObjInfo);
-                    int nIdx = (int)this.mPublisher.Request(UGCommand.GetCheck, itemNode);
-                    if (nIdx == 1)
+                    int nodeCheck = (int)this.mPublisher.Request(UGCommand.GetCheck, itemNode);
+                    if (nodeCheck == 1)
                     {
                         lock (this.ugSearchHtmlControl1._itemsEmul.SyncRoot)
                         {
@@ -1150,7 +1150,7 @@ namespace WELVATOR.UserControls
 
                     // Only the first 30 matches, one page, are fetched while collecting. Later
                     // pages are fetched on demand by RequestItems.
-                    if (curr <= 30)
+                    if (curr <= UGSearchHtmlControl.PageSize)
                     {
                         this.mPublisher.GetSearchItem(f);
                     }
@@ -1160,9 +1160,9 @@ namespace WELVATOR.UserControls
                 {
                     this.ugSearchHtmlControl1.UpdateMarkAll();
                     //// CurrentItems label
-                    int begin = this.ugSearchHtmlControl1.CurrentPageNum * 30 + 1;
+                    int begin = this.ugSearchHtmlControl1.CurrentPageNum * UGSearchHtmlControl.PageSize + 1;
 
-                    int end = begin + 30 - 1;
+                    int end = begin + UGSearchHtmlControl.PageSize - 1;
 
                     if (end > this.ugSearchHtmlControl1.RealItemCount)
                     {
@@ -2040,8 +2040,8 @@ namespace WELVATOR.UserControls
         {
             // Page pageNum covers positions pageNum*30 up to, but not including, pageNum*30+30,
             // clipped to RealItemCount. For example, page 2 of 75 items is 60..75.
-            int begin = pageNum * 30;
-            int end = begin + 30;
+            int begin = pageNum * UGSearchHtmlControl.PageSize;
+            int end = begin + UGSearchHtmlControl.PageSize;
             if (end >= this.ugSearchHtmlControl1.RealItemCount)
             {
                 end = this.ugSearchHtmlControl1.RealItemCount;
@@ -2205,8 +2205,8 @@ namespace WELVATOR.UserControls
                 }
                 else
                 {
-                    begin = page * 30;
-                    end = begin + 30;
+                    begin = page * UGSearchHtmlControl.PageSize;
+                    end = begin + UGSearchHtmlControl.PageSize;
                     if (end >= this.ugSearchHtmlControl1.RealItemCount)
                     {
                         end = this.ugSearchHtmlControl1.RealItemCount;
