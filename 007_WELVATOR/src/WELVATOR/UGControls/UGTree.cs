@@ -287,7 +287,7 @@ namespace LordaRio.UI.Controls
 
             if (FromES == false)
             {
-                new_node.StateImageIndex = 0;
+                new_node.StateImageIndex = m_FALSE;
             }
 
             UGTreeNode findElement;
@@ -333,8 +333,8 @@ namespace LordaRio.UI.Controls
                         {
                             var del = new EmptyDel(() =>
                             {
-                                par.Nodes[0].ImageIndex = new_node.node_info.IconId + 2;
-                                par.Nodes[0].SelectedImageIndex = new_node.node_info.IconId + 2;
+                                par.Nodes[0].ImageIndex = new_node.node_info.IconId + ImageOffset;
+                                par.Nodes[0].SelectedImageIndex = new_node.node_info.IconId + ImageOffset;
                                 ((UGTreeNode)par.Nodes[0]).node_info.Name = new_node.node_info.Name;
 
                                 par.Nodes[0].Text = new_node.Text;
@@ -618,7 +618,7 @@ namespace LordaRio.UI.Controls
 
                     if (parent != null && node.node_info.Description.base_id.Id != FAKEELEM)
                     {
-                        int parent_state = 0;
+                        int parent_state = m_FALSE;
                         // In LightMod the parent's remembered original state is used instead of
                         // its current image.
                         if (LightMod == false)
@@ -632,7 +632,7 @@ namespace LordaRio.UI.Controls
 
                         // A child added under a checked parent starts checked, and for object
                         // trees the controller is told something is checked.
-                        if (parent_state == 1)
+                        if (parent_state == m_TRUE)
                         {
                             UserControls.UGContainer container = this.Parent as UserControls.UGContainer;
                             UGController controller = container.GetPublisher();
@@ -642,12 +642,12 @@ namespace LordaRio.UI.Controls
                                 controller.Notify(UGCommand.CheckStateInform, true);
                             }
 
-                            node.StateImageIndex = 1;
+                            node.StateImageIndex = m_TRUE;
                         }
 
                         // Under an indeterminate parent the child takes the state the parent had
                         // before it became indeterminate.
-                        if (parent_state == 2)
+                        if (parent_state == m_UNKNOWN)
                         {
                             node.StateImageIndex = parent.StateBeforeUnknown;
                         }
@@ -964,12 +964,12 @@ namespace LordaRio.UI.Controls
         /// </summary>
         public void FillCheckedElementsList(List<ObjId> ids, UGTreeNode node)
         {
-            if (node.StateImageIndex == 1)
+            if (node.StateImageIndex == m_TRUE)
             {
                 ids.Add(node.node_info.Description.obj_id);
                 _checkedNodesCount++;
             }
-            else if (node.StateImageIndex == 2)
+            else if (node.StateImageIndex == m_UNKNOWN)
             {
                 _checkedItemsCount += CalculateCheckItemsCount(node, ids);
                 foreach (UGTreeNode child in node.Nodes)
@@ -1086,7 +1086,7 @@ namespace LordaRio.UI.Controls
 
                 UGController controller = container.GetPublisher();
 
-                if (sender.StateImageIndex != 0)
+                if (sender.StateImageIndex != m_FALSE)
                 {
                     if (ControlOwned == ControlOwned.OBJECT)
                     {
@@ -1140,11 +1140,11 @@ namespace LordaRio.UI.Controls
             // sets oneChildChecked. A node with no children keeps true and false.
             foreach (TreeNode ch in parent.Nodes)
             {
-                if (ch.StateImageIndex == 0 || ch.StateImageIndex == 2)
+                if (ch.StateImageIndex == m_FALSE || ch.StateImageIndex == m_UNKNOWN)
                 {
                     allChildsChecked = false;
                 }
-                if (ch.StateImageIndex != 0)
+                if (ch.StateImageIndex != m_FALSE)
                 {
                     oneChildChecked = true;
                 }
@@ -1160,7 +1160,7 @@ namespace LordaRio.UI.Controls
                     oneChildChecked = false;
                     var del = new MethodInvoker(() =>
                         {
-                            parent.StateImageIndex = 1;
+                            parent.StateImageIndex = m_TRUE;
                         });
 
                     if (this.InvokeRequired)
@@ -1179,7 +1179,7 @@ namespace LordaRio.UI.Controls
                     var del = new MethodInvoker(() =>
                         {
                             parent.StateBeforeUnknown = parent.StateImageIndex;
-                            parent.StateImageIndex = 2;
+                            parent.StateImageIndex = m_UNKNOWN;
                         });
 
                     if (this.InvokeRequired)
@@ -1197,7 +1197,7 @@ namespace LordaRio.UI.Controls
                     allChildsChecked = false;
                     var del = new MethodInvoker(() =>
                         {
-                            parent.StateImageIndex = 0;
+                            parent.StateImageIndex = m_FALSE;
                         });
 
                     if (this.InvokeRequired)
@@ -1229,16 +1229,16 @@ namespace LordaRio.UI.Controls
                     {
                         if (allChildsChecked)
                         {
-                            parent.StateImageIndex = 1;
+                            parent.StateImageIndex = m_TRUE;
                         }
                         else if (oneChildChecked)
                         {
                             parent.StateBeforeUnknown = parent.StateImageIndex;
-                            parent.StateImageIndex = 2;
+                            parent.StateImageIndex = m_UNKNOWN;
                         }
                         else
                         {
-                            parent.StateImageIndex = 0;
+                            parent.StateImageIndex = m_FALSE;
                         }
                             
                     });
@@ -1265,7 +1265,7 @@ namespace LordaRio.UI.Controls
             {
                 var del = new MethodInvoker(() =>
                 {
-                    parent.StateImageIndex = 0;
+                    parent.StateImageIndex = m_FALSE;
                 });
                 if (this.InvokeRequired)
                 {
@@ -1283,12 +1283,12 @@ namespace LordaRio.UI.Controls
                 {
                     if ((parent.CheckedItemsCount == parent.TotalItemsCount || ((parent.TotalItemsCount == -1) && (parent.ItemsCountGot == true))) && parent.AllNodesGot == true)
                     {
-                        parent.StateImageIndex = 1;
+                        parent.StateImageIndex = m_TRUE;
                     }
                     else
                     {
                         parent.StateBeforeUnknown = parent.StateImageIndex;
-                        parent.StateImageIndex = 2;
+                        parent.StateImageIndex = m_UNKNOWN;
                     }
 
 
@@ -1297,7 +1297,7 @@ namespace LordaRio.UI.Controls
                     if (allChildsChecked == false && (long)parent.ItemsCount != parent.TotalItemsCount)
                     {
                         parent.StateBeforeUnknown = parent.StateImageIndex;
-                        parent.StateImageIndex = 2;
+                        parent.StateImageIndex = m_UNKNOWN;
                     }
                 });
                 if (this.InvokeRequired)
@@ -1316,11 +1316,11 @@ namespace LordaRio.UI.Controls
                        if (oneChildChecked || parent.CheckedItemsCount > 0)
                        {
                            parent.StateBeforeUnknown = parent.StateImageIndex;
-                           parent.StateImageIndex = 2;
+                           parent.StateImageIndex = m_UNKNOWN;
                        }
                        else
                        {
-                           parent.StateImageIndex = 0;
+                           parent.StateImageIndex = m_FALSE;
                        }
 
                    });
@@ -1359,11 +1359,11 @@ namespace LordaRio.UI.Controls
 
             foreach (TreeNode ch in parent.Nodes)
             {
-                if (ch.StateImageIndex == 0 || ch.StateImageIndex == 2)
+                if (ch.StateImageIndex == m_FALSE || ch.StateImageIndex == m_UNKNOWN)
                 {
                     allChildsChecked = false;
                 }
-                if (ch.StateImageIndex != 0)
+                if (ch.StateImageIndex != m_FALSE)
                 {
                     oneChildChecked = true;
                 }
@@ -1371,15 +1371,15 @@ namespace LordaRio.UI.Controls
 
            if(allChildsChecked == true)
             {
-                parent.StateImageIndex = 1;
+                parent.StateImageIndex = m_TRUE;
             }
            else if (oneChildChecked)
             {
-                parent.StateImageIndex = 2;
+                parent.StateImageIndex = m_UNKNOWN;
             }
            else
            {
-               parent.StateImageIndex = 0;
+               parent.StateImageIndex = m_FALSE;
            }
 
             SetParentStateLight(parent);
@@ -1429,13 +1429,13 @@ namespace LordaRio.UI.Controls
                     return;
 
                 int nodeState = node.StateImageIndex;
-                int nextState = 1;
+                int nextState = m_TRUE;
 
                 // Any non-zero state clears, so clicking an indeterminate box unchecks it rather
                 // than checking it.
-                if (nodeState != 0)
+                if (nodeState != m_FALSE)
                 {
-                    nextState = 0;
+                    nextState = m_FALSE;
                 }
 
                 node.StateImageIndex = nextState;
@@ -1469,7 +1469,7 @@ namespace LordaRio.UI.Controls
                 return;
             }
 
-            if (state == 2)
+            if (state == m_UNKNOWN)
                 return;
 
             UserControls.UGContainer container = (this.Parent as UserControls.UGContainer);
@@ -1477,13 +1477,13 @@ namespace LordaRio.UI.Controls
             {
                 UGController controller = container.GetPublisher();
 
-                if (state == 0)
+                if (state == m_FALSE)
                 {
                     node.CheckedItemsCount = 0;
                 }
                 // Checking a node marks all of its items checked. Example: TotalItemsCount 7 gives
                 // CheckedItemsCount 7.
-                if (state == 1)
+                if (state == m_TRUE)
                 {
                     node.CheckedItemsCount = node.TotalItemsCount;
                 }
@@ -1497,7 +1497,7 @@ namespace LordaRio.UI.Controls
                     {
                         var node_info = (NodeInfoStruct)node.node_info.Items[node_id];
 
-                        node_info.Checked = state == 1 ? true : false;
+                        node_info.Checked = state == m_TRUE ? true : false;
 
                         newValues.Add(node_id, node_info);
                     }
@@ -1527,9 +1527,9 @@ namespace LordaRio.UI.Controls
         {
             if (node != null && node.CheckedItemsCount == node.TotalItemsCount && node.CheckedItemsCount > 0 && node.TotalItemsCount > 0)
             {
-                return 1;
+                return m_TRUE;
             }
-            return 0;
+            return m_FALSE;
         }
 
         public int GetStateImageIndex(UGTreeNode node)
@@ -1538,7 +1538,7 @@ namespace LordaRio.UI.Controls
             {
                 return node.StateImageIndex;
             }
-            return 0;
+            return m_FALSE;
         }
 
         public NodeInfo GetItemData(UGTreeNode node)
@@ -1640,7 +1640,7 @@ namespace LordaRio.UI.Controls
                     else
                     {
                         (hItem.Parent as UGTreeNode).StateBeforeUnknown = hItem.Parent.StateImageIndex;
-                        hItem.Parent.StateImageIndex = 2;
+                        hItem.Parent.StateImageIndex = m_UNKNOWN;
                     }
                     SetParentState(hItem);
                 }

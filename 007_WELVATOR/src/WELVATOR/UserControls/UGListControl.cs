@@ -625,7 +625,7 @@ namespace WELVATOR.UserControls
                             // State 2 is the mixed state and says nothing about individual items,
                             // so only the node's checked state (1) or unchecked state (0) is
                             // pushed down to its items.
-                            if (nodeCheckChangedEnum.state != 2)
+                            if (nodeCheckChangedEnum.state != UGTree.m_UNKNOWN)
                             {
                                 if (ItemList.CurrentNodeId != null && ItemList.CurrentNodeId == nodeCheckChangedEnum.obj_id)
                                 {
@@ -634,7 +634,7 @@ namespace WELVATOR.UserControls
                                 Dictionary<string, ItemInfo> sortedList = ItemList.GetSortedList(ItemList.GetNodeKey(nodeCheckChangedEnum.obj_id), null);
                                 if (sortedList != null)
                                 {
-                                    bool @checked = nodeCheckChangedEnum.state == 1;
+                                    bool @checked = nodeCheckChangedEnum.state == UGTree.m_TRUE;
                                     foreach (KeyValuePair<string, ItemInfo> item in sortedList)
                                     {
                                         item.Value.Checked = @checked;
@@ -1011,11 +1011,11 @@ namespace WELVATOR.UserControls
             {
                 // A child in state 0 or 2 rules out "all children checked". A child in state 1 or
                 // 2 counts as "some child checked".
-                if ((int)mPublisher.Request(UGCommand.GetCheck, child, "") == 0 || (int)mPublisher.Request(UGCommand.GetCheck, child, "") == 2)
+                if ((int)mPublisher.Request(UGCommand.GetCheck, child, "") == UGTree.m_FALSE || (int)mPublisher.Request(UGCommand.GetCheck, child, "") == UGTree.m_UNKNOWN)
                 {
                     allChildrenChecked = false;
                 }
-                if ((int)mPublisher.Request(UGCommand.GetCheck, child, "") == 1 || (int)mPublisher.Request(UGCommand.GetCheck, child, "") == 2)
+                if ((int)mPublisher.Request(UGCommand.GetCheck, child, "") == UGTree.m_TRUE || (int)mPublisher.Request(UGCommand.GetCheck, child, "") == UGTree.m_UNKNOWN)
                 {
                     anyChildChecked = true;
                 }
@@ -1024,38 +1024,38 @@ namespace WELVATOR.UserControls
             {
                 if (allChildrenChecked)
                 {
-                    node.StateImageIndex = 1;
+                    node.StateImageIndex = UGTree.m_TRUE;
                 }
                 else
                 {
-                    if (node.StateImageIndex != 2)
+                    if (node.StateImageIndex != UGTree.m_UNKNOWN)
                     {
                         // The state before the mixed state is stored only when the node enters it,
                         // so repeated passes don't overwrite the saved value with 2.
                         node.StateBeforeUnknown = node.StateImageIndex;
                     }
-                    node.StateImageIndex = 2;
+                    node.StateImageIndex = UGTree.m_UNKNOWN;
                 }
             }
             else if (anyChecked)
             {
-                if (node.StateImageIndex != 2)
+                if (node.StateImageIndex != UGTree.m_UNKNOWN)
                 {
                     node.StateBeforeUnknown = node.StateImageIndex;
                 }
-                node.StateImageIndex = 2;
+                node.StateImageIndex = UGTree.m_UNKNOWN;
             }
             else if (!anyChildChecked)
             {
-                node.StateImageIndex = 0;
+                node.StateImageIndex = UGTree.m_FALSE;
             }
             else
             {
-                if (node.StateImageIndex != 2)
+                if (node.StateImageIndex != UGTree.m_UNKNOWN)
                 {
                     node.StateBeforeUnknown = node.StateImageIndex;
                 }
-                node.StateImageIndex = 2;
+                node.StateImageIndex = UGTree.m_UNKNOWN;
             }
             int checkState = (int)mPublisher.Request(UGCommand.GetCheck, node, "");
             // The new state is sent to the tree with bFromList set, so the tree knows the change

@@ -1117,7 +1117,7 @@ namespace WELVATOR.UserControls
                     // item directly.
                     UGTreeNode itemNode = (UGTreeNode)this.mPublisher.Request(UGCommand.GetItemParentNodeById, searchItemId.ObjInfo);
                     int nodeCheck = (int)this.mPublisher.Request(UGCommand.GetCheck, itemNode);
-                    if (nodeCheck == 1)
+                    if (nodeCheck == UGTree.m_TRUE)
                     {
                         lock (this.ugSearchHtmlControl1._itemsEmul.SyncRoot)
                         {
@@ -1127,7 +1127,7 @@ namespace WELVATOR.UserControls
                             this.ugSearchHtmlControl1.UpdateEmulListItem(nodeInf, true);
                         }
                     }
-                    else if ((int)this.mPublisher.Request(UGCommand.GetStateImageIndex, itemNode) == 2)
+                    else if ((int)this.mPublisher.Request(UGCommand.GetStateImageIndex, itemNode) == UGTree.m_UNKNOWN)
                     {
                         lock (this.ugSearchHtmlControl1._itemsEmul.SyncRoot)
                         {
