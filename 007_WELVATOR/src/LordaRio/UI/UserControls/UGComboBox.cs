@@ -144,7 +144,7 @@ namespace LordaRio.UI.UserControls
         {
             if (!SearchControl.SearchFormVisible)
                 ShowAdvancedSearch();
-            AddСolonToScope();
+            AddColonToScope();
             var containsPelnerixTab = mPublisher.IsRelatedSqlTabSelected();
             var containsSqlTab = mPublisher.IsSqlQueryTabSelected();
             if (!containsPelnerixTab)
@@ -742,7 +742,7 @@ namespace LordaRio.UI.UserControls
             // not close the form.
             mPublisher.Notify(UGCommand.ShowAdvancedSearch, new AdvancedSearchShowProps(location, size, false, obj));
             mPublisher.Notify(UGCommand.SetSearchPreventCloseOnLoseFocus, true);
-            AddСolonToScope();
+            AddColonToScope();
 
         }
 
@@ -750,7 +750,7 @@ namespace LordaRio.UI.UserControls
         /// Leaves exactly one ": " at the end, however many colons or spaces were there. SQL mode
         /// never shows the colon.
         /// </summary>
-        private void AddСolonToScope()
+        private void AddColonToScope()
         {
             if (UGController.IsDrsqlOpened) return;
             tSearchScope.Text = tSearchScope.Text.TrimEnd(new[] { ':', ' ' }) + ": ";

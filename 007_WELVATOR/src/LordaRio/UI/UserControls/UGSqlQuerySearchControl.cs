@@ -242,7 +242,7 @@ namespace LordaRio.UI.UserControls
                 ParseTree parseTree = mPublisher.SqlController.CreateTreeForBackEnd(query);
                 if (parseTree.Errors.Count == 0)
                 {
-                    var request = new AsyncClient.DataTypes.Full.SqlSearchRequest(mPublisher.SqlController.SearchNode.Description, mPublisher.SqlController.CreateSqlSearchСriterionsList(parseTree), query);
+                    var request = new AsyncClient.DataTypes.Full.SqlSearchRequest(mPublisher.SqlController.SearchNode.Description, mPublisher.SqlController.CreateSqlSearchCriterionsList(parseTree), query);
                     if (!request.IsNull())
                     {
                         mPublisher.StartSqlSearch(request);
@@ -336,10 +336,10 @@ namespace LordaRio.UI.UserControls
                     {
                         ParseTree tree = mPublisher.SqlController.CreateTreeForBackEnd(text);
                         {
-                            // Set by CreateSqlSearchСriterionsList; when it comes back true,
+                            // Set by CreateSqlSearchCriterionsList; when it comes back true,
                             // Search stays disabled.
                             bool useCurrentSearch = false;
-                            var criterions = mPublisher.SqlController.CreateSqlSearchСriterionsList(tree, ref useCurrentSearch);
+                            var criterions = mPublisher.SqlController.CreateSqlSearchCriterionsList(tree, ref useCurrentSearch);
                             if (!useCurrentSearch && tree.Errors.Count == 0)
                             {
                                 var request = new AsyncClient.DataTypes.Full.SqlSearchRequest(mPublisher.SqlController.SearchNode.Description, criterions, text);

@@ -133,7 +133,7 @@ namespace LordaRio.UI.UserControls.SearchEngine
             return SqlQuery.Parse(query);
         }
 
-        public List<SqlSearchCriterion> CreateSqlSearchСriterionsList(ParseTree tree)
+        public List<SqlSearchCriterion> CreateSqlSearchCriterionsList(ParseTree tree)
         {
             return SqlQuery.Criterions(tree);
         }
@@ -141,7 +141,7 @@ namespace LordaRio.UI.UserControls.SearchEngine
         /// <summary>
         /// The criteria; unknownColumn is set when the condition names a column the searched table does not have.
         /// </summary>
-        public List<SqlSearchCriterion> CreateSqlSearchСriterionsList(ParseTree tree, ref bool unknownColumn)
+        public List<SqlSearchCriterion> CreateSqlSearchCriterionsList(ParseTree tree, ref bool unknownColumn)
         {
             List<string> columns = Columns(SearchNode).Select(c => (string)c.Attribute("name")).ToList();
             unknownColumn = SqlQuery.Columns(tree).Except(columns, StringComparer.OrdinalIgnoreCase).Any();
