@@ -12,9 +12,9 @@ namespace LordaRio.UI.Controls
         protected override void OnKeyDown(KeyEventArgs e)
         {
             // Both Ctrl+V and Shift+Insert are caught so neither pastes formatted text.
-            bool aIsPasteInput = e.Modifiers == Keys.Control && e.KeyCode == Keys.V;
-            bool aIsPasteInput2 = e.Modifiers == Keys.Shift && e.KeyCode == Keys.Insert;
-            if (aIsPasteInput || aIsPasteInput2)
+            bool aIsCtrlV = e.Modifiers == Keys.Control && e.KeyCode == Keys.V;
+            bool aIsShiftInsert = e.Modifiers == Keys.Shift && e.KeyCode == Keys.Insert;
+            if (aIsCtrlV || aIsShiftInsert)
             {
                 try
                 {

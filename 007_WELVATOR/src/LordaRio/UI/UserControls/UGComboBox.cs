@@ -167,7 +167,7 @@ namespace LordaRio.UI.UserControls
         }
         #endregion
 
-        #region Consructor's Functions
+        #region Constructor's Functions
         private void SetColors()
         {            
             bStartSearch.BackColor = Colors.ButtonBackColor;
@@ -348,7 +348,7 @@ namespace LordaRio.UI.UserControls
             var rootNode = mPublisher.Request(UGCommand.GetRootNode, null, ControlOwned.Main.ToString()) as UGTreeNode;
             _searchInPath = UGSearchControl.GetSelectedNodesNames(selectedNodes, true, UGController.IsEdbOpened, rootNode);
 
-            string toopTipText;
+            string toolTipText;
             var entireFileLocation = UGController.IsEdbOpened ? LordaRio.Resources.UGComboBox.SearchCueEntireDb : LordaRio.Resources.UGComboBox.SearchCueEntireFile;
             var path = "";
             _entireDb = UGSearchControl.IsEntireFileSelected(selectedNodes, rootNode);
@@ -360,7 +360,7 @@ namespace LordaRio.UI.UserControls
             {
                 var scopeText = CommonUtils.TruncatePath(selectedNodes[0].FullPathNoRoot, 20);
                 Scope = _entireDb ? entireFileLocation : string.Format(LordaRio.Resources.UGComboBox.SearchScopeMask, scopeText, selectedNodes.Count - 1);
-                toopTipText = string.Format("{0}: {1}", LordaRio.Resources.UGSearchControl.SearchInLabelText, _searchInPath);
+                toolTipText = string.Format("{0}: {1}", LordaRio.Resources.UGSearchControl.SearchInLabelText, _searchInPath);
             }
             else
             {
@@ -376,8 +376,8 @@ namespace LordaRio.UI.UserControls
                     path = CommonUtils.TruncatePath(selectedNodes[0].FullPathNoRoot, 20);  
                 
                 Scope = _entireDb ? entireFileLocation : path;
-                toopTipText = GetScopeText(_searchInPath, false, _entireDb);
-                toopTipText = string.Format("{0} {1}", LordaRio.Resources.UGSearchControl.SearchInLabelText, _searchInPath);
+                toolTipText = GetScopeText(_searchInPath, false, _entireDb);
+                toolTipText = string.Format("{0} {1}", LordaRio.Resources.UGSearchControl.SearchInLabelText, _searchInPath);
             }
 
             // The user-defined label replaces any scope computed above.
@@ -393,7 +393,7 @@ namespace LordaRio.UI.UserControls
             // it since the previous break. The dot does not match newlines, so existing breaks
             // restart the count.
             var wrapper = new Regex(@"(.{50}\s)");
-            var wrappedPath = wrapper.Replace(toopTipText, "$1\n");
+            var wrappedPath = wrapper.Replace(toolTipText, "$1\n");
             
             MethodInvoker mi = () =>
                 {
@@ -665,17 +665,17 @@ namespace LordaRio.UI.UserControls
                 if (path.Length > 30)
                 {
                     path = path.Substring(path.Length - 30);
-                    var zz = path.IndexOf('/');
+                    var slashIndex = path.IndexOf('/');
                     
-                    if (zz != -1)
+                    if (slashIndex != -1)
                     {
-                        path = path.Substring(zz + 1);
+                        path = path.Substring(slashIndex + 1);
                         scopeLabel = string.Format("{0}{1} .../{2}", LordaRio.Resources.UGSearchControl.SearchInLabelText, useColon ? ":" : "", path);
                     }
                     else
                     {
-                        var z1 = path.IndexOf(';');
-                        if (z1 != -1) path = path.Substring(z1 + 1);
+                        var semicolonIndex = path.IndexOf(';');
+                        if (semicolonIndex != -1) path = path.Substring(semicolonIndex + 1);
                         scopeLabel = string.Format("{0}{1} ...{2}", LordaRio.Resources.UGSearchControl.SearchInLabelText, useColon ? ":" : "", path);                            
                     }
                 }

@@ -407,10 +407,10 @@ namespace LordaRio.UI.UserControls
                 // Draws a 1-pixel grey border; the one-pixel panel padding keeps the borderless
                 // text box from covering it. Width and height minus 1 keep the right and bottom
                 // edges inside the client area.
-                Pen p1 = new Pen(Color.FromArgb(180, 180, 180), 1);
+                Pen borderPen = new Pen(Color.FromArgb(180, 180, 180), 1);
                 Rectangle rec = new Rectangle(p.ClientRectangle.X, p.ClientRectangle.Y, p.ClientRectangle.Width - 1, p.ClientRectangle.Height - 1);
-                e.Graphics.DrawRectangle(p1, rec);
-                p1.Dispose();
+                e.Graphics.DrawRectangle(borderPen, rec);
+                borderPen.Dispose();
             }
         }
 

@@ -54,7 +54,7 @@ namespace LordaRio.UI.UserControls
 
         private void EditLabel(UGTreeNode node)
         {
-            _nodeTextBeforEditting = node.Text;
+            _nodeTextBeforeEditing = node.Text;
             _renameNode = true;
             node.BeginEdit();
         }
@@ -70,12 +70,12 @@ namespace LordaRio.UI.UserControls
             bool create = CreateFolderFromTree;
             CreateFolderFromTree = false;
             _getSubLayerAfterEdit = create;
-            e.CancelEdit = create || string.IsNullOrEmpty(name) || name == _nodeTextBeforEditting;
+            e.CancelEdit = create || string.IsNullOrEmpty(name) || name == _nodeTextBeforeEditing;
             if (create)
             {
                 BeginInvoke((MethodInvoker)node.Remove);
             }
-            if (string.IsNullOrEmpty(name) || name == _nodeTextBeforEditting && !create)
+            if (string.IsNullOrEmpty(name) || name == _nodeTextBeforeEditing && !create)
             {
                 return;
             }

@@ -46,7 +46,7 @@ namespace LordaRio.UI.UserControls
         private ObjId _lastDisplayedTreeView;
         private bool _needCancelOpening;
         private bool _needGetNode = true;
-        private string _nodeTextBeforEditting;
+        private string _nodeTextBeforeEditing;
         private bool _renameNode;
         private UGTreeNode _selectedNodeBeforeEdit;
         private readonly SelectedNodesMap _selectedNodes = new SelectedNodesMap();
@@ -66,7 +66,7 @@ namespace LordaRio.UI.UserControls
         private ContextMenuStrip drSqlContextMenu;
         private ToolStripMenuItem drSqlShowScriptToolStripMenuItem;
         private ToolStripMenuItem newMailboxToolStripMenuItem;
-        private UGTreeNode _rtSearchNode;
+        private UGTreeNode _searchMenuNode;
         private bool _suspendNodePreview;
         private bool _imageListGot;
         private UGTreeNode _lastRequestedPreviewNode;
@@ -193,7 +193,7 @@ namespace LordaRio.UI.UserControls
         }
 
         /// <summary>
-        /// Both search items share this handler; the scope comes from _rtSearchNode. The selection
+        /// Both search items share this handler; the scope comes from _searchMenuNode. The selection
         /// set is rebuilt from that node, and a copy of it is sent, before search focus is
         /// requested.
         /// </summary>
@@ -201,9 +201,9 @@ namespace LordaRio.UI.UserControls
         {
             try
             {
-                NodeTree.SelectNode(_rtSearchNode, true);
+                NodeTree.SelectNode(_searchMenuNode, true);
                 _selectedNodes.Clear();
-                AddSelectedNodes(_rtSearchNode);
+                AddSelectedNodes(_searchMenuNode);
                 mPublisher.Notify(UGCommand.SetSelectedNodes, 
                     new SetSelectedNodesParams(true, new List<UGTreeNode>(_selectedNodes)));
                 mPublisher.Notify(UGCommand.FocusSearchScope, null);
@@ -690,7 +690,7 @@ namespace LordaRio.UI.UserControls
             {
                 _nodeContextMenu.Items[SeparatorMenuItemName].Available = true;
                 // NodeMenuItemClick later selects and searches this node.
-                _rtSearchNode = node;
+                _searchMenuNode = node;
                 if (UGController.IsEdbOpened)
                 {
                     // For EDB, a direct child of the root gets the mailbox search item and deeper
