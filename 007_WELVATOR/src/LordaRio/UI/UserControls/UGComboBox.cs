@@ -155,12 +155,12 @@ namespace LordaRio.UI.UserControls
         {
             // Enter starts a search only when no suggestion list is open, so Enter can pick a
             // suggestion instead. It also needs the start button to be enabled.
-            if (e.KeyValue == 13 &&!_keywordComplete.Visible && e.Handled == false && bStartSearch.Enabled)
+            if (e.KeyValue == (int)Keys.Enter &&!_keywordComplete.Visible && e.Handled == false && bStartSearch.Enabled)
             {
                 SearchControl.StartSearch();
             }
             // Escape closes the advanced search, unless a suggestion list is open.
-            if (e.KeyValue == 27&&!_keywordComplete.Visible&& e.Handled == false)
+            if (e.KeyValue == (int)Keys.Escape&&!_keywordComplete.Visible&& e.Handled == false)
             {
                 mPublisher.Notify(UGCommand.HideAdvancedSearch);
             }

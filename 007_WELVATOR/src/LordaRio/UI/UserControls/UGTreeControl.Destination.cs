@@ -27,7 +27,7 @@ namespace LordaRio.UI.UserControls
                 var server = _lastContextMenuNode;
                 while (server.Parent != null)
                 {
-                    server = (LordaRio.UI.Controls.UGTreeNode)server.Parent;
+                    server = (UGTreeNode)server.Parent;
                 }
                 mPublisher.Notify(UGCommand.DisconnectEsTreeControlClick, server.NodeInfo.Description.obj_id);
             };

@@ -591,7 +591,7 @@ namespace LordaRio.UI.UserControls
                                 show = showCreateFolder ? true : show;
                                 if (show)
                                 {
-                                    NodeTree.SelectedNode = (TreeNode) _lastContextMenuNode;
+                                    NodeTree.SelectedNode = _lastContextMenuNode;
                                     InjectionContextMenu.Show(NodeTree, e.Location);
                                 }
                             }
@@ -632,7 +632,7 @@ namespace LordaRio.UI.UserControls
                             if (UGTree.NodeIsTable(node) || UGTree.NodeIsSearch(node))
                             {
                                 _lastContextMenuNode = node;
-                                NodeTree.SelectedNode = (TreeNode) _lastContextMenuNode;
+                                NodeTree.SelectedNode = _lastContextMenuNode;
                                 drSqlContextMenu.Show(NodeTree, e.Location);
                             }
                         }
