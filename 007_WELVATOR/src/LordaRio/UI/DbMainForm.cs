@@ -103,8 +103,8 @@ namespace LordaRio.UI
                         _progressDialog.UpdateTime(time);
                         break;
                     case UGCommand.EnableProgressDialog:
-                        bool status2 = (bool)obj;
-                        EnableProgressDialogNotify(status2);
+                        bool showDialog = (bool)obj;
+                        EnableProgressDialogNotify(showDialog);
                         break;
                     case UGCommand.EnableNotificationPanel:
                         {
@@ -232,8 +232,8 @@ namespace LordaRio.UI
                         OnConnectedNotify(cnInf);
                         break;
                     case UGCommand.LoadConnectionInfo:
-                        ConnectInfo info2 = (ConnectInfo) obj;
-                        LoadConnectionInfo(info2);
+                        ConnectInfo connectionInfo = (ConnectInfo) obj;
+                        LoadConnectionInfo(connectionInfo);
                         break;
                     case UGCommand.ConnectToSavedConnection:
                         {
@@ -282,11 +282,11 @@ namespace LordaRio.UI
                         break;
                     case UGCommand.EnableExportMode:
                         bool state = (bool)obj;
-                        MethodInvoker mi5 = () =>
+                        MethodInvoker setExportMode = () =>
                                               {
                                                   mAllowConnections.Enabled = !state;
                                               };
-                        InvokeIfRequired(mi5);
+                        InvokeIfRequired(setExportMode);
                         break;
                     case UGCommand.ShowHelp:
                         string err = (string)obj;
@@ -300,7 +300,7 @@ namespace LordaRio.UI
                         RequestMailboxes();
                         break;
                     case UGCommand.CurrentStateChanged:
-                        MethodInvoker mi4 = () =>
+                        MethodInvoker updateStateMenus = () =>
                             {
                                 State currentState = (State) obj;
                                 // Disconnect items are disabled only while a save runs during
@@ -317,7 +317,7 @@ namespace LordaRio.UI
                                 mRemoveLogAndTempDatabase.Enabled = currentState == State.ST_NONE;
                                 serviceButtons1.UpdateOpenButtonState(_controller);
                             };
-                        InvokeIfRequired(mi4);
+                        InvokeIfRequired(updateStateMenus);
                         break;
                     case UGCommand.CurrentDllChanged:
                         SetMenuItemsByProduct();
@@ -337,14 +337,14 @@ namespace LordaRio.UI
                         demoBanner.Visible = false;
                         break;
                     case UGCommand.SetTabCaption:
-                        MethodInvoker mi2 = null;
+                        MethodInvoker setTabCaption = null;
                         var caption = (string) obj;
                         // toElement carries the tab's numeric ControlOwned value as text. A
                         // non-numeric value throws and is logged by the outer catch.
                         var page = GetTabPageByControlOwned(Convert.ToInt32(toElement));
                         if (page == null) break;
-                        mi2 = () => { page.Text = caption; };
-                        InvokeIfRequired(mi2);
+                        setTabCaption = () => { page.Text = caption; };
+                        InvokeIfRequired(setTabCaption);
                         break;
                     case UGCommand.UpdateSearchTabFoundCount:
                         int count = (int) obj;
@@ -402,7 +402,7 @@ namespace LordaRio.UI
                             workspacePreview.PreviewTab.Focus();
                         break;
                     case UGCommand.RequestPassword:
-                        MethodInvoker mi3 = () =>
+                        MethodInvoker askPassword = () =>
                             {
                                 var dlg = new RequestPasswordForm(_controller, Icon) {StartPosition = FormStartPosition.CenterParent};
                                 // If a password was already tried for this same file and the
@@ -433,7 +433,7 @@ namespace LordaRio.UI
                                 }
                                 dlg.Dispose();
                             };
-                        InvokeIfRequired(mi3);
+                        InvokeIfRequired(askPassword);
                         break;
                     case UGCommand.SaveFocusedControlBeforeShowSearch:
                         _focusedControlBeforeShowSearchForm = UGController.FocusedControl(this);
@@ -615,13 +615,13 @@ namespace LordaRio.UI
                     }
                     // Mirror of the Exchange case: mRecentSql entries are copied position for
                     // position into Recent Connections.
-                    ToolStripItem[] items2 = new ToolStripItem[mRecentSql.DropDownItems.Count];
+                    ToolStripItem[] sqlItems = new ToolStripItem[mRecentSql.DropDownItems.Count];
                     for (int i = 0; i < mRecentSql.DropDownItems.Count; i++)
                     {
                         ToolStripItem menu = mRecentSql.DropDownItems[i];
                         if (menu is ToolStripSeparator)
                         {
-                            items2[i] = new ToolStripSeparator();
+                            sqlItems[i] = new ToolStripSeparator();
                         }
                         else if ((menu.Tag as string) is string
                            && (menu.Tag as string) == ClearTagString)
@@ -630,7 +630,7 @@ namespace LordaRio.UI
                             newMenu.Tag = ClearTagString;
                             newMenu.Text = menu.Text;
                             newMenu.Click += new EventHandler(mRecentConnectionsClear_Click);
-                            items2[i] = newMenu;
+                            sqlItems[i] = newMenu;
                         }
                         else
                         {
@@ -640,10 +640,10 @@ namespace LordaRio.UI
                             {
                                 DisableMenuItem(addMenu);
                             }
-                            items2[i] = addMenu;
+                            sqlItems[i] = addMenu;
                         }
                     }
-                    mRecentConnections.DropDownItems.AddRange(items2);
+                    mRecentConnections.DropDownItems.AddRange(sqlItems);
                     break;
             }
             serviceButtons1.UpdateOpenButtonState(_controller);
