@@ -167,7 +167,7 @@ namespace LordaRio.UI.UserControls.SearchEngine
         }
 
         /// <summary>
-        /// There is no debug form of the condition's tree in this build.
+        /// The condition's tree has no debug form to update.
         /// </summary>
         public void UpdateDebugForm(string query)
         {
