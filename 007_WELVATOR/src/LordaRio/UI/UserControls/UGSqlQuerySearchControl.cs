@@ -242,7 +242,7 @@ namespace LordaRio.UI.UserControls
                 ParseTree parseTree = mPublisher.SqlController.CreateTreeForBackEnd(query);
                 if (parseTree.Errors.Count == 0)
                 {
-                    var request = new AsyncClient.DataTypes.Full.SqlSearchRequest(mPublisher.SqlController.SearchNode.Description, mPublisher.SqlController.CreateSqlSearchСriterionsList(parseTree), query);
+                    var request = new AsyncClient.DataTypes.Full.SqlSearchRequest(mPublisher.SqlController.SearchNode.Description, mPublisher.SqlController.CreateSqlSearchCriterionsList(parseTree), query);
                     if (!request.IsNull())
                     {
                         mPublisher.StartSqlSearch(request);
@@ -336,10 +336,10 @@ namespace LordaRio.UI.UserControls
                     {
                         ParseTree tree = mPublisher.SqlController.CreateTreeForBackEnd(text);
                         {
-                            // Set by CreateSqlSearchСriterionsList; when it comes back true,
+                            // Set by CreateSqlSearchCriterionsList; when it comes back true,
                             // Search stays disabled.
                             bool useCurrentSearch = false;
-                            var criterions = mPublisher.SqlController.CreateSqlSearchСriterionsList(tree, ref useCurrentSearch);
+                            var criterions = mPublisher.SqlController.CreateSqlSearchCriterionsList(tree, ref useCurrentSearch);
                             if (!useCurrentSearch && tree.Errors.Count == 0)
                             {
                                 var request = new AsyncClient.DataTypes.Full.SqlSearchRequest(mPublisher.SqlController.SearchNode.Description, criterions, text);
@@ -407,10 +407,10 @@ namespace LordaRio.UI.UserControls
                 // Draws a 1-pixel grey border; the one-pixel panel padding keeps the borderless
                 // text box from covering it. Width and height minus 1 keep the right and bottom
                 // edges inside the client area.
-                Pen p1 = new Pen(Color.FromArgb(180, 180, 180), 1);
+                Pen borderPen = new Pen(Color.FromArgb(180, 180, 180), 1);
                 Rectangle rec = new Rectangle(p.ClientRectangle.X, p.ClientRectangle.Y, p.ClientRectangle.Width - 1, p.ClientRectangle.Height - 1);
-                e.Graphics.DrawRectangle(p1, rec);
-                p1.Dispose();
+                e.Graphics.DrawRectangle(borderPen, rec);
+                borderPen.Dispose();
             }
         }
 
