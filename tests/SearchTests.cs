@@ -227,6 +227,12 @@ namespace Tests
                 Assert.Equal(new[] { "Id", "Name", "City" }, list.Columns.Cast<ColumnHeader>().Select(c => c.Text));
                 Assert.Equal(new[] { "1", "2", "3" }, list.ListItems.Select(i => i.SubItems[0].Text));
 
+                // The result ticked in the tab's tree: the save takes its rows, as it takes a row ticked in the list.
+                var result = (UGTreeNode)workspace.TreeControl.NodeTree.Nodes[0];
+                workspace.TreeControl.NodeTree.SetNextState(result);
+                Assert.Equal(list.ListItems.Select(i => i.item_info.Description.Id), form.Controller.GetCheckedElements().Select(id => id.Id).OrderBy(id => id));
+                workspace.TreeControl.NodeTree.SetNextState(result);
+
                 TreeNode related = workspace.TreeControl.NodeTree.Nodes[1];
                 Assert.StartsWith("dbo.Orders: [CustomerId] IN (1, 2, 3)", related.Text);
                 workspace.TreeControl.NodeTree.SelectedNode = related;
