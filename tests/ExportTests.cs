@@ -233,6 +233,35 @@ namespace Tests
         }
 
         /// <summary>
+        /// Two found mailboxes, the second never expanded: each one's items go into its own mailbox.
+        /// </summary>
+        [Fact]
+        public void StandardExportFillsEachFoundMailbox()
+        {
+            PointAtTheStandIn();
+            string logon = "carol" + Guid.NewGuid().ToString("N") + "@contoso.example", error;
+            Assert.True(new MailboxCreator { Name = "Carol Chk", UserLogonName = logon, Password = "Carol-1" }
+                .CreateMailboxByIp(InjectorTests.ExchangeStandIn.Admin, InjectorTests.ExchangeStandIn.Password, "127.0.0.1", out error));
+            string carolGuid = (string)System.Xml.Linq.XElement.Load(Path.Combine(_server.Data, "mailboxes.xml")).Elements("Mailbox")
+                .Single(m => (string)m.Attribute("upn") == logon).Attribute("guid");
+            string sample = Path.Combine(Path.GetTempPath(), "standard-" + Guid.NewGuid().ToString("N") + ".edb");
+            File.WriteAllText(sample, File.ReadAllText(Path.Combine(ProductFixture.Bin, "data", "engine", "sample.edb"))
+                .Replace("5b2f1c3e-8a4d-4e6b-9f21-0c7d3a9e4b15", _server.AdminGuid).Replace("c81d7e20-3f5a-4b9c-a6e4-2d0f8b1c7a93", carolGuid));
+            using (DbMainForm form = Open(sample))
+            {
+                Node(form, WELVATOR.ControlOwned.Main, "Anna Adams (2)").StateImageIndex = (int)CheckState.Checked;
+                form.GetWorkspace((int)WELVATOR.ControlOwned.Main).TreeControl.NodeTree.Nodes[0].Nodes.OfType<UGTreeNode>()
+                    .Single(n => n.Text == "Bob Brown (1)").StateImageIndex = (int)CheckState.Checked;
+                string[] inbox = Subjects(InjectorTests.ExchangeStandIn.Admin, "Inbox");
+                DataBrowserTests.AnswerDialogs(dialog => dialog.Controls.Find("btExport", true)[0].Enabled ? (Button)dialog.Controls.Find("btExport", true)[0] : null);
+                form.Controller.Notify(WELVATOR.UGCommand.ShowStandardInjectionForm);
+                DataBrowserTests.Pump(() => Messages(form).Any(m => m.Contains("Export finished")) && !form.Controller.IsInjection);
+                Assert.Equal(inbox.Concat(new[] { "Budget", "Welcome" }).OrderBy(s => s), Subjects(InjectorTests.ExchangeStandIn.Admin, "Inbox"));
+                Assert.Equal(new[] { "Re: Budget" }, Subjects(logon, "Inbox"));
+            }
+        }
+
+        /// <summary>
         /// The wizard's mailbox is created through the management shell, in a mounted database; the same logon again is
         /// refused with the server's reason.
         /// </summary>

@@ -775,6 +775,9 @@ namespace LordaRio.UI
             {
                 ClearInjectionStatus(controlOwned);
                 SelectedInjectionMode = true;
+                // The run is not over while mailboxes are still to be registered: the first one's items may all be
+                // created before the next one has its injection node.
+                Interlocked.Increment(ref PerformedNodesInjectionCount);
                 foreach (UGTreeNode node in nodes)
                 {
                     if (node.StateImageIndex == (int)CheckState.Checked ||
@@ -800,6 +803,7 @@ namespace LordaRio.UI
                         }
                     }
                 }
+                Interlocked.Decrement(ref PerformedNodesInjectionCount);
                 CheckInjectionEnd();
             }
             catch (Exception ex)
