@@ -167,6 +167,12 @@ namespace Tests
                 var tabs = (TabControl)form.Controls.Find("tabWorkspaces", true)[0];
                 form.GetWorkspace((int)tabs.SelectedTab.Tag).ListControl.ItemList.Items[0].Checked = true;
                 Assert.Single(form.Controller.GetCheckedElements());
+                // The folder of the found item, ticked in the file's tree, is what the save takes.
+                Tree(form)[0].Nodes[0].Expand();
+                DataBrowserTests.Pump(() => Tree(form)[0].Nodes[0].Nodes.Cast<UGTreeNode>().Any(n => n.NodeInfo.Name == "Inbox" && n.ItemsCountGot));
+                UGTreeNode inbox = Tree(form)[0].Nodes[0].Nodes.Cast<UGTreeNode>().Single(n => n.NodeInfo.Name == "Inbox");
+                tree.SetNextState(inbox);
+                Assert.Equal(new[] { inbox.NodeInfo.Description.Id }, form.Controller.GetCheckedElements().Select(id => id.Id));
 
                 form.OpenFile(Path.Combine(ProductFixture.Bin, "data", "engine", "sample.pst"));
                 DataBrowserTests.Pump(() => Tree(form).Count == 1 && Tree(form)[0].Text == "sample.pst" && Tree(form)[0].Nodes.Count > 0 && form.Controller.FileIndexCompleted);

@@ -645,9 +645,9 @@ namespace WELVATOR.UserControls
                                         {
                                             ItemList.SetHashTableCheck(item.Value.Description, item.Value.Checked);
                                         }
-                                        // A search tab's result is no node of the file's tree: its rows are saved by
-                                        // their marks, as a row checked in this list is.
-                                        if (ControlOwned > WELVATOR.ControlOwned.Main)
+                                        // A result of the SQL search is no node of the file's tree: its rows are saved
+                                        // by their marks, as a row checked in this list is.
+                                        if (mPublisher.GetControlOwned(nodeCheckChangedEnum.obj_id) != WELVATOR.ControlOwned.Main)
                                         {
                                             SynchronizeSearchHtml(item.Value.Description, @checked);
                                         }
