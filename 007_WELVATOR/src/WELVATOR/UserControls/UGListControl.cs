@@ -635,6 +635,9 @@ namespace WELVATOR.UserControls
                                 if (sortedList != null)
                                 {
                                     bool @checked = nodeCheckChangedEnum.state == UGTree.m_TRUE;
+                                    // A result of the SQL search is no node of the file's tree: its rows are saved by
+                                    // their marks, as a row checked in this list is.
+                                    bool sqlSearchResult = mPublisher.GetControlOwned(nodeCheckChangedEnum.obj_id) != WELVATOR.ControlOwned.Main;
                                     foreach (KeyValuePair<string, ItemInfo> item in sortedList)
                                     {
                                         item.Value.Checked = @checked;
@@ -645,9 +648,7 @@ namespace WELVATOR.UserControls
                                         {
                                             ItemList.SetHashTableCheck(item.Value.Description, item.Value.Checked);
                                         }
-                                        // A result of the SQL search is no node of the file's tree: its rows are saved
-                                        // by their marks, as a row checked in this list is.
-                                        if (mPublisher.GetControlOwned(nodeCheckChangedEnum.obj_id) != WELVATOR.ControlOwned.Main)
+                                        if (sqlSearchResult)
                                         {
                                             SynchronizeSearchHtml(item.Value.Description, @checked);
                                         }
